@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum CardRarity {
+	Unknown = 0,
+	Common = 1,
+	Uncommon = 2,
+	Rare = 3,
+	Epic = 4,
+	Legendary = 5,
+}

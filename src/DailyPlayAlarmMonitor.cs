@@ -1,0 +1,9 @@
+using LitJsonx;
+using UnityEngine;
+
+public class DailyPlayAlarmMonitor : MonoSingleton<DailyPlayAlarmMonitor>
+{
+  public delegate void FiredAlarmDelegate ();
+
+  event FiredAlarmDelegate alarmListeners;
+}

@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// A breakable piece whose children named 0_, 1_, 2_ and so on are successive damage stages.
+/// </summary>
+public class DestructiblePart : MonoBehaviour
+{
+	private List<DestructiblePartState> partStates;
+
+	private int currentState;
+
+	private DestructibleScene parentScene;
+
+	public DestructibleScene ParentScene
+	{
+		get
+		{
+			if (parentScene == null)
+			{
+				for (Transform transform = base.transform.parent; transform != null && parentScene == null; transform = transform.parent)
+				{
+					parentScene = transform.gameObject.GetComponent<DestructibleScene>();
+				}
+			}
+			return parentScene;
+		}
+	}
+
+	private void Awake()
+	{
+	}
+
+	private void Start()
+	{
+		EnumeratePartStates();
+		ReparentColliders();
+	}
+
+	public void Hit(HitInfo hit)
+	{
+		int num = currentState;
+		float damageToApply = 0.5f;
+		bool flag = false;
+		// Uses the field directly, so ParentScene must already have been resolved (Start does
+		// this).
+		parentScene.OnHit(hit);
+		// Damage of 0.5 per hit, so a stage of health 1 breaks on the second hit. Leftover damage
+		// carries into the next stage, and the last stage stays enabled when broken.
+		while (true)
+		{
+			DestructiblePartState destructiblePartState = partStates[currentState];
+			if (!destructiblePartState.ApplyDamage(ref damageToApply))
+			{
+				break;
+			}
+			bool flag2 = currentState < partStates.Count - 1;
+			destructiblePartState.DestroyPart(flag2);
+			if (!flag2)
+			{
+				flag = true;
+				break;
+			}
+			currentState++;
+		}
+		// Enables the new stage only if at least one stage broke during this hit.
+		if (num != currentState)
+		{
+			partStates[currentState].EnablePart();
+		}
+		if (flag)
+		{
+			ParentScene.OnPartDestroyed();
+		}
+	}
+
+	private void EnumeratePartStates()
+	{
+		partStates = DoEnumeratePartStates();
+	}
+
+	/// <summary>
+	/// Children are taken in hierarchy order; a stage is added only if its name starts with the
+	/// next expected index, so a gap ends the sequence.
+	/// </summary>
+	public List<DestructiblePartState> DoEnumeratePartStates()
+	{
+		int childCount = base.transform.childCount;
+		int num = 0;
+		List<DestructiblePartState> list = new List<DestructiblePartState>();
+		foreach (Transform item in base.transform)
+		{
+			for (int i = num; i < childCount; i++)
+			{
+				if (item.gameObject.name.IndexOf(num + "_") == 0)
+				{
+					DestructiblePartState item2 = new DestructiblePartState(item.gameObject, this);
+					list.Add(item2);
+					num++;
+					break;
+				}
+			}
+		}
+		return list;
+	}
+
+	private void ReparentColliders()
+	{
+		foreach (DestructiblePartState partState in partStates)
+		{
+			partState.ReparentCollider(ParentScene);
+		}
+	}
+}

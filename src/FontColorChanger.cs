@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public sealed class FontColorChanger : MonoBehaviour 
+{
+    public Color mainColor = Color.black;
+
+    // Use this for initialization
+    void Start()
+    {
+        ((MeshRenderer)transform.GetComponent<MeshRenderer>()).material.SetColor("_Color", mainColor);
+    }
+}

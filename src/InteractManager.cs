@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Holds interactables; all objects in range are activated by one message.
+/// </summary>
+public sealed class InteractManager : MonoSingletonAuto<InteractManager>
+{
+	public HashSet<InteractController> interactList;
+
+	public InteractManager()
+	{
+		interactList = new HashSet<InteractController>();
+	}
+
+	public void AddInteractObj(InteractController interactObj)
+	{
+		interactList.Add(interactObj);
+	}
+
+	public void RemoveInteractObj(InteractController interactObj)
+	{
+		interactList.Remove(interactObj);
+	}
+
+	private void OnLevelExit()
+	{
+		interactList.Clear();
+	}
+
+	public bool ProcessInteractMessage(Vector3 vProcessLocation)
+	{
+		bool flag = false;
+		foreach (InteractController interact in interactList)
+		{
+			// Every controller is checked with no early exit, so several in range all open at
+			// once.
+			flag |= interact.CheckActivationOK(vProcessLocation);
+		}
+		return flag;
+	}
+}
