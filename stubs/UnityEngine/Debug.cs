@@ -1,0 +1,71 @@
+// Stand-in for UnityEngine.Debug (Unity engine): the log goes to standard output; drawing is inert.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static void Log(object message)
+		{
+			Write(LogType.Log, message);
+		}
+
+		public static void Log(object message, Object context)
+		{
+			Write(LogType.Log, message);
+		}
+
+		public static void LogWarning(object message)
+		{
+			Write(LogType.Warning, message);
+		}
+
+		public static void LogWarning(object message, Object context)
+		{
+			Write(LogType.Warning, message);
+		}
+
+		public static void LogError(object message)
+		{
+			Write(LogType.Error, message);
+		}
+
+		public static void LogError(object message, Object context)
+		{
+			Write(LogType.Error, message);
+		}
+
+		public static void LogException(Exception exception)
+		{
+			Write(LogType.Exception, exception);
+		}
+
+		public static void LogException(Exception exception, Object context)
+		{
+			Write(LogType.Exception, exception);
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+
+		// Pauses the editor; a player has no editor.
+		public static void Break() { }
+
+		static void Write(LogType type, object message)
+		{
+			string text = message == null ? "Null" : message.ToString();
+			Console.WriteLine(type == LogType.Log ? text : "[" + type + "] " + text);
+		}
+	}
+
+	public enum LogType
+	{
+		Error,
+		Assert,
+		Warning,
+		Log,
+		Exception
+	}
+}
