@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Debug (Unity engine): the log goes to standard output; drawing is inert.
+// Stand-in for UnityEngine.Debug (Unity engine): the log goes to standard output and to the log
+// handler of Application; drawing is inert.
 using System;
 
 namespace UnityEngine
@@ -53,10 +54,17 @@ namespace UnityEngine
 		// Pauses the editor; a player has no editor.
 		public static void Break() { }
 
+		// Prints the message and hands it to the handler that Application.RegisterLogCallback set.
 		static void Write(LogType type, object message)
 		{
 			string text = message == null ? "Null" : message.ToString();
 			Console.WriteLine(type == LogType.Log ? text : "[" + type + "] " + text);
+			Exception e = message as Exception;
+			if (e != null) {
+				Application.CallLogHandler(e.GetType().Name + ": " + e.Message, e.StackTrace ?? string.Empty, type);
+			} else {
+				Application.CallLogHandler(text, string.Empty, type);
+			}
 		}
 	}
 

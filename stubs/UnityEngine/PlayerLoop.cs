@@ -31,10 +31,14 @@ namespace UnityEngine
 		static List<PendingDestroy> destroys = new List<PendingDestroy>();
 		static Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
 
+		// Set by Application.Quit: the host ends its frame loop when it sees it.
+		public static bool QuitRequested { get; internal set; }
+
 		// Advances one frame of deltaTime seconds (unscaled).
 		public static void RunFrame(float deltaTime)
 		{
 			Time.Advance(deltaTime);
+			Device.NextFrame();
 			foreach (MonoBehaviour b in behaviours.ToArray()) {
 				if (!b.started && b.isActiveAndEnabled) {
 					b.started = true;
@@ -50,7 +54,8 @@ namespace UnityEngine
 			RunDestroys();
 		}
 
-		// Destroys every object and forgets every behaviour, coroutine and timer, and resets the clock.
+		// Destroys every object and forgets every behaviour, coroutine and timer, resets the clock, the
+		// quit request and the device state (input, pending device callbacks, loaded scenes).
 		public static void Reset()
 		{
 			GameObject.DestroyAll(false);
@@ -59,6 +64,8 @@ namespace UnityEngine
 			invocations.Clear();
 			destroys.Clear();
 			Time.Reset();
+			QuitRequested = false;
+			Device.Reset();
 		}
 
 		static void Each(string message)
