@@ -3211,6 +3211,35 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
     {
         return Commodity( "commodityXP" );
     }
+
+    /// <summary>
+    /// Commodities held and storable, keyed by name without the "commodity" prefix (e.g. "Gold").
+    /// </summary>
+    public class CommoditySummary
+    {
+        public Dictionary<string, int> Stock = new Dictionary<string, int>();
+        public Dictionary<string, int> Capacity = new Dictionary<string, int>();
+    }
+    public CommoditySummary GetCommoditySummary()
+    {
+        CommoditySummary summary = new CommoditySummary();
+        foreach( MetaCard card in CommodityCards() )
+        {
+            string name = card.FID.Replace( "commodity", string.Empty );
+            summary.Stock[ name ] = MetaCommodityPerk.Value( summary.Stock, name ) + card.Value;
+        }
+        foreach( MetaCard card in BuildingCards() )
+        {
+            BuildingCardDefinition def = BuildingCardDefinition.Definition( card );
+            if( def == null ) continue;
+            foreach( KeyValuePair<string, int> cap in def.GetStorageCapacities() )
+            {
+                string name = cap.Key.Replace( "commodity", string.Empty );
+                summary.Capacity[ name ] = MetaCommodityPerk.Value( summary.Capacity, name ) + cap.Value;
+            }
+        }
+        return summary;
+    }
     #endregion
 
     public int AttributeRemapValue(int raw, int[] from, int[] to)
@@ -3373,6 +3402,13 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         logInStatus = LogInStatus.Stopped;
     }
 
+    [Flags]
+    public enum PushNotifIDMask
+    {
+        PlatformEnabled = 1 << 0,
+        UserEnabled = 1 << 1,
+    }
+
     public enum LogInStatus
     {
         Stopped,
@@ -3384,6 +3420,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         UserCancel,
 
 		ReportFailed,
+        Initializing,
     }
 
     public enum ProfilePermutationEnum

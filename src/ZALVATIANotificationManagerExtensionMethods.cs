@@ -28,7 +28,7 @@ public static class ZALVATIANotificationManagerExtensionMethods
   {
     Dictionary<string, string> tags = new Dictionary<string, string>();
 
-    int inviteID = MonoSingletonAuto<ProfileManager>.Instance.InviteID();
+    string inviteID = MonoSingletonAuto<ProfileManager>.Instance.InviteID();
     tags["InviteID"] = inviteID.ToString();
 
     return tags;

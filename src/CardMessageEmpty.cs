@@ -1,0 +1,6 @@
+/// <summary>
+/// A message with no content beyond the session fields of CardMessageRequest.
+/// </summary>
+public class CardMessageEmpty : CardMessageRequest
+{
+}

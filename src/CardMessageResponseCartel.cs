@@ -1,0 +1,7 @@
+/// <summary>
+/// Reply carrying the details of one cartel.
+/// </summary>
+public class CardMessageResponseCartel
+{
+	public MetaCartel	CartelData;
+}
