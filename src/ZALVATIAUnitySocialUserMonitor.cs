@@ -1,5 +1,5 @@
 using ZALVATIA;
-using ZALVATIA.EventSet;
+using static ZALVATIA.EventSet;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -1,0 +1,40 @@
+/// <summary>
+/// A component that runs a LogicControllerBase state machine: its Update drives the current mode.
+/// </summary>
+public class LogicController : UnityEngine.MonoBehaviour
+{
+	private LogicControllerBase logicController = new LogicControllerBase();
+
+	public void RegisterLogicMode(int modeID, LogicModeBase mode)
+	{
+		logicController.RegisterLogicMode(modeID, mode);
+	}
+
+	public void RegisterLogicMode(int modeID, LogicModeBase.BeginDelegate begin, LogicModeBase.UpdateDelegate update, LogicModeBase.EndDelegate end, LogicModeBase.ChangeDelegate change = null)
+	{
+		logicController.RegisterLogicMode(modeID, begin, update, end, change);
+	}
+
+	public void SetLogicMode(int modeID)
+	{
+		logicController.SetLogicMode(modeID);
+	}
+
+	public int GetLogicMode()
+	{
+		return logicController.GetLogicMode();
+	}
+
+	protected virtual void Awake()
+	{
+	}
+
+	protected virtual void Start()
+	{
+	}
+
+	protected virtual void Update()
+	{
+		logicController.UpdateController();
+	}
+}
