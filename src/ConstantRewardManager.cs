@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ZALVATIAJson;
+using static ZALVATIAJson;
 
 /// <summary>
 /// One entry of ConstantRewards.JSON; rewards are looked up in the list by index.
@@ -26,7 +26,7 @@ public class ConstantRewardManager : MonoSingletonAuto<ConstantRewardManager>
 	{
 		MonoSingletonAuto<ServerDataManager>.Instance.RequestDataFile("ConstantRewards.JSON",		(data) =>
 		{
-			constantRewardData = ZALVATIAJson.ZALVATIAJson.ToObject<List<ConstantRewardData>>(data, JsonLib.UnityJson);
+			constantRewardData = ZALVATIAJson.ToObject<List<ConstantRewardData>>(data, JsonLib.UnityJson);
 		}
 		);
 	}

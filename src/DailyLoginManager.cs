@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ZALVATIAJson;
+using static ZALVATIAJson;
 
 /// <summary>
 /// Per-day settings for the cash-swipe bonus, read from DailyLogIn.JSON.
@@ -86,7 +86,7 @@ public class DailyLoginManager : MonoSingletonAuto<DailyLoginManager>
 	{
 		MonoSingletonAuto<ServerDataManager>.Instance.RequestDataFile("DailyLogIn.JSON",		(data) =>
 		                                                            {
-			makeItRainData = ZALVATIAJson.ZALVATIAJson.ToObject<List<MakeItRainData>>(data, JsonLib.UnityJson);
+			makeItRainData = ZALVATIAJson.ToObject<List<MakeItRainData>>(data, JsonLib.UnityJson);
 		}
 		);
 	}
