@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public sealed class GameObject : Object
+	public sealed partial class GameObject : Object
 	{
 		// Every GameObject not yet destroyed, in creation order.
 		static List<GameObject> allGameObjects = new List<GameObject>();
