@@ -4,7 +4,8 @@ namespace UnityEngine
 {
 	public sealed class Physics
 	{
-		public const int DefaultRaycastLayers = ~(1 << 2);
+		// Every layer but "Ignore Raycast".
+		const int DefaultRaycastLayers = ~(1 << 2);
 
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
