@@ -66,11 +66,11 @@ public class ALM_Death : AIActionLogicMode
         fadeOutTime = ownerActionDeath.deathTime;
         if (ownerBrain.enemyType != AIBrain.EnemyType.Female)
         {
-            EventManager.Instance.PostEvent("NSV/NME_Die", ownerBrain.gameObject);
+            Fabric.EventManager.Instance.PostEvent("NSV/NME_Die", ownerBrain.gameObject);
         }
         else
         {
-            EventManager.Instance.PostEvent("NSV/NME_Die_Female", ownerBrain.gameObject);
+            Fabric.EventManager.Instance.PostEvent("NSV/NME_Die_Female", ownerBrain.gameObject);
         }
     }
 

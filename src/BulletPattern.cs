@@ -719,7 +719,7 @@ public class BulletPattern : MonoBehaviour
 		{
 			if(!loopingAudioStarted && !string.IsNullOrEmpty(shotSound))
 			{
-				EventManager.Instance.PostEvent(shotSound, this.gameObject);
+				Fabric.EventManager.Instance.PostEvent(shotSound, this.gameObject);
 				loopingAudioStarted = true;
 			}
 		}
@@ -727,7 +727,7 @@ public class BulletPattern : MonoBehaviour
 		{
 			if(loopingAudioStarted && !string.IsNullOrEmpty(shotSound))
 			{
-				EventManager.Instance.PostEvent(shotSound, EventAction.Stop, this.gameObject);
+				Fabric.EventManager.Instance.PostEvent(shotSound, EventAction.Stop, this.gameObject);
 				loopingAudioStarted = false;
 			}
 		}
@@ -739,7 +739,7 @@ public class BulletPattern : MonoBehaviour
 		{
 			if(!string.IsNullOrEmpty(shotSound))
 			{
-				EventManager.Instance.PostEvent(shotSound, this.gameObject);
+				Fabric.EventManager.Instance.PostEvent(shotSound, this.gameObject);
 			}
 		}
 		else if(!loopingAudioStarted)

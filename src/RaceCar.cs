@@ -122,8 +122,8 @@ public class RaceCar : MonoBehaviour
 		
 		if (revSound != null)
 		{
-			EventManager.Instance.PostEvent(revSound, this.gameObject);
-			EventManager.Instance.SetParameter(revSound, "Default", revs, this.gameObject);
+			Fabric.EventManager.Instance.PostEvent(revSound, this.gameObject);
+			Fabric.EventManager.Instance.SetParameter(revSound, "Default", revs, this.gameObject);
 		}
 	}
 	
@@ -178,7 +178,7 @@ public class RaceCar : MonoBehaviour
 
 		if (revSound != null)
 		{
-			EventManager.Instance.SetParameter(revSound, "Default", revs, this.gameObject);
+			Fabric.EventManager.Instance.SetParameter(revSound, "Default", revs, this.gameObject);
 		}
 	}
 	
@@ -221,7 +221,7 @@ public class RaceCar : MonoBehaviour
 				
 			hint = string.Empty;
 
-			EventManager.Instance.PostEvent(gearChangeSound, this.gameObject);
+			Fabric.EventManager.Instance.PostEvent(gearChangeSound, this.gameObject);
 		}
 	}
 	

@@ -651,7 +651,7 @@ public class ResourceItem : MonoBehaviour
                                 {
                                     PlayEffect( UIManager.Definition == UIDefinition.HD ? commodityEffects[i].effectHD : commodityEffects[i].effectSD, visible ? drawable.gameObject : null );
 
-                                    EventManager.Instance.PostEvent( commodityEffects[i].soundFX );
+                                    Fabric.EventManager.Instance.PostEvent( commodityEffects[i].soundFX );
                                     // Only the first effect entry matching the commodity is
                                     // played.
                                     break;
@@ -787,7 +787,7 @@ public class ResourceItem : MonoBehaviour
                 case "placement":
                 {
                     // placement
-                    EventManager.Instance.PostEvent("Hud/Structure/Tile_ClearBegin", gameObject);
+                    Fabric.EventManager.Instance.PostEvent("Hud/Structure/Tile_ClearBegin", gameObject);
                     break;
                 }
             }
@@ -1656,7 +1656,7 @@ public class ResourceItem : MonoBehaviour
         bool responseComplete = false;
         bool responseError    = false;
 
-        EventManager.Instance.PostEvent("Hud/Resource/Collect_OpenChest");
+        Fabric.EventManager.Instance.PostEvent("Hud/Resource/Collect_OpenChest");
 
         RewardCardHelper rewardCardHelper = new RewardCardHelper();
         // The cards are snapshotted before the request so RewardCardHelper can find what the

@@ -104,7 +104,7 @@ public class UIBuildConfirmation : MonoBehaviour
 							}
 							else
 							{
-								EventManager.Instance.PostEvent("Hud/InsufficientFunds", base.gameObject);
+								Fabric.EventManager.Instance.PostEvent("Hud/InsufficientFunds", base.gameObject);
 								ModalPurchaseResourceDialog modalPurchaseResourceDialog = ModalPurchaseResourceDialog.FetchDialog();
 								if (modalPurchaseResourceDialog != null)
 								{
@@ -203,7 +203,7 @@ public class UIBuildConfirmation : MonoBehaviour
 					MonoSingletonAuto<ProfileManager>.Instance.cards.RemoveAt(num);
 					MonoSingletonAuto<ProfileManager>.Instance.CardsDirty = true;
 					MonoSingleton<UIGame>.Instance.LockSelection = false;
-					EventManager.Instance.PostEvent("Hud/InsufficientFunds", base.gameObject);
+					Fabric.EventManager.Instance.PostEvent("Hud/InsufficientFunds", base.gameObject);
 				}
 				// The fake card is reset even when it was not found in the profile.
 				CardDefinitionManager.InitialiseFakeCard();
@@ -293,7 +293,7 @@ public class UIBuildConfirmation : MonoBehaviour
 								MonoSingletonAuto<ProfileManager>.Instance.cards.RemoveAt(num);
 								MonoSingletonAuto<ProfileManager>.Instance.CardsDirty = true;
 							}
-							EventManager.Instance.PostEvent("Hud/Structure/Begin_Construction", gridCell.gameObject);
+							Fabric.EventManager.Instance.PostEvent("Hud/Structure/Begin_Construction", gridCell.gameObject);
 							UICanvasDrawer component = gridCell.BuildingObj.GetComponent<UICanvasDrawer>();
 							if (component != null)
 							{

@@ -535,7 +535,7 @@ public sealed class XUIFullScreenCard
 		
 		this.rankForMaxRankAnim = 0;
 		
-		EventManager.Instance.PostEvent("Hud/Display_Card");
+		Fabric.EventManager.Instance.PostEvent("Hud/Display_Card");
 	}
 	
 	private void PopulateForCommodityCard(MetaCard card)

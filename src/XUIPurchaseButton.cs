@@ -303,7 +303,7 @@ public sealed class XUIPurchaseButton
 			// Display-only or plain text buttons skip balance checks and call onClick at once.
 			if (displayOnly || commodityType == CommodityType.None)
 			{
-				EventManager.Instance.PostEvent("Hud/Select");
+				Fabric.EventManager.Instance.PostEvent("Hud/Select");
 				onClick(uiControl);
 			}
 			else
@@ -379,7 +379,7 @@ public sealed class XUIPurchaseButton
 		// Watching an ad costs nothing, so it bypasses balance and confirmation.
 		if (commodityType == CommodityType.ViewAd)
 		{
-			EventManager.Instance.PostEvent("Hud/Select");
+			Fabric.EventManager.Instance.PostEvent("Hud/Select");
 			onClick(uiControl);
 			return;
 		}
@@ -411,7 +411,7 @@ public sealed class XUIPurchaseButton
 				{
 					onClickPrePrompt(uiControl);
 				}
-				EventManager.Instance.PostEvent("Hud/Select");
+				Fabric.EventManager.Instance.PostEvent("Hud/Select");
 				// If no dialog can be fetched, nothing further happens and neither onClick nor
 				// onCancel runs.
 				ModalPurchaseConfirmationDialog modalPurchaseConfirmationDialog = ModalPurchaseConfirmationDialog.FetchDialog();
@@ -422,13 +422,13 @@ public sealed class XUIPurchaseButton
 						switch (commodityType)
 						{
 						case CommodityType.Gem:
-							EventManager.Instance.PostEvent("Hud/Spend_Gems");
+							Fabric.EventManager.Instance.PostEvent("Hud/Spend_Gems");
 							break;
 						case CommodityType.Gold:
-							EventManager.Instance.PostEvent("Hud/Spend_Gold");
+							Fabric.EventManager.Instance.PostEvent("Hud/Spend_Gold");
 							break;
 						default:
-							EventManager.Instance.PostEvent("Hud/Select");
+							Fabric.EventManager.Instance.PostEvent("Hud/Select");
 							break;
 						}
 						onClick(uiControl);
@@ -447,20 +447,20 @@ public sealed class XUIPurchaseButton
 			{
 				if (commodityValue == 0)
 				{
-					EventManager.Instance.PostEvent("Hud/Select");
+					Fabric.EventManager.Instance.PostEvent("Hud/Select");
 				}
 				else
 				{
 					switch (commodityType)
 					{
 					case CommodityType.Gem:
-						EventManager.Instance.PostEvent("Hud/Spend_Gems");
+						Fabric.EventManager.Instance.PostEvent("Hud/Spend_Gems");
 						break;
 					case CommodityType.Gold:
-						EventManager.Instance.PostEvent("Hud/Spend_Gold");
+						Fabric.EventManager.Instance.PostEvent("Hud/Spend_Gold");
 						break;
 					default:
-						EventManager.Instance.PostEvent("Hud/Select");
+						Fabric.EventManager.Instance.PostEvent("Hud/Select");
 						break;
 					}
 				}
@@ -485,13 +485,13 @@ public sealed class XUIPurchaseButton
 			}
 			List<string> commodities = new List<string>();
 			commodities.Add(shortfallCommodity);
-			EventManager.Instance.PostEvent("Hud/InsufficientFunds");
+			Fabric.EventManager.Instance.PostEvent("Hud/InsufficientFunds");
 			ModalPurchaseResourceDialog modalPurchaseResourceDialog = ModalPurchaseResourceDialog.FetchDialog();
 			if (modalPurchaseResourceDialog != null)
 			{
 				modalPurchaseResourceDialog.SetActionHandler(delegate
 				{
-					EventManager.Instance.PostEvent("Hud/Spend_Gems");
+					Fabric.EventManager.Instance.PostEvent("Hud/Spend_Gems");
 					onClick(uiControl);
 				});
 				modalPurchaseResourceDialog.SetCloseHandler(delegate
@@ -507,7 +507,7 @@ public sealed class XUIPurchaseButton
 		}
 		if (showGenericDialog)
 		{
-			EventManager.Instance.PostEvent("Hud/InsufficientFunds");
+			Fabric.EventManager.Instance.PostEvent("Hud/InsufficientFunds");
 			ModalGenericDialog modalGenericDialog = ModalGenericDialog.FetchDialog();
 			if (modalGenericDialog != null)
 			{
