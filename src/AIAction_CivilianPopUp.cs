@@ -1,10 +1,3 @@
-using com.ootii.Actors;
-using com.ootii.Actors.AnimationControllers;
-using com.ootii.Actors.LifeCores;
-using com.ootii.Geometry;
-using com.ootii.Helpers;
-using com.ootii.Utilities;
-using com.ootii.Utilities.Audio;
 using System;
 using UnityEngine;
 

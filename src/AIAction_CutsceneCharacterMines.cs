@@ -1,5 +1,3 @@
-using com.ootii.Actors;
-using com.ootii.Utilities;
 using UnityEngine;
 
 /// <summary>

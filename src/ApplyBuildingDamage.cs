@@ -2,7 +2,6 @@ using ZALVATIA;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using WeaponDatabase;
 
 public class ApplyBuildingDamage : MonoBehaviour
 {

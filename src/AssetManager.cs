@@ -1,4 +1,3 @@
-using StoreSpecific;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using UMis64th;
 using UnityEngine;
 
 public sealed class ConstantRewardNotificationTask : ZALVATIANotificationTask

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using ZALVATIA;
-using ODT;
 
 /// <summary>
 /// One of these sits at each position of the level; its logic controller steps it through Inactive,

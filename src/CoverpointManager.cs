@@ -3,9 +3,6 @@ using System;
 using System.Collections.Generic;
 
 using ZALVATIA;
-using ODT;
-using Json;
-using PathologicalGames;
 
 public sealed class CoverPointManager : MonoSingletonAuto<CoverPointManager>
 {

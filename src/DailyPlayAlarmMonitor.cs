@@ -1,4 +1,3 @@
-using LitJsonx;
 using UnityEngine;
 
 public class DailyPlayAlarmMonitor : MonoSingleton<DailyPlayAlarmMonitor>

@@ -5,7 +5,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using ZALVATIA.Utils;
-using CommandSys;
 
 
 /// <summary>

@@ -2,7 +2,6 @@ using ZALVATIA;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UI;
 using UnityEngine;
 
 public sealed class ModalBottomStripDialog : MonoBehaviour

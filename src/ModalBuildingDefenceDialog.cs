@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using DALTETEC.Profile;
 
 /// <summary>
 /// Dialog to show Building defences

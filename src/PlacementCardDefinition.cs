@@ -1,5 +1,4 @@
 using UnityEngine;
-using Shared;
 
 [System.Serializable]
 public class PlacementCardDefinition : CardDefinition, ISerializationCallbackReceiver

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using com.vallalin.input;
 using UnityEngine;
 
 public sealed class UIUpgradeDialog : MonoBehaviour

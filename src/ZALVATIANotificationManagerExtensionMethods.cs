@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using LitJsonx;
-using UMis64th;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

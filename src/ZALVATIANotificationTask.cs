@@ -1,6 +1,5 @@
 using System;
 
-using LitJsonx;
 using UnityEngine;
 
 public abstract class ZALVATIANotificationTask : ZALVATIANotificationManager.INotificationTask
