@@ -1,7 +1,6 @@
 #pragma warning disable 0219
 using UnityEngine;
 using System.Collections.Generic;
-using ZALVATIAZip;
 
 /// <summary>
 /// Caches card and icon artwork in one fixed array split into per-type slot ranges, reusing the

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ZALVATIAZip;
 
 [System.Serializable]
 public class HeroCardDefinition : CardDefinition, ISerializationCallbackReceiver 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ZALVATIAZip;
 
 [System.Serializable]
 public class IslandCardDefinition : CardDefinition, ISerializationCallbackReceiver 
