@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections;
 using System.Xml.Serialization;
-using P31RestKit;
 using ZALVATIA;
 
 /// <summary>
