@@ -1,5 +1,4 @@
 using UnityEngine;
-using HockeyApp.iOS;
 
 public static class HockeyAppErrors
 {

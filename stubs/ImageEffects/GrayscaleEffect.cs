@@ -1,0 +1,7 @@
+// Stand-in for the Grayscale image effect (Unity standard assets): a camera component; rendering is
+// inert here, so it only keeps whether it is enabled.
+using UnityEngine;
+
+public class GrayscaleEffect : MonoBehaviour
+{
+}
