@@ -69,7 +69,7 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
         }
     }
 
-    public static AssetRef LoadAsset(string asset, bool asyncLoad)
+    public static AssetRef LoadAsset(string asset, bool asyncLoad = true)
     {
         return AssetManager.Instance.LoadAssetI(asset,null,asyncLoad,false);
     }
@@ -85,6 +85,40 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
 
     public static AssetRef LoadAsset(string asset, bool asyncLoad, AssetLoadedDelegate del) {
         return AssetManager.Instance.LoadAssetI(asset, del, asyncLoad, false);
+    }
+
+    /// <summary>
+    /// Loads asynchronously and records the asset as a dependency of the context.
+    /// </summary>
+    public static AssetRef LoadAssetDependency(string asset, AssetContext context)
+    {
+        context.AddDependency(asset);
+        return AssetManager.Instance.LoadAssetI(asset, null, true, false);
+    }
+
+    /// <summary>
+    /// Starts loading an asset straight from its bundle, outside the AssetRef bookkeeping; the
+    /// bundle stays open. Null when the asset is not listed or its bundle cannot be opened.
+    /// </summary>
+    public static AssetBundleRequest LoadAssetAsync(string asset)
+    {
+        ZALVATIA.AssetInfo info = (AssetManager.Instance.FileList != null) ? AssetManager.Instance.FindAssetInfo(asset) : null;
+        if( info == null ) {
+            return null;
+        }
+        AssetBundleRef bRef = AssetManager.Instance.GetAssetBundleRef(info.BundleKey());
+        bRef.RequestBundle(false, false);
+        return (bRef.Bundle != null) ? bRef.Bundle.LoadAssetAsync(info.sourcePath, info.AssetType()) : null;
+    }
+
+    /// <summary>
+    /// Frees an asset got from LoadAssetAsync.
+    /// </summary>
+    public static void UnloadAssetXXX(UnityEngine.Object asset)
+    {
+        if( asset != null ) {
+            Resources.UnloadAsset(asset);
+        }
     }
 
     public static bool UnloadAsset(string asset)
@@ -1181,6 +1215,13 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
         // After the installs, every recorded package descriptor is read again into
         // installedContentPackageMap.
         yield return StartCoroutine(EnumerateInstalledContentPackages(installedInfo,installedContentPackageMap));
+
+        // The asset list is built from the installed packages, as UpdatePatchContent does.
+        fileList = new ZALVATIA.AssetList();
+        foreach(ContentPackage pkg in installedContentPackageMap.Values) {
+            fileList.assetInfo.AddRange(pkg.assetList.assetInfo);
+        }
+        fileList.BuildAssetMaps();
 
         Debug.Log("Comparing all downloaded packages history (master behind notifier)");
 

@@ -123,7 +123,7 @@ public class AssetRef
         }
 
         loading = true;
-        bundleRef = MonoSingletonAuto<AssetManager>.Instance.GetAssetBundleRef(BundleKey(info));
+        bundleRef = MonoSingletonAuto<AssetManager>.Instance.GetAssetBundleRef(info.BundleKey());
         bundleRef.RequestBundle(asyncLoad, forceAsyncOverride);
         if (async)
         {
@@ -161,17 +161,6 @@ public class AssetRef
             bundleRef = null;
         }
         return true;
-    }
-
-    /// <summary>
-    /// Bundles are shared under their path without the file extension, the form
-    /// AssetManager.LoadBundle is asked with (e.g. "Common/CommonComponents").
-    /// </summary>
-    private static string BundleKey(ZALVATIA.AssetInfo assetInfo)
-    {
-        string path = assetInfo.bundlePath;
-        string ext = System.IO.Path.GetExtension(path);
-        return string.IsNullOrEmpty(ext) ? path : path.Substring(0, path.Length - ext.Length);
     }
 
     private Object LoadFromBundle()

@@ -204,7 +204,7 @@ public class UIFreeGemsInfo : MonoBehaviour
 
 				// clone prefab Link component data
 
-				ZALVATIA.PrefabLink[] prefabLinkItemOriginalArray = _item.Asset.GetComponentsInChildren<ZALVATIA.PrefabLink>(true);
+				ZALVATIA.PrefabLink[] prefabLinkItemOriginalArray = _item.LoadedObject.GetComponentsInChildren<ZALVATIA.PrefabLink>(true);
 				ZALVATIA.PrefabLink[] prefabLinkArray = instance.GetComponentsInChildren<ZALVATIA.PrefabLink>(true);
 
 				// Pairs the asset and instance components by index, relying on both arrays having

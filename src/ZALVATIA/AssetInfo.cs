@@ -44,6 +44,16 @@ namespace ZALVATIA
         }
 
         /// <summary>
+        /// The name the bundle is shared under: bundlePath without its file extension, the form
+        /// AssetManager.LoadBundle is asked with (e.g. "Common/CommonComponents").
+        /// </summary>
+        public string BundleKey()
+        {
+            string ext = Path.GetExtension(bundlePath);
+            return string.IsNullOrEmpty(ext) ? bundlePath : bundlePath.Substring(0, bundlePath.Length - ext.Length);
+        }
+
+        /// <summary>
         /// The engine type to ask the bundle for, from the source file's extension; other
         /// extensions ask for any object.
         /// </summary>
