@@ -96,8 +96,8 @@ public class AssetBundleRef : IAssetBundleRef
         loadID++;
         if (loading)
         {
-            // Completing the open at once lets its bundle be unloaded with the rest.
-            bundle = pendingRequest.assetBundle;
+            // A finished open is unloaded with the rest; one still pending closes itself when done.
+            bundle = pendingRequest.isDone ? pendingRequest.assetBundle : null;
             pendingRequest = null;
             loading = false;
         }
@@ -136,9 +136,14 @@ public class AssetBundleRef : IAssetBundleRef
         {
             yield return null;
         }
-        // A release, or a synchronous request that finished the open, has already dealt with it.
+        // A release, or a synchronous request that finished the open, has already dealt with it;
+        // a bundle opened twice meanwhile is closed again.
         if (id != loadID || Loaded)
         {
+            if (request.assetBundle != null && request.assetBundle != bundle)
+            {
+                request.assetBundle.Unload(false);
+            }
             yield break;
         }
         OnOpened(request.assetBundle, pendingPath);
@@ -146,8 +151,14 @@ public class AssetBundleRef : IAssetBundleRef
 
     private void FinishNow()
     {
-        // Reading assetBundle before the request is done completes it at once.
-        OnOpened(pendingRequest.assetBundle, pendingPath);
+        // Reading assetBundle before the request is done completes it at once; should it still
+        // be pending, the file is opened here instead.
+        AssetBundle opened = pendingRequest.assetBundle;
+        if (opened == null && !pendingRequest.isDone)
+        {
+            opened = AssetBundle.LoadFromFile(pendingPath);
+        }
+        OnOpened(opened, pendingPath);
     }
 
     private void OnOpened(AssetBundle opened, string path)
