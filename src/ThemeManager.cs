@@ -32,7 +32,8 @@ public class ThemeManager : MonoSingletonAuto<ThemeManager>
 	public void LoadData()
 	{
 		MonoSingletonAuto<ServerDataManager>.Instance.RequestDataFile2("Dressings.JSON", (string data) => {
-			dressingDefinitions = ZALVATIAJson.ToObject<List<DressingDefinition>, ListDressingDefinition>(data, ZALVATIAJson.JsonLib.UnityJson);
+			// The file is a JSON array of dressing definitions.
+			dressingDefinitions = ZALVATIAJson.ToObject<List<DressingDefinition>, ListDressingDefinition>(data, ZALVATIAJson.JsonLib.UnityJson) ?? new List<DressingDefinition>();
 			dressingDefinitionMap = new Dictionary<string, DressingDefinition>();
 			// Duplicate friendly IDs keep the last entry.
 			foreach (DressingDefinition candidate in dressingDefinitions)
