@@ -124,6 +124,11 @@ namespace UnityEngine
 			Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
 		}
 
+		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
+		{
+			Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+		}
+
 		public void Rotate(Vector3 axis, float angle)
 		{
 			Rotate(axis, angle, Space.Self);
