@@ -16,7 +16,7 @@ public class AITimelineMessager : TimelineEventGameBase
           // when no building is active, still get the message.
           if ((currentBuilding == brainBuilding) || (currentBuilding == null) || (brainBuilding == null))
           {
-             brain.OnAnimEvent_AIBrainHandler(messageString);
+             brain.OnAnimEvent_AIBrainHandler_string(messageString);
           }
        }
     }
