@@ -223,7 +223,7 @@ public sealed class MenuController : ResourceController<MenuController>
 		// The timeout is acted on only while there is no server error. Setting TimeOut below also
 		// stops it firing again on later frames until that error is cleared.
 		if (isInactive && 
-			MonoSingletonAuto<ServerDataManager>.Instance.GetErrorType() == ServerDataManager.ServerErrorType.NoError)
+			MonoSingletonAuto<ServerDataManager>.Instance.GetErrorType() == ServerDataManager.ServerErrorType.None)
 		{
 			GameFlowController.ResetInactivityTimeOut();
 			MonoSingletonAuto<ServerDataManager>.Instance.SetServerError(ServerDataManager.ServerErrorType.TimeOut);
