@@ -41,6 +41,8 @@ namespace FuseMisc
 
 public static class FuseSDK
 {
+	// Some events answer device events that never happen here, so nothing raises them.
+#pragma warning disable 0067
 	public static event Action SessionStartReceived;
 	public static event Action<FuseError> SessionLoginError;
 	public static event Action<bool, FuseError> AdAvailabilityResponse;
@@ -51,6 +53,7 @@ public static class FuseSDK
 	public static event Action GameConfigurationReceived;
 	public static event Action AdFailedToDisplay;
 	public static event Action<int, int> AdDidShow;
+#pragma warning restore 0067
 
 	static readonly Dictionary<string, string> gameConfiguration = new Dictionary<string, string>();
 

@@ -1,5 +1,5 @@
 // Stand-in for the OneSignal push notification SDK: there is no push service here, so registering
-// and tagging only log, and no notification is ever opened (the handler is kept, never called).
+// and tagging only log, and no notification is ever opened (the handler is never called).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,11 +7,8 @@ public static class OneSignal
 {
 	public delegate void NotificationReceived(string message, Dictionary<string, object> additionalData, bool isActive);
 
-	static NotificationReceived notificationDelegate;
-
 	public static void Init(string appId, string googleProjectNumber, NotificationReceived inNotificationDelegate, bool autoRegister)
 	{
-		notificationDelegate = inNotificationDelegate;
 		Debug.Log("[OneSignal] init" + (autoRegister ? ", registering for push notifications" : string.Empty));
 	}
 

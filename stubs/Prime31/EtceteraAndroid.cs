@@ -10,9 +10,12 @@ namespace Prime31
 {
 	public static class EtceteraAndroidManager
 	{
+		// Some events answer device events that never happen here, so nothing raises them.
+#pragma warning disable 0067
 		public static event Action<string> alertButtonClickedEvent;
 		public static event Action alertCancelledEvent;
 		public static event Action<string> notificationReceivedEvent;
+#pragma warning restore 0067
 
 		internal static void RaiseAlertCancelled()
 		{

@@ -9,12 +9,15 @@ namespace Prime31
 {
 	public static class TwitterManager
 	{
+		// Some events answer device events that never happen here, so nothing raises them.
+#pragma warning disable 0067
 		public static event Action twitterInitializedEvent;
 		public static event Action<string> loginSucceededEvent;
 		public static event Action<string> loginFailedEvent;
 		public static event Action<object> requestDidFinishEvent;
 		public static event Action<string> requestDidFailEvent;
 		public static event Action<bool> tweetSheetCompletedEvent;
+#pragma warning restore 0067
 
 		internal static void RaiseInitialized()
 		{
