@@ -1,6 +1,6 @@
 // Part of the Unity engine stand-in: the copy that Instantiate makes of a component's serialized fields
 // (public or [SerializeField], not [NonSerialized]), as the engine's serializer would: values, strings,
-// arrays and lists, [Serializable] classes deep; references to objects inside the copied hierarchy are
+// arrays and lists, [Serializable] classes deep, the engine's own data classes whole; references to objects inside the copied hierarchy are
 // pointed at their copies. Other fields keep what the copy's constructor gave them.
 using System;
 using System.Collections;
@@ -14,6 +14,8 @@ namespace UnityEngine
 	{
 		static readonly object Skip = new object();
 		const int MaxDepth = 10;
+		// The engine's own serializable classes (RectOffset, AnimationCurve ...) keep all their data.
+		static readonly MethodInfo MemberwiseCopy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
 		internal static void CopyFields(object from, object to, Dictionary<Object, Object> map)
 		{
@@ -84,6 +86,9 @@ namespace UnityEngine
 				object boxed = RuntimeHelpers.GetUninitializedObject(type);
 				CopyFields(value, boxed, map, depth + 1);
 				return boxed;
+			}
+			if (type.Namespace == "UnityEngine") {
+				return MemberwiseCopy.Invoke(value, null);
 			}
 			if (type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && !(value is IDictionary)) {
 				object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
