@@ -4,9 +4,10 @@ using System.Collections.Generic;
 /// <summary>
 /// The localised text database: messages by key, as LanguageManager loads them from the text data
 /// file of the chosen language. A key may be remapped to another (A/B tests), and tokens such as
-/// "&lt;NUMENEMIES&gt;" in a message are filled by the delegates registered for them.
+/// "&lt;NUMENEMIES&gt;" in a message are filled by the delegates registered for them. The manager
+/// object is made with the others at start; the database itself is shared by static members.
 /// </summary>
-public static class TextManager
+public sealed class TextManager : MonoSingletonAuto<TextManager>
 {
 	/// <summary>
 	/// Gives the text for token found in the message of key.
