@@ -100,6 +100,30 @@ public sealed class NotifyIcon_Gacha
         return false;
     }
 
+    /// <summary>
+    /// The shortest wait until a free pack of some pack type: zero when one is free now. False when
+    /// no pack type gives free packs.
+    /// </summary>
+    public static bool GetTimeUntilFreeGachaAvailable(out TimeSpan timeUntil)
+    {
+        bool found = false;
+        timeUntil = TimeSpan.MaxValue;
+        foreach (string groupName in MenuMode_Gacha.GetGachaPackTypes())
+        {
+            if (MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition(groupName) == null)
+                continue;
+
+            MetaCard cardForEvent = MonoSingletonAuto<ProfileManager>.Instance.FindCard(groupName);
+            TimeSpan wait = cardForEvent == null ? TimeSpan.Zero : cardForEvent.TimeTillUpgrade();
+            if (wait < timeUntil)
+                timeUntil = wait;
+            found = true;
+        }
+        if (!found)
+            timeUntil = TimeSpan.Zero;
+        return found;
+    }
+
     public static bool GetHasFreeGachaAvailable()
     {
         foreach (string groupName in MenuMode_Gacha.GetGachaPackTypes())
