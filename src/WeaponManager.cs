@@ -1,7 +1,7 @@
 using UnityEngine;
 using ZALVATIA;
 using ZALVATIA.Utils;
-using ZALVATIA.SceneManager;
+using static ZALVATIA.SceneManager;
 using System;
 using System.Collections;
 using System.Collections.Generic;
