@@ -63,7 +63,7 @@ public static class Helper
 		return (T)FindInChildren(root, name, typeof(T));
 	}
 
-	public static T FindInChildren<T>(Component root, string name) where T : Component
+	public static T FindInChildren<T>(this Component root, string name) where T : Component
 	{
 		return root != null ? FindInChildren<T>(root.gameObject, name) : null;
 	}

@@ -748,7 +748,7 @@ public sealed class MenuMode_CardCollection
 
 	private ZALVATIA.TimelineEventCallbackData.ReturnType CompleteEffectTimelineEventCallback(ZALVATIA.TimelineEventCallbackData cbData)
 	{
-		if(cbData.EventType == ZALVATIA.TimelineManager.TimelineEventTypes.TYPE_EVENT)
+		if(cbData.EventType == ZALVATIA.TimelineEventCallbackData.EventTypeEnum.Event)
 		{
 			// This runs when the closing effect finishes. Input is re-enabled. Every panel is
 			// repopulated so the rank, notify icon and completed state reflect the claim.

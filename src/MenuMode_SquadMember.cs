@@ -915,7 +915,7 @@ public class MenuMode_SquadMember : MenuMode
 
 	private ZALVATIA.TimelineEventCallbackData.ReturnType PromotionCompleteTimelineEventCallback(ZALVATIA.TimelineEventCallbackData cbData)
 	{
-		if (cbData.EventType == ZALVATIA.TimelineEventCallbackData.EventTypes.Event && cbData.TimelineEvent.name == "Event: End")
+		if (cbData.EventType == ZALVATIA.TimelineEventCallbackData.EventTypeEnum.Event && cbData.TimelineEvent.name == "Event: End")
 		{
 			// The timeline halts at its end marker unless the mouse or touch is held, and holding
 			// lets it run on.
