@@ -441,7 +441,7 @@ public class BuildingRelocator : MonoBehaviour
 								// This holds the XZ distance, not a squared one; the furthest
 								// footprint cell plus one grid radius plus one sets how far out
 								// the arrows go.
-								float distSq = (gridCells[i].transform.position - (gridCells[0].transform.position + buildingOffset)).magnitudeXZ();
+								float distSq = ZALVATIA.Math.magnitudeXZ(gridCells[i].transform.position - (gridCells[0].transform.position + buildingOffset));
 								if (distSq > maxRange)
 									maxRange = distSq;
 							}

@@ -191,7 +191,7 @@ public class TurretHitReact : UnityEngine.MonoBehaviour
 		float rot = UnityEngine.Mathf.Atan2(vHitDirection.x + deviate, vHitDirection.z + deviate);
 		// The turret's yaw is taken off the hit angle, and the 90 degree offset lines up the
 		// sin/cos split with the bone's x and z axes.
-		float relativeRot = rot - rads + (float)(Math.PI/2.0); 
+		float relativeRot = rot - rads + (float)(System.Math.PI/2.0); 
 		
 		UnityEngine.Vector2 hitVec;
 		hitVec.x = hitForce * UnityEngine.Mathf.Sin(relativeRot);
