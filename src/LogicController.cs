@@ -10,14 +10,14 @@ public class LogicController : UnityEngine.MonoBehaviour
 		logicController.RegisterLogicMode(modeID, mode);
 	}
 
-	public void RegisterLogicMode(int modeID, LogicModeBase.BeginDelegate begin, LogicModeBase.UpdateDelegate update, LogicModeBase.EndDelegate end, LogicModeBase.ChangeDelegate change = null)
+	public void RegisterLogicMode(int modeID, LogicModeBase.BeginDelegate begin = null, LogicModeBase.UpdateDelegate update = null, LogicModeBase.EndDelegate end = null, LogicModeBase.ChangeDelegate change = null)
 	{
 		logicController.RegisterLogicMode(modeID, begin, update, end, change);
 	}
 
-	public void SetLogicMode(int modeID)
+	public bool SetLogicMode(int modeID)
 	{
-		logicController.SetLogicMode(modeID);
+		return logicController.SetLogicMode(modeID);
 	}
 
 	public int GetLogicMode()

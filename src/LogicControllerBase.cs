@@ -25,7 +25,7 @@ public class LogicControllerBase
 		modes[modeID] = mode;
 	}
 
-	public void RegisterLogicMode(int modeID, LogicModeBase.BeginDelegate begin, LogicModeBase.UpdateDelegate update, LogicModeBase.EndDelegate end, LogicModeBase.ChangeDelegate change = null)
+	public void RegisterLogicMode(int modeID, LogicModeBase.BeginDelegate begin = null, LogicModeBase.UpdateDelegate update = null, LogicModeBase.EndDelegate end = null, LogicModeBase.ChangeDelegate change = null)
 	{
 		RegisterLogicMode(modeID, new LogicModeBase(begin, update, end, change));
 	}
@@ -73,14 +73,11 @@ public class LogicControllerBase
 	}
 
 	/// <summary>
-	/// Moves to modeID unless it is the current mode already.
+	/// Moves to modeID unless it is the current mode already; true when the mode changed.
 	/// </summary>
-	public void SetLogicMode(int modeID)
+	public bool SetLogicMode(int modeID)
 	{
-		if (modeID != currentMode)
-		{
-			EnterMode(modeID);
-		}
+		return modeID != currentMode && EnterMode(modeID);
 	}
 
 	/// <summary>
@@ -98,8 +95,7 @@ public class LogicControllerBase
 				return false;
 			}
 		}
-		EnterMode(modeID);
-		return true;
+		return EnterMode(modeID);
 	}
 
 	/// <summary>
@@ -126,12 +122,12 @@ public class LogicControllerBase
 		RestartLogicMode();
 	}
 
-	private void EnterMode(int modeID)
+	private bool EnterMode(int modeID)
 	{
 		if (!modes.ContainsKey(modeID))
 		{
 			Debug.LogError("LogicController: mode " + modeID + " is not registered");
-			return;
+			return false;
 		}
 		int prevMode = currentMode;
 		LogicModeBase current = RawLogicMode(prevMode);
@@ -146,6 +142,7 @@ public class LogicControllerBase
 		next.PreviousModeID = prevMode;
 		next.NextModeID = NoMode;
 		next.Begin(prevMode);
+		return true;
 	}
 
 	public void UpdateController()

@@ -188,6 +188,11 @@ public sealed class ObjectPoolManager
 		return Instantiate(prefab, prefab.transform.position, prefab.transform.rotation, null, false);
 	}
 
+	public GameObject Instantiate(GameObject prefab, bool local)
+	{
+		return Instantiate(prefab, prefab.transform.position, prefab.transform.rotation, null, local);
+	}
+
 	public GameObject Instantiate(GameObject prefab, GameObject partition)
 	{
 		return Instantiate(prefab, prefab.transform.position, prefab.transform.rotation, partition, false);
