@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.JsonUtility (Unity engine): JSON to and from the public fields of plain
 // classes, as the engine's serializer does (properties and [NonSerialized] fields are left out, unknown
-// keys are ignored, missing keys keep the field's initial value). Built on System.Text.Json.
+// keys are ignored, missing keys keep the field's initial value; ISerializationCallbackReceiver is told
+// before writing and after reading). Built on System.Text.Json.
 using System;
 using System.Reflection;
 using System.Text.Json;
@@ -28,6 +29,10 @@ namespace UnityEngine
 		{
 			if (info.Kind != JsonTypeInfoKind.Object) {
 				return;
+			}
+			if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(info.Type)) {
+				info.OnSerializing = o => ((ISerializationCallbackReceiver)o).OnBeforeSerialize();
+				info.OnDeserialized = o => ((ISerializationCallbackReceiver)o).OnAfterDeserialize();
 			}
 			for (int i = info.Properties.Count - 1; i >= 0; i--) {
 				FieldInfo field = info.Properties[i].AttributeProvider as FieldInfo;
