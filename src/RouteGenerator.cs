@@ -887,11 +887,11 @@ public class RouteGenerator {
         if (visitableWaypoints == 0) {
             List<GridCell> path = PathFinding.Instance.CalculatePath(startCell, endCell);
             if (path == null || path.Count == 0) { return null; }
-            List<GridLocation> result = new List<GridLocation>(path.Count);
+            List<GridLocation> directRoute = new List<GridLocation>(path.Count);
             for (int i = 0; i < path.Count; i++) {
-                result.Add(path[i].Location);
+                directRoute.Add(path[i].Location);
             }
-            return result;
+            return directRoute;
         }
 
         var routePairs = new List<WaypointRoutes>(visitableWaypoints);

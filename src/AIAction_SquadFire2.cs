@@ -1,0 +1,3 @@
+public class AIAction_SquadFire2 : AIAction_SquadFire
+{
+}

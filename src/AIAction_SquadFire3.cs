@@ -1,0 +1,3 @@
+public class AIAction_SquadFire3 : AIAction_SquadFire
+{
+}

@@ -1,0 +1,3 @@
+public class AIAction_SquadHit : AIAction_SquadMember
+{
+}
