@@ -1640,6 +1640,14 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 		return Vector3.zero;
 	}
 
+	/// <summary>
+	/// Finger ids read by Press, PressDown, PressUp and PressPosition.
+	/// </summary>
+	public static class AIControllerInput
+	{
+		public const int InteractBattle = 0;
+	}
+
 	public enum AnimEventActions
 	{
 		BASE = 1000,
