@@ -639,11 +639,11 @@ public class GridCell : MonoBehaviour
             MonoSingleton<UIGame>.Instance.ShowLayout(true);
             if (UITutorialArrow.IsActive() && TutorialDialog.IslandInteractionRequired())
             {
-                MonoSingleton<UIGame>.Instance.CenterCameraOnGridCell(this, animate: true);
+                MonoSingleton<UIGame>.Instance.CenterCameraOnGridCell(this, tutorialZoom: true);
             }
             else
             {
-                MonoSingleton<UIGame>.Instance.CenterCameraOnGridCell(this, animate: false);
+                MonoSingleton<UIGame>.Instance.CenterCameraOnGridCell(this, tutorialZoom: false);
             }
 
             MenuMode_MainMenu.UpdateTutorialArrow();

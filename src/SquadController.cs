@@ -52,7 +52,7 @@ public class SquadController : MonoSingletonAuto<SquadController>
 			PlayerBaseSpawn playerSpawn = null;
 			foreach (PlayerBaseSpawn ps in LevelComponents.Instance.PlayerSpawners())
 			{
-				if (ps.initialReservationId == nextSquadInitialReservationId)
+				if ((int)ps.initialReservationId == nextSquadInitialReservationId)
 				{
 					playerSpawn = ps;
 					break;
@@ -223,7 +223,7 @@ public class SquadController : MonoSingletonAuto<SquadController>
 
 				// Player control comes from the reservation id, not from the position in this
 				// list.
-				int squadMemberIndex = squadMember.initialReservationId - 1;
+				int squadMemberIndex = (int)squadMember.initialReservationId - 1;
 				if (squadMemberIndex == activeSquadIndex)
 				{
 					squadMemberController.aiBrain.isPlayerControlled = true;
