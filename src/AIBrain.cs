@@ -1648,6 +1648,14 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 		public const int InteractBattle = 0;
 	}
 
+	/// <summary>
+	/// Finger ids of the on-screen buttons; A is the first touch.
+	/// </summary>
+	public static class E_Buttons
+	{
+		public const int A = 0;
+	}
+
 	public enum AnimEventActions
 	{
 		BASE = 1000,
