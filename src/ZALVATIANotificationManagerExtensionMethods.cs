@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using LitJsonx;
-using UMis64th;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -28,7 +26,7 @@ public static class ZALVATIANotificationManagerExtensionMethods
   {
     Dictionary<string, string> tags = new Dictionary<string, string>();
 
-    int inviteID = MonoSingletonAuto<ProfileManager>.Instance.InviteID();
+    string inviteID = MonoSingletonAuto<ProfileManager>.Instance.InviteID();
     tags["InviteID"] = inviteID.ToString();
 
     return tags;
