@@ -658,7 +658,7 @@ public sealed class MissionManager : MonoSingletonAuto<MissionManager>
 	private static void TimeUp()
 	{
 		levelTimerRunning = false;
-		if (MonoSingletonAuto<GunSquadGameController>.ValidInstance(false))
+		if (MonoSingletonAuto<GunSquadGameController>.ValidInstance())
 		{
 			MonoSingletonAuto<GunSquadGameController>.Instance.SetMode(GunSquadGameController.GameMode.Complete);
 		}
