@@ -53,6 +53,12 @@ public class WeaponProjectile : Weapon
 	public float fireReadyTime;
 	public float currentFireReadyTime;
 
+	/// <summary>
+	/// Set by the owner's burst control between bursts; HoldFire holds for a time.
+	/// </summary>
+	public bool fireHeld;
+	private float holdFireTimer;
+
 	private int clipAmmo;
 	private bool reloading;
 	private float reloadTimer;
@@ -103,6 +109,11 @@ public class WeaponProjectile : Weapon
 			fireTimeOut = Mathf.Max(0f, fireTimeOut - Time.deltaTime);
 		}
 
+		if (holdFireTimer > 0f)
+		{
+			holdFireTimer = Mathf.Max(0f, holdFireTimer - Time.deltaTime);
+		}
+
 		// Automatic fire lasts while FireAutomatic keeps being called (this frame or the last).
 		if (Time.frameCount - automaticRequestFrame <= 1)
 		{
@@ -120,7 +131,15 @@ public class WeaponProjectile : Weapon
 
 	public bool CanFire()
 	{
-		return !forceDisabled && !reloading && clipAmmo > 0 && WeaponDBInstance != null && gameObject.activeInHierarchy;
+		return !forceDisabled && !fireHeld && holdFireTimer <= 0f && !reloading && clipAmmo > 0 && WeaponDBInstance != null && gameObject.activeInHierarchy;
+	}
+
+	/// <summary>
+	/// Keeps the weapon from firing for the given time (the longer of this and any hold running).
+	/// </summary>
+	public void HoldFire(float seconds)
+	{
+		holdFireTimer = Mathf.Max(holdFireTimer, seconds);
 	}
 
 	public bool InReadyState()
