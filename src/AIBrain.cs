@@ -1640,6 +1640,22 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 		return Vector3.zero;
 	}
 
+	/// <summary>
+	/// Finger ids read by Press, PressDown, PressUp and PressPosition.
+	/// </summary>
+	public static class AIControllerInput
+	{
+		public const int InteractBattle = 0;
+	}
+
+	/// <summary>
+	/// Finger ids of the on-screen buttons; A is the first touch.
+	/// </summary>
+	public static class E_Buttons
+	{
+		public const int A = 0;
+	}
+
 	public enum AnimEventActions
 	{
 		BASE = 1000,
