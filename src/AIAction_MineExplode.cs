@@ -137,7 +137,7 @@ public class AIAction_MineExplode : AIAction
             hitInfo.hitPoint = ownerBrain.ownerObject.transform.position;
             // Ten times the building's current health, so the hit exceeds whatever health remains.
             hitInfo.SetDamage(health.GetHealth() * 10f);
-            ownerBuilding.DoApplyDamage(hitInfo, false);
+            ownerBuilding.DoApplyDamage(hitInfo, false, false);
         }
 
         #endregion
