@@ -31,8 +31,7 @@ public static class ServerErrorHandler
 	}
 
 	/// <summary>
-	/// Shows what the error that ServerDataManager holds means and what follows from it. A graceful
-	/// fail is no error: its callers handle it and ServerDataManager clears it.
+	/// Shows what the error that ServerDataManager holds means and what follows from it.
 	/// </summary>
 	public static void ProcessServerError()
 	{
@@ -44,7 +43,8 @@ public static class ServerErrorHandler
 			message = MonoSingletonAuto<ServerDataManager>.Instance.GetErrorString();
 		}
 
-		if (type == ServerDataManager.ServerErrorType.GracefulFail)
+		// A graceful fail is handled by its callers; during a restart the new boot clears the error.
+		if (type == ServerDataManager.ServerErrorType.GracefulFail || GameFlowController.ForceRestart)
 		{
 			return;
 		}
@@ -223,19 +223,31 @@ public static class ServerErrorHandler
 
 	/// <summary>
 	/// A running front end exits to the shell, a running level quits, and in boot the flow that waits
-	/// on ForceRestart goes on; GameShell then boots again, which clears the server error.
+	/// on ForceRestart goes on; GameShell then boots again, which makes ServerDataManager anew and
+	/// clears the error. The requests still queued can no longer be sent, so they are failed: nothing
+	/// waits on them (a level's exit waits on its end mission request).
 	/// </summary>
 	private static void Restart()
 	{
 		if (MonoSingleton<MenuController>.ValidInstance(false) && MenuController.MenuRunning)
 		{
 			MenuController.ForceRestart();
-			return;
 		}
-		GameFlowController.ForceRestart = true;
-		if (LevelController.LevelRunning)
+		else
 		{
-			GameFlowController.QuitGame();
+			GameFlowController.ForceRestart = true;
+			if (LevelController.LevelRunning)
+			{
+				GameFlowController.QuitGame();
+			}
+		}
+
+		if (MonoSingletonAuto<ServerDataManager>.ValidInstance())
+		{
+			ServerDataManager sdm = MonoSingletonAuto<ServerDataManager>.Instance;
+			for (int queued = sdm.DebugQueueSize(); queued > 0 && sdm.FailLastRequest(); --queued)
+			{
+			}
 		}
 	}
 }
