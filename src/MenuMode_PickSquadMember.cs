@@ -1,0 +1,3 @@
+public class MenuMode_PickSquadMember : MenuMode
+{
+}
