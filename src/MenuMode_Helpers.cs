@@ -700,7 +700,7 @@ public static class MenuMode_Helpers
 			onComplete(false);
 			return;
 		}
-		dialog.BindOffer(offerID, triggerPointID);
+		dialog.BindOffer(offerID, string.Empty);
 		dialog.LoadAssets(delegate(bool error)
 		{
 			if (error)
