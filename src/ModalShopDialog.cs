@@ -14,6 +14,8 @@ public sealed class ModalShopDialog : ModalDialogBase
 
 	private XUIButton buttonClose = new XUIButton();
 
+	private XUIButton buttonFreeGems = new XUIButton();
+
 	private XUIButton[] buttonPacks = new XUIButton[maxPacks];
 
 	private List<IAPManager.IapItem> shownItems = new List<IAPManager.IapItem>();
@@ -50,6 +52,7 @@ public sealed class ModalShopDialog : ModalDialogBase
 		}
 		bound = true;
 		buttonClose.Bind(Helper.FindInChildren<UIButton>(gameObject, "Button: Close"), OnClickClose);
+		buttonFreeGems.Bind(Helper.FindInChildren<UIButton>(gameObject, "Button: FreeGems"), OnClickFreeGems);
 		for (int i = 0; i < maxPacks; i++)
 		{
 			UIButton uiButton = Helper.FindInChildren<UIButton>(gameObject, "Button: Pack_" + i.ToString());
@@ -92,6 +95,14 @@ public sealed class ModalShopDialog : ModalDialogBase
 				buttonPacks[i].InstallEventHandlers();
 			}
 		}
+		// The free gems quest, once won, is collected here.
+		bool freeGems = UIFreeGemsInfo.GetIsVisible() && UIFreeGemsInfo.GetIsComplete();
+		buttonFreeGems.SetVisibility(freeGems ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Collapsed);
+		if (freeGems)
+		{
+			buttonFreeGems.SetText(TextManager.Msg("SHOP_FreeGems_ButtonText").Replace("<VALUE>", MenuMode_Helpers.FormatNumber(UIFreeGemsInfo.GetRewardGems())));
+			buttonFreeGems.InstallEventHandlers();
+		}
 		buttonClose.InstallEventHandlers();
 		ShowDialog(true, true, true);
 		uiDialogRoot.ForceUpdate();
@@ -119,6 +130,29 @@ public sealed class ModalShopDialog : ModalDialogBase
 		{
 			bestValue.Visibility = (consts != null && consts.buttonBestValue == index) ? UIElement.VisibilityType.Visible : UIElement.VisibilityType.Collapsed;
 		}
+	}
+
+	private void OnClickFreeGems(UIControl uiControl)
+	{
+		buttonFreeGems.RemoveEventHandlers();
+		buttonFreeGems.SetVisibility(UIElement.VisibilityType.Collapsed);
+		UIHelper.ShowServerWaitDialog();
+		RewardCardHelper rewardCardHelper = new RewardCardHelper();
+		MonoSingletonAuto<ProfileManager>.Instance.SnapshotCards();
+		UIFreeGemsInfo.CollectReward(delegate(bool error)
+		{
+			UIHelper.DismissServerWaitDialog();
+			if (error)
+			{
+				ServerErrorHandler.ProcessServerError();
+				return;
+			}
+			List<MetaCard> rewardCards = rewardCardHelper.GatherRewards();
+			if (rewardCards.Count > 0)
+			{
+				ModalCardRewardDialog.InvokeAsync_Generic(rewardCards, MenuMode_Helpers.CheckCardLimits);
+			}
+		});
 	}
 
 	private void OnClickPack(UIControl uiControl)
@@ -166,6 +200,7 @@ public sealed class ModalShopDialog : ModalDialogBase
 			return;
 		}
 		buttonClose.RemoveEventHandlers();
+		buttonFreeGems.RemoveEventHandlers();
 		foreach (XUIButton button in buttonPacks)
 		{
 			if (button != null)
