@@ -154,9 +154,4 @@ public sealed class MenuMode_Invite : MenuMode
 	{
 		return new string[] { modeScene };
 	}
-
-	public override bool ModeUsesBottomStrip()
-	{
-		return false;
-	}
 }

@@ -62,9 +62,4 @@ public sealed class MenuMode_Options_Legal : MenuMode
 	{
 		return new string[] { modeScene };
 	}
-
-	public override bool ModeUsesBottomStrip()
-	{
-		return false;
-	}
 }

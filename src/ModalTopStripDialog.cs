@@ -6,7 +6,7 @@ using UnityEngine;
 /// The strip across the top of the menu screens (the common TopStrip element of the overlays
 /// scene): the player's name, a back button the screens show and hide, the Android back button
 /// when no screen or dialog handles it, and the hero level-up, shown once the hero's level has
-/// risen above the level last seen.
+/// risen above the level last seen and then broadcast as "OnLevelUp".
 /// </summary>
 public sealed class ModalTopStripDialog : MonoBehaviour
 {
@@ -258,11 +258,19 @@ public sealed class ModalTopStripDialog : MonoBehaviour
 		}
 		levelUpShowing = true;
 		int shownLevel = definition.level;
+		int previousLevel = lastSeenHeroLevel;
 		ModalLevelUpAnimationDialog.InvokeAsync(heroPoints, rewardCards, delegate(MenuController.MenuModes nextMode)
 		{
 			lastSeenHeroLevel = shownLevel;
 			levelUpShowing = false;
-			if (MonoSingleton<MenuController>.Instance.RawLogicMode(nextMode) != null)
+			bool changingMode = MonoSingleton<MenuController>.Instance.RawLogicMode(nextMode) != null;
+			// The level-up is told once the player has seen it, so what it unlocks follows it.
+			LevelUpEventArgs levelUpArgs = new LevelUpEventArgs();
+			levelUpArgs.Level = previousLevel;
+			levelUpArgs.TargetLevel = shownLevel;
+			levelUpArgs.MenuModeChanging = changingMode;
+			EventManager.BroadcastEvent("OnLevelUp", this, levelUpArgs);
+			if (changingMode)
 			{
 				MenuController.TransitionToMode(nextMode);
 			}
