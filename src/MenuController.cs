@@ -1625,5 +1625,10 @@ public sealed class MenuController : ResourceController<MenuController>
 		exit,
 		debug,
 		noMode,
+		MENUMODE_NONE,
+		sessionEnd,
+		prismBreakVisualization,
+		itemChestSelectionBegin,
+		levelAnimation,
 	}
 }

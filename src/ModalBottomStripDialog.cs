@@ -128,7 +128,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
     /// Each call pushes whether the strip was active, and LeaveUsingBackButton pops it, so calls
     /// must be paired.
     /// </summary>
-    public static void EnterUsingBackButton(bool hide)
+    public static void EnterUsingBackButton(bool hide = true)
     {
       UIRoot uiRoot = ModalBottomStripDialog.GetUIRoot();
       ModalBottomStripDialog dialog = ModalBottomStripDialog.GetDialog();
