@@ -44,6 +44,15 @@ namespace UnityEngine
 			}
 		}
 
+		// Nothing is held that could be freed: the operation is done at once.
+		public static AsyncOperation UnloadUnusedAssets()
+		{
+			AsyncOperation op = new AsyncOperation();
+			op.progress = 1f;
+			op.isDone = true;
+			return op;
+		}
+
 		public static Object[] FindObjectsOfTypeAll(Type type)
 		{
 			List<Object> found = new List<Object>();

@@ -29,6 +29,21 @@ namespace UnityEngine.SceneManagement
 		{
 			return isLoaded;
 		}
+
+		// A loaded scene brings no objects; those made at run time go to the active scene, except
+		// the ones kept across loads.
+		public GameObject[] GetRootGameObjects()
+		{
+			List<GameObject> roots = new List<GameObject>();
+			if (isLoaded && name == SceneManager.GetActiveScene().name) {
+				foreach (GameObject go in GameObject.AllGameObjects()) {
+					if (go.transform.parent == null && !go.dontDestroyOnLoad) {
+						roots.Add(go);
+					}
+				}
+			}
+			return roots.ToArray();
+		}
 	}
 
 	public static class SceneManager
