@@ -51,7 +51,13 @@ public sealed class TargetMarker : MonoBehaviour, IPoolRecycleable {
 		/// ALL leaves out SquadLeader and Disabled, so a type-filtered query for ALL never matches
 		/// those flags alone.
 		/// </summary>
-		ALL   				= 1 << 0 | 1 << 1 | 1 << 2 | 1 << 3 | 1 << 4 | 1 << 5 | 1 << 6
+		ALL   				= 1 << 0 | 1 << 1 | 1 << 2 | 1 << 3 | 1 << 4 | 1 << 5 | 1 << 6,
+		Enemy				= EnemyTroop | EnemyTurret,
+		PlayerTargettable	= EnemyTroop | EnemyTurret | Environment,	// what the player's side shoots at
+		EnemyTargettable	= Squad | SquadLeader,						// what the defenders shoot at
+		PLAYER				= Squad | SquadLeader,
+		ENEMY_ALL			= EnemyTroop | EnemyTurret,
+		ENVIRONMENT			= Environment
 	}	
 	
 	public TargetType targetType = TargetType.ALL;
