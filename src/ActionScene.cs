@@ -217,6 +217,8 @@ public class ActionScene : ActionElement, IPoolRecycleable
     }
     #endregion Child Element Management
 
+    void IPoolRecycleable.PoolObject_Warmup() { }
+
     public void PoolObject_Start()
     {
 
