@@ -40,7 +40,7 @@ public class AIAction_MineActive : AIAction
 				return 0;
 
 			// mine cannot detonate
-			if (mineController == null || mineController.GetMode() >= MineController.Mode.exploded)
+			if (mineController == null || mineController.GetMode() >= MineController.MineMode.Explode)
 				return 0;
 
 			// enemy is not in range

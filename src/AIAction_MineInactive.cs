@@ -42,7 +42,7 @@ public class AIAction_MineInactive : AIAction
 				return 0;
 
 			// mine cannot prime
-			if (mineController == null || mineController.GetMode() >= MineController.Mode.primed)
+			if (mineController == null || mineController.GetMode() >= MineController.MineMode.Primed)
 				return 0;
 
 			// enemy is not in range

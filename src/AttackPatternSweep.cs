@@ -39,9 +39,9 @@ public class AttackPatternSweep : AttackPattern
 
     public override bool ActiveUpdateAttackPattern(ref Quaternion qFaceAdjust, ref Quaternion qPitchAdjust)
     {
-        if (randomUpdateType == RandomUpdateType.Continuous)
+        if (randomUpdateType == RandomUpdateType.Constant)
         {
-            // Continuous mode advances the sine phase every frame; OnShot mode advances it only
+            // Constant mode advances the sine phase every frame; OnShot mode advances it only
             // when a shot is fired.
             timer += Time.deltaTime * sweepRate;
         }

@@ -26,6 +26,7 @@ public sealed class GunSquadGameController : MonoSingletonAuto<GunSquadGameContr
 		Attack_Wall,
 		Attack,
 		FrontEnd,
+		Dead,
 	}
 
 	public enum GameMode

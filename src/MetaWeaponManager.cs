@@ -128,7 +128,7 @@ public class MetaWeaponManager : MonoSingletonAuto<MetaWeaponManager>
 		return list;
 	}
 
-	public DamageAttacker SetupPlayerWeaponDamageHandler(WeaponProjectile wproj, WeaponDatabase.AmmoType ammoType = WeaponDatabase.AmmoType.PISTOL_AMMO)
+	public DamageAttacker SetupPlayerWeaponDamageHandler(WeaponProjectile wproj, WeaponDatabase.AmmoType ammoType = WeaponDatabase.AmmoType.Normal)
 	{
 		DamageAttacker damageAttacker = new DamageAttacker();
 		damageAttacker.SetOwner(DamageHandlerBase.Owner.Player);
