@@ -374,10 +374,10 @@ public class BuildingCardDefinition : CardDefinition, ISerializationCallbackRece
 							{
 								if (plotCount == 0)
 								{
-									stringBuilder.Append(string.Format(TextManager.Msg("BUILDREQUIREMENT_LevelFirst"
+									stringBuilder.Append(string.Format(TextManager.Msg("BUILDREQUIREMENT_LevelFirst")
 										, buildingName
 										, level
-									)));
+									));
 								}
 								else
 								{ 
@@ -474,7 +474,7 @@ public class BuildingCardDefinition : CardDefinition, ISerializationCallbackRece
 			result.Add(VariableDecorator.Create(0, TextManager.Msg("INFODIALOG_HitPoints"), "Icon_HP", definition.GetBuffedHitPointsAsString, null));
 			if (card.BuildingIsPartialReloadType())
 			{
-				result.AddRange(card.ScaledReloadCostDecorators());
+				result.AddRange(card.ScaledReloadCostDecorators(false));
 			}
 		}
 

@@ -37,7 +37,7 @@ public class CameraMode_Editor : CameraLogicMode
 	}
 	
 	/// <summary>
-	/// The editor camera pose is captured only when arriving from Manager mode, so the one-second
+	/// The editor camera pose is captured only when arriving from None mode, so the one-second
 	/// blend starts from where the editor camera was.
 	/// </summary>
 	public override void Begin(int prevMode)
@@ -45,7 +45,7 @@ public class CameraMode_Editor : CameraLogicMode
 		cm.UpdateEditorCamera();
 
 		Camera editorCamera = cm.EditorCamera;
-		if (prevMode == (int)CameraManager.CameraMode.Manager && editorCamera != null)
+		if (prevMode == (int)CameraManager.CameraMode.None && editorCamera != null)
 		{
 			originalPos = editorCamera.transform.position;
 			originalRot = editorCamera.transform.rotation;

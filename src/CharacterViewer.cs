@@ -424,7 +424,7 @@ public class CharacterViewer : MonoBehaviour
 	public GameObject SpawnWeapon(string weaponId)
 	{
 		WeaponDatabase.WeaponInstance weaponInstance = WeaponDatabase.CreateWeaponInstance(weaponId);
-		GameObject gameObject = MonoSingletonAuto<WeaponManager>.Instance.CreateWeapon(weaponInstance, Weapon.OwnerType.Enemy);
+		GameObject gameObject = MonoSingletonAuto<WeaponManager>.Instance.CreateWeapon(weaponInstance, Weapon.OwnerType.Enemy, 0);
 		if (gameObject != null)
 		{
 			Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer>(includeInactive: true);
@@ -595,12 +595,12 @@ public class CharacterViewer : MonoBehaviour
 		}
 		spawnerComponent.aiActions = "brain:loyalty=Attacker:animSet=SquadUI:healthHUD=true uisquadfire uisquadidle";
 		spawnerComponent.aiActionOverride = true;
-		List<string> spawnDeck = MonoSingletonAuto<SquadManager>.Instance.BuildSquadDeck(new List<MetaCard> { card });
+		List<string> spawnDeck = MonoSingletonAuto<SquadManager>.Instance.BuildSquadDeck(new List<MetaCard> { card }, 0);
 		EnemyDeck deck = new EnemyDeck("viewer", spawnDeck, randomDrawDeck: false);
 		MonoSingletonAuto<MapEditorManager>.Instance.AddEnemyDeck("viewer", deck);
 		// Editor cards are enabled only while the spawner draws from the viewer deck and are
 		// disabled again once the enemy exists.
-		MonoSingletonAuto<MapEditorManager>.Instance.SetEditorCardsEnabled(enabled: true);
+		MonoSingletonAuto<MapEditorManager>.Instance.SetEditorCardsEnabled(state: true);
 		spawnerComponent.enemyDeck = "viewer";
 		EnemyCard enemyCard = deck.PullCard() as EnemyCard;
 		string primaryWeaponID = enemyCard.GetPrimaryWeaponID();
@@ -629,7 +629,7 @@ public class CharacterViewer : MonoBehaviour
 		spawnerComponent.SetSpawnCallback(null);
 		spawnerComponent.gameObject.SetActive(value: false);
 		enemyInstance = enemyController;
-		MonoSingletonAuto<MapEditorManager>.Instance.SetEditorCardsEnabled(enabled: false);
+		MonoSingletonAuto<MapEditorManager>.Instance.SetEditorCardsEnabled(state: false);
 		del(obj: false);
 	}
 
