@@ -866,6 +866,40 @@ public partial class MetaCard {
 		}
 		return false;
 	}
+
+	public bool UnderConstruction(out TimeSpan remaining)
+	{
+		remaining = TimeTillUpgrade();
+		return UnderConstruction();
+	}
+
+	/// <summary>
+	/// Also gives the share of the level-up done (0 to 1): the full time is the level-up time of
+	/// the card's definition (a building's buffed build time, a placement's clearing time, an
+	/// attribute's research time), 0 when it has none.
+	/// </summary>
+	public bool UnderConstruction(out TimeSpan remaining, out float progress)
+	{
+		CardDefinition def = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition(FID);
+		TimeSpan full = TimeSpan.Zero;
+		if (def is BuildingCardDefinition)
+			full = ((BuildingCardDefinition)def).GetBuffedLevelUpTime();
+		else if (def is PlacementCardDefinition)
+			full = TimeSpan.FromSeconds(((PlacementCardDefinition)def).levelUpTime);
+		else if (def is AttributeCardDefinition)
+			full = TimeSpan.FromSeconds(((AttributeCardDefinition)def).GetResearchTime());
+		bool running = UnderConstruction(out remaining);
+		progress = full.TotalSeconds > 0 ? Mathf.Clamp01(1.0f - (float)(remaining.TotalSeconds / full.TotalSeconds)) : 0.0f;
+		return running;
+	}
+
+	/// <summary>
+	/// Research runs on the researched (attribute) card itself: its level-up is under way.
+	/// </summary>
+	public bool ContentUnderResearch(out TimeSpan remaining, out float progress)
+	{
+		return UnderConstruction(out remaining, out progress);
+	}
 	
 	public bool ContentUnderResearch()
 	{
