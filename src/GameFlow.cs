@@ -135,7 +135,7 @@ public class GameFlow
         if (bootCount > 0)
         {
             StartStageTimer("BootUnload");
-            yield return GameFlow.StartCoroutine(MenuController.UnloadScenes());
+            yield return GameFlow.StartCoroutine(MenuController.UnloadScenes(true));
             LogStageTimer();
         }
 
@@ -427,7 +427,7 @@ public class GameFlow
                 // consumables.
                 string[] consumableIds = MetaConstsManager.metaConsts.iapIds.Concat(MetaConstsManager.metaConsts.offerIapIds).ToArray();
 
-                MonoSingletonAuto<IAPManager>.Instance.Init(purchaseDel, consumableIds);
+                MonoSingletonAuto<IAPManager>.Instance.Init(purchaseDel, consumableIds, null, null);
 
                 //Apply property tweaking for debugging if any
                 DebugGlobal.PropDebugTweaks();
