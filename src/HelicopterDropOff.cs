@@ -142,7 +142,7 @@ public sealed class HelicopterDropOff : LogicController
         }
 
         // Cache off the action scene for this heli
-        actionScene = ((ActionScene)MissionManager.ActiveCoverPoint.actionScene).GetComponent<ActionSceneCounter>();
+        actionScene = MissionManager.ActiveCoverPoint.actionScene.GetComponent<ActionSceneCounter>();
     }
 
     protected override void Update()
@@ -193,7 +193,7 @@ public sealed class HelicopterDropOff : LogicController
                 // seconds.
                 proxy.respawnCount = Mathf.Min(proxy.respawnCount, 1);
                 proxy.respawnTime = 0;
-                proxy.spawnTime = Mathf.Min(proxy.spawnTime, Random.Range(0.0f, 0.25f));
+                proxy.spawnTime = Mathf.Min(proxy.spawnTime, UnityEngine.Random.Range(0.0f, 0.25f));
             }
         }
     }
