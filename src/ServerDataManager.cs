@@ -49,7 +49,8 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
         NoConnection,
         Portal,
         GracefulFail,
-        BeingAttacked
+        BeingAttacked,
+        NoError = None
     }
 
     public delegate void ServerResponseDel(bool Error);

@@ -27,7 +27,7 @@ public sealed class UIElementContainer
 		/// <summary>
 		/// uiBorder must not be null; fader is null when the border's object carries no UIFader.
 		/// </summary>
-		public FaderImage(UIBorder uiBorder, bool isDark)
+		public FaderImage(UIBorder uiBorder, bool isDark = false)
 		{
 			this.uiBorder = uiBorder;
 			this.isDark = isDark;
