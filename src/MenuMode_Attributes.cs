@@ -651,7 +651,7 @@ public sealed class MenuMode_Attributes : MenuMode
 				{
 					continue;
 				}
-				AttributeCardDefinition cardDef = chartCard.layoutItem.GetCardDef(mustPopulateFromMetaProfile: false);
+				AttributeCardDefinition cardDef = chartCard.layoutItem.GetCardDef(orBaseCard: false);
 				foreach (KeyValuePair<uint, List<SkillChartLink>> levelLinks in card.links)
 				{
 					// cardDef is dereferenced without a null check here, while elsewhere a missing
@@ -752,7 +752,7 @@ public sealed class MenuMode_Attributes : MenuMode
 
 	private void InitMenuScene(MenuController menuController)
 	{
-		tabBar.SelectTab(1, forceSelection: true);
+		tabBar.SelectTab(1, force: true);
 	}
 
 	public override void Update(MenuController menuController)
