@@ -13,6 +13,13 @@ public class CollectionCardDefinition : CardDefinition
     public int tree;
     public string cardIcon;
 
+    // The values of tree: the card's collection tree.
+    public static class Tree
+    {
+        public const int Normal = 0;
+        public const int Legendary = 1;
+    }
+
     /// <summary>
     /// Fills the four values for the collection screen. collectionRewards is indexed by position in
     /// the sorted rank list, so it must be listed in ascending rank order to line up.
