@@ -1625,5 +1625,8 @@ public sealed class MenuController : ResourceController<MenuController>
 		exit,
 		debug,
 		noMode,
+		sessionEnd,
+		prismBreakVisualization,
+		MENUMODE_NONE,
 	}
 }
