@@ -11,7 +11,7 @@ public class RenderSettingsController : MonoSingleton<RenderSettingsController>
 	public bool currModeEditor;
 	private bool prevModeEditor;
 
-    public void SetRenderSettingsMode(RenderSettingsComponent.Mode mode, bool modeEditor)
+    public void SetRenderSettingsMode(RenderSettingsComponent.Mode mode, bool modeEditor = false)
     {
         currMode = mode;
         currModeEditor = modeEditor;
