@@ -16,6 +16,13 @@ public static class NativeDialog
         Star,
     }
 
+    // The button a message box's caller is told was pressed.
+    public enum ButtonID
+    {
+        No = 1,
+        Yes = 2,
+    }
+
 	private static string m_negCaption;
     private static string m_posCaption = null;
     private static string m_ntlCaption;
