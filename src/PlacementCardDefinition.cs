@@ -39,7 +39,7 @@ public class PlacementCardDefinition : CardDefinition, ISerializationCallbackRec
 
 	public static PlacementCardDefinition Definition(MetaCard card)
 	{
-		return MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<PlacementCardDefinition>( (int)card.FID );
+		return MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<PlacementCardDefinition>( card.FID );
 	}
 
 	/// <summary>
