@@ -198,6 +198,11 @@ public sealed class ObjectPoolManager
 		return Instantiate(prefab, prefab.transform.position, prefab.transform.rotation, partition, false);
 	}
 
+	public GameObject Instantiate(GameObject prefab, Vector3 position, Quaternion rotation)
+	{
+		return Instantiate(prefab, position, rotation, null, false);
+	}
+
 	public GameObject Instantiate(GameObject prefab, Vector3 position, Quaternion rotation, GameObject partition)
 	{
 		return Instantiate(prefab, position, rotation, partition, false);
