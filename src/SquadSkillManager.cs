@@ -37,7 +37,8 @@ public class EquippedSkill
 	{
 		None,
 		OnCoverPoint,
-		OnSquadHealth
+		OnSquadHealth,
+		OnClick = None	// no automatic trigger: the player's skill button starts it
 	}
 
 	public enum ExtraEffect
