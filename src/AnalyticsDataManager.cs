@@ -42,6 +42,7 @@ public sealed class AnalyticsDataManager : MonoSingletonAuto<AnalyticsDataManage
 		/// Bit 32 is still within the 64-bit mask; positions 25 to 31 are unassigned.
 		/// </summary>
 		PlayerVisitsStore			= 32,
+		LogError,
 	}
 	
 	#region Private Fields
