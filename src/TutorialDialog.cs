@@ -1323,7 +1323,7 @@ public class TutorialDialog : MonoBehaviour
                     {
                         cv.SetSkinScale(Vector3.one * 50.0f);
                         cv.SetSkinRotation(Vector3.zero);
-                        cv.SetSkinLayer(27);
+                        cv.SetSkinLayer(27, true);
                         cv.SetWeaponPose(2.0f, 0.0f, null, false);
                         // A skin that loads during the delay phase is hidden again, so it doesn't
                         // show before the slide starts.
