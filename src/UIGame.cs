@@ -531,7 +531,7 @@ public class UIGame : MonoSingleton<UIGame>
 		this.inactiveTime = 0.0f;
 	}
 
-	public static string ConvertTimeSpan(System.TimeSpan time, bool shorten)
+	public static string ConvertTimeSpan(System.TimeSpan time, bool shorten = false)
 	{
 		string timestring;
 		if (time.Days > 0)
