@@ -136,7 +136,7 @@ public static class Helper
 		return c != null ? c : go.AddComponent<T>();
 	}
 
-	public static T GetOrAddComponent<T>(Component owner) where T : Component
+	public static T GetOrAddComponent<T>(this Component owner) where T : Component
 	{
 		return GetOrAddComponent<T>(owner.gameObject);
 	}
