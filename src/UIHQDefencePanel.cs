@@ -102,7 +102,7 @@ public class UIHQDefencePanel : MonoBehaviour
 	//---------------------------------------------
 	// external methods
 	
-	public void Assign(string FID, float scale, Vector3 offset, Vector3 rotation, bool rotate, bool locked = false, int layer = -1)
+	public void Assign(string FID, float scale, Vector3 offset, Vector3 rotation, bool rotate = true, bool locked = false, int layer = -1)
 	{
 		attributeFID = FID;
 		
