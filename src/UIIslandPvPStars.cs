@@ -143,7 +143,7 @@ public class UIIslandPvPStars : MonoBehaviour {
 		if(currentStarCountX2 < MetaConstsManager.metaConsts.dailyStarsNeeded) {
 			MenuMode_Archipelago menuMode = MonoSingleton<MenuController>.Instance.RawLogicMode<MenuMode_Archipelago>();
 			if(menuMode != null) {
-				menuMode.FocusOnPlot(MetaConstsManager.metaConsts.missionUID_pvpEnemy);
+				menuMode.FocusOnPlot(MetaConstsManager.metaConsts.missionUID_pvpEnemy, false);
 			}
 		}
 		else if(GetCanClaimReward() == true) {
