@@ -232,7 +232,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
         {
             stackPanelImmediateCurrency = grid.FindInChildren<UIStackPanel>("StackPanel:Currency");
 
-            buttonImmediate.Bind(grid.FindInChildren<UIButton>("Button:Immediate"), OnImmediate, OnImmediatePrePrompt, OnImmediateCancelled, animateLabelColourCost: false);
+            buttonImmediate.Bind(grid.FindInChildren<UIButton>("Button:Immediate"), OnImmediate, OnImmediatePrePrompt, OnImmediateCancelled);
             buttonImmediate.AddButtonHandlers();
 
             if (stackPanelImmediateCurrency)
