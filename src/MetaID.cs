@@ -4,6 +4,9 @@ using UnityEngine;
 
 public class MetaID 
 {
+    // The empty id: an unset slot, not Valid().
+    public static readonly MetaID None = new MetaID(string.Empty);
+
     string ID;
 
     public MetaID(string s)
