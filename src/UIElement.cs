@@ -753,7 +753,7 @@ public class UIElement : MonoBehaviour
 				Invalidate(InvalidateFlags.Mesh);
 				break;
 		}
-		PropertyChangedSubscriber.Notify(this, propertyName);
+		PropertyChangedSubscriber<UIElement>.Notify(this, propertyName);
 	}
 
 	#endregion
