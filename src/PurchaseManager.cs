@@ -131,7 +131,7 @@ public sealed class PurchaseManager : MonoSingletonAuto<PurchaseManager>
 			AnalyticsDataManager.Instance.IapAction("PreBuyStart", PurchaseErrorCodes.Restricted, string.Empty, string.Empty);
 			PostPurchaseHandler(PurchaseErrorCodes.Restricted, string.Empty);
 		}
-		else if (iaperror != IAPManager.ErrorCodes.NoError)
+		else if (iaperror != IAPManager.ErrorCodes.Ok)
 		{
 			AnalyticsDataManager.Instance.IapAction("PreBuyStart", PurchaseErrorCodes.Cache, iaperror.ToString(), string.Empty);
 			PostPurchaseHandler(PurchaseErrorCodes.Cache, string.Empty);
@@ -172,7 +172,7 @@ public sealed class PurchaseManager : MonoSingletonAuto<PurchaseManager>
 			//	purchase request
 			//
 			IAPManager.ErrorCodes iaperror = IAPManager.Instance.StartPurchase(PurchaseIapId);
-			if (iaperror == IAPManager.ErrorCodes.NoError)
+			if (iaperror == IAPManager.ErrorCodes.Ok)
 			{
 				// On success the handler is not called here; PurchaseEventHandler calls it once
 				// the store reports the result.
