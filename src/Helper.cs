@@ -63,7 +63,7 @@ public static class Helper
 		return (T)FindInChildren(root, name, typeof(T));
 	}
 
-	public static T FindInChildren<T>(Component root, string name) where T : Component
+	public static T FindInChildren<T>(this Component root, string name) where T : Component
 	{
 		return root != null ? FindInChildren<T>(root.gameObject, name) : null;
 	}
@@ -136,7 +136,7 @@ public static class Helper
 		return c != null ? c : go.AddComponent<T>();
 	}
 
-	public static T GetOrAddComponent<T>(Component owner) where T : Component
+	public static T GetOrAddComponent<T>(this Component owner) where T : Component
 	{
 		return GetOrAddComponent<T>(owner.gameObject);
 	}

@@ -1625,9 +1625,9 @@ public sealed class MenuController : ResourceController<MenuController>
 		exit,
 		debug,
 		noMode,
-		MENUMODE_NONE,
 		sessionEnd,
 		prismBreakVisualization,
+		MENUMODE_NONE,
 		itemChestSelectionBegin,
 		levelAnimation,
 	}
