@@ -2,7 +2,8 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// The home screen: the player's island with the top, bottom and left strips. On entry it opens
+/// The home screen: the player's island with the top, bottom and left strips and the player's
+/// stats (trophies and shield once PVP is unlocked). On entry it opens
 /// the chat on a tab asked for beforehand, then, once the screen is in, runs the tutorials waiting
 /// for the main menu (inProcessingOverlay is set until then). The tutorial arrow points at the build
 /// button for a build step, or selects the building an upgrade step is about.
@@ -27,6 +28,17 @@ public sealed class MenuMode_MainMenu : MenuMode
 
 	private bool transitionInEnded;
 
+	/// <summary>
+	/// Stats shown on the home screen: XP, builders, gems, gold, elixir, oil, free gems and free
+	/// gacha (bits 0, 1, 5 to 10 of ResourceManager.EnableStats).
+	/// </summary>
+	private static readonly int homeStatFlags = 2019;
+
+	/// <summary>
+	/// Trophies and shield, shown once PVP is unlocked.
+	/// </summary>
+	private static readonly int pvpStatFlags = 12;
+
 	public override void Awake(MenuController menuController)
 	{
 		base.Awake(menuController);
@@ -49,6 +61,12 @@ public sealed class MenuMode_MainMenu : MenuMode
 			ModalLeftStripDialog.OpenChat(autoShowChatTab.Value);
 			autoShowChatTab = null;
 		}
+		int statFlags = homeStatFlags;
+		if (MonoSingletonAuto<ProfileManager>.Instance.FindCard("attributePVPUnlock_1") != null)
+		{
+			statFlags |= pvpStatFlags;
+		}
+		MonoSingletonAuto<ResourceManager>.Instance.EnableStats(statFlags);
 		MenuController.PlayUIMusic();
 		MenuController.ForceUIRootUpdate(modeScene);
 		MonoSingleton<MenuController>.Instance.PushBackButtonDelegate(OnAndroidBackButton);
@@ -84,6 +102,7 @@ public sealed class MenuMode_MainMenu : MenuMode
 		MonoSingleton<MenuController>.Instance.PopBackButtonDelegate(OnAndroidBackButton);
 		TutorialRemoveTrackBuilding();
 		ModalLeftStripDialog.HideChatButton();
+		MonoSingletonAuto<ResourceManager>.Instance.EnableStats(0);
 		inProcessingOverlay = false;
 		base.End(menuController, nextMode);
 	}
