@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// The global chat's pool of players whose messages the player has muted. The mutes are kept in
-/// PlayerPrefs as the muted players' profile IDs, one per line.
+/// The global chat's pool of players whose messages the player has muted, by profile ID with the
+/// name they had. The mutes are kept in PlayerPrefs, one "ID tab name" line each.
 /// </summary>
 public class ChatGlobalMessagePool : MonoSingletonAuto<ChatGlobalMessagePool>
 {
 	private static readonly string preferenceKey = "UI_Chat_Mutes";
 
-	private List<string> mutes;
+	private Dictionary<MetaID, string> mutes;
 
 	public bool GetHasMutes()
 	{
@@ -16,35 +16,33 @@ public class ChatGlobalMessagePool : MonoSingletonAuto<ChatGlobalMessagePool>
 	}
 
 	/// <summary>
-	/// The profile IDs of the muted players, in the order they were muted.
+	/// The muted players: profile ID and name.
 	/// </summary>
-	public List<string> GetMutes()
+	public Dictionary<MetaID, string> GetMutes()
 	{
 		if (mutes == null)
 		{
-			mutes = new List<string>();
+			mutes = new Dictionary<MetaID, string>();
 			string stored = PlayerPrefsHelper.ReadString(preferenceKey, string.Empty);
-			foreach (string id in stored.Split('\n'))
+			foreach (string line in stored.Split('\n'))
 			{
-				if (id.Length > 0)
+				string[] fields = line.Split(new char[] { '\t' }, 2);
+				if (fields[0].Length > 0)
 				{
-					mutes.Add(id);
+					mutes[(MetaID)fields[0]] = (fields.Length > 1) ? fields[1] : string.Empty;
 				}
 			}
 		}
 		return mutes;
 	}
 
-	public void Mute(string profileID)
+	public void Mute(MetaID profileID, string name)
 	{
-		if (!string.IsNullOrEmpty(profileID) && !GetMutes().Contains(profileID))
-		{
-			mutes.Add(profileID);
-			Save();
-		}
+		GetMutes()[profileID] = name ?? string.Empty;
+		Save();
 	}
 
-	public void Unmute(string profileID)
+	public void Unmute(MetaID profileID)
 	{
 		if (GetMutes().Remove(profileID))
 		{
@@ -54,6 +52,11 @@ public class ChatGlobalMessagePool : MonoSingletonAuto<ChatGlobalMessagePool>
 
 	private void Save()
 	{
-		PlayerPrefsHelper.WriteString(preferenceKey, string.Join("\n", mutes.ToArray()));
+		List<string> lines = new List<string>();
+		foreach (KeyValuePair<MetaID, string> mute in mutes)
+		{
+			lines.Add((string)mute.Key + "\t" + mute.Value.Replace('\n', ' ').Replace('\t', ' '));
+		}
+		PlayerPrefsHelper.WriteString(preferenceKey, string.Join("\n", lines.ToArray()));
 	}
 }

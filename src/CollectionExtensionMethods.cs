@@ -55,6 +55,14 @@ public static class CollectionExtensionMethods
 	}
 
 	/// <summary>
+	/// Index of the first item that matches, or -1.
+	/// </summary>
+	public static int FindIndex<T>(this IList<T> list, Predicate<T> match)
+	{
+		return FindIndex(list, 0, match);
+	}
+
+	/// <summary>
 	/// An item picked with UnityEngine.Random.
 	/// </summary>
 	public static T GetRandom<T>(this IList<T> list)

@@ -111,7 +111,7 @@ public class OfferManager : MonoSingletonAuto<OfferManager>
   /// <summary>
   /// The offer of that uid, or null.
   /// </summary>
-  public OfferData GetOffer(string uid)
+  public OfferData FindOffer(string uid)
   {
     return offers.Find(x => x.uid == uid);
   }
