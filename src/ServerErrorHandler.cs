@@ -57,6 +57,7 @@ public static class ServerErrorHandler
 
 		Debug.LogWarning("[SERVER ERROR] " + type + " " + message);
 
+		// An error the server did not name reads as a refusal.
 		string key = (type == ServerDataManager.ServerErrorType.None) ? ServerDataManager.ServerErrorType.ServerRefused.ToString() : type.ToString();
 		Action onClose;
 		switch (type)
