@@ -313,7 +313,7 @@ public sealed class XUIPurchaseButton
 		}
 	}
 
-	public static void CheckPurchaseIsValid(string commodity, UIControl uiControl, Action<UIControl> onClick, Action<UIControl> onClickPrePrompt, Action<UIControl> onCancel)
+	public static void CheckPurchaseIsValid(string commodity, UIControl uiControl, Action<UIControl> onClick, Action<UIControl> onClickPrePrompt = null, Action<UIControl> onCancel = null)
 	{
 		CheckPurchaseIsValid(commodity, uiControl, onClick, onClickPrePrompt, null, onCancel);
 	}
