@@ -21,6 +21,7 @@ namespace UnityEngine
 		internal float resumeTime;
 		internal int yieldFrame;
 		internal bool done;
+		internal bool failed;
 
 		internal Coroutine() { }
 	}

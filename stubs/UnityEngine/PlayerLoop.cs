@@ -257,7 +257,8 @@ namespace UnityEngine
 				return Time.time >= co.resumeTime;
 			}
 			if (w is Coroutine) {
-				return ((Coroutine)w).done;
+				// A coroutine that ended in an exception leaves whoever waits on it waiting, as in the engine.
+				return ((Coroutine)w).done && !((Coroutine)w).failed;
 			}
 			if (w is CustomYieldInstruction) {
 				return !((CustomYieldInstruction)w).keepWaiting;
@@ -279,6 +280,7 @@ namespace UnityEngine
 					more = top.MoveNext();
 				} catch (Exception e) {
 					Debug.LogException(e);
+					co.failed = true;
 					Finish(co);
 					return;
 				}
