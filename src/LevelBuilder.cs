@@ -592,7 +592,38 @@ public sealed class LevelBuilder : MonoSingletonAuto<LevelBuilder>
 		{
 			controller.OnMapEditorCreate();
 		}
+		RefreshPathFlags(islandCards);
 		return controller;
+	}
+
+	/// <summary>
+	/// Marks every cell a building covers for the pathfinder: a building, and a wall or the HQ.
+	/// </summary>
+	private void RefreshPathFlags(IslandCards islandCards)
+	{
+		grid.ClearPathFlags();
+		foreach (MetaCard card in islandCards.Cards("building"))
+		{
+			BuildingCardDefinition def = BuildingCardDefinition.Definition(card);
+			int flags = (int)GridCell.FlagsType.pathBuilding;
+			if (def != null && def.buildingSubType == BuildingCardDefinition.buildingSubTypeWall)
+			{
+				flags |= (int)GridCell.FlagsType.pathWall;
+			}
+			else if (def != null && def.buildingSubType == BuildingCardDefinition.buildingSubTypeHomeBase)
+			{
+				flags |= (int)GridCell.FlagsType.pathHQ;
+			}
+
+			foreach (GridLocation location in GetBuildingLocations(card, def))
+			{
+				GridCell cell = grid.Cell(location);
+				if (cell != null)
+				{
+					cell.Flags |= flags;
+				}
+			}
+		}
 	}
 
 	/// <summary>
@@ -671,6 +702,10 @@ public sealed class LevelBuilder : MonoSingletonAuto<LevelBuilder>
 		if (destinationCell != null)
 		{
 			destinationCell.RefreshNeighbourBuildings(islandCards);
+		}
+		if (grid != null)
+		{
+			RefreshPathFlags(islandCards);
 		}
 		if (route != null && route.CurrentRoute != null)
 		{
