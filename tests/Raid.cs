@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+// A PvE raid on a small test island, set up as the game sets it up: the boot's data files handed
+// to the managers that ask for them, the mission proceeded by MissionManager and its island built
+// by LevelBuilder as LevelController builds it. The island has radius 5 around column 6, row 6,
+// a pier at column 6, row 11 and grass ("G01") everywhere unless the test's map says otherwise.
+static class Raid
+{
+	static string Json(string text)
+	{
+		return text.Replace('\'', '"');
+	}
+
+	// Boot data: card definitions (every type the manager reads needs one), ground pieces, the
+	// tweak file and the general buffs.
+	public static void Boot(string metaConsts = "{'pvpHQShare2':0.5}", string buffs = "[]", string island = null)
+	{
+		UnityEngine.Random.seed = 1;
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "raid-" + Guid.NewGuid()));
+		ProfileManager.Instance.ClearCards();
+		MissionManager.Instance.PreBoot();
+		ServerDataManager.Instance.ClearRequestedDataFiles();
+		CardDefinitionManager.Instance.LoadData();
+		LevelBuilder.Instance.LoadData();
+		BuffManager.Instance.LoadData();
+		MetaConstsManager.LoadData();
+		MetaMissionsGlobalManager.LoadData();
+
+		string building = "{'cardType':'building','assetPath':'b.prefab','layout':[-1],'attackableType':'RouteOnly','element':'RED',";
+		GameData.Feed("AllTheCards2.JSON", Json("{'heroCardDefinitions':[{'friendlyID':'hero1','cardType':'hero'}]," +
+			"'squadCardDefinitions':[{'friendlyID':'squad1','baseID':'squad1','cardType':'squad'}]," +
+			"'commodityCardDefinitions':[{'friendlyID':'commodityGold','cardType':'commodity'}]," +
+			"'buildingCardDefinitions':[" +
+			building + "'friendlyID':'buildingHQ_1','baseID':'buildingHQ_1','buildingType':'Base','buildingSubType':'HomeBase','hitPoints':1000}," +
+			building + "'friendlyID':'buildingStore_1','baseID':'buildingStore_1','buildingType':'Resource','buildingSubType':'Storage','hitPoints':300}," +
+			building + "'friendlyID':'buildingWall_1','baseID':'buildingWall_1','buildingType':'Defence','buildingSubType':'Wall','hitPoints':200}]," +
+			"'placementCardDefinitions':[{'friendlyID':'placementRock','cardType':'placement'}]," +
+			"'islandCardDefinitions':[{'friendlyID':'islandTest','cardType':'island','hexGridCenter':[6,6],'hexIslandRadius':5,'pierLocation':['6,11']" + (island ?? Map()) + "}]," +
+			"'collectionCardDefinitions':[{'friendlyID':'collection1','cardType':'collection'}]," +
+			"'miscCardDefinitions':[{'friendlyID':'miscIslandPath','cardType':'misc'}]," +
+			"'attributeCardDefinitions':[{'friendlyID':'attributeLandSeg3_0','cardType':'attribute'}]," +
+			"'barrackCardDefinitions':[{'friendlyID':'barrack1','cardType':'barrack'}]}"));
+		GameData.Feed("GroundKitPieces.JSON", Json("[{'friendlyID':'groundGrass','shortID':'G01'},{'friendlyID':'groundLava','shortID':'B01'}]"));
+		GameData.Feed("GeneralBuffCards.JSON", Json(buffs));
+		GameData.Feed(ProfileManager.Instance.CreateTweakFileName(), Json(metaConsts));
+		MetaConstsManager.ConcreteABTests();
+	}
+
+	// The island's map: every cell within 5 of the centre, with the ground the function gives
+	// (null leaves the cell out).
+	public static string Map(Func<int, int, string> ground = null)
+	{
+		List<string> map = new List<string>();
+		Hex centre = new Hex(new GridLocation(6, 6));
+		for (int column = 0; column <= 12; column++)
+		{
+			for (int row = 0; row <= 12; row++)
+			{
+				string code = ground != null ? ground(column, row) : "G01";
+				if (code != null && Hex.Distance(new Hex(new GridLocation(row, column)), centre) <= 5)
+				{
+					map.Add(string.Format("'{0}:{1}:0:{2}'", column, row, code));
+				}
+			}
+		}
+		return ",'map':[" + string.Join(",", map) + "]";
+	}
+
+	// Proceeds the mission with the buildings placed ("fid:column:row:angle") and builds its
+	// island under a level root.
+	public static IslandCards Start(params string[] placements)
+	{
+		GameData.Feed("AllTheMissions.JSON", Json("[{'name':'m','hash':'m1','islandCardFID':'islandTest','numPathBuildings':[1,1,1,1,1,1],'placementCardXYAs':['" + string.Join("','", placements) + "']}]"));
+		GameData.Feed("MissionsExtra.JSON", "[]");
+		bool error = true;
+		MissionManager.Instance.RequestProceedMission("m1", e => error = e);
+		if (error)
+		{
+			throw new InvalidOperationException("mission did not proceed");
+		}
+		IslandCards islandCards = MissionManager.GetIslandCards();
+		LevelBuilder.Instance.BuildLevel(new GameObject("Level"), islandCards, false);
+		return islandCards;
+	}
+
+	public static GridCell Cell(int column, int row)
+	{
+		return LevelBuilder.Instance.GetGrid().Cell(row, column);
+	}
+}
