@@ -441,6 +441,9 @@ public sealed class LevelBuilder : MonoSingletonAuto<LevelBuilder>
 	{
 		if (grid != null)
 		{
+			// Destroy takes effect at the end of the frame: the old grid gives up its name now,
+			// so the new grid registers under it.
+			MonoSingletonAuto<GridManager>.Instance.DeRegister(grid);
 			Destroy(grid.gameObject);
 		}
 		if (piersObj != null)
