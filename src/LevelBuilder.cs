@@ -896,7 +896,7 @@ public sealed class LevelBuilder : MonoSingletonAuto<LevelBuilder>
 
 	/// <summary>
 	/// One pier object per pier of the island, facing the HQ, and each pier's route: the one
-	/// stored on the island's cards, else a new one.
+	/// stored on the island's cards, else (none, or a bad one) the direct path to the HQ.
 	/// </summary>
 	private void CreatePiers(IslandCards islandCards)
 	{
@@ -932,21 +932,9 @@ public sealed class LevelBuilder : MonoSingletonAuto<LevelBuilder>
 			indexer.pierID = pier.id;
 			indexer.pierNumberUI = pier.pierNumberUI;
 			pierObjects[pier.id] = pierObj;
-
-			List<int> stored = islandCards.PierPath(pier.id);
-			if (stored != null && stored.Count >= 2)
-			{
-				pier.route = new List<GridLocation>(stored.Count / 2);
-				for (int k = 0; k + 1 < stored.Count; k += 2)
-				{
-					pier.route.Add(new GridLocation(stored[k], stored[k + 1]));
-				}
-			}
-			else
-			{
-				route.ShufflePierRoute(pier.id, islandCards);
-			}
 		}
+
+		route.GeneratePierRoutes(islandCards);
 	}
 
 	public GameObject GetPierObjectByID(int pierID)
