@@ -5,13 +5,15 @@ using UnityEngine;
 // A PvE raid on a small test island, set up as the game sets it up: the boot's data files handed
 // to the managers that ask for them, the mission proceeded by MissionManager and its island built
 // by LevelBuilder as LevelController builds it. The island has radius 5 around column 6, row 6,
-// a pier at column 6, row 11 and grass ("G01") everywhere unless the test's map says otherwise.
+// with a pier at column 6, row 11 and grass ("G01") everywhere unless the test says otherwise.
 static class Raid
 {
 	static string Json(string text)
 	{
 		return text.Replace('\'', '"');
 	}
+
+	public const string Pier = ",'pierLocation':['6,11']";
 
 	// Boot data: card definitions (every type the manager reads needs one), ground pieces, the
 	// tweak file and the general buffs.
@@ -37,7 +39,7 @@ static class Raid
 			building + "'friendlyID':'buildingStore_1','baseID':'buildingStore_1','buildingType':'Resource','buildingSubType':'Storage','hitPoints':300}," +
 			building + "'friendlyID':'buildingWall_1','baseID':'buildingWall_1','buildingType':'Defence','buildingSubType':'Wall','hitPoints':200}]," +
 			"'placementCardDefinitions':[{'friendlyID':'placementRock','cardType':'placement'}]," +
-			"'islandCardDefinitions':[{'friendlyID':'islandTest','cardType':'island','hexGridCenter':[6,6],'hexIslandRadius':5,'pierLocation':['6,11']" + (island ?? Map()) + "}]," +
+			"'islandCardDefinitions':[{'friendlyID':'islandTest','cardType':'island','hexGridCenter':[6,6],'hexIslandRadius':5" + (island ?? Pier + Map()) + "}]," +
 			"'collectionCardDefinitions':[{'friendlyID':'collection1','cardType':'collection'}]," +
 			"'miscCardDefinitions':[{'friendlyID':'miscIslandPath','cardType':'misc'}]," +
 			"'attributeCardDefinitions':[{'friendlyID':'attributeLandSeg3_0','cardType':'attribute'}]," +
