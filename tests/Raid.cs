@@ -29,10 +29,11 @@ static class Raid
 		BuffManager.Instance.LoadData();
 		MetaConstsManager.LoadData();
 		MetaMissionsGlobalManager.LoadData();
+		SquadSkillManager.Instance.LoadData();
 
 		string building = "{'cardType':'building','assetPath':'b.prefab','layout':[-1],'attackableType':'RouteOnly','element':'RED',";
 		GameData.Feed("AllTheCards2.JSON", Json("{'heroCardDefinitions':[{'friendlyID':'hero1','cardType':'hero'}]," +
-			"'squadCardDefinitions':[{'friendlyID':'squad1','baseID':'squad1','cardType':'squad'}]," +
+			"'squadCardDefinitions':[{'friendlyID':'squad1','baseID':'squad1','cardType':'squad','initialHitPoints':[300,300],'hitPointsMod':100,'initialAttackPoints':[100,100],'attackPointsMod':100,'validBuffs':['buffAtk','buffHP'],'initialSkill':['skillBlast']}]," +
 			"'commodityCardDefinitions':[{'friendlyID':'commodityGold','cardType':'commodity'}]," +
 			"'buildingCardDefinitions':[" +
 			building + "'friendlyID':'buildingHQ_1','baseID':'buildingHQ_1','buildingType':'Base','buildingSubType':'HomeBase','hitPoints':1000}," +
@@ -46,6 +47,7 @@ static class Raid
 			"'barrackCardDefinitions':[{'friendlyID':'barrack1','cardType':'barrack'}]}"));
 		GameData.Feed("GroundKitPieces.JSON", Json("[{'friendlyID':'groundGrass','shortID':'G01'},{'friendlyID':'groundLava','shortID':'B01'}]"));
 		GameData.Feed("GeneralBuffCards.JSON", Json(buffs));
+		GameData.Feed("SquadSkills.JSON", Json("[{'friendlyID':'skillBlast','tense':'active','damageElement':'BLUE','attackScale':2,'targets':['building'],'buffs':['buffSkill'],'buffValues':[30]}]"));
 		GameData.Feed(ProfileManager.Instance.CreateTweakFileName(), Json(metaConsts));
 		MetaConstsManager.ConcreteABTests();
 	}
@@ -83,8 +85,31 @@ static class Raid
 			throw new InvalidOperationException("mission did not proceed");
 		}
 		IslandCards islandCards = MissionManager.GetIslandCards();
-		LevelBuilder.Instance.BuildLevel(new GameObject("Level"), islandCards, false);
+		GameObject level = new GameObject("Level");
+		// The level scene's controller (its Start, which loads and builds the level, waits for a frame).
+		level.AddComponent<LevelController>();
+		LevelBuilder.Instance.BuildLevel(level, islandCards, false);
 		return islandCards;
+	}
+
+	// The squad card picked for the raid (as the squad screen picks it), with the buffs given as
+	// indices into its validBuffs (0 buffAtk, 1 buffHP); its skill is skillBlast.
+	public static MetaCard PickSquad(params int[] buffs)
+	{
+		MetaCard card = new MetaCard();
+		card.FID = "squad1";
+		card.IID = (MetaID)"squad1_1";
+		card.U = buffs;
+		MissionManager.Instance.selectedSquadCards = new List<MetaCard> { card };
+		return card;
+	}
+
+	// What the squad's buffs and skills do when the level is ready.
+	public static void LevelReady()
+	{
+		MetaCard[] squad = MissionManager.Instance.selectedSquadCards.ToArray();
+		BuffManager.Instance.EquipLevelBuffs(squad, null);
+		SquadSkillManager.Instance.EquipSquadSkills(squad);
 	}
 
 	public static GridCell Cell(int column, int row)

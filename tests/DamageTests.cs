@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Damage in a raid: attackers built from a base attack and the buffs' damage strings, receivers
+// with an element and keys, the element tables and damage scales of MetaConsts, and the health
+// of buildings, towers and squad members that takes the result.
+public class DamageTests
+{
+	// Against RED: RED 100, BLUE 150, GREEN 50; against BLUE: RED 50. Player damage doubled,
+	// enemy damage halved.
+	const string Consts = "{'damageRedFactors':[100,150,50,100,100],'damageBlueFactors':[50,100,150,100,100],'damagePlayerScale':'2','damageEnemyScale':'0.5','damageToStars':[10,50,100]}";
+	const string Buffs = "[{'friendlyID':'buffAtk','modifyStat':['SquadAttack'],'effect':['{0}%'],'values':[50]}," +
+		"{'friendlyID':'buffHP','modifyStat':['SquadHP'],'effect':['{0}%'],'values':[20]}," +
+		"{'friendlyID':'buffSkill','modifyStat':['SkillAttack'],'effect':['+{0}'],'values':[30]}," +
+		"{'friendlyID':'buffTank','modifyStat':['SquadAttack'],'effect':['+{0} CRITICAL_ON'],'condition':['tank_ON'],'values':[100]}," +
+		"{'friendlyID':'buffThird','modifyStat':['SquadAttack'],'effect':['#{0}'],'condition':['Shot//3'],'values':[1]}]";
+
+	public DamageTests()
+	{
+		PlayerLoop.Reset();
+	}
+
+	static EnemyBaseController Troop(Transform parent, string card)
+	{
+		GameObject troop = new GameObject("troop");
+		troop.transform.parent = parent;
+		troop.AddComponent<Health>();
+		EnemyBaseController controller = troop.AddComponent<EnemyBaseController>();
+		controller.InitialiseFromCard(new EnemyCard(card), null);
+		return controller;
+	}
+
+	static DamageAttacker Attacker(DamageHandlerBase.Owner owner, DamageHandlerBase.DamageElement element, float attack, string modifyType)
+	{
+		DamageAttacker attacker = new DamageAttacker();
+		attacker.SetOwner(owner);
+		attacker.ParseAttacker(element, attack, BuffManager.Instance.ModifyDamageString(string.Empty, modifyType, attacker));
+		attacker.ParseConditionStrings();
+		attacker.UpdateConditions(0);
+		return attacker;
+	}
+
+	[Fact]
+	public void ASpecialAttackHitsTheTowersOfTheBuildingUnderAttackStepByStep()
+	{
+		Raid.Boot(Consts, Buffs);
+		Raid.PickSquad(0);
+		Raid.Start("buildingHQ_1:6:6:0");
+		Raid.LevelReady();
+		BuildingController hq = Raid.Cell(6, 6).BuildingController;
+		Health tower = Troop(hq.transform, "enemy:tower|H:1000").healthComponent;
+		GunSquadGameController.Instance.SetActiveBuilding(hq);
+
+		// The skill's timeline, as activating it places one, drives the damage percentage.
+		EquippedSkill skill = SquadSkillManager.Instance.GetEquippedSkill(0);
+		skill.durationTimer = 5f;
+		skill.timeline = new GameObject("timeline");
+		GameObject part = new GameObject("damage");
+		part.transform.parent = skill.timeline.transform;
+		ApplyBuildingDamage damage = part.AddComponent<ApplyBuildingDamage>();
+
+		// Attack 100 x skill scale 2, +50% squad attack, +30 while the skill is active, doubled
+		// for the player: 660 in all, dealt as the percentage rises by more than 5 (or to 100).
+		damage.PercentageDamageToApply = 4f;
+		Assert.Equal(1000f, tower.health);
+		damage.PercentageDamageToApply = 10f;
+		Assert.Equal(934f, tower.health);
+		damage.PercentageDamageToApply = 14f;
+		Assert.Equal(934f, tower.health);
+		damage.PercentageDamageToApply = 100f;
+		Assert.Equal(340f, tower.health);
+		damage.PercentageDamageToApply = 0f;
+		damage.PercentageDamageToApply = 50f;
+		Assert.Equal(10f, tower.health);
+	}
+
+	[Fact]
+	public void AHitOnABuildingCountsTowardsTheRaidsDamageAndStars()
+	{
+		Raid.Boot(Consts, Buffs);
+		Raid.PickSquad(0);
+		Raid.Start("buildingHQ_1:6:6:0", "buildingWall_1:6:9:0");
+		Raid.LevelReady();
+		BuildingController hq = Raid.Cell(6, 6).BuildingController;
+		hq.InitialiseDestructibleGroup(hq.GetCurrentHealth());
+
+		// A BLUE squad shot on the RED HQ: 100 +50%, x150% for the element, doubled.
+		HitInfo hit = new HitInfo();
+		hit.attackDamageHandler = Attacker(DamageHandlerBase.Owner.Player, DamageHandlerBase.DamageElement.BLUE, 100f, "SquadAttack");
+		hit.receiverDamageHandler = hq.GetComponentInChildren<BuildingDestructibleGroup>().ReceiverDamageHandler;
+		Assert.True(hit.receiverDamageHandler.HasKey("building"));
+		hit.SetDamage(hit.attackDamageHandler.ApplyToReceiver(hit.receiverDamageHandler));
+		hq.DoApplyDamage(hit, false, false);
+
+		Assert.Equal(550f, hq.GetCurrentHealth());
+		Assert.Equal(0.55f, hq.GetNormalisedHealth(), 3);
+		// 450 of the island's 1200 hit points.
+		Assert.Equal(37, MissionManager.Instance.CalculateDamagePercent());
+		Assert.Equal(1, MissionManager.Instance.DamageToStars(37));
+	}
+
+	[Fact]
+	public void ASquadMemberStartsWithItsBuffedHealthAndTakesEnemyHitsScaled()
+	{
+		Raid.Boot(Consts, Buffs);
+		Raid.PickSquad(1);
+		Raid.Start("buildingHQ_1:6:6:0");
+		Raid.LevelReady();
+
+		EnemyCard card = System.Linq.Enumerable.First(MissionManager.ActiveMissionInstance.MissionDecks.GetEnemyDeck("squad").AllCards());
+		GameObject member = new GameObject("member");
+		Health health = member.AddComponent<Health>();
+		EnemyBaseController controller = member.AddComponent<EnemyBaseController>();
+		controller.InitialiseFromCard(card, null);
+		// As the squad's spawner does when the member appears.
+		health.health = BuffManager.Instance.ModifyStat(health.health, "SquadHP", false, controller.damageHandlerRef);
+		Assert.Equal(360f, health.health);
+
+		HitInfo hit = new HitInfo();
+		hit.attackDamageHandler = Attacker(DamageHandlerBase.Owner.Enemy, DamageHandlerBase.DamageElement.RED, 41f, "EnemyAttack");
+		Assert.Equal(21f, controller.ApplyHitDamage(hit));
+		Assert.Equal(339f, health.health);
+	}
+}
