@@ -122,4 +122,57 @@ public class DamageTests
 		Assert.Equal(21f, controller.ApplyHitDamage(hit));
 		Assert.Equal(339f, health.health);
 	}
+
+	[Fact]
+	public void ModifiersAddScaleOrReplaceAndSomeAimAtOneElementOrStat()
+	{
+		Raid.Boot(Consts);
+		DamageAttacker attacker = new DamageAttacker();
+		attacker.ParseAttacker(DamageHandlerBase.DamageElement.RED, 100f, "+20 50% BLUE:#10 GREEN:-500 clip:+5 clip:10% nonsense");
+
+		Assert.Equal(180f, attacker.ApplyToReceiver(new DamageReceiver()));
+		DamageReceiver blue = new DamageReceiver();
+		blue.ParseReceiver(DamageHandlerBase.DamageElement.BLUE, string.Empty);
+		Assert.Equal(5f, attacker.ApplyToReceiver(blue));
+		DamageReceiver green = new DamageReceiver();
+		green.ParseReceiver(DamageHandlerBase.DamageElement.GREEN, string.Empty);
+		Assert.Equal(0f, attacker.ApplyToReceiver(green));
+		Assert.Equal(5.5f, attacker.GetResolvedDamage("clip"), 3);
+		Assert.Equal(180f, attacker.GetResolvedDamage("red"));
+	}
+
+	[Fact]
+	public void ConditionalEffectsWaitForTheirTargetOrShot()
+	{
+		Raid.Boot(Consts, Buffs);
+		BuffManager.Instance.EquipGeneralBuff("buffTank");
+		BuffManager.Instance.EquipGeneralBuff("buffThird");
+		DamageAttacker attacker = Attacker(DamageHandlerBase.Owner.Undefined, DamageHandlerBase.DamageElement.RED, 10f, "SquadAttack");
+		DamageReceiver tank = Troop(null, "enemy:tank|H:500|RCV:tank_ON").damageHandlerRef;
+		DamageReceiver other = Troop(null, "enemy:grunt|H:500").damageHandlerRef;
+
+		Assert.Equal(110f, attacker.ApplyToReceiver(tank));
+		Assert.True(attacker.IsKeyActive("CRITICAL", tank));
+		Assert.Equal(10f, attacker.ApplyToReceiver(other));
+		Assert.False(attacker.IsKeyActive("CRITICAL", other));
+		// "Shot//3" holds on every third shot, counted from 0.
+		attacker.UpdateConditions(2);
+		Assert.Equal(1f, attacker.ApplyToReceiver(other));
+		attacker.UpdateConditions(3);
+		Assert.Equal(10f, attacker.ApplyToReceiver(other));
+	}
+
+	[Fact]
+	public void AOneHitKillTakesAllOfATroopsHealth()
+	{
+		Raid.Boot(Consts);
+		EnemyBaseController troop = Troop(null, "enemy:grunt|H:500");
+		HitInfo hit = new HitInfo();
+		hit.attackDamageHandler = new DamageAttacker();
+		hit.attackDamageHandler.ParseAttacker(DamageHandlerBase.DamageElement.RED, 1f, "ONEHITKILL_ON");
+
+		troop.ApplyHitDamage(hit);
+		Assert.True(troop.healthComponent.IsDead());
+		Assert.Equal(HitInfo.DamageType.OneHitKill, hit.damageType);
+	}
 }

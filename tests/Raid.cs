@@ -46,6 +46,7 @@ static class Raid
 			"'attributeCardDefinitions':[{'friendlyID':'attributeLandSeg3_0','cardType':'attribute'}]," +
 			"'barrackCardDefinitions':[{'friendlyID':'barrack1','cardType':'barrack'}]}"));
 		GameData.Feed("GroundKitPieces.JSON", Json("[{'friendlyID':'groundGrass','shortID':'G01'},{'friendlyID':'groundLava','shortID':'B01'}]"));
+		GameData.Feed("IslandDecorations.JSON", "[]");
 		GameData.Feed("GeneralBuffCards.JSON", Json(buffs));
 		GameData.Feed("SquadSkills.JSON", Json("[{'friendlyID':'skillBlast','tense':'active','damageElement':'BLUE','attackScale':2,'targets':['building'],'buffs':['buffSkill'],'buffValues':[30]}]"));
 		GameData.Feed(ProfileManager.Instance.CreateTweakFileName(), Json(metaConsts));

@@ -123,4 +123,26 @@ public class RouteGenerationTests
 		Assert.Equal(6, pier.pierNumberUI);
 		Assert.Equal(3, pier.neighbourIndex);
 	}
+
+	[Fact]
+	public void TheCameraStepsAlongTheRouteFromAttackToAttack()
+	{
+		Raid.Boot(island: Raid.Pier + Raid.Map() + ",'pierPath':['6:11,4:9,6:6']");
+		Raid.Start("buildingHQ_1:6:6:0", "buildingStore_1:4:9:0");
+		List<RouteSection> sections = LevelBuilder.Instance.RouteSections;
+
+		// As the game controller sets up the camera's route.
+		RouteHandler camera = new RouteHandler();
+		camera.RouteLinearPathCameraPos = LevelBuilder.Instance.RouteLinearPathCameraPos;
+		GameObject owner = new GameObject("camera");
+		camera.Initialise(new GridLocation(-1, -1), owner);
+		Assert.Equal(Raid.Cell(6, 11).transform.position + Vector3.up * 6f, owner.transform.position);
+
+		Assert.Same(sections[1], camera.StepRouteSection(true));
+		float step = Mathf.Sqrt(3f) * LevelBuilder.Instance.GetGrid().info.radius;
+		Assert.Equal(step * sections[1].positioner.routeStepIndexPos, camera.GetSectionPathLength(), 3);
+		Assert.Same(sections[2], camera.StepRouteSection(true));
+		Assert.Null(camera.StepRouteSection(true));
+		Assert.Equal(2, camera.SectionIndex);
+	}
 }
