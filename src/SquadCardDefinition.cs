@@ -262,7 +262,7 @@ public class SquadCardDefinition : CardDefinition, ISerializationCallbackReceive
             rank = cardDef.rank;
             level = cardDef.level;
         } 
-        return cardDef.rank;
+        return rank;
     }
 
     public static int GetMaxLevel(SquadCardDefinition cardDef)
