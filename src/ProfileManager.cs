@@ -3402,11 +3402,13 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
         logInStatus = LogInStatus.Stopped;
     }
 
+    // Clear of the low bits, where each set bit switches one kind of notification off (bit 0: the
+    // comeback reminders, 2: buildings, 3: squads, 7: research, 10: rewards).
     [Flags]
     public enum PushNotifIDMask
     {
-        PlatformEnabled = 1 << 0,
-        UserEnabled = 1 << 1,
+        PlatformEnabled = 1 << 30,
+        UserEnabled = 1 << 29,
     }
 
     public enum LogInStatus

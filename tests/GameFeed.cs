@@ -76,7 +76,7 @@ static class GameFeed
 {"friendlyID":"squadRifle_2_1","cardType":"squad","baseID":"squadRifle","rank":2,"level":1,"levelUpID":"squadRifle_1_1"}],
 "commodityCardDefinitions":[{"friendlyID":"commodityGold","cardType":"commodity"},{"friendlyID":"commodityOil","cardType":"commodity"},{"friendlyID":"commodityGem","cardType":"commodity"}],
 "buildingCardDefinitions":[
-{"friendlyID":"buildingHQ","cardType":"building","level":0},
+{"friendlyID":"buildingHQ","cardType":"building","name":"BNAME_HQ","level":0},
 {"friendlyID":"buildingHQ_1","cardType":"building","baseID":"buildingHQ","name":"BNAME_HQ","level":1,"buildingSubType":"HomeBase","levelUpID":"buildingHQ_2","levelUpCost":["commodityGold:1000"],"levelUpTime":3600},
 {"friendlyID":"buildingHQ_2","cardType":"building","baseID":"buildingHQ","name":"BNAME_HQ","level":2,"buildingSubType":"HomeBase"},
 {"friendlyID":"buildingGoldMine","cardType":"building","level":0,"buildingLimit":["1:1","2:3"]},
@@ -87,7 +87,7 @@ static class GameFeed
 "placementCardDefinitions":[{"friendlyID":"placementTree","cardType":"placement"}],
 "islandCardDefinitions":[{"friendlyID":"islandHome","cardType":"island"}],
 "collectionCardDefinitions":[{"friendlyID":"collectionMedals","cardType":"collection"}],
-"miscCardDefinitions":[{"friendlyID":"miscQuest","cardType":"misc"}],
+"miscCardDefinitions":[{"friendlyID":"miscQuest","cardType":"misc"},{"friendlyID":"miscGachaFree","cardType":"misc"}],
 "attributeCardDefinitions":[{"friendlyID":"attributeBuilders_1","cardType":"attribute","level":1,"modValue":1}],
 "barrackCardDefinitions":[{"friendlyID":"barrackSquad_1","cardType":"barrack"}]
 }
