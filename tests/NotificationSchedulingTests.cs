@@ -14,7 +14,7 @@ public class NotificationSchedulingTests : IDisposable
 
 	const string Tweaks = """
 {"serverNotifsEnabled":2047,"comebackNotifText":["NOTIF_Back1","NOTIF_Back3","NOTIF_Back7"],"comebackNotifDays":[1,3],
-"gachaPackTypes_PreBackpackUnlock":["miscGachaFree","gachaUnknown"],"retentionPullRewardNumNotifications":2,
+"gachaPackTypes_PreBackpackUnlock":["miscGachaFree","gachaUnknown"],"warFactroyResearchList":["attributeTank_1"],"retentionPullRewardNumNotifications":2,
 "enablePushLoginRewards":true,"pushLoginRewardRepeatHours":24,"pushLoginRewardNotifyMissedCycles":0,"pushLoginRewardNumNotifications":2}
 """;
 
@@ -37,7 +37,11 @@ public class NotificationSchedulingTests : IDisposable
 		TextManager.Load(new Dictionary<string, string> {
 			{ "BNAME_Mine", "Gold Mine" }, { "BNAME_HQ", "Headquarters" },
 			{ "NOTIF_FinishFirstBuild_Body", "<NAME> is built" }, { "NOTIF_FinishUpgradeBuild_Body", "<NAME> reached level <LEVEL>" },
-			{ "NOTIF_Push0", "Reward A" }, { "NOTIF_Push1", "Reward B" }, { "NOTIF_Push2", "Reward C" } }, "en");
+			{ "NOTIF_Push0", "Reward A" }, { "NOTIF_Push1", "Reward B" }, { "NOTIF_Push2", "Reward C" },
+			{ "CTITLE_barrackSquadB", "Squad B<LEVEL>" }, { "NOTIF_FinishFirstBarrackCooldown_Body", "<NAME> is ready" },
+			{ "NOTIF_FinishLastBarrackCooldown_Body", "All squads ready" }, { "CNUMBER_squadRifle", "3rd" }, { "CTITLE_squadRifle", "Rifles" },
+			{ "RANKNAME_2", "Sergeant" }, { "NOTIF_FinishFirstSquadPromote_Body", "<NAME>: <RANK>" },
+			{ "CTITLE_attributeTank", "Tank" }, { "NOTIF_ResearchComplete_Body", "<NAME> <LEVEL> researched" } }, "en");
 		profile = MonoSingletonAuto<ProfileManager>.Instance;
 		profile.ClearCards();
 		Player(On);
@@ -127,6 +131,32 @@ public class NotificationSchedulingTests : IDisposable
 
 		manager.OnApplicationPause(false);
 		Assert.Equal(Enumerable.Range(0, scheduled.Count), cancelled);
+	}
+
+	[Fact]
+	public void SquadCooldownsPromotionsAndResearchAreScheduledWithTheirNames()
+	{
+		GameFeed.Cards(
+			"{\"FID\":\"barrackSquadA_1\",\"IID\":\"30\",\"TS\":[\"" + GameFeed.At(900) + "\"]}",
+			"{\"FID\":\"barrackSquadB_0\",\"IID\":\"31\",\"TS\":[\"" + GameFeed.At(300) + "\"]}",
+			"{\"FID\":\"barrackSquadC_0\",\"IID\":\"32\",\"TS\":[\"" + GameFeed.At(5) + "\"]}",
+			"{\"FID\":\"squadRifle_1_2\",\"IID\":\"33\",\"T\":\"" + GameFeed.At(1200) + "\"}",
+			"{\"FID\":\"attributeTank_1\",\"IID\":\"34\",\"T\":\"" + GameFeed.At(600) + "\"}");
+		manager.OnApplicationPause(true);
+
+		// The soonest and the latest squad cooldowns (the one about to end is left out).
+		Note first = Find("FirstSquadCooldown-barrackSquadB");
+		Assert.Equal("Squad B1 is ready", first.Body);
+		Near(300, first.Seconds);
+		Near(900, Find("LastSquadCooldown-barrackSquadA").Seconds);
+		Assert.Equal(2, scheduled.Count(n => n.Id.Contains("SquadCooldown-")));
+
+		Note promotion = Find("SquadMemberPromote-squadRifle");
+		Assert.Equal("3rd Rifles: Sergeant", promotion.Body);
+		Near(1200, promotion.Seconds);
+		Note research = Find("Researched-attributeTank_1");
+		Assert.Equal("Tank 2 researched", research.Body);
+		Near(600, research.Seconds);
 	}
 
 	[Theory]
@@ -239,5 +269,17 @@ public class NotificationSchedulingTests : IDisposable
 		manager.ResumeNotificationDispatch();
 		PlayerLoop.RunFrame(0.1f);
 		Assert.Equal(new[] { "Local:a", "Remote:", }, received);
+	}
+
+	[Fact]
+	public void PermissionIsAskedOfPlayersNotOptedInAndOnlyUntilTheyDecline()
+	{
+		Assert.False(manager.CanShowAskPermissionNativeDialog(ZALVATIANotificationFlowType.OnBoarding));
+		Player(0);
+		Assert.True(manager.CanShowAskPermissionNativeDialog(ZALVATIANotificationFlowType.OnBoarding));
+		manager.ShowAskPermissionNativeDialog(ZALVATIANotificationFlowType.OnBoarding);
+		// The player taps "No, thanks" (the dialog's first button).
+		NativeDialog.OnMessageBoxButton(TextManager.Msg("NOTIFDIALOG_AskPerm_Btn1"));
+		Assert.False(manager.CanShowAskPermissionNativeDialog(ZALVATIANotificationFlowType.OnBoarding));
 	}
 }
