@@ -24,7 +24,7 @@ namespace UnityEngine
 		public static Camera main {
 			get {
 				foreach (Camera c in FindObjectsOfType<Camera>()) {
-					if (c.CompareTag("MainCamera")) {
+					if (c.tag == "MainCamera") {
 						return c;
 					}
 				}

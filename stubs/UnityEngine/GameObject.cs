@@ -83,11 +83,6 @@ namespace UnityEngine
 			PlayerLoop.ApplyActivation(this);
 		}
 
-		public bool CompareTag(string tag)
-		{
-			return this.tag == tag;
-		}
-
 		// Components
 
 		public T AddComponent<T>() where T : Component

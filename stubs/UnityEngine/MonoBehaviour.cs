@@ -28,7 +28,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
-			return PlayerLoop.StartCoroutine(this, routine, null);
+			return PlayerLoop.StartCoroutine(this, routine);
 		}
 
 		public Coroutine StartCoroutine(string methodName)
@@ -48,7 +48,7 @@ namespace UnityEngine
 			if (!gameObject.activeInHierarchy) {
 				return null;
 			}
-			return PlayerLoop.StartCoroutine(this, routine, methodName);
+			return PlayerLoop.StartCoroutine(this, routine);
 		}
 
 		public void StopCoroutine(Coroutine routine)
@@ -56,44 +56,9 @@ namespace UnityEngine
 			PlayerLoop.StopCoroutines(this, c => c == routine);
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			PlayerLoop.StopCoroutines(this, c => c.routine == routine);
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			PlayerLoop.StopCoroutines(this, c => c.methodName == methodName);
-		}
-
-		public void StopAllCoroutines()
-		{
-			PlayerLoop.StopCoroutines(this, c => true);
-		}
-
 		public void Invoke(string methodName, float time)
 		{
-			PlayerLoop.AddInvoke(this, methodName, time, -1f);
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			PlayerLoop.AddInvoke(this, methodName, time, repeatRate);
-		}
-
-		public void CancelInvoke()
-		{
-			PlayerLoop.CancelInvoke(this, null);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			PlayerLoop.CancelInvoke(this, methodName);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return PlayerLoop.IsInvoking(this, methodName);
+			PlayerLoop.AddInvoke(this, methodName, time);
 		}
 	}
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
 			public MonoBehaviour target;
 			public string methodName;
 			public float time;
-			public float repeatRate;
 		}
 
 		class PendingDestroy
@@ -115,7 +114,7 @@ namespace UnityEngine
 				object result = method.Invoke(b, null);
 				IEnumerator routine = result as IEnumerator;
 				if (routine != null && b.gameObject.activeInHierarchy) {
-					StartCoroutine(b, routine, message);
+					StartCoroutine(b, routine);
 				}
 			} catch (TargetInvocationException e) {
 				Debug.LogException(e.InnerException);
@@ -190,7 +189,7 @@ namespace UnityEngine
 				Call(b, "OnDestroy");
 			}
 			StopCoroutines(b, co => true);
-			CancelInvoke(b, null);
+			invocations.RemoveAll(i => i.target == (object)b);
 			behaviours.Remove(b);
 		}
 
@@ -215,9 +214,9 @@ namespace UnityEngine
 
 		// Coroutines
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine co = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+			Coroutine co = new Coroutine { owner = owner };
 			co.stack.Push(routine);
 			coroutines.Add(co);
 			Step(co);
@@ -314,19 +313,9 @@ namespace UnityEngine
 
 		// Invoke
 
-		internal static void AddInvoke(MonoBehaviour target, string methodName, float delay, float repeatRate)
+		internal static void AddInvoke(MonoBehaviour target, string methodName, float delay)
 		{
-			invocations.Add(new Invocation { target = target, methodName = methodName, time = Time.time + delay, repeatRate = repeatRate });
-		}
-
-		internal static void CancelInvoke(MonoBehaviour target, string methodName)
-		{
-			invocations.RemoveAll(i => i.target == (object)target && (methodName == null || i.methodName == methodName));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour target, string methodName)
-		{
-			return invocations.Exists(i => i.target == (object)target && i.methodName == methodName);
+			invocations.Add(new Invocation { target = target, methodName = methodName, time = Time.time + delay });
 		}
 
 		static void RunInvocations()
@@ -335,11 +324,7 @@ namespace UnityEngine
 				if (i.time > Time.time || !invocations.Contains(i)) {
 					continue;
 				}
-				if (i.repeatRate > 0f) {
-					i.time += i.repeatRate;
-				} else {
-					invocations.Remove(i);
-				}
+				invocations.Remove(i);
 				if (i.target.isActiveAndEnabled) {
 					Call(i.target, i.methodName);
 				}
