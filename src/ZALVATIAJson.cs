@@ -37,11 +37,12 @@ public static class ZALVATIAJson
 	}
 
 	/// <summary>
-	/// Reads a JSON array through TWrapper, a class whose field "data" holds the list.
+	/// Reads through TWrapper, a class whose field "data" holds the list: either an object with
+	/// that field (as RequestDataFile2 hands over) or a bare JSON array, which is wrapped first.
 	/// </summary>
 	public static T ToObject<T, TWrapper>(this string json, JsonLib lib)
 	{
-		string wrapped = "{\"data\":" + json + "}";
+		string wrapped = json.TrimStart().StartsWith("[") ? "{\"data\":" + json + "}" : json;
 		object wrapper = lib == JsonLib.UnityJson ? JsonUtility.FromJson<TWrapper>(wrapped) : LitJson.JsonMapper.ToObject<TWrapper>(wrapped);
 		FieldInfo field = typeof(TWrapper).GetField("data", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		return wrapper == null ? default(T) : (T)field.GetValue(wrapper);
