@@ -498,7 +498,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
         metaServer = s;
         uIDFileExt = String.Empty;
 
-        serverURL = "https://game-ttb.example/";
+        serverURL = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "https://game-ttb.example/";
         uIDFileExt = "ExternalProduction5";
 
         uIDPath = Application.persistentDataPath + "/TTB_" + uIDFileExt + "_UID.json";
