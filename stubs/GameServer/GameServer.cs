@@ -32,10 +32,11 @@ public static class GameServer
 	public static string Url { get; private set; }
 
 	/// <summary>
-	/// Starts the server on 127.0.0.1 (port 0 takes a free one) and returns its base URL. Profiles
-	/// are kept in saveFolder: the argument, else the folder named by GAME_SERVER_SAVE, else
-	/// GameServer under the persistent data path. The data files come from the ServerData folder
-	/// beside this assembly, else the one named by GAME_SERVER_DATA.
+	/// Starts the server on 127.0.0.1 (port 0 takes a free one) and returns its base URL, which it
+	/// also puts in this process's GAME_SERVER_URL, the setting the game's ServerDataManager reads.
+	/// Profiles are kept in saveFolder: the argument, else the folder named by GAME_SERVER_SAVE,
+	/// else GameServer under the persistent data path. The data files come from the folder named by
+	/// GAME_SERVER_DATA, else the ServerData folder beside this assembly.
 	/// </summary>
 	public static string Start(int port = 0, string saveFolder = null)
 	{
@@ -58,6 +59,7 @@ public static class GameServer
 			listener.Start();
 			HttpListener serving = listener;
 			Task.Run(() => Serve(serving));
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", Url);
 			System.Console.WriteLine("[GameServer] listening on " + Url + " (profiles in " + saveFolder + ")");
 			return Url;
 		}

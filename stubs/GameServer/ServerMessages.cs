@@ -228,6 +228,9 @@ namespace LocalGameServer
 			Add(m, Line.Messages, list.ToJson());
 		}
 
+		// The time of something that never happened yet.
+		const string NeverTime = "2000-01-01T00:00:00Z";
+
 		static string Stamp(DateTime time)
 		{
 			return time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
@@ -309,10 +312,12 @@ namespace LocalGameServer
 			data["Health"] = 100;
 			data["FaceBookID"] = profile.FaceBookID;
 			data["InviteUsed"] = profile.InviteUsed;
+			data["DEPRECATED_RainDay"] = profile.RainDay;
+			data["DEPRECATED_RainLastTime"] = profile.RainLastTime ?? NeverTime;
 			data["InitialRewardIndex"] = profile.InitialRewardIndex;
-			data["InitialRewardTime"] = profile.InitialRewardTime;
+			data["InitialRewardTime"] = profile.InitialRewardTime ?? NeverTime;
 			data["ConstantRewardIndex"] = profile.ConstantRewardIndex;
-			data["ConstantRewardTime"] = profile.ConstantRewardTime;
+			data["ConstantRewardTime"] = profile.ConstantRewardTime ?? NeverTime;
 			data["ConsumedOffers"] = List(profile.ConsumedOffers);
 			data["Random"] = profile.Random;
 			data["PushNotifs"] = profile.PushNotifs;
@@ -768,8 +773,10 @@ namespace LocalGameServer
 		{
 			Register("LevelUp", m => {
 				StoredCard card = CardByID(m.Profile, m.IID(0));
+				// Several levels at once only when each completes at once.
 				int levels = Math.Max(1, m.Ints.Length > 1 ? m.Int(1) : 1);
-				for (int i = 0; i < levels && card.T == null; i++) {
+				LevelUp(m.Profile, card, m.Int(0) == 1, true);
+				for (int i = 1; i < levels && card.T == null; i++) {
 					LevelUp(m.Profile, card, m.Int(0) == 1, true);
 				}
 			});
@@ -1607,19 +1614,27 @@ namespace LocalGameServer
 					for (int i = 0; i < m.Int(1); i++) {
 						Grant(m.Profile, new[] { "miscGachaFree" });
 					}
+					m.Profile.RainDay++;
+					m.Profile.RainLastTime = Stamp(DateTime.UtcNow);
 				} else {
 					m.Profile.InitialRewardIndex++;
 					m.Profile.InitialRewardTime = Stamp(DateTime.UtcNow);
 				}
 			});
 			Register("ConstantReward", m => {
+				// Claims the reward of a slot (0 the initial, 1 the constant one): the profile's
+				// index of that slot into ConstantRewards, cleared once claimed.
 				JsonData rewards = files.ConstantRewards;
-				if (m.Int(0) < 0 || m.Int(0) >= rewards.Count) {
-					throw new Refusal("Server refused:No constant reward " + m.Int(0));
+				int index = m.Int(0) == 0 ? m.Profile.InitialRewardIndex : m.Profile.ConstantRewardIndex;
+				if (index < 0 || index >= rewards.Count) {
+					throw new Refusal("Server refused:No constant reward in slot " + m.Int(0));
 				}
-				Grant(m.Profile, ServerDataFiles.Strs(rewards[m.Int(0)], "rewards"));
-				m.Profile.ConstantRewardIndex = m.Int(0);
-				m.Profile.ConstantRewardTime = Stamp(DateTime.UtcNow);
+				Grant(m.Profile, ServerDataFiles.Strs(rewards[index], "rewards"));
+				if (m.Int(0) == 0) {
+					m.Profile.InitialRewardIndex = -1;
+				} else {
+					m.Profile.ConstantRewardIndex = -1;
+				}
 			});
 			Register("ConsumeOffer", m => {
 				if (!m.Profile.ConsumedOffers.Contains(m.Str(0))) {

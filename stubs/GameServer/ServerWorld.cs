@@ -83,6 +83,8 @@ namespace LocalGameServer
 		public string CartelUID;
 		public string FirstLogin;
 		public bool InviteUsed;
+		public int RainDay;
+		public string RainLastTime;
 		public int InitialRewardIndex = -1;
 		public string InitialRewardTime;
 		public int ConstantRewardIndex = -1;
