@@ -875,16 +875,36 @@ namespace LocalGameServer
 				NewCard(m.Profile, m.Str(0));
 			});
 			Register("StartBuilding", m => {
-				string fid = m.Str(0);
-				string type = CardType(fid);
-				if (type != "building" && type != "placement") {
-					throw new Refusal("Server refused:Not a building " + fid);
+				// Starts the next level of a card: a building placed at (column, row, angle), or
+				// with no place (-1, or 0 for research) the player's card of that name, else a new
+				// one. A name without its level ("buildingGoldMine") stands for its level 0; a card
+				// with no next level (a consumable) is bought again for its costs.
+				string fid = m.Str(0) ?? string.Empty;
+				bool placed = m.Int(0) > 0 || m.Int(1) > 0;
+				StoredCard card = placed ? null : m.Profile.Cards.Find(c => c.FID == fid || c.FID.StartsWith(fid + "_"));
+				if (card != null) {
+					fid = card.FID;
+				} else if (files.Card(fid + "_0") != null && string.IsNullOrEmpty(ServerDataFiles.Str(files.Card(fid), "levelUpID"))) {
+					fid += "_0";
 				}
-				StoredCard card = NewCard(m.Profile, fid);
-				card.X = new[] { m.Int(0) };
-				card.Y = new[] { m.Int(1) };
-				card.A = new[] { m.Int(2) };
-				card.CT = Stamp(DateTime.UtcNow);
+				JsonData def = files.Card(fid);
+				if (def == null) {
+					throw new Refusal("Server refused:No card " + m.Str(0));
+				}
+				if (string.IsNullOrEmpty(ServerDataFiles.Str(def, "levelUpID"))) {
+					Pay(m.Profile, ServerDataFiles.Strs(def, "costs"));
+					NewCard(m.Profile, fid);
+					return;
+				}
+				if (card == null) {
+					card = NewCard(m.Profile, fid);
+					if (placed) {
+						card.X = new[] { m.Int(0) };
+						card.Y = new[] { m.Int(1) };
+						card.A = new[] { m.Int(2) };
+					}
+					card.CT = Stamp(DateTime.UtcNow);
+				}
 				LevelUp(m.Profile, card, false, true);
 			});
 			Register("CollectCommodity", m => {
