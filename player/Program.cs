@@ -1,5 +1,6 @@
-// The start program: does the engine's part of loading the boot scene, then runs the engine stand-in's
-// frame loop at the engine's pace until the game quits or the limit given on the command line is reached.
+// The start program: starts the game server stand-in and points the game at it, does the engine's part
+// of loading the boot scene, then runs the engine stand-in's frame loop at the engine's pace until the
+// game quits or the limit given on the command line is reached.
 //   dotnet run --project player -- [frames]            stop after that many frames
 //   dotnet run --project player -- --seconds <s>       stop after that many seconds
 using System;
@@ -23,6 +24,7 @@ static class Program
 			}
 		}
 
+		GameServer.Start();
 		LoadBootScene();
 
 		Stopwatch clock = Stopwatch.StartNew();
@@ -36,6 +38,7 @@ static class Program
 			}
 		}
 		System.Console.WriteLine("[player] stopped after " + frame + " frames" + (PlayerLoop.QuitRequested ? " (the game quit)" : ""));
+		GameServer.Stop();
 		return 0;
 	}
 
