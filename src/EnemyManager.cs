@@ -357,7 +357,14 @@ public sealed class EnemyManager : MonoSingletonAuto<EnemyManager>
 			}
 		}
 
-		GameObject obj = instance != null && instance.GameObject() != null ? instance.GameObject() : new GameObject(card.name);
+		if (instance == null || instance.GameObject() == null)
+		{
+			// No art for the card: a blank character, with the animator every character asset has.
+			GameObject blank = new GameObject(card.name);
+			blank.AddComponent<Animator>();
+			instance = blank.AddComponent<PrefabInstance>();
+		}
+		GameObject obj = instance.GameObject();
 		obj.transform.position = spawn.transform.position;
 		obj.transform.rotation = spawn.transform.rotation;
 		if (!isPlayer)

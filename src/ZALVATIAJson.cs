@@ -31,18 +31,18 @@ public static class ZALVATIAJson
 		}
 		if (json.TrimStart().StartsWith("["))
 		{
-			return ToObject<T, Wrapper<T>>(json, lib);
+			return ToObject<T, Wrapper<T>>("{\"data\":" + json + "}", lib);
 		}
 		return JsonUtility.FromJson<T>(json);
 	}
 
 	/// <summary>
-	/// Reads a JSON array through TWrapper, a class whose field "data" holds the list.
+	/// Reads the list held under "data" of a JSON object (as RequestDataFile2 hands a data file
+	/// over) through TWrapper, a class whose field "data" holds the list.
 	/// </summary>
 	public static T ToObject<T, TWrapper>(this string json, JsonLib lib)
 	{
-		string wrapped = "{\"data\":" + json + "}";
-		object wrapper = lib == JsonLib.UnityJson ? JsonUtility.FromJson<TWrapper>(wrapped) : LitJson.JsonMapper.ToObject<TWrapper>(wrapped);
+		object wrapper = lib == JsonLib.UnityJson ? JsonUtility.FromJson<TWrapper>(json) : LitJson.JsonMapper.ToObject<TWrapper>(json);
 		FieldInfo field = typeof(TWrapper).GetField("data", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		return wrapper == null ? default(T) : (T)field.GetValue(wrapper);
 	}
