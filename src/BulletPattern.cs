@@ -244,11 +244,13 @@ public class BulletPattern : MonoBehaviour
 			needToProcessAgain = false;
 
 			bool needToSplitAgain = false;
+			string passExpansion = string.Empty;
 
 			for(int i1 = 0; i1 < wavesToProcess.Length; i1++)
 			{
-				// Each token found as a preset is replaced by its text and the result is searched
-				// again, so presets may nest. A preset that expands to itself never ends the loop.
+				// Each token found as a preset is replaced by its text and the text added in this
+				// pass is searched again, so presets may nest. A preset that expands to itself
+				// never ends the loop.
 				string countedExpand = AIBrainManager.Instance.GetProjectilePatternPreset(wavesToProcess[i1]);
 
 				if(countedExpand != string.Empty)
@@ -256,6 +258,7 @@ public class BulletPattern : MonoBehaviour
 					needToProcessAgain = true;
 
 					finalExpansion += countedExpand + ",";
+					passExpansion += countedExpand + ",";
 
 					needToSplitAgain = true;
 				}
@@ -263,7 +266,7 @@ public class BulletPattern : MonoBehaviour
 
 			if(needToSplitAgain)
 			{
-				wavesToProcess = finalExpansion.Split(',');
+				wavesToProcess = passExpansion.Split(',');
 			}
 		}
 
