@@ -10,7 +10,8 @@ public class AIBrainTests
 	{
 		LevelWorld.Boot();
 		LevelWorld.AIScripts("[{'aiKey':'grunt','aiString':'hit:hitReactTime=0.5 death:deathTime=2'}," +
-			"{'aiKey':'runner','aiString':'PRESET:legs'},{'aiKey':'legs','aiString':'moveto|patrol'}]");
+			"{'aiKey':'runner','aiString':'PRESET:legs'},{'aiKey':'legs','aiString':'moveto|patrol'}," +
+			"{'aiKey':'gs_squad_attacker','aiString':'squadhit squaddeath:deathTime=0.5 squadteleport squadinactive'}]");
 	}
 
 	[Fact]
@@ -95,5 +96,28 @@ public class AIBrainTests
 		Assert.Equal(90f, yaw.eulerAngles.y, 1);
 		Assert.Equal(45f, pitch.eulerAngles.x, 1);
 		Assert.True(controller.GetOnTarget());
+	}
+
+	[Fact]
+	public void SquadMemberSwappedInAfterADeathTakesItsPlaceAndIsBrieflySafe()
+	{
+		LevelWorld.StartMission(2);
+		LevelWorld.LoadLevel(2);
+		LevelWorld.Run(5.5f);
+		SquadController squad = MonoSingletonAuto<SquadController>.Instance;
+		EnemyBaseController first = squad.GetSquad()[0];
+		EnemyBaseController second = squad.GetSquad()[1];
+		Assert.False(second.aiBrain.iAmActive);
+		first.transform.position = new Vector3(5f, 0f, 5f);
+
+		LevelWorld.Shoot(first, 1000);
+		LevelWorld.Run(0.8f);
+		Assert.True(second.aiBrain.iAmActive);
+		Assert.Equal(first.transform.position, second.transform.position);
+		LevelWorld.Shoot(second, 30);
+		Assert.Equal(100f, second.GetHealth());
+		LevelWorld.Run(1.5f);
+		LevelWorld.Shoot(second, 30);
+		Assert.Equal(70f, second.GetHealth());
 	}
 }

@@ -96,6 +96,15 @@ public class LevelEndTests
 	}
 
 	[Fact]
+	public void UnknownMissionDoesNotStart()
+	{
+		bool error = false;
+		MonoSingletonAuto<MissionManager>.Instance.RequestProceedMission("nosuch", e => error = e);
+		Assert.True(error);
+		Assert.Null(MissionManager.ActiveMissionInstance);
+	}
+
+	[Fact]
 	public void StarsCountTheDamageThresholdsReached()
 	{
 		MissionManager missions = MonoSingletonAuto<MissionManager>.Instance;

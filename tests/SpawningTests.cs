@@ -95,6 +95,19 @@ public class SpawningTests
 	}
 
 	[Fact]
+	public void SpawnerRetriesUntilItsDeckHasCards()
+	{
+		MissionDecks decks = LevelWorld.StartMission();
+		EnemyBaseSpawn spawn = new GameObject("late").AddComponent<EnemyBaseSpawn>();
+		spawn.enemyDeck = "late";
+		LevelWorld.Run(0.5f);
+		Assert.False(spawn.hasSpawned);
+		decks.AddEnemyDeck("late", new EnemyDeck("late", new[] { "enemy:a|H:10" }, false));
+		LevelWorld.Run(0.3f);
+		Assert.True(spawn.enemy != null);
+	}
+
+	[Fact]
 	public void SpawnersWaitWhileTwelveEnemiesLive()
 	{
 		List<EnemyBaseSpawn> spawns = new List<EnemyBaseSpawn>();
