@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.WWW and WWWForm (Unity engine): real HTTP through System.Net.Http. A WWW
 // starts its request at once on a background task and is done when the answer is in (isDone may be
 // polled from any thread); it can be yielded from a coroutine. A form with binary data is posted as
-// multipart/form-data, as the engine does. file:// URLs read the local file.
+// multipart/form-data, as the engine does. file:// URLs read the local file; jar:file://<package>!/<entry>
+// URLs (Android's streaming assets) read the entry under the folder that stands for the package.
 using System;
 using System.IO;
 using System.Net;
@@ -73,8 +74,11 @@ namespace UnityEngine
 		async Task Fetch(string address, HttpContent content)
 		{
 			try {
+				int entry = address.IndexOf("!/", StringComparison.Ordinal);
 				Uri uri = new Uri(address);
-				if (uri.IsFile) {
+				if (uri.Scheme == "jar" && entry > 0) {
+					data = File.ReadAllBytes(new Uri(address.Substring(4, entry - 4)).LocalPath + address.Substring(entry + 1));
+				} else if (uri.IsFile) {
 					data = File.ReadAllBytes(uri.LocalPath);
 				} else if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) {
 					HttpRequestMessage request = new HttpRequestMessage(content == null ? HttpMethod.Get : HttpMethod.Post, uri);
