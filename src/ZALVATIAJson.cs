@@ -5,7 +5,9 @@ using UnityEngine;
 /// <summary>
 /// The game's JSON front: reads and writes objects with the JSON library chosen per call (Unity's
 /// JsonUtility, or LitJson; FastJson data is handled by LitJson, which maps the same public members).
-/// Top-level arrays are wrapped in an object first, since JsonUtility reads objects only.
+/// JsonUtility reads objects only, so a list is read through a wrapper object whose field "data"
+/// holds it: RequestDataFile2 hands data files on in that form, and ToObject&lt;T&gt; wraps a
+/// top-level array itself.
 /// </summary>
 public static class ZALVATIAJson
 {
@@ -31,18 +33,18 @@ public static class ZALVATIAJson
 		}
 		if (json.TrimStart().StartsWith("["))
 		{
-			return ToObject<T, Wrapper<T>>(json, lib);
+			return ToObject<T, Wrapper<T>>("{\"data\":" + json + "}", lib);
 		}
 		return JsonUtility.FromJson<T>(json);
 	}
 
 	/// <summary>
-	/// Reads a JSON array through TWrapper, a class whose field "data" holds the list.
+	/// Reads json, an object whose field "data" holds the value (as RequestDataFile2 gives a data
+	/// file), through TWrapper, a class with that field, and returns the value.
 	/// </summary>
 	public static T ToObject<T, TWrapper>(this string json, JsonLib lib)
 	{
-		string wrapped = "{\"data\":" + json + "}";
-		object wrapper = lib == JsonLib.UnityJson ? JsonUtility.FromJson<TWrapper>(wrapped) : LitJson.JsonMapper.ToObject<TWrapper>(wrapped);
+		object wrapper = lib == JsonLib.UnityJson ? JsonUtility.FromJson<TWrapper>(json) : LitJson.JsonMapper.ToObject<TWrapper>(json);
 		FieldInfo field = typeof(TWrapper).GetField("data", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		return wrapper == null ? default(T) : (T)field.GetValue(wrapper);
 	}
