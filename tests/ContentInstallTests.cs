@@ -137,6 +137,26 @@ public class ContentInstallTests : IDisposable
 		Assert.Null(blob.GetAssetRef(Prefab));
 	}
 
+	[Fact]
+	public void ALoadUnderWayIsFinishedByASynchronousRequestOrAbandonedByAnUnload()
+	{
+		ListInstalledPackage();
+		AssetRef hero = AssetManager.LoadAsset(Prefab, true);
+		Assert.False(hero.Loaded);
+		Assert.NotNull(AssetManager.LoadAsset(Prefab, false).LoadedObject);
+		GameObject prefab = hero.LoadedObject;
+		DeviceFolder.RunFrames(5);
+		Assert.Same(prefab, hero.LoadedObject);
+		Assert.False(AssetManager.UnloadAsset(hero));
+		Assert.True(AssetManager.UnloadAsset(hero));
+
+		AssetManager.LoadAsset(Texture, true);
+		Assert.True(AssetManager.UnloadAsset(Texture));
+		DeviceFolder.RunFrames(5);
+		Assert.False(AssetManager.FindAsset(Texture).Loaded);
+		Assert.DoesNotContain(AssetManager.Instance.BundleRefArray, b => b.Loaded);
+	}
+
 	static IEnumerator Wait(IEnumerator work, Action then)
 	{
 		yield return work;

@@ -40,4 +40,11 @@ sealed class DeviceFolder : IDisposable
 		}
 		Assert.True(done(), "still waiting after " + maxFrames + " frames");
 	}
+
+	public static void RunFrames(int frames)
+	{
+		for (int i = 0; i < frames; i++) {
+			PlayerLoop.RunFrame(1f / 30f);
+		}
+	}
 }
