@@ -5,9 +5,7 @@ using UnityEngine;
 /// <summary>
 /// The game's JSON front: reads and writes objects with the JSON library chosen per call (Unity's
 /// JsonUtility, or LitJson; FastJson data is handled by LitJson, which maps the same public members).
-/// JsonUtility reads objects only, so a list is read through a wrapper object whose field "data"
-/// holds it: RequestDataFile2 hands data files on in that form, and ToObject&lt;T&gt; wraps a
-/// top-level array itself.
+/// Top-level arrays are wrapped in an object first, since JsonUtility reads objects only.
 /// </summary>
 public static class ZALVATIAJson
 {
@@ -33,18 +31,19 @@ public static class ZALVATIAJson
 		}
 		if (json.TrimStart().StartsWith("["))
 		{
-			return ToObject<T, Wrapper<T>>("{\"data\":" + json + "}", lib);
+			return ToObject<T, Wrapper<T>>(json, lib);
 		}
 		return JsonUtility.FromJson<T>(json);
 	}
 
 	/// <summary>
-	/// Reads json, an object whose field "data" holds the value (as RequestDataFile2 gives a data
-	/// file), through TWrapper, a class with that field, and returns the value.
+	/// Reads through TWrapper, a class whose field "data" holds the list: either an object with
+	/// that field (as RequestDataFile2 hands over) or a bare JSON array, which is wrapped first.
 	/// </summary>
 	public static T ToObject<T, TWrapper>(this string json, JsonLib lib)
 	{
-		object wrapper = lib == JsonLib.UnityJson ? JsonUtility.FromJson<TWrapper>(json) : LitJson.JsonMapper.ToObject<TWrapper>(json);
+		string wrapped = json.TrimStart().StartsWith("[") ? "{\"data\":" + json + "}" : json;
+		object wrapper = lib == JsonLib.UnityJson ? JsonUtility.FromJson<TWrapper>(wrapped) : LitJson.JsonMapper.ToObject<TWrapper>(wrapped);
 		FieldInfo field = typeof(TWrapper).GetField("data", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		return wrapper == null ? default(T) : (T)field.GetValue(wrapper);
 	}
