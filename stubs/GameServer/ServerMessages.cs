@@ -685,7 +685,7 @@ namespace LocalGameServer
 				profile.Name = Decode(m.Str(1)) ?? string.Empty;
 				profile.FirstLogin = Stamp(DateTime.UtcNow);
 				profile.Random = world.Random(10000) / 100.0;
-				profile.PushNotifs = 3;
+				profile.PushNotifs = (1 << 30) | (1 << 29); // notifications allowed by the player and the device
 				world.Data.Profiles.Add(profile);
 				StartingCards(profile);
 				LinkAccount(profile, account, m.Str(5));
