@@ -31,18 +31,19 @@ public static class ZALVATIAJson
 		}
 		if (json.TrimStart().StartsWith("["))
 		{
-			return ToObject<T, Wrapper<T>>("{\"data\":" + json + "}", lib);
+			return ToObject<T, Wrapper<T>>(json, lib);
 		}
 		return JsonUtility.FromJson<T>(json);
 	}
 
 	/// <summary>
-	/// Reads an object {"data": [...]} (the form RequestDataFile2 hands over) through TWrapper, a
-	/// class whose field "data" holds the list, and gives that list.
+	/// Reads through TWrapper, a class whose field "data" holds the list: either an object with
+	/// that field (as RequestDataFile2 hands over) or a bare JSON array, which is wrapped first.
 	/// </summary>
 	public static T ToObject<T, TWrapper>(this string json, JsonLib lib)
 	{
-		object wrapper = lib == JsonLib.UnityJson ? JsonUtility.FromJson<TWrapper>(json) : LitJson.JsonMapper.ToObject<TWrapper>(json);
+		string wrapped = json.TrimStart().StartsWith("[") ? "{\"data\":" + json + "}" : json;
+		object wrapper = lib == JsonLib.UnityJson ? JsonUtility.FromJson<TWrapper>(wrapped) : LitJson.JsonMapper.ToObject<TWrapper>(wrapped);
 		FieldInfo field = typeof(TWrapper).GetField("data", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		return wrapper == null ? default(T) : (T)field.GetValue(wrapper);
 	}
