@@ -483,8 +483,32 @@ namespace LocalGameServer
 		}
 
 		/// <summary>
+		/// The gems a value is worth by one of the tweak's tables of (value, gems) pairs, linear
+		/// between them and rounded up (the last pair's gems past its end).
+		/// </summary>
+		int Hard(string table, double value)
+		{
+			int[] ranges = ServerDataFiles.Ints(files.Tweak, table);
+			for (int i = 2; i + 1 < ranges.Length; i += 2) {
+				if (ranges[i] > value) {
+					double share = (value - ranges[i - 2]) / (ranges[i] - ranges[i - 2]);
+					return (int)Math.Ceiling(ranges[i - 1] + share * (ranges[i + 1] - ranges[i - 1]));
+				}
+			}
+			return ranges.Length > 1 ? ranges[ranges.Length - 1] : 0;
+		}
+
+		// The gems that finish that much build time now; a time under the free upgrade time is free.
+		int TimeToHard(double seconds)
+		{
+			seconds = Math.Ceiling(seconds);
+			return seconds < ServerDataFiles.Int(files.Tweak, "freeUpgradeTime") ? 0 : Hard("timeToHard", seconds);
+		}
+
+		/// <summary>
 		/// One level up of a card: its level-up cost is paid, and the card moves to the next level
-		/// now (immediate, or no build time) or when its timer runs out.
+		/// when its timer runs out, or now when it has no build time. An immediate level-up is paid
+		/// in gems alone: its build time and its gold, oil and elixir costs in gems.
 		/// </summary>
 		void LevelUp(StoredProfile profile, StoredCard card, bool immediate, bool payCost)
 		{
@@ -496,7 +520,17 @@ namespace LocalGameServer
 			if (card.T != null) {
 				throw new Refusal("Server refused:" + card.FID + " is already levelling up");
 			}
-			if (payCost) {
+			if (payCost && immediate) {
+				int gems = TimeToHard(ServerDataFiles.Int(def, "levelUpTime"));
+				foreach (string cost in ServerDataFiles.Strs(def, "levelUpCost")) {
+					string fid;
+					int amount;
+					Split(cost, out fid, out amount);
+					string table = fid == "commodityGold" ? "goldToHard" : fid == "commodityOil" ? "oilToHard" : fid == "commodityElixir" ? "elixirToHard" : null;
+					gems += table != null ? Hard(table, amount) : 0;
+				}
+				Pay(profile, new[] { "commodityGem:" + gems });
+			} else if (payCost) {
 				Pay(profile, ServerDataFiles.Strs(def, "levelUpCost"));
 			}
 			int time = ServerDataFiles.Int(def, "levelUpTime");
@@ -788,8 +822,10 @@ namespace LocalGameServer
 				LevelUp(m.Profile, card, m.Int(0) == 1, true);
 			});
 			Register("FinishLevelUp", m => {
+				// The time left is paid in gems.
 				StoredCard card = CardByID(m.Profile, m.IID(0));
 				if (card.T != null) {
+					Pay(m.Profile, new[] { "commodityGem:" + TimeToHard((ParseTime(card.T).Value - DateTime.UtcNow).TotalSeconds) });
 					card.T = Stamp(DateTime.UtcNow.AddSeconds(-1));
 					Promote(m.Profile);
 				}
