@@ -5,6 +5,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// A game talking to the server stand-in: a fresh data folder, the server started with its own save
@@ -128,18 +129,24 @@ public class ServerFixture : IDisposable
 	}
 
 	/// <summary>
-	/// Another player with a profile of their own on this server (booted from another data folder);
-	/// this test's player is logged in again afterwards. Returns the other player's public ID.
+	/// Starts the game again as this test's player, or as another player with a profile of their
+	/// own on this server (from another data folder); returns the public ID of the one logged in.
+	/// </summary>
+	protected string SwitchPlayer(bool other)
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", other ? dataPath + "-other" : dataPath);
+		NewSession();
+		Assert.True(Boot());
+		return (string)Profile.GetAnalID();
+	}
+
+	/// <summary>
+	/// Makes the other player (or logs them in once more) and comes back; returns their public ID.
 	/// </summary>
 	protected string OtherPlayer()
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath + "-other");
-		NewSession();
-		Boot();
-		string id = (string)Profile.GetAnalID();
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
-		NewSession();
-		Boot();
+		string id = SwitchPlayer(true);
+		SwitchPlayer(false);
 		return id;
 	}
 }

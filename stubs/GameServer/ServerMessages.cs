@@ -893,7 +893,15 @@ namespace LocalGameServer
 				StoredCard card = CardByID(m.Profile, m.IID(0));
 				card.TS = new[] { Stamp(DateTime.UtcNow.AddSeconds(ServerDataFiles.Int(files.Card(card.FID), "coolDownTime"))) };
 			});
-			Register("CoolBarracks", m => CardByID(m.Profile, m.IID(0)).TS = null);
+			Register("CoolBarracks", m => {
+				// The cool-down left is paid in gems (no free time here).
+				StoredCard card = CardByID(m.Profile, m.IID(0));
+				DateTime? cool = card.TS != null && card.TS.Length > 0 ? ParseTime(card.TS[0]) : null;
+				if (cool != null && cool.Value > DateTime.UtcNow) {
+					Pay(m.Profile, new[] { "commodityGem:" + Hard("coolTimeToHard", Math.Ceiling((cool.Value - DateTime.UtcNow).TotalSeconds)) });
+				}
+				card.TS = null;
+			});
 			Register("GoldBarracks", m => {
 				StoredCard card = CardByID(m.Profile, m.IID(0));
 				int gold = card.U != null && card.U.Length > 0 ? card.U[0] : 0;
