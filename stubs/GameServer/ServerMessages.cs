@@ -108,6 +108,9 @@ namespace LocalGameServer
 					Promote(profile);
 				}
 				handler(m);
+				if (profile != null) {
+					UpdateCollections(profile);
+				}
 			} catch (Refusal r) {
 				if (profile != null) {
 					world.Data.Profiles[world.Data.Profiles.IndexOf(profile)] = JsonMapper.ToObject<StoredProfile>(saved);
@@ -358,6 +361,50 @@ namespace LocalGameServer
 					AddRewards(card, ServerDataFiles.Strs(def, "levelUpReward"));
 				}
 			}
+		}
+
+		/// <summary>
+		/// Keeps the collection cards: a collection lists the best card the player holds of each
+		/// of its members (by base ID, "squadRifle_1_2" for "squadRifle"); once every member is
+		/// held at a rank the collection names, that rank is earned and its reward waits on the
+		/// collection card until collected.
+		/// </summary>
+		void UpdateCollections(StoredProfile profile)
+		{
+			foreach (JsonData def in files.CardsOfType("collection")) {
+				List<string> best = new List<string>();
+				foreach (string member in ServerDataFiles.Strs(def, "collectionIDs")) {
+					StoredCard held = profile.Cards.Where(c => ServerDataFiles.Str(files.Card(c.FID), "baseID") == member)
+						.OrderByDescending(c => Rank(c.FID)).FirstOrDefault();
+					if (held != null) {
+						best.Add(held.FID);
+					}
+				}
+				string fid = ServerDataFiles.Str(def, "friendlyID");
+				StoredCard collection = FindCard(profile, fid);
+				if (best.Count == 0 || (collection != null && collection.C != null && collection.C.SequenceEqual(best))) {
+					continue;
+				}
+				collection = collection ?? NewCard(profile, fid);
+				collection.C = best.ToArray();
+				if (best.Count < ServerDataFiles.Strs(def, "collectionIDs").Length) {
+					continue;
+				}
+				int rank = best.Min(Rank);
+				int[] ranks = ServerDataFiles.Ints(def, "collectionRanks");
+				string[] rewards = ServerDataFiles.Strs(def, "collectionRewards");
+				for (int i = 0; i < ranks.Length; i++) {
+					if (ranks[i] <= rank && (collection.CR == null || !collection.CR.Contains(ranks[i]))) {
+						collection.CR = (collection.CR ?? new int[0]).Concat(new[] { ranks[i] }).ToArray();
+						AddRewards(collection, i < rewards.Length ? new[] { rewards[i] } : new string[0]);
+					}
+				}
+			}
+		}
+
+		int Rank(string fid)
+		{
+			return ServerDataFiles.Int(files.Card(fid), "rank");
 		}
 
 		static void AddRewards(StoredCard card, string[] rewards)
@@ -756,6 +803,7 @@ namespace LocalGameServer
 				card.A = new[] { 0 };
 				card.CT = now;
 			}
+			UpdateCollections(profile);
 		}
 
 		void LinkAccount(StoredProfile profile, string account, string provider)
