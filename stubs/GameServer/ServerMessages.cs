@@ -615,9 +615,12 @@ namespace LocalGameServer
 		}
 
 		/// <summary>
-		/// Another player's base as MetaProfilePeek reads it.
+		/// Another player's base as MetaProfilePeek reads it; with all its cards for the preview
+		/// of a profile transfer. The cards go with their fields in plain view: the transfer
+		/// preview reads them as they come (RequestVerifyCode), and UnpackCards leaves such cards
+		/// as they are.
 		/// </summary>
-		string Peek(StoredProfile profile)
+		string Peek(StoredProfile profile, bool allCards = false)
 		{
 			StoredCartel cartel = world.Cartel(profile.CartelUID);
 			JsonData data = new JsonData();
@@ -634,8 +637,8 @@ namespace LocalGameServer
 			cards.SetJsonType(JsonType.Array);
 			foreach (StoredCard card in profile.Cards) {
 				string type = CardType(card.FID);
-				if (type == "building" || type == "placement" || type == "island" || type == "attribute" || type == "misc") {
-					cards.Add(JsonMapper.ToObject(CardJson(card)));
+				if (allCards || type == "building" || type == "placement" || type == "island" || type == "attribute" || type == "misc") {
+					cards.Add(JsonMapper.ToObject(JsonMapper.ToJson(card)));
 				}
 			}
 			data["Cards"] = cards;
@@ -722,11 +725,13 @@ namespace LocalGameServer
 				Grant(inviter, Tweak("rewardForInvite"));
 			});
 			Register("GenerateCode", m => {
-				m.Profile.TransferCode = world.NewCode(8);
+				// "SG:" marks a code the server made; the client shows the part after it and adds
+				// it back to what the player types.
+				m.Profile.TransferCode = "SG:" + world.NewCode(8);
 				m.Profile.TransferCodeValidTill = Stamp(DateTime.UtcNow.AddDays(1));
 				Add(m, Line.Generic, TransferCode(m.Profile));
 			});
-			Register("VerifyCode", m => Add(m, Line.Generic, Peek(TransferSource(m))));
+			Register("VerifyCode", m => Add(m, Line.Generic, Peek(TransferSource(m), true)));
 			Register("TransferProfile", m => {
 				// The profile of the code goes to this device's social account: the next boot, which
 				// has no UID file, recovers it through CreateProfile with that account.
