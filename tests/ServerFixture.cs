@@ -79,14 +79,19 @@ public class ServerFixture : IDisposable
 	/// </summary>
 	protected static bool Boot()
 	{
+		StartBoot();
+		RunUntil(() => Profile.logInStatus != ProfileManager.LogInStatus.InProgress && Profile.logInStatus != ProfileManager.LogInStatus.Complete);
+		return Profile.logInStatus == ProfileManager.LogInStatus.Ended;
+	}
+
+	protected static void StartBoot()
+	{
 		ProfileManager profile = Profile;
 		profile.SetBootFileGroups(new List<string>() { "Boot1", "Boot2" });
 		profile.ForceRestart();
 		profile.ResetBootFileGroups();
 		ServerErrorHandler.RegisterServerRetryHandler();
 		profile.StartCoroutine(profile.WaitForInit());
-		RunUntil(() => profile.logInStatus != ProfileManager.LogInStatus.InProgress && profile.logInStatus != ProfileManager.LogInStatus.Complete);
-		return profile.logInStatus == ProfileManager.LogInStatus.Ended;
 	}
 
 	/// <summary>
