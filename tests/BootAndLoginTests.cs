@@ -55,4 +55,28 @@ public class BootAndLoginTests : ServerFixture
 		MetaCard barracks = Profile.FindCard("barrackTutorial_0_0");
 		Assert.Equal(Profile.SquadCards().Take(barracks.AssignedIIDs.Length).Select(c => c.IID), barracks.AssignedIIDs);
 	}
+
+	[Fact]
+	public void ABootDataFileTheServerLacksFailsTheBoot()
+	{
+		string data = Path.Combine(dataPath, "..", "server-data");
+		Directory.CreateDirectory(data);
+		foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "ServerData"))) {
+			if (Path.GetFileName(file) != "Weapons.JSON") {
+				File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+			}
+		}
+		Environment.SetEnvironmentVariable("GAME_SERVER_DATA", data);
+		try {
+			GameServer.Start(0, savePath);
+		} finally {
+			Environment.SetEnvironmentVariable("GAME_SERVER_DATA", null);
+		}
+
+		Assert.False(Boot());
+		Assert.Equal(ServerDataManager.ServerErrorType.ServerRefused, Server.GetErrorType());
+		RunUntil(() => false, 2);
+		Assert.Equal(ProfileManager.LogInStatus.Failed, Profile.logInStatus);
+		Assert.Empty(Directory.GetFiles(dataPath, "*_UID.json"));
+	}
 }

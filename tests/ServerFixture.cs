@@ -130,7 +130,7 @@ public class ServerFixture : IDisposable
 		File.WriteAllText(file, json);
 		GameServer.Start(0, savePath);
 		NewSession();
-		Boot();
+		Assert.True(Boot());
 	}
 
 	/// <summary>
