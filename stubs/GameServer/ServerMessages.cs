@@ -108,6 +108,9 @@ namespace LocalGameServer
 					Promote(profile);
 				}
 				handler(m);
+				if (profile != null) {
+					UpdateCollections(profile);
+				}
 			} catch (Refusal r) {
 				if (profile != null) {
 					world.Data.Profiles[world.Data.Profiles.IndexOf(profile)] = JsonMapper.ToObject<StoredProfile>(saved);
@@ -360,6 +363,50 @@ namespace LocalGameServer
 			}
 		}
 
+		/// <summary>
+		/// Keeps the collection cards: a collection lists the best card the player holds of each
+		/// of its members (by base ID, "squadRifle_1_2" for "squadRifle"); once every member is
+		/// held at a rank the collection names, that rank is earned and its reward waits on the
+		/// collection card until collected.
+		/// </summary>
+		void UpdateCollections(StoredProfile profile)
+		{
+			foreach (JsonData def in files.CardsOfType("collection")) {
+				List<string> best = new List<string>();
+				foreach (string member in ServerDataFiles.Strs(def, "collectionIDs")) {
+					StoredCard held = profile.Cards.Where(c => ServerDataFiles.Str(files.Card(c.FID), "baseID") == member)
+						.OrderByDescending(c => Rank(c.FID)).FirstOrDefault();
+					if (held != null) {
+						best.Add(held.FID);
+					}
+				}
+				string fid = ServerDataFiles.Str(def, "friendlyID");
+				StoredCard collection = FindCard(profile, fid);
+				if (best.Count == 0 || (collection != null && collection.C != null && collection.C.SequenceEqual(best))) {
+					continue;
+				}
+				collection = collection ?? NewCard(profile, fid);
+				collection.C = best.ToArray();
+				if (best.Count < ServerDataFiles.Strs(def, "collectionIDs").Length) {
+					continue;
+				}
+				int rank = best.Min(Rank);
+				int[] ranks = ServerDataFiles.Ints(def, "collectionRanks");
+				string[] rewards = ServerDataFiles.Strs(def, "collectionRewards");
+				for (int i = 0; i < ranks.Length; i++) {
+					if (ranks[i] <= rank && (collection.CR == null || !collection.CR.Contains(ranks[i]))) {
+						collection.CR = (collection.CR ?? new int[0]).Concat(new[] { ranks[i] }).ToArray();
+						AddRewards(collection, i < rewards.Length ? new[] { rewards[i] } : new string[0]);
+					}
+				}
+			}
+		}
+
+		int Rank(string fid)
+		{
+			return ServerDataFiles.Int(files.Card(fid), "rank");
+		}
+
 		static void AddRewards(StoredCard card, string[] rewards)
 		{
 			if (rewards.Length > 0) {
@@ -483,8 +530,32 @@ namespace LocalGameServer
 		}
 
 		/// <summary>
+		/// The gems a value is worth by one of the tweak's tables of (value, gems) pairs, linear
+		/// between them and rounded up (the last pair's gems past its end).
+		/// </summary>
+		int Hard(string table, double value)
+		{
+			int[] ranges = ServerDataFiles.Ints(files.Tweak, table);
+			for (int i = 2; i + 1 < ranges.Length; i += 2) {
+				if (ranges[i] > value) {
+					double share = (value - ranges[i - 2]) / (ranges[i] - ranges[i - 2]);
+					return (int)Math.Ceiling(ranges[i - 1] + share * (ranges[i + 1] - ranges[i - 1]));
+				}
+			}
+			return ranges.Length > 1 ? ranges[ranges.Length - 1] : 0;
+		}
+
+		// The gems that finish that much build time now; a time under the free upgrade time is free.
+		int TimeToHard(double seconds)
+		{
+			seconds = Math.Ceiling(seconds);
+			return seconds < ServerDataFiles.Int(files.Tweak, "freeUpgradeTime") ? 0 : Hard("timeToHard", seconds);
+		}
+
+		/// <summary>
 		/// One level up of a card: its level-up cost is paid, and the card moves to the next level
-		/// now (immediate, or no build time) or when its timer runs out.
+		/// when its timer runs out, or now when it has no build time. An immediate level-up is paid
+		/// in gems alone: its build time and its gold, oil and elixir costs in gems.
 		/// </summary>
 		void LevelUp(StoredProfile profile, StoredCard card, bool immediate, bool payCost)
 		{
@@ -496,7 +567,17 @@ namespace LocalGameServer
 			if (card.T != null) {
 				throw new Refusal("Server refused:" + card.FID + " is already levelling up");
 			}
-			if (payCost) {
+			if (payCost && immediate) {
+				int gems = TimeToHard(ServerDataFiles.Int(def, "levelUpTime"));
+				foreach (string cost in ServerDataFiles.Strs(def, "levelUpCost")) {
+					string fid;
+					int amount;
+					Split(cost, out fid, out amount);
+					string table = fid == "commodityGold" ? "goldToHard" : fid == "commodityOil" ? "oilToHard" : fid == "commodityElixir" ? "elixirToHard" : null;
+					gems += table != null ? Hard(table, amount) : 0;
+				}
+				Pay(profile, new[] { "commodityGem:" + gems });
+			} else if (payCost) {
 				Pay(profile, ServerDataFiles.Strs(def, "levelUpCost"));
 			}
 			int time = ServerDataFiles.Int(def, "levelUpTime");
@@ -534,9 +615,12 @@ namespace LocalGameServer
 		}
 
 		/// <summary>
-		/// Another player's base as MetaProfilePeek reads it.
+		/// Another player's base as MetaProfilePeek reads it; with all its cards for the preview
+		/// of a profile transfer. The cards go with their fields in plain view: the transfer
+		/// preview reads them as they come (RequestVerifyCode), and UnpackCards leaves such cards
+		/// as they are.
 		/// </summary>
-		string Peek(StoredProfile profile)
+		string Peek(StoredProfile profile, bool allCards = false)
 		{
 			StoredCartel cartel = world.Cartel(profile.CartelUID);
 			JsonData data = new JsonData();
@@ -553,8 +637,8 @@ namespace LocalGameServer
 			cards.SetJsonType(JsonType.Array);
 			foreach (StoredCard card in profile.Cards) {
 				string type = CardType(card.FID);
-				if (type == "building" || type == "placement" || type == "island" || type == "attribute" || type == "misc") {
-					cards.Add(JsonMapper.ToObject(CardJson(card)));
+				if (allCards || type == "building" || type == "placement" || type == "island" || type == "attribute" || type == "misc") {
+					cards.Add(JsonMapper.ToObject(JsonMapper.ToJson(card)));
 				}
 			}
 			data["Cards"] = cards;
@@ -641,11 +725,13 @@ namespace LocalGameServer
 				Grant(inviter, Tweak("rewardForInvite"));
 			});
 			Register("GenerateCode", m => {
-				m.Profile.TransferCode = world.NewCode(8);
+				// "SG:" marks a code the server made; the client shows the part after it and adds
+				// it back to what the player types.
+				m.Profile.TransferCode = "SG:" + world.NewCode(8);
 				m.Profile.TransferCodeValidTill = Stamp(DateTime.UtcNow.AddDays(1));
 				Add(m, Line.Generic, TransferCode(m.Profile));
 			});
-			Register("VerifyCode", m => Add(m, Line.Generic, Peek(TransferSource(m))));
+			Register("VerifyCode", m => Add(m, Line.Generic, Peek(TransferSource(m), true)));
 			Register("TransferProfile", m => {
 				// The profile of the code goes to this device's social account: the next boot, which
 				// has no UID file, recovers it through CreateProfile with that account.
@@ -722,6 +808,7 @@ namespace LocalGameServer
 				card.A = new[] { 0 };
 				card.CT = now;
 			}
+			UpdateCollections(profile);
 		}
 
 		void LinkAccount(StoredProfile profile, string account, string provider)
@@ -788,8 +875,10 @@ namespace LocalGameServer
 				LevelUp(m.Profile, card, m.Int(0) == 1, true);
 			});
 			Register("FinishLevelUp", m => {
+				// The time left is paid in gems.
 				StoredCard card = CardByID(m.Profile, m.IID(0));
 				if (card.T != null) {
+					Pay(m.Profile, new[] { "commodityGem:" + TimeToHard((ParseTime(card.T).Value - DateTime.UtcNow).TotalSeconds) });
 					card.T = Stamp(DateTime.UtcNow.AddSeconds(-1));
 					Promote(m.Profile);
 				}
@@ -857,7 +946,15 @@ namespace LocalGameServer
 				StoredCard card = CardByID(m.Profile, m.IID(0));
 				card.TS = new[] { Stamp(DateTime.UtcNow.AddSeconds(ServerDataFiles.Int(files.Card(card.FID), "coolDownTime"))) };
 			});
-			Register("CoolBarracks", m => CardByID(m.Profile, m.IID(0)).TS = null);
+			Register("CoolBarracks", m => {
+				// The cool-down left is paid in gems (no free time here).
+				StoredCard card = CardByID(m.Profile, m.IID(0));
+				DateTime? cool = card.TS != null && card.TS.Length > 0 ? ParseTime(card.TS[0]) : null;
+				if (cool != null && cool.Value > DateTime.UtcNow) {
+					Pay(m.Profile, new[] { "commodityGem:" + Hard("coolTimeToHard", Math.Ceiling((cool.Value - DateTime.UtcNow).TotalSeconds)) });
+				}
+				card.TS = null;
+			});
 			Register("GoldBarracks", m => {
 				StoredCard card = CardByID(m.Profile, m.IID(0));
 				int gold = card.U != null && card.U.Length > 0 ? card.U[0] : 0;
