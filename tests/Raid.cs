@@ -32,7 +32,7 @@ static class Raid
 		SquadSkillManager.Instance.LoadData();
 
 		string building = "{'cardType':'building','assetPath':'b.prefab','layout':[-1],'attackableType':'RouteOnly','element':'RED',";
-		GameData.Feed("AllTheCards2.JSON", Json("{'heroCardDefinitions':[{'friendlyID':'hero1','cardType':'hero'}]," +
+		GameFeed.DataFile("AllTheCards2.JSON", Json("{'heroCardDefinitions':[{'friendlyID':'hero1','cardType':'hero'}]," +
 			"'squadCardDefinitions':[{'friendlyID':'squad1','baseID':'squad1','cardType':'squad','initialHitPoints':[300,300],'hitPointsMod':100,'initialAttackPoints':[100,100],'attackPointsMod':100,'validBuffs':['buffAtk','buffHP'],'initialSkill':['skillBlast']}]," +
 			"'commodityCardDefinitions':[{'friendlyID':'commodityGold','cardType':'commodity'}]," +
 			"'buildingCardDefinitions':[" +
@@ -45,11 +45,11 @@ static class Raid
 			"'miscCardDefinitions':[{'friendlyID':'miscIslandPath','cardType':'misc'}]," +
 			"'attributeCardDefinitions':[{'friendlyID':'attributeLandSeg3_0','cardType':'attribute'}]," +
 			"'barrackCardDefinitions':[{'friendlyID':'barrack1','cardType':'barrack'}]}"));
-		GameData.Feed("GroundKitPieces.JSON", Json("[{'friendlyID':'groundGrass','shortID':'G01'},{'friendlyID':'groundLava','shortID':'B01'}]"));
-		GameData.Feed("IslandDecorations.JSON", "[]");
-		GameData.Feed("GeneralBuffCards.JSON", Json(buffs));
-		GameData.Feed("SquadSkills.JSON", Json("[{'friendlyID':'skillBlast','tense':'active','damageElement':'BLUE','attackScale':2,'targets':['building'],'buffs':['buffSkill'],'buffValues':[30]}]"));
-		GameData.Feed(ProfileManager.Instance.CreateTweakFileName(), Json(metaConsts));
+		GameFeed.DataFile("GroundKitPieces.JSON", Json("[{'friendlyID':'groundGrass','shortID':'G01'},{'friendlyID':'groundLava','shortID':'B01'}]"));
+		GameFeed.DataFile("IslandDecorations.JSON", "[]");
+		GameFeed.DataFile("GeneralBuffCards.JSON", Json(buffs));
+		GameFeed.DataFile("SquadSkills.JSON", Json("[{'friendlyID':'skillBlast','tense':'active','damageElement':'BLUE','attackScale':2,'targets':['building'],'buffs':['buffSkill'],'buffValues':[30]}]"));
+		GameFeed.DataFile(ProfileManager.Instance.CreateTweakFileName(), Json(metaConsts));
 		MetaConstsManager.ConcreteABTests();
 	}
 
@@ -77,8 +77,8 @@ static class Raid
 	// island under a level root.
 	public static IslandCards Start(params string[] placements)
 	{
-		GameData.Feed("AllTheMissions.JSON", Json("[{'name':'m','hash':'m1','islandCardFID':'islandTest','numPathBuildings':[1,1,1,1,1,1],'placementCardXYAs':['" + string.Join("','", placements) + "']}]"));
-		GameData.Feed("MissionsExtra.JSON", "[]");
+		GameFeed.DataFile("AllTheMissions.JSON", Json("[{'name':'m','hash':'m1','islandCardFID':'islandTest','numPathBuildings':[1,1,1,1,1,1],'placementCardXYAs':['" + string.Join("','", placements) + "']}]"));
+		GameFeed.DataFile("MissionsExtra.JSON", "[]");
 		bool error = true;
 		MissionManager.Instance.RequestProceedMission("m1", e => error = e);
 		if (error)
