@@ -15,8 +15,8 @@ static class Raid
 
 	public const string Pier = ",'pierLocation':['6,11']";
 
-	// Boot data: card definitions (every type the manager reads needs one), ground pieces, the
-	// tweak file and the general buffs.
+	// Boot data: card definitions (every type the manager reads needs one), ground pieces and
+	// decorations, the tweak file, the general buffs and the squad's skill.
 	public static void Boot(string metaConsts = "{'pvpHQShare2':0.5}", string buffs = "[]", string island = null)
 	{
 		UnityEngine.Random.seed = 1;
