@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
@@ -55,6 +56,11 @@ public class ServerFixture : IDisposable
 	protected static void NewSession()
 	{
 		PlayerLoop.Reset();
+		// The server error handler keeps its dialog state in static fields, which a new program starts
+		// afresh (a dialog a test left open would otherwise hold back the next test's).
+		foreach (string field in new[] { "errorDialogOpen", "connectivityErrorOpen", "retryPending", "wasConnected" }) {
+			typeof(ServerErrorHandler).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, field == "wasConnected");
+		}
 		ProjectGlobals.CreateManagers();
 	}
 
