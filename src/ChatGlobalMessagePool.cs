@@ -36,12 +36,6 @@ public class ChatGlobalMessagePool : MonoSingletonAuto<ChatGlobalMessagePool>
 		return mutes;
 	}
 
-	public void Mute(MetaID profileID, string name)
-	{
-		GetMutes()[profileID] = name ?? string.Empty;
-		Save();
-	}
-
 	public void Unmute(MetaID profileID)
 	{
 		if (GetMutes().Remove(profileID))

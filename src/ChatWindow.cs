@@ -15,11 +15,6 @@ public class ChatWindow : MonoBehaviour
 
 	private ActiveTab activeTab = ActiveTab.Global;
 
-	public ActiveTab CurrentTab
-	{
-		get { return activeTab; }
-	}
-
 	public void SetActiveTab(ActiveTab tab)
 	{
 		activeTab = tab;

@@ -151,7 +151,6 @@ public class DamageHandlerBase
 	{
 		public List<DamageCondition> conditions;
 		public string effectString;
-		public string friendlyID;
 		public List<Modifier> modifiers = new List<Modifier>();
 		public List<string> keys = new List<string>();
 		public bool parsed;
@@ -198,7 +197,6 @@ public class DamageHandlerBase
 		ConditionalEffect effect = new ConditionalEffect();
 		effect.conditions = new List<DamageCondition>(conditions);
 		effect.effectString = effectString;
-		effect.friendlyID = friendlyID;
 		conditionalEffects.Add(effect);
 	}
 

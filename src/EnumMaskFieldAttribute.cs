@@ -6,10 +6,7 @@ using System;
 [AttributeUsage(AttributeTargets.Field)]
 public sealed class EnumMaskFieldAttribute : Attribute
 {
-	public readonly Type enumType;
-
 	public EnumMaskFieldAttribute(Type enumType)
 	{
-		this.enumType = enumType;
 	}
 }

@@ -13,20 +13,11 @@ public class LoadingScreen : MonoSingleton<LoadingScreen>
 	public float titleDuration = 1.5f;
 
 	/// <summary>
-	/// The level being loaded behind this screen.
-	/// </summary>
-	public string LevelName { get; private set; }
-
-	/// <summary>
-	/// Loads the screen's scene and tells the screen which level follows.
+	/// Loads the screen's scene.
 	/// </summary>
 	public static IEnumerator Load(string levelName)
 	{
 		yield return SceneHelper.LoadSceneAdditive(SceneName);
-		if (ValidInstance(false))
-		{
-			Instance.LevelName = levelName;
-		}
 	}
 
 	/// <summary>

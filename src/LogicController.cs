@@ -5,11 +5,6 @@ public class LogicController : UnityEngine.MonoBehaviour
 {
 	private LogicControllerBase logicController = new LogicControllerBase();
 
-	public void RegisterLogicMode(int modeID, LogicModeBase mode)
-	{
-		logicController.RegisterLogicMode(modeID, mode);
-	}
-
 	public void RegisterLogicMode(int modeID, LogicModeBase.BeginDelegate begin = null, LogicModeBase.UpdateDelegate update = null, LogicModeBase.EndDelegate end = null, LogicModeBase.ChangeDelegate change = null)
 	{
 		logicController.RegisterLogicMode(modeID, begin, update, end, change);

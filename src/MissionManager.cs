@@ -35,7 +35,6 @@ public sealed class MissionManager : MonoSingletonAuto<MissionManager>
 	private static CoverPoint activeCameraCoverPoint;
 
 	private static float levelTime;
-	private static float levelTimeStart;
 	private static float missionTimeElapsed;
 	private static bool levelTimePausable = true;
 	private static bool levelTimerRunning;
@@ -629,7 +628,6 @@ public sealed class MissionManager : MonoSingletonAuto<MissionManager>
 	public static void SetLevelTime(float seconds, bool pausable)
 	{
 		levelTime = Mathf.Max(0f, seconds);
-		levelTimeStart = levelTime;
 		levelTimePausable = pausable;
 		missionTimeElapsed = 0f;
 		levelTimerRunning = true;

@@ -17,8 +17,6 @@ public class ModalMissionPopupDialog : ModalDialogBase
 
 	protected string missionUID = string.Empty;
 
-	protected int viewStage;
-
 	protected UIButton uiButtonClose;
 
 	protected XUIPurchaseButton buttonAttack = new XUIPurchaseButton();
@@ -133,7 +131,6 @@ public class ModalMissionPopupDialog : ModalDialogBase
 	{
 		this.missionData = missionData;
 		this.missionUID = missionData.hash;
-		this.viewStage = viewStage;
 		PopulateTitle();
 		MetaStageData stageData = missionData.stages[viewStage];
 		if (uiTextBlockLevel != null)

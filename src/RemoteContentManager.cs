@@ -11,29 +11,15 @@ public class RemoteContentManager : MonoSingletonAuto<RemoteContentManager>
 		texture
 	}
 
-	private sealed class RemoteAsset
-	{
-		public ContentType type;
-		public string hash;
-		public string url;
-	}
+	private HashSet<string> remoteAssets = new HashSet<string>();
 
-	private Dictionary<string, RemoteAsset> remoteAssets = new Dictionary<string, RemoteAsset>();
-
-	/// <summary>
-	/// Registering an id again replaces its entry. hash may be empty when the content carries none.
-	/// </summary>
 	public void RegisterRemoteAsset(string assetID, ContentType type, string hash, string url)
 	{
-		RemoteAsset remoteAsset = new RemoteAsset();
-		remoteAsset.type = type;
-		remoteAsset.hash = hash;
-		remoteAsset.url = url;
-		remoteAssets[assetID] = remoteAsset;
+		remoteAssets.Add(assetID);
 	}
 
 	public bool HasRemoteAsset(string assetID)
 	{
-		return remoteAssets.ContainsKey(assetID);
+		return remoteAssets.Contains(assetID);
 	}
 }

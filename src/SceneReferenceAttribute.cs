@@ -7,12 +7,7 @@ using System;
 [AttributeUsage(AttributeTargets.Class)]
 public sealed class SceneReferenceAttribute : Attribute
 {
-	public readonly string referenceName;
-	public readonly bool required;
-
 	public SceneReferenceAttribute(string referenceName, bool required)
 	{
-		this.referenceName = referenceName;
-		this.required = required;
 	}
 }

@@ -39,11 +39,6 @@ public class SplashScreen : MonoSingleton<SplashScreen>
 	private float patchProgress;
 	private float shownProgress;
 
-	/// <summary>
-	/// "old > new" patch versions, once the patcher has reported them.
-	/// </summary>
-	public string PatchVersionText { get; private set; }
-
 	public bool LogoComplete()
 	{
 		return logoTime >= logoDuration;
@@ -78,7 +73,6 @@ public class SplashScreen : MonoSingleton<SplashScreen>
 
 	public void SetPatchVersions(string oldVersion, string newVersion)
 	{
-		PatchVersionText = oldVersion + " > " + newVersion;
 	}
 
 	/// <summary>

@@ -29,19 +29,6 @@ public class UIScrollViewer : UIClipper
 	Vector3 targetPosition = Vector3.zero;
 	bool dragging;
 
-	public ScrollBarVisibilityType HorizontalScrollBarVisibility
-	{
-		get { return horizontalScrollBarVisibility; }
-		set
-		{
-			if (horizontalScrollBarVisibility != value)
-			{
-				horizontalScrollBarVisibility = value;
-				NotifyPropertyChanged("Width");
-			}
-		}
-	}
-
 	public ScrollBarVisibilityType VerticalScrollBarVisibility
 	{
 		get { return verticalScrollBarVisibility; }

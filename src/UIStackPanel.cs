@@ -14,19 +14,6 @@ public class UIStackPanel : UIElement
 
 	[SerializeField] protected OrientationType orientation = OrientationType.Vertical;
 
-	public OrientationType Orientation
-	{
-		get { return orientation; }
-		set
-		{
-			if (orientation != value)
-			{
-				orientation = value;
-				NotifyPropertyChanged("Width");
-			}
-		}
-	}
-
 	protected override Size MeasureOverride(Size constraintSize)
 	{
 		bool vertical = orientation == OrientationType.Vertical;

@@ -31,7 +31,6 @@ public sealed class XUIMiniSquadCard
 	private UITextBlock uiTextBlockImage;
 	private UIElement uiElementOverlay;
 
-	private MetaCard card;
 	private DamageHandlerBase.DamageElement attackColour = DamageHandlerBase.DamageElement.Undefined;
 	private bool greyedOut;
 	private float cardImageAlpha = 1f;
@@ -104,7 +103,6 @@ public sealed class XUIMiniSquadCard
 	{
 		DisableClick();
 		onHold = null;
-		card = null;
 		attackColour = DamageHandlerBase.DamageElement.Undefined;
 		ShowStats(false, false, false, false);
 		HideImageText();
@@ -205,7 +203,6 @@ public sealed class XUIMiniSquadCard
 
 	public void Populate(MetaCard card, bool showLevel = true, bool showRank = true, bool showAttack = true)
 	{
-		this.card = card;
 		attackColour = DamageHandlerBase.DamageElement.Undefined;
 		HideImageText();
 		if (card == null)
@@ -269,7 +266,6 @@ public sealed class XUIMiniSquadCard
 	/// </summary>
 	public void PopulateAsText(string text, bool showImage)
 	{
-		card = null;
 		attackColour = DamageHandlerBase.DamageElement.Undefined;
 		ShowStats(false, false, false, false);
 		if (uiImageCard != null)

@@ -12,13 +12,11 @@ public class ZALVATIANotification
 	}
 
 	public Type							type;
-	public bool							didResumeApp;		// the app was brought back by it
 	public Dictionary<string, string>	userInfo;
 
 	public ZALVATIANotification( Type type, bool didResumeApp, Dictionary<string, string> userInfo )
 	{
 		this.type = type;
-		this.didResumeApp = didResumeApp;
 		this.userInfo = userInfo;
 	}
 

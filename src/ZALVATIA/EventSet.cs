@@ -13,11 +13,6 @@ namespace ZALVATIA
 
 		private List<EventDelegate> listeners = new List<EventDelegate>();
 
-		public int Count
-		{
-			get { return listeners.Count; }
-		}
-
 		public void Add(EventDelegate listener)
 		{
 			if (listener != null && !listeners.Contains(listener))
