@@ -24,25 +24,19 @@ namespace com.adjust.sdk
 
 	public class AdjustConfig
 	{
-		internal string appToken;
 		internal AdjustEnvironment environment;
-		internal AdjustLogLevel logLevel;
-		internal Action<AdjustAttribution> attributionChangedDelegate;
 
 		public AdjustConfig(string appToken, AdjustEnvironment environment)
 		{
-			this.appToken = appToken;
 			this.environment = environment;
 		}
 
 		public void setLogLevel(AdjustLogLevel logLevel)
 		{
-			this.logLevel = logLevel;
 		}
 
 		public void setAttributionChangedDelegate(Action<AdjustAttribution> attributionChangedDelegate, string sceneName)
 		{
-			this.attributionChangedDelegate = attributionChangedDelegate;
 		}
 	}
 

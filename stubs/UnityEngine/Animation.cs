@@ -100,7 +100,6 @@ namespace UnityEngine
 			speed = 1f;
 		}
 
-		public AnimationClip clip { get { return m_Clip; } }
 		public string name { get { return m_Clip.name; } }
 		public float length { get { return m_Clip.length; } }
 		public bool enabled { get; set; }

@@ -15,22 +15,6 @@ namespace UnityEngine
 		float m_InTangent;
 		float m_OutTangent;
 
-		public Keyframe(float time, float value)
-		{
-			m_Time = time;
-			m_Value = value;
-			m_InTangent = 0f;
-			m_OutTangent = 0f;
-		}
-
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{
-			m_Time = time;
-			m_Value = value;
-			m_InTangent = inTangent;
-			m_OutTangent = outTangent;
-		}
-
 		public float time { get { return m_Time; } set { m_Time = value; } }
 		public float value { get { return m_Value; } set { m_Value = value; } }
 		public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
@@ -44,23 +28,6 @@ namespace UnityEngine
 	public class AnimationCurve
 	{
 		[SerializeField] Keyframe[] m_Curve = new Keyframe[0];
-
-		public AnimationCurve()
-		{
-		}
-
-		public AnimationCurve(params Keyframe[] keys)
-		{
-			this.keys = keys;
-		}
-
-		public Keyframe[] keys {
-			get { return (Keyframe[])m_Curve.Clone(); }
-			set {
-				m_Curve = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-				Array.Sort(m_Curve, (a, b) => a.time.CompareTo(b.time));
-			}
-		}
 
 		// The curve's value at a time; 0 for a curve with no keys.
 		public float Evaluate(float time)

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Animator and its types (Unity engine). No animation is evaluated here, but
-// the animator keeps what the game reads back: a real parameter store (floats, ints, bools and
-// triggers by name hash), the state last played or cross-faded to on its one layer, and that state's
+// the animator keeps what the game reads back: a real parameter store (floats, bools and triggers
+// by name hash; integer parameters are never read back, so setting one keeps nothing), the state last played or cross-faded to on its one layer, and that state's
 // normalized time, which advances with the clock at the animator's speed. No clips load, so every
 // state has a nominal length of one second. Root motion, IK, look-at and target matching are inert.
 using System.Collections.Generic;
@@ -23,7 +23,6 @@ namespace UnityEngine
 		[SerializeField] bool m_ApplyRootMotion;
 		float animatorSpeed = 1f;
 		Dictionary<int, float> floats = new Dictionary<int, float>();
-		Dictionary<int, int> ints = new Dictionary<int, int>();
 		// Bool parameters and triggers (a set trigger reads as true until it is reset).
 		Dictionary<int, bool> bools = new Dictionary<int, bool>();
 		StateRecord current;
@@ -44,7 +43,6 @@ namespace UnityEngine
 				current = null;
 				next = null;
 				floats.Clear();
-				ints.Clear();
 				bools.Clear();
 			}
 		}
@@ -90,15 +88,8 @@ namespace UnityEngine
 			floats[id] = value;
 		}
 
-		public int GetInteger(int id)
-		{
-			int value;
-			return ints.TryGetValue(id, out value) ? value : 0;
-		}
-
 		public void SetInteger(int id, int value)
 		{
-			ints[id] = value;
 		}
 
 		public bool GetBool(int id)
@@ -266,11 +257,6 @@ namespace UnityEngine
 	{
 		public MatchTargetWeightMask(Vector3 positionXYZWeight, float rotationWeight)
 		{
-			this.positionXYZWeight = positionXYZWeight;
-			this.rotationWeight = rotationWeight;
 		}
-
-		public Vector3 positionXYZWeight { get; set; }
-		public float rotationWeight { get; set; }
 	}
 }

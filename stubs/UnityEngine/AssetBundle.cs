@@ -48,11 +48,6 @@ namespace UnityEngine
 			return asset;
 		}
 
-		public T LoadAsset<T>(string name) where T : Object
-		{
-			return (T)LoadAsset(name, typeof(T));
-		}
-
 		public AssetBundleRequest LoadAssetAsync(string name, Type type)
 		{
 			AssetBundleRequest request = new AssetBundleRequest();
@@ -89,7 +84,6 @@ namespace UnityEngine
 
 		internal void Complete()
 		{
-			progress = 1f;
 			isDone = true;
 		}
 	}
@@ -104,7 +98,6 @@ namespace UnityEngine
 
 		internal void Complete()
 		{
-			progress = 1f;
 			isDone = true;
 		}
 	}

@@ -43,16 +43,6 @@ namespace UnityEngine
 			Encapsulate(bounds.max);
 		}
 
-		public static bool operator ==(Bounds lhs, Bounds rhs)
-		{
-			return lhs.center == rhs.center && lhs.extents == rhs.extents;
-		}
-
-		public static bool operator !=(Bounds lhs, Bounds rhs)
-		{
-			return !(lhs == rhs);
-		}
-
 		public bool Equals(Bounds other)
 		{
 			return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);

@@ -21,20 +21,9 @@ namespace UnityEngine
 			this.a = a;
 		}
 
-		// Components are clamped to 0..1 and rounded to the nearest byte.
-		public static implicit operator Color32(Color c)
-		{
-			return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-		}
-
 		public static implicit operator Color(Color32 c)
 		{
 			return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-		}
-
-		static byte ToByte(float f)
-		{
-			return (byte)Mathf.Round(Mathf.Clamp01(f) * 255f);
 		}
 
 		public override string ToString()

@@ -11,17 +11,7 @@ namespace UnityEngine
 			Write(LogType.Log, message);
 		}
 
-		public static void Log(object message, Object context)
-		{
-			Write(LogType.Log, message);
-		}
-
 		public static void LogWarning(object message)
-		{
-			Write(LogType.Warning, message);
-		}
-
-		public static void LogWarning(object message, Object context)
 		{
 			Write(LogType.Warning, message);
 		}
@@ -31,25 +21,12 @@ namespace UnityEngine
 			Write(LogType.Error, message);
 		}
 
-		public static void LogError(object message, Object context)
-		{
-			Write(LogType.Error, message);
-		}
-
 		public static void LogException(Exception exception)
 		{
 			Write(LogType.Exception, exception);
 		}
 
-		public static void LogException(Exception exception, Object context)
-		{
-			Write(LogType.Exception, exception);
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
 
 		// Pauses the editor; a player has no editor.
 		public static void Break() { }

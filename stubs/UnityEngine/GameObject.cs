@@ -121,16 +121,6 @@ namespace UnityEngine
 			return (T)(object)GetComponent(typeof(T));
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components) {
-				if (c.GetType().Name == type && !c.destroyed) {
-					return c;
-				}
-			}
-			return null;
-		}
-
 		public Component[] GetComponents(Type type)
 		{
 			List<Component> found = new List<Component>();
@@ -231,11 +221,6 @@ namespace UnityEngine
 
 		// Messages: a method of that name on each MonoBehaviour, with no argument or one, called by reflection.
 
-		public void SendMessage(string methodName)
-		{
-			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
 		public void SendMessage(string methodName, object value)
 		{
 			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
@@ -250,19 +235,6 @@ namespace UnityEngine
 		{
 			if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver) {
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-			}
-		}
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			bool received = false;
-			foreach (Transform t in AllTransformsBelow()) {
-				if (t.gameObject.activeInHierarchy) {
-					received |= t.gameObject.Deliver(methodName, parameter);
-				}
-			}
-			if (!received && options == SendMessageOptions.RequireReceiver) {
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 			}
 		}
 

@@ -82,11 +82,6 @@ namespace UnityEngine
 			return Key(key).down;
 		}
 
-		public static bool GetKeyUp(KeyCode key)
-		{
-			return Key(key).up;
-		}
-
 		public static bool GetMouseButton(int button)
 		{
 			return Mouse(button).held;

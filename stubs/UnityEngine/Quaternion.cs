@@ -231,17 +231,6 @@ namespace UnityEngine
 			return point + rotation.w * t + Vector3.Cross(q, t);
 		}
 
-		// Equal when they give the same rotation, within the engine's tolerance.
-		public static bool operator ==(Quaternion lhs, Quaternion rhs)
-		{
-			return Dot(lhs, rhs) > 0.999999f;
-		}
-
-		public static bool operator !=(Quaternion lhs, Quaternion rhs)
-		{
-			return !(lhs == rhs);
-		}
-
 		public bool Equals(Quaternion other)
 		{
 			return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);

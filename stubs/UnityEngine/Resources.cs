@@ -48,7 +48,6 @@ namespace UnityEngine
 		public static AsyncOperation UnloadUnusedAssets()
 		{
 			AsyncOperation op = new AsyncOperation();
-			op.progress = 1f;
 			op.isDone = true;
 			return op;
 		}

@@ -170,6 +170,5 @@ namespace UnityEngine
 	/// </summary>
 	public struct SoftJointLimit
 	{
-		public float limit { get; set; }
 	}
 }

@@ -1,19 +1,8 @@
 // Stand-in for UnityEngine.ScriptableObject (Unity engine): a data object that lives outside the
 // scene.
-using System;
-
 namespace UnityEngine
 {
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			return (ScriptableObject)Activator.CreateInstance(type, true);
-		}
-
-		public static T CreateInstance<T>() where T : ScriptableObject
-		{
-			return (T)CreateInstance(typeof(T));
-		}
 	}
 }

@@ -8,10 +8,6 @@ namespace UnityEngine
 	{
 		byte[] data = new byte[0];
 
-		public byte[] bytes {
-			get { return data; }
-		}
-
 		public string text {
 			get { return Encoding.UTF8.GetString(data); }
 		}

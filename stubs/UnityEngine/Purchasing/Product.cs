@@ -40,13 +40,9 @@ namespace UnityEngine.Purchasing
 		public ProductDefinition(string id, string storeSpecificId, ProductType type)
 		{
 			this.id = id;
-			this.storeSpecificId = storeSpecificId;
-			this.type = type;
 		}
 
 		public string id { get; private set; }
-		public string storeSpecificId { get; private set; }
-		public ProductType type { get; private set; }
 
 		public override bool Equals(object obj)
 		{

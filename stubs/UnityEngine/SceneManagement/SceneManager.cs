@@ -25,11 +25,6 @@ namespace UnityEngine.SceneManagement
 			get { return name != null && SceneManager.loaded.Contains(name); }
 		}
 
-		public bool IsValid()
-		{
-			return isLoaded;
-		}
-
 		// A loaded scene brings no objects; those made at run time go to the active scene, except
 		// the ones kept across loads.
 		public GameObject[] GetRootGameObjects()
@@ -61,21 +56,6 @@ namespace UnityEngine.SceneManagement
 			return new Scene(loaded.Contains(name) ? name : null);
 		}
 
-		public static void LoadScene(string sceneName)
-		{
-			LoadSceneAsync(sceneName, LoadSceneMode.Single);
-		}
-
-		public static void LoadScene(string sceneName, LoadSceneMode mode)
-		{
-			LoadSceneAsync(sceneName, mode);
-		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-		}
-
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
 			AsyncOperation op = new AsyncOperation();
@@ -85,7 +65,6 @@ namespace UnityEngine.SceneManagement
 					loaded.Clear();
 				}
 				loaded.Add(sceneName);
-				op.progress = 1f;
 				op.isDone = true;
 			});
 			return op;
@@ -101,7 +80,6 @@ namespace UnityEngine.SceneManagement
 			AsyncOperation op = new AsyncOperation();
 			Device.Post(() => {
 				loaded.Remove(sceneName);
-				op.progress = 1f;
 				op.isDone = true;
 			});
 			return op;
