@@ -11,14 +11,12 @@ public class EnemyBaseSpawn : CharBaseSpawn
 	{
 		CanCrouch = 0,
 		AlwaysCrouch,
-		NeverCrouch,
 	}
 
 	public enum RagdollMode
 	{
 		CanRagdoll = 0,
 		NoRagdoll,
-		AlwaysRagdoll,
 	}
 
 	/// <summary>

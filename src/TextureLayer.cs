@@ -6,10 +6,6 @@ public sealed class TextureLayer
 {
 	public enum BlendMode
 	{
-		Normal,
-		Multiply,
-		Screen,
-		Overlay,
-		Additive
+		Normal
 	}
 }

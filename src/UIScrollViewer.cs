@@ -13,9 +13,7 @@ public class UIScrollViewer : UIClipper
 		/// <summary>No scrolling on this axis: the content is fitted to the view.</summary>
 		Disabled,
 		/// <summary>Scrolls when the content is larger than the view.</summary>
-		Auto,
-		Hidden,
-		Visible
+		Auto
 	}
 
 	[SerializeField] protected ScrollBarVisibilityType horizontalScrollBarVisibility = ScrollBarVisibilityType.Disabled;

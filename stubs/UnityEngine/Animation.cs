@@ -132,7 +132,6 @@ namespace UnityEngine
 
 	public enum PlayMode
 	{
-		StopSameLayer = 0,
 		StopAll = 4
 	}
 }

@@ -237,20 +237,12 @@ namespace UnityEngine
 
 	public enum AvatarIKGoal
 	{
-		LeftFoot,
-		RightFoot,
-		LeftHand,
-		RightHand
+		LeftHand = 2
 	}
 
 	public enum AvatarTarget
 	{
-		Root,
-		Body,
-		LeftFoot,
-		RightFoot,
-		LeftHand,
-		RightHand
+		Root
 	}
 
 	public struct MatchTargetWeightMask

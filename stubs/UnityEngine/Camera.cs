@@ -181,8 +181,6 @@ namespace UnityEngine
 
 	public enum TransparencySortMode
 	{
-		Default,
-		Perspective,
-		Orthographic
+		Default
 	}
 }

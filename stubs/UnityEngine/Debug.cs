@@ -47,10 +47,9 @@ namespace UnityEngine
 
 	public enum LogType
 	{
-		Error,
-		Assert,
-		Warning,
-		Log,
-		Exception
+		Error = 0,
+		Warning = 2,
+		Log = 3,
+		Exception = 4
 	}
 }

@@ -40,7 +40,6 @@ namespace UnityEngine
 	public enum LightShadows
 	{
 		None,
-		Hard,
-		Soft
+		Hard
 	}
 }

@@ -257,8 +257,6 @@ namespace UnityEngine.Rendering
 	public enum ShadowCastingMode
 	{
 		Off,
-		On,
-		TwoSided,
-		ShadowsOnly
+		On
 	}
 }

@@ -190,7 +190,6 @@ namespace UnityEngine
 	public enum TextureFormat
 	{
 		Alpha8 = 1,
-		ARGB4444 = 2,
 		RGB24 = 3,
 		RGBA32 = 4,
 		ARGB32 = 5
@@ -198,9 +197,7 @@ namespace UnityEngine
 
 	public enum FilterMode
 	{
-		Point,
-		Bilinear,
-		Trilinear
+		Bilinear = 1
 	}
 
 	public enum TextureWrapMode

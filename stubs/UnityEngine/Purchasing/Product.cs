@@ -24,14 +24,9 @@ namespace UnityEngine.Purchasing
 
 	public enum PurchaseFailureReason
 	{
-		PurchasingUnavailable,
-		ExistingPurchasePending,
-		ProductUnavailable,
-		SignatureInvalid,
-		UserCancelled,
-		PaymentDeclined,
-		DuplicateTransaction,
-		Unknown
+		ProductUnavailable = 2,
+		UserCancelled = 4,
+		PaymentDeclined = 5
 	}
 
 	// Products are the same when their ids are.
