@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Shader and UnityEngine.ShaderVariantCollection (Unity engine). No shader
 // source exists here: Shader.Find gives a blank shader of the asked name (the same object for the same
-// name); property names get stable ids; global properties and the LOD limit are kept; warm-up is inert.
+// name); property names get stable ids; the LOD limit is kept; global properties (never read back)
+// and warm-up are inert.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,7 +10,6 @@ namespace UnityEngine
 	{
 		static Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
 		static Dictionary<string, int> propertyIDs = new Dictionary<string, int>();
-		static Dictionary<int, Vector4> globalVectors = new Dictionary<int, Vector4>();
 
 		Shader()
 		{
@@ -41,12 +41,10 @@ namespace UnityEngine
 
 		public static void SetGlobalColor(string propertyName, Color color)
 		{
-			globalVectors[PropertyToID(propertyName)] = color;
 		}
 
 		public static void SetGlobalVector(string propertyName, Vector4 vec)
 		{
-			globalVectors[PropertyToID(propertyName)] = vec;
 		}
 	}
 

@@ -95,7 +95,6 @@ namespace UnityEngine.Purchasing
 	sealed class StoreController : IStoreController
 	{
 		IStoreListener listener;
-		List<Product> pending = new List<Product>();
 
 		internal StoreController(IStoreListener listener, Product[] products)
 		{
@@ -117,16 +116,13 @@ namespace UnityEngine.Purchasing
 				} else {
 					product.receipt = receipt;
 					product.transactionID = Guid.NewGuid().ToString("N");
-					if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending) {
-						pending.Add(product);
-					}
+					listener.ProcessPurchase(new PurchaseEventArgs(product));
 				}
 			});
 		}
 
 		public void ConfirmPendingPurchase(Product product)
 		{
-			pending.Remove(product);
 		}
 	}
 
