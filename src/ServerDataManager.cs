@@ -49,8 +49,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
         NoConnection,
         Portal,
         GracefulFail,
-        BeingAttacked,
-        NoError = None
+        BeingAttacked
     }
 
     public delegate void ServerResponseDel(bool Error);
