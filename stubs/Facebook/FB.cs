@@ -4,7 +4,6 @@
 // as cancelled; a Graph API call fails, as no user is logged in. Callbacks come on the next frame.
 using System;
 using System.Collections.Generic;
-using StubSupport;
 using UnityEngine;
 
 namespace Facebook.Unity
@@ -84,7 +83,7 @@ namespace Facebook.Unity
 		{
 			IsInitialized = true;
 			if (onInitComplete != null) {
-				NextFrame.Post(() => onInitComplete());
+				Device.Post(() => onInitComplete());
 			}
 		}
 
@@ -139,7 +138,7 @@ namespace Facebook.Unity
 		static void Answer<T>(FacebookDelegate<T> callback, T result) where T : IResult
 		{
 			if (callback != null) {
-				NextFrame.Post(() => callback(result));
+				Device.Post(() => callback(result));
 			}
 		}
 	}

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using FuseMisc;
-using StubSupport;
 using UnityEngine;
 
 namespace FuseMisc
@@ -63,7 +62,7 @@ public static class FuseSDK
 
 	public static void PreloadAdForZoneID(string zoneID)
 	{
-		NextFrame.Post(() => {
+		Device.Post(() => {
 			if (AdAvailabilityResponse != null) {
 				AdAvailabilityResponse(false, FuseError.NOT_CONNECTED);
 			}
@@ -73,7 +72,7 @@ public static class FuseSDK
 	public static void ShowAdForZoneID(string zoneID, Dictionary<string, string> options)
 	{
 		Debug.Log("[Fuse] no ad to show for zone " + zoneID);
-		NextFrame.Post(() => {
+		Device.Post(() => {
 			if (AdFailedToDisplay != null) {
 				AdFailedToDisplay();
 			}

@@ -3,7 +3,6 @@
 // (silent or not), a score, an achievement report or increment fails, no achievements load, and the
 // leaderboard and achievement screens are logged, not shown. Callbacks come on the next frame.
 using System;
-using StubSupport;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
@@ -81,7 +80,7 @@ namespace GooglePlayGames
 		public void LoadAchievements(Action<IAchievement[]> callback)
 		{
 			if (callback != null) {
-				NextFrame.Post(() => callback(new IAchievement[0]));
+				Device.Post(() => callback(new IAchievement[0]));
 			}
 		}
 
@@ -103,7 +102,7 @@ namespace GooglePlayGames
 		static void Fail(Action<bool> callback)
 		{
 			if (callback != null) {
-				NextFrame.Post(() => callback(false));
+				Device.Post(() => callback(false));
 			}
 		}
 	}

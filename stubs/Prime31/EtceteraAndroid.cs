@@ -3,7 +3,6 @@
 // alert is answered on the next frame as dismissed (alertCancelledEvent), and no notification is ever
 // delivered, as none is tapped.
 using System;
-using StubSupport;
 using UnityEngine;
 
 namespace Prime31
@@ -30,13 +29,13 @@ namespace Prime31
 		public static void showAlert(string title, string message, string positiveButton)
 		{
 			Debug.Log("[Etcetera] alert: " + title + ": " + message + " [" + positiveButton + "]");
-			NextFrame.Post(EtceteraAndroidManager.RaiseAlertCancelled);
+			Device.Post(EtceteraAndroidManager.RaiseAlertCancelled);
 		}
 
 		public static void showAlert(string title, string message, string positiveButton, string negativeButton)
 		{
 			Debug.Log("[Etcetera] alert: " + title + ": " + message + " [" + positiveButton + "] [" + negativeButton + "]");
-			NextFrame.Post(EtceteraAndroidManager.RaiseAlertCancelled);
+			Device.Post(EtceteraAndroidManager.RaiseAlertCancelled);
 		}
 
 		public static void openReviewPageInPlayStore(bool openAppStorePageIfUnavailable)

@@ -2,7 +2,6 @@
 // on the next frame); the login dialog logs and is answered as dismissed (loginFailedEvent), so no user
 // is ever signed in, and a post without a signed-in user fails (requestDidFailEvent).
 using System;
-using StubSupport;
 using UnityEngine;
 
 namespace Prime31
@@ -45,13 +44,13 @@ namespace Prime31
 	{
 		public static void init(string consumerKey, string consumerSecret, string callbackUrlScheme)
 		{
-			NextFrame.Post(TwitterManager.RaiseInitialized);
+			Device.Post(TwitterManager.RaiseInitialized);
 		}
 
 		public static void showLoginDialog(bool useExternalBrowserForAuthentication)
 		{
 			Debug.Log("[Twitter] login dialog");
-			NextFrame.Post(() => TwitterManager.RaiseLoginFailed("login dismissed"));
+			Device.Post(() => TwitterManager.RaiseLoginFailed("login dismissed"));
 		}
 
 		public static bool isLoggedIn()
@@ -62,7 +61,7 @@ namespace Prime31
 		public static void postStatusUpdate(string status)
 		{
 			Debug.Log("[Twitter] post: " + status);
-			NextFrame.Post(() => TwitterManager.RaiseRequestFailed("not logged in"));
+			Device.Post(() => TwitterManager.RaiseRequestFailed("not logged in"));
 		}
 	}
 }

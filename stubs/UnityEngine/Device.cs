@@ -1,6 +1,6 @@
 // The device's part of each frame in the Unity stand-in: PlayerLoop.RunFrame calls Device.NextFrame
 // first, which steps the input state that the host fed in and runs the callbacks that a device
-// service (scene loads, the store) delivers on a later frame, as the engine does.
+// service (scene loads, the store, the SDK stand-ins) delivers on a later frame, as the engine does.
 using System;
 using System.Collections.Generic;
 
