@@ -29,11 +29,21 @@ public class UIControl : UIElement
 	/// </summary>
 	public bool HitTest(Vector2 point)
 	{
+		return HitTest(point, CalculateRenderRect());
+	}
+
+	/// <summary>
+	/// The same test against rect in place of the control's present rectangle: UIManager tests a
+	/// held press against the rectangle the control had when pressed, so a pressed look that
+	/// shrinks the control does not lose the press.
+	/// </summary>
+	internal bool HitTest(Vector2 point, Rect rect)
+	{
 		if (disabled || !GetIsVisibleInHierarchy())
 		{
 			return false;
 		}
-		if (!Contains(CalculateRenderRect(), point))
+		if (!Contains(rect, point))
 		{
 			return false;
 		}

@@ -39,6 +39,7 @@ public sealed class UIManager : MonoSingletonAuto<UIManager>
 	Vector2 pointerLast;
 	UIRoot pressedRoot;
 	UIControl pressedControl;
+	Rect pressedRect;
 	UIScrollViewer pressedScroller;
 	bool dragging;
 
@@ -221,6 +222,7 @@ public sealed class UIManager : MonoSingletonAuto<UIManager>
 		if (pressedControl != null)
 		{
 			pressedRoot.InputControl = pressedControl;
+			pressedRect = pressedControl.CalculateRenderRect();
 			pressedControl.OnInputBegin(pressedRoot.ScreenToRoot(screenPosition));
 		}
 		else
@@ -253,7 +255,7 @@ public sealed class UIManager : MonoSingletonAuto<UIManager>
 		}
 		else if (pressedControl != null && pressedRoot.InputControl == pressedControl)
 		{
-			pressedControl.OnInputMove(point, pressedControl.HitTest(point));
+			pressedControl.OnInputMove(point, pressedControl.HitTest(point, pressedRect));
 		}
 	}
 
@@ -268,7 +270,7 @@ public sealed class UIManager : MonoSingletonAuto<UIManager>
 			else if (pressedControl != null && pressedRoot.InputControl == pressedControl)
 			{
 				Vector2 point = pressedRoot.ScreenToRoot(pointerLast);
-				pressedControl.OnInputEnd(point, pressedControl.HitTest(point));
+				pressedControl.OnInputEnd(point, pressedControl.HitTest(point, pressedRect));
 			}
 			pressedRoot.InputControl = null;
 		}
