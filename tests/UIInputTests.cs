@@ -24,20 +24,19 @@ public class UIInputTests
 		return go.AddComponent<T>();
 	}
 
-	// A 200x80 button whose top-left corner is at (left, top) of its parent, bound as screens bind
+	// A 200x80 button whose top-left corner is at (100, 100) of its parent, bound as screens bind
 	// theirs.
-	UIButton Button(Component parent, int left, int top)
+	void Button(Component parent)
 	{
 		UIButton button = Add<UIButton>("Button: OK", parent);
 		button.Width = 200;
 		button.Height = 80;
 		button.HorizontalAlignment = UIElement.HorizontalAlignmentType.Left;
 		button.VerticalAlignment = UIElement.VerticalAlignmentType.Top;
-		button.Margin = new RectOffset(left, 0, top, 0);
+		button.Margin = new RectOffset(100, 0, 100, 0);
 		XUIButton binding = new XUIButton();
 		binding.Bind(button, control => clicks++);
 		binding.InstallEventHandlers();
-		return button;
 	}
 
 	static void Frame()
@@ -62,7 +61,7 @@ public class UIInputTests
 	[Fact]
 	public void ATapOnAButtonCallsItsHandler()
 	{
-		Button(Add<UIRoot>("UIRoot:Screen", null), 100, 100);
+		Button(Add<UIRoot>("UIRoot:Screen", null));
 		Frame();
 		// The button covers x 100..300 and y 100..180 from the top: its centre is (200, 720 - 140).
 		Touch(new Vector2(200, 580));
@@ -77,7 +76,7 @@ public class UIInputTests
 	[Fact]
 	public void APressSlidOffTheButtonDoesNotClick()
 	{
-		Button(Add<UIRoot>("UIRoot:Screen", null), 100, 100);
+		Button(Add<UIRoot>("UIRoot:Screen", null));
 		Frame();
 		Touch(new Vector2(200, 580), new Vector2(500, 580));
 		Assert.Equal(0, clicks);
@@ -86,7 +85,7 @@ public class UIInputTests
 	[Fact]
 	public void AModalRootTakesTheInputFromTheOthers()
 	{
-		Button(Add<UIRoot>("UIRoot:Screen", null), 100, 100);
+		Button(Add<UIRoot>("UIRoot:Screen", null));
 		UIRoot dialog = Add<UIRoot>("UIRoot:Dialog", null);
 		dialog.Modal = true;
 		Frame();
@@ -107,7 +106,7 @@ public class UIInputTests
 		scroller.VerticalAlignment = UIElement.VerticalAlignmentType.Top;
 		UIElement content = Add<UIElement>("Content", scroller);
 		content.Height = 1000;
-		Button(content, 100, 100);
+		Button(content);
 		Frame();
 		// A move within the threshold still clicks.
 		Touch(new Vector2(200, 580), new Vector2(204, 583));
