@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Runs the UI each frame: turns the touch or mouse input into press, leave and release events on
-/// the controls of the active UIRoots (and drags on scroll viewers), and at the end of the frame
+/// the controls of the active UIRoots (and drags on scroll viewers; a press on no control goes to
+/// the world behind the UI as OnClick and OnRelease messages), and at the end of the frame
 /// lays out and redraws the element trees that were invalidated. Also holds the UI definition
 /// (SD or HD) and the clip polygon of the element being drawn.
 /// </summary>
@@ -42,6 +43,7 @@ public sealed class UIManager : MonoSingletonAuto<UIManager>
 	Rect pressedRect;
 	UIScrollViewer pressedScroller;
 	bool dragging;
+	bool worldPressed;
 
 	/// <summary>
 	/// HD when the screen's shorter side is above 768 pixels, else SD; chosen once.
@@ -217,6 +219,9 @@ public sealed class UIManager : MonoSingletonAuto<UIManager>
 
 		if (pressedRoot == null)
 		{
+			// A press on no control goes to the world behind the UI (the base and map views).
+			worldPressed = true;
+			SendToWorld("OnClick", screenPosition);
 			return;
 		}
 		if (pressedControl != null)
@@ -261,6 +266,11 @@ public sealed class UIManager : MonoSingletonAuto<UIManager>
 
 	void Release()
 	{
+		if (worldPressed)
+		{
+			worldPressed = false;
+			SendToWorld("OnRelease", pointerLast);
+		}
 		if (pressedRoot != null && pressedRoot.InputControl != null)
 		{
 			if (dragging)
@@ -278,6 +288,21 @@ public sealed class UIManager : MonoSingletonAuto<UIManager>
 		pressedControl = null;
 		pressedScroller = null;
 		dragging = false;
+	}
+
+	/// <summary>
+	/// Sends the message with the screen position to the behaviours of the active objects.
+	/// </summary>
+	static void SendToWorld(string message, Vector2 screenPosition)
+	{
+		HashSet<GameObject> sent = new HashSet<GameObject>();
+		foreach (MonoBehaviour behaviour in FindObjectsOfType<MonoBehaviour>())
+		{
+			if (sent.Add(behaviour.gameObject))
+			{
+				behaviour.gameObject.SendMessage(message, screenPosition, SendMessageOptions.DontRequireReceiver);
+			}
+		}
 	}
 
 	/// <summary>

@@ -41,4 +41,23 @@ public class CameraTouchTests
 		Assert.Equal(TouchCameraControl.InputMode.Inactive, control.GetLogicMode());
 		Assert.Equal(left, camera.transform.position);
 	}
+
+	[Fact]
+	public void APressOnNoControlGoesToTheMapCameraThroughTheUI()
+	{
+		MonoSingletonAuto<UIManager>.Create();
+		Camera camera = new GameObject("Map Camera").AddComponent<Camera>();
+		TouchCameraControl control = new GameObject("TouchCameraControl").AddComponent<TouchCameraControl>();
+		control.Camera3D = camera;
+		PlayerLoop.RunFrame(0.02f);
+
+		Input.BeginTouch(0, new Vector2(640, 360));
+		PlayerLoop.RunFrame(0.02f);
+		PlayerLoop.RunFrame(0.02f);
+		Assert.Equal(TouchCameraControl.InputMode.DetectIntent, control.GetLogicMode());
+		Input.MoveTouch(0, new Vector2(740, 360));
+		PlayerLoop.RunFrame(0.02f);
+		PlayerLoop.RunFrame(0.02f);
+		Assert.NotEqual(TouchCameraControl.InputMode.DetectIntent, control.GetLogicMode());
+	}
 }

@@ -1,8 +1,9 @@
 // Stand-in for EasyTouch (touch gesture plugin): a small working replacement. Each frame it reads the
 // engine's touches (UnityEngine.Input; with no touch, the left mouse button as finger 0) and raises
 // On_TouchStart when a finger goes down, On_TouchDown on each later frame it stays down and On_TouchUp
-// when it lifts, with a Gesture telling the finger, its position and where it started. A hidden object
-// that does this is created when the game first subscribes.
+// when it lifts, with a Gesture telling the finger, its position and where it started. Like the plug-in,
+// which runs before the game's scripts, it reads the input at the start of each frame once the game has
+// subscribed.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -15,7 +16,7 @@ public class Gesture
 	public Vector2 startPosition;
 }
 
-public class EasyTouch : MonoBehaviour
+public static class EasyTouch
 {
 	public delegate void TouchStartHandler(Gesture gesture);
 	public delegate void TouchDownHandler(Gesture gesture);
@@ -24,10 +25,8 @@ public class EasyTouch : MonoBehaviour
 	static TouchStartHandler touchStart;
 	static TouchDownHandler touchDown;
 	static TouchUpHandler touchUp;
-	static EasyTouch instance;
-
 	// Where each finger that is down started.
-	readonly Dictionary<int, Vector2> starts = new Dictionary<int, Vector2>();
+	static readonly Dictionary<int, Vector2> starts = new Dictionary<int, Vector2>();
 
 	public static event TouchStartHandler On_TouchStart {
 		add { touchStart += value; EnsureInstance(); }
@@ -46,22 +45,12 @@ public class EasyTouch : MonoBehaviour
 
 	static void EnsureInstance()
 	{
-		if (instance == null) {
-			GameObject go = new GameObject("~EasyTouch");
-			go.hideFlags = HideFlags.HideAndDontSave;
-			DontDestroyOnLoad(go);
-			instance = go.AddComponent<EasyTouch>();
+		if (Device.EveryFrame(ReadInput)) {
+			starts.Clear();
 		}
 	}
 
-	void OnDestroy()
-	{
-		if (instance == this) {
-			instance = null;
-		}
-	}
-
-	void Update()
+	static void ReadInput()
 	{
 		if (Input.touchCount > 0) {
 			for (int i = 0; i < Input.touchCount; i++) {
@@ -91,7 +80,7 @@ public class EasyTouch : MonoBehaviour
 		}
 	}
 
-	void Began(int finger, Vector2 position)
+	static void Began(int finger, Vector2 position)
 	{
 		starts[finger] = position;
 		if (touchStart != null) {
@@ -99,7 +88,7 @@ public class EasyTouch : MonoBehaviour
 		}
 	}
 
-	void Held(int finger, Vector2 position)
+	static void Held(int finger, Vector2 position)
 	{
 		if (!starts.ContainsKey(finger)) {
 			Began(finger, position);
@@ -110,7 +99,7 @@ public class EasyTouch : MonoBehaviour
 		}
 	}
 
-	void Ended(int finger, Vector2 position)
+	static void Ended(int finger, Vector2 position)
 	{
 		if (!starts.ContainsKey(finger)) {
 			return;
@@ -122,7 +111,7 @@ public class EasyTouch : MonoBehaviour
 		}
 	}
 
-	Gesture MakeGesture(int finger, Vector2 position)
+	static Gesture MakeGesture(int finger, Vector2 position)
 	{
 		Gesture gesture = new Gesture();
 		gesture.fingerIndex = finger;
