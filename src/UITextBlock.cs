@@ -209,19 +209,11 @@ public class UITextBlock : UIElement
 		}
 		if (meshFilter == null)
 		{
-			meshFilter = gameObject.GetComponent<MeshFilter>();
-			if (!meshFilter)
-			{
-				meshFilter = gameObject.AddComponent<MeshFilter>();
-			}
+			meshFilter = gameObject.GetOrAddComponent<MeshFilter>();
 		}
 		if (meshRenderer == null)
 		{
-			meshRenderer = gameObject.GetComponent<MeshRenderer>();
-			if (!meshRenderer)
-			{
-				meshRenderer = gameObject.AddComponent<MeshRenderer>();
-			}
+			meshRenderer = gameObject.GetOrAddComponent<MeshRenderer>();
 		}
 		mesh.Clear();
 		meshFilter.mesh = mesh;
