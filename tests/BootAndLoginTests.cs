@@ -3,27 +3,37 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// The boot's server part (ProfileManager.WaitForInit): connect, data-file hashes, the boot data
-// files, profile creation on the first run and login with the stored UID file on later runs; then
-// the requests GameFlow.Boot sends once the profile is in.
+// The boot as the start runs it (GameFlow.Boot): connect, data-file hashes, the boot data files,
+// profile creation on the first run and login with the stored UID file on later runs, the base content
+// package, then the requests the boot sends once the profile is in, up to the front end; and the boot's
+// server part (ProfileManager.WaitForInit) on its own for its faults.
 public class BootAndLoginTests : ServerFixture
 {
-	[Fact]
-	public void FirstRunCreatesAProfileThatTheNextRunLogsInTo()
+	// Starts the program's boot scene and runs frames until the boot hands over to the front end.
+	static string StartUntilTheFrontEnd()
 	{
-		Assert.True(Boot());
-		string uid = (string)Profile.GetUID();
+		NewSession();
+		Program.LoadBootScene();
+		Assert.True(RunUntil(() => GameFlowController.ValidInstance() && GameFlowController.Instance.FlowStageCount("FrontEnd") > 0));
+		return (string)Profile.GetUID();
+	}
+
+	[Fact]
+	public void TheStartBootsANewProfileThatTheNextStartLogsInTo()
+	{
+		string uid = StartUntilTheFrontEnd();
 		int cards = Profile.GetCards().Count;
 		Assert.False(string.IsNullOrEmpty(uid));
 		Assert.True(Profile.Gold() > 0);
-		Assert.NotEmpty(Profile.BuildingCards());
-		Assert.NotNull(MetaConstsManager.metaConsts);
-		Assert.NotNull(MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<BuildingCardDefinition>("buildingHQ_1"));
 		Assert.Single(Directory.GetFiles(dataPath, "*_UID.json"));
+		Assert.True(AssetManager.AssetExists("Assets/GameData/GameResource/Prefabs/GameResources.prefab"));
+		Assert.False(SplashScreen.ValidInstance());
+		MetaCard paths = Profile.FindCard("miscIslandPath");
+		Assert.NotEmpty(paths.PierPaths());
+		MetaCard barracks = Profile.FindCard("barrackTutorial_0_0");
+		Assert.Equal(Profile.SquadCards().Take(barracks.AssignedIIDs.Length).Select(c => c.IID), barracks.AssignedIIDs);
 
-		NewSession();
-		Assert.True(Boot());
-		Assert.Equal(uid, (string)Profile.GetUID());
+		Assert.Equal(uid, StartUntilTheFrontEnd());
 		Assert.Equal(cards, Profile.GetCards().Count);
 	}
 
@@ -39,21 +49,6 @@ public class BootAndLoginTests : ServerFixture
 		Assert.True(Boot());
 		Assert.Equal(good.Length, File.ReadAllBytes(cached).Length);
 		Assert.NotNull(MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<BuildingCardDefinition>("buildingHQ_1"));
-	}
-
-	[Fact]
-	public void AfterLoginTheBootLoadsMissionsAndSetsUpPathsAndTheTutorialBarracks()
-	{
-		Assert.True(Boot());
-		Assert.False(Request(del => MonoSingletonAuto<MissionManager>.Instance.OnBoot_Async(e => del(e))));
-		Assert.False(Request(del => MonoSingletonAuto<IslandManager>.Instance.ValidateIslandCards(e => del(e))));
-		Assert.False(Request(del => MonoSingletonAuto<SquadManager>.Instance.ValidateBarracksCards(e => del(e))));
-		Assert.False(Request(Profile.RequestGlobalPost));
-
-		MetaCard paths = Profile.FindCard("miscIslandPath");
-		Assert.NotEmpty(paths.PierPaths());
-		MetaCard barracks = Profile.FindCard("barrackTutorial_0_0");
-		Assert.Equal(Profile.SquadCards().Take(barracks.AssignedIIDs.Length).Select(c => c.IID), barracks.AssignedIIDs);
 	}
 
 	[Fact]

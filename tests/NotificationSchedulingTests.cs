@@ -59,13 +59,11 @@ public class NotificationSchedulingTests : IDisposable
 		GameFeed.Message(MetaMessageResponseID.ResponseProfile, "{\"FirstLogin\":\"" + GameFeed.At(-48 * 3600) + "\",\"PushNotifs\":" + pushNotifs + "}");
 	}
 
-	// The boot scene's notification object, started; then the login ends.
+	// The boot scene's notification object, as the start makes it, started; then the login ends.
 	void StartNotifications()
 	{
-		GameObject go = new GameObject("Notifications");
-		manager = go.AddComponent<ZALVATIANotificationManager>();
+		manager = Program.MakeNotifications();
 		manager.androidVerboseDebugLog = true;
-		go.AddComponent<ZALVATIANotificationTasks>();
 		PlayerLoop.RunFrame(0.1f);
 		profile.logInStatus = ProfileManager.LogInStatus.Ended;
 	}
@@ -239,7 +237,7 @@ public class NotificationSchedulingTests : IDisposable
 		// The game is stopped and started again: the new run's first cancel reaches both.
 		PlayerLoop.Reset();
 		Application.RegisterLogCallback(OnLog);
-		new GameObject("Notifications").AddComponent<ZALVATIANotificationManager>().androidVerboseDebugLog = true;
+		Program.MakeNotifications().androidVerboseDebugLog = true;
 		PlayerLoop.RunFrame(0.1f);
 		Assert.Equal(new[] { 0, 1 }, cancelled);
 	}

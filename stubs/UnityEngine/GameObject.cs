@@ -14,6 +14,8 @@ namespace UnityEngine
 
 		internal List<Component> components = new List<Component>();
 		internal bool dontDestroyOnLoad;
+		// The loaded scene a root object was moved to (SceneManager.MoveGameObjectToScene); null: the active scene.
+		internal string scene;
 		// A copy that Instantiate has not finished placing: its components wait to wake.
 		internal bool pending;
 		bool active = true;
