@@ -6,8 +6,8 @@ using UnityEngine;
 /// <summary>
 /// One skill of a hero or base skill tree: its name, level out of its maximum, what it does now and
 /// at the next level, and a button that unlocks it (once the skills it needs are at their levels)
-/// or levels it up for its hero point cost. onClose runs when the dialog closes, so the tree can
-/// redraw.
+/// or levels it up for its hero point cost; once the server takes it, the skill set counts its points
+/// spent again. onClose runs when the dialog closes, so the tree can redraw.
 /// </summary>
 public sealed class ModalSkillDialog : ModalDialogBase
 {
@@ -24,6 +24,8 @@ public sealed class ModalSkillDialog : ModalDialogBase
 	private XUIPurchaseButton buttonLearn = new XUIPurchaseButton();
 
 	private XUIButton buttonClose = new XUIButton();
+
+	private MenuMode_Attributes.SkillSet skillSet;
 
 	private AttributeLayoutManager.Item item;
 
@@ -43,6 +45,7 @@ public sealed class ModalSkillDialog : ModalDialogBase
 
 	public void InvokeDialog(MenuMode_Attributes.SkillSet skillSet, AttributeLayoutManager.Item item, Action onClose)
 	{
+		this.skillSet = skillSet;
 		this.item = item;
 		this.onClose = onClose;
 		gameObject.SetActive(true);
@@ -173,6 +176,7 @@ public sealed class ModalSkillDialog : ModalDialogBase
 				ServerErrorHandler.ProcessServerError();
 				return;
 			}
+			skillSet.UpdateForPointsSpent();
 			Fabric.EventManager.Instance.PostEvent("Hud/Select");
 			if (IsDialogShown())
 			{
