@@ -52,13 +52,21 @@ public class DamageTests
 		Health tower = Troop(hq.transform, "enemy:tower|H:1000").healthComponent;
 		GunSquadGameController.Instance.SetActiveBuilding(hq);
 
-		// The skill's timeline, as activating it places one, drives the damage percentage.
-		EquippedSkill skill = SquadSkillManager.Instance.GetEquippedSkill(0);
-		skill.durationTimer = 5f;
-		skill.timeline = new GameObject("timeline");
-		GameObject part = new GameObject("damage");
-		part.transform.parent = skill.timeline.transform;
-		ApplyBuildingDamage damage = part.AddComponent<ApplyBuildingDamage>();
+		// The skill's effect (kept, as an asset is, out of the running scene) with its damage part,
+		// which the effect's timeline drives; the skill button places a copy facing the camera.
+		GameObject assets = new GameObject("Assets");
+		assets.SetActive(false);
+		GameObject effect = new GameObject("effect");
+		effect.transform.parent = assets.transform;
+		new GameObject("damage").AddComponent<ApplyBuildingDamage>().transform.parent = effect.transform;
+		GameObject holder = new GameObject("Resources");
+		holder.SetActive(false);
+		holder.AddComponent<GameResourceHolder>().specialAttackData.Add(new SpecialAttackData { effectName = "blast", specialAttackPrefabReference = effect });
+		holder.SetActive(true);
+		CameraManager.Instance.EditorCamera = new GameObject("camera").AddComponent<Camera>();
+		PlayerLoop.RunFrame(0.1f);
+		SquadSkillManager.Instance.ActivateSkillButton(0);
+		ApplyBuildingDamage damage = SquadSkillManager.Instance.GetEquippedSkill(0).timeline.GetComponentInChildren<ApplyBuildingDamage>();
 
 		// Attack 100 x skill scale 2, +50% squad attack, +30 while the skill is active, doubled
 		// for the player: 660 in all, dealt as the percentage rises by more than 5 (or to 100).
@@ -108,13 +116,11 @@ public class DamageTests
 		Raid.Start("buildingHQ_1:6:6:0");
 		Raid.LevelReady();
 
-		EnemyCard card = System.Linq.Enumerable.First(MissionManager.ActiveMissionInstance.MissionDecks.GetEnemyDeck("squad").AllCards());
-		GameObject member = new GameObject("member");
-		Health health = member.AddComponent<Health>();
-		EnemyBaseController controller = member.AddComponent<EnemyBaseController>();
-		controller.InitialiseFromCard(card, null);
-		// As the squad's spawner does when the member appears.
-		health.health = BuffManager.Instance.ModifyStat(health.health, "SquadHP", false, controller.damageHandlerRef);
+		PlayerBaseSpawn spawn = new GameObject("squad spawn").AddComponent<PlayerBaseSpawn>();
+		spawn.enemyDeck = "squad";
+		EnemyManager.Instance.SpawnEnemy(spawn, true);
+		EnemyBaseController controller = spawn.enemyController;
+		Health health = controller.healthComponent;
 		Assert.Equal(360f, health.health);
 
 		HitInfo hit = new HitInfo();

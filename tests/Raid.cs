@@ -16,7 +16,7 @@ static class Raid
 	public const string Pier = ",'pierLocation':['6,11']";
 
 	// Boot data: card definitions (every type the manager reads needs one), ground pieces and
-	// decorations, the tweak file, the general buffs and the squad's skill.
+	// decorations, the tweak file, the general buffs, the squad's skill and no AI scripts.
 	public static void Boot(string metaConsts = "{'pvpHQShare2':0.5}", string buffs = "[]", string island = null)
 	{
 		UnityEngine.Random.seed = 1;
@@ -30,6 +30,7 @@ static class Raid
 		MetaConstsManager.LoadData();
 		MetaMissionsGlobalManager.LoadData();
 		SquadSkillManager.Instance.LoadData();
+		AIBrainManager.LoadData();
 
 		string building = "{'cardType':'building','assetPath':'b.prefab','layout':[-1],'attackableType':'RouteOnly','element':'RED',";
 		GameFeed.DataFile("AllTheCards2.JSON", Json("{'heroCardDefinitions':[{'friendlyID':'hero1','cardType':'hero'}]," +
@@ -48,7 +49,8 @@ static class Raid
 		GameFeed.DataFile("GroundKitPieces.JSON", Json("[{'friendlyID':'groundGrass','shortID':'G01'},{'friendlyID':'groundLava','shortID':'B01'}]"));
 		GameFeed.DataFile("IslandDecorations.JSON", "[]");
 		GameFeed.DataFile("GeneralBuffCards.JSON", Json(buffs));
-		GameFeed.DataFile("SquadSkills.JSON", Json("[{'friendlyID':'skillBlast','tense':'active','damageElement':'BLUE','attackScale':2,'targets':['building'],'buffs':['buffSkill'],'buffValues':[30]}]"));
+		GameFeed.DataFile("SquadSkills.JSON", Json("[{'friendlyID':'skillBlast','tense':'active','duration':5,'effectName':'blast','damageElement':'BLUE','attackScale':2,'targets':['building'],'buffs':['buffSkill'],'buffValues':[30]}]"));
+		GameFeed.DataFile("AIBehaviour.JSON", "[]");
 		GameFeed.DataFile(ProfileManager.Instance.CreateTweakFileName(), Json(metaConsts));
 		MetaConstsManager.ConcreteABTests();
 	}

@@ -131,18 +131,19 @@ public class RouteGenerationTests
 		Raid.Start("buildingHQ_1:6:6:0", "buildingStore_1:4:9:0");
 		List<RouteSection> sections = LevelBuilder.Instance.RouteSections;
 
-		// As the game controller sets up the camera's route.
-		RouteHandler camera = new RouteHandler();
-		camera.RouteLinearPathCameraPos = LevelBuilder.Instance.RouteLinearPathCameraPos;
-		GameObject owner = new GameObject("camera");
-		camera.Initialise(new GridLocation(-1, -1), owner);
-		Assert.Equal(Raid.Cell(6, 11).transform.position + Vector3.up * 6f, owner.transform.position);
+		GunSquadGameController game = GunSquadGameController.Instance;
+		game.InitRouteSection();
+		RouteHandler camera = game.CameraRouteHandler;
+		RouteLocation location = new RouteLocation();
+		camera.UpdateRouteForCamera(ref location);
+		Assert.Equal(Raid.Cell(6, 11).transform.position + Vector3.up * 6f, location.pos);
 
-		Assert.Same(sections[1], camera.StepRouteSection(true));
+		game.StepRouteSection();
+		Assert.Equal(1, camera.SectionIndex);
 		float step = Mathf.Sqrt(3f) * LevelBuilder.Instance.GetGrid().info.radius;
 		Assert.Equal(step * sections[1].positioner.routeStepIndexPos, camera.GetSectionPathLength(), 3);
-		Assert.Same(sections[2], camera.StepRouteSection(true));
-		Assert.Null(camera.StepRouteSection(true));
+		game.StepRouteSection();
+		game.StepRouteSection();
 		Assert.Equal(2, camera.SectionIndex);
 	}
 }
