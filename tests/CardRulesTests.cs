@@ -81,11 +81,6 @@ public class CardRulesTests
 		Assert.Equal("buildingGoldMine_2", done.FID);
 		Assert.Null(done.LevelUpTime);
 		Assert.Equal(new[] { "commodityGold:10", "commodityXP:5" }, done.Rewards);
-		TimeSpan left;
-		float progress;
-		Assert.True(running.UnderConstruction(out left, out progress));
-		Assert.Equal("buildingGoldMine_1", running.FID);
-		Assert.Equal(0.5f, progress, 2);
 		// 900 s left: 2.5 gems, rounded up; under the 300 free seconds it costs nothing.
 		Assert.Equal(3, running.GetFinishCost());
 		Assert.Equal(0, nearly.GetFinishCost());

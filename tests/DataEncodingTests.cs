@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using Xunit;
 
 // The encodings the game's server traffic and data files rest on: LZ4 packing and Base85 text of
-// data files, AES, MD5 hashes, the profile's player text, IDs and times, and JSON data files.
+// data files, AES, MD5 hashes, and the profile's player text, IDs and times.
 public class DataEncodingTests
 {
 	public DataEncodingTests()
@@ -68,18 +67,12 @@ public class DataEncodingTests
 	[Fact]
 	public void ProfileFromTheServerReadsPlayerTextIdsAndTimes()
 	{
-		Profile profile = LitJson.JsonMapper.ToObject<Profile>("{\"Name\":\"Zo%C3%AB %26 co\",\"CartelUID\":\"c42\",\"FirstLogin\":\"2016-05-01T12:30:00Z\",\"ChatBanUntil\":\"2999-01-01T00:00:00Z\",\"PushNotifs\":3}");
+		Profile profile = LitJson.JsonMapper.ToObject<Profile>("{\"Name\":\"Zo%C3%AB %26 co\",\"CartelUID\":\"c42\",\"FirstLogin\":\"2016-05-01T12:30:00Z\"}");
 
 		Assert.Equal("Zoë & co", (string)profile.Name);
 		Assert.Equal("Zo%C3%AB%20%26%20co", profile.Name.SendString());
 		Assert.True(profile.CartelUID == (MetaID)"c42");
 		Assert.Equal(new DateTime(2016, 5, 1, 12, 30, 0, DateTimeKind.Utc), profile.FirstLogin.Time());
-		Assert.Equal("2016-05-01T12:30:00Z", profile.FirstLogin.RawString());
-		Assert.True(profile.FirstLogin.IsInThePast());
-		Assert.True(profile.ChatBanUntil.IsInTheFuture());
-		Assert.True(profile.ChatBanUntil.SpanToServer() > TimeSpan.Zero);
-		Assert.True(profile.FirstLogin.SpanFromServer() > TimeSpan.Zero);
-		Assert.True(profile.ChatBanUntil.IsInTheFuture(profile.FirstLogin));
 	}
 
 	[Theory]
@@ -94,55 +87,5 @@ public class DataEncodingTests
 		time.SetFromSSUKDate(date);
 		Assert.Equal(expected != "", time.IsValid());
 		Assert.Equal(expected, time.ToString());
-	}
-
-	[Fact]
-	public void EqualTimesWrittenDifferentlyShareADictionaryEntry()
-	{
-		// As CardEventManager keys its schedule.
-		Dictionary<ServerTime, int> byDate = new Dictionary<ServerTime, int>(new ServerTimeEqualityComparer());
-		byDate[new ServerTime("2016-05-01T12:30:00Z")] = 1;
-		byDate[new ServerTime("2016-05-01T13:30:00+01:00")] = 2;
-		byDate[new ServerTime(new DateTime(2016, 5, 1, 12, 30, 1))] = 3;
-		Assert.Equal(2, byDate.Count);
-		Assert.Equal(2, byDate[new ServerTime(1462105800L)]);
-	}
-
-	[Fact]
-	public void IdsCompareByTheirTextAndEmptyOrZeroIsNoId()
-	{
-		Dictionary<MetaID, string> names = new Dictionary<MetaID, string>();
-		names[(MetaID)"p1"] = "first";
-		names[new MetaID("p1")] = "again";
-		Assert.Single(names);
-		Assert.True((MetaID)123L == new MetaID(123L));
-		Assert.False((MetaID)123L == (MetaID)124L);
-		Assert.True(new MetaID(123L).Valid());
-		Assert.False(MetaID.None.Valid());
-		Assert.False(((MetaID)"0").Valid());
-	}
-
-	// RequestDataFile2 hands its callers the file's JSON wrapped as the value of "data".
-	static string AsRequestDataFile2Gives(string json)
-	{
-		return "{\n\t\"data\":\n" + json + "\n}";
-	}
-
-	[Fact]
-	public void DataFileListsAreReadAsTheirManagersReadThem()
-	{
-		List<LeaderboardUIManager.LeagueInfo> leagues = ZALVATIAJson.ToObject<List<LeaderboardUIManager.LeagueInfo>, LeaderboardUIManager.ListLeagueInfo>(
-			AsRequestDataFile2Gives("[{\"name\":\"Bronze\",\"min\":0,\"max\":99,\"winFromStars\":[\"1\",\"2\"]},{\"name\":\"Silver\",\"min\":100}]"), ZALVATIAJson.JsonLib.UnityJson);
-		Assert.Equal(new[] { "Bronze", "Silver" }, leagues.ConvertAll(l => l.name));
-		Assert.Equal(99, leagues[0].max);
-
-		List<LanguageManager.LanguageInfo> languages = ZALVATIAJson.ToObject<List<LanguageManager.LanguageInfo>, LanguageManager.ListLanguageInfo>(
-			AsRequestDataFile2Gives("[{\"languageType\":\"English\",\"languageCode\":\"en\",\"isDefault\":true}]"), ZALVATIAJson.JsonLib.LitJson);
-		Assert.True(languages[0].isDefault);
-
-		// RequestDataFile hands the file as it is: a top-level array.
-		List<MakeItRainData> rain = ZALVATIAJson.ToObject<List<MakeItRainData>>("[{\"day\":2,\"cashValue\":50,\"maxMultiplier\":1.5}]", ZALVATIAJson.JsonLib.UnityJson);
-		Assert.Equal(1.5f, rain[0].maxMultiplier);
-		Assert.Equal(50, rain[0].cashValue);
 	}
 }

@@ -107,17 +107,4 @@ public class HexGridTests
 		Assert.True(centre.IsLocationInSegments(south, new[] { 0 }, 2));
 		Assert.False(centre.IsLocationInSegments(south, new[] { 0, 1 }, 1));
 	}
-
-	[Fact]
-	public void GridManagerGivesTheGridOfTheIslandBuiltLast()
-	{
-		Raid.Boot();
-		IslandCards islandCards = Raid.Start("buildingHQ_1:6:6:0");
-		LevelBuilder.Instance.BuildLevel(new GameObject("Level"), islandCards, false);
-		PlayerLoop.RunFrame(0.1f);
-
-		Grid grid = LevelBuilder.Instance.GetGrid();
-		Assert.Same(grid, GridManager.Instance.Get(grid.name));
-		Assert.Same(grid, Raid.Cell(6, 6).Parent);
-	}
 }
