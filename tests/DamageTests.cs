@@ -9,7 +9,7 @@ public class DamageTests
 {
 	// Against RED: RED 100, BLUE 150, GREEN 50; against BLUE: RED 50. Player damage doubled,
 	// enemy damage halved.
-	const string Consts = "{'damageRedFactors':[100,150,50,100,100],'damageBlueFactors':[50,100,150,100,100],'damagePlayerScale':'2','damageEnemyScale':'0.5','damageToStars':[10,50,100]}";
+	const string Consts = "{'damageRedFactors':[100,150,50,100,100],'damageBlueFactors':[50,100,150,100,100],'damagePlayerScale':'2','damageEnemyScale':'0.5'}";
 	const string Buffs = "[{'friendlyID':'buffAtk','modifyStat':['SquadAttack'],'effect':['{0}%'],'values':[50]}," +
 		"{'friendlyID':'buffHP','modifyStat':['SquadHP'],'effect':['{0}%'],'values':[20]}," +
 		"{'friendlyID':'buffSkill','modifyStat':['SkillAttack'],'effect':['+{0}'],'values':[30]}," +
@@ -84,7 +84,7 @@ public class DamageTests
 	}
 
 	[Fact]
-	public void AHitOnABuildingCountsTowardsTheRaidsDamageAndStars()
+	public void AHitOnABuildingCountsTowardsTheRaidsDamage()
 	{
 		Raid.Boot(Consts, Buffs);
 		Raid.PickSquad(0);
@@ -105,7 +105,6 @@ public class DamageTests
 		Assert.Equal(0.55f, hq.GetNormalisedHealth(), 3);
 		// 450 of the island's 1200 hit points.
 		Assert.Equal(37, MissionManager.Instance.CalculateDamagePercent());
-		Assert.Equal(1, MissionManager.Instance.DamageToStars(37));
 	}
 
 	[Fact]

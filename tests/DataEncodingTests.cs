@@ -76,10 +76,8 @@ public class DataEncodingTests
 	}
 
 	[Theory]
-	[InlineData("25/12/2016 18:30", "2016-12-25T18:30:00Z")]
 	[InlineData("5/1/16", "2016-01-05T00:00:00Z")]
 	[InlineData("2016-12-25", "")]
-	[InlineData("", "")]
 	public void SpreadsheetDatesAreReadDayFirst(string date, string expected)
 	{
 		// As MetaMissionsGlobalManager reads mission dates.

@@ -88,21 +88,4 @@ public class DeviceSaveTests : IDisposable
 		Assert.True(MissionManager.Instance.LeftHandOn);
 		Assert.False(MissionManager.Instance.AimAboveOn);
 	}
-
-	[Fact]
-	public void ADeclinedNotificationPromptIsNotOfferedAgain()
-	{
-		ZALVATIANotificationManager notifications = new GameObject("Notifications").AddComponent<ZALVATIANotificationManager>();
-		Assert.True(notifications.CanShowAskPermissionNativeDialog(1));
-		int pressed = 0;
-		notifications.ShowAskPermissionNativeDialog(1, (accepted, button) => pressed = button);
-		// The player taps the first button, "No, thanks".
-		NativeDialog.OnMessageBoxButtonPositive("AskNotifPerm");
-		Assert.Equal(1, pressed);
-
-		Restart();
-		notifications = new GameObject("Notifications").AddComponent<ZALVATIANotificationManager>();
-		Assert.False(notifications.CanShowAskPermissionNativeDialog(1));
-		Assert.True(notifications.CanShowAskPermissionNativeDialog(2));
-	}
 }

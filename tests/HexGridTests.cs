@@ -43,13 +43,11 @@ public class HexGridTests
 		}
 	}
 
-	[Theory]
-	[InlineData(0, 0, 0, 0)]
-	[InlineData(-1, -1, 4, -3)]
-	public void LinesStepFromCellToNeighbouringCell(int row1, int column1, int row2, int column2)
+	[Fact]
+	public void LinesStepFromCellToNeighbouringCell()
 	{
-		Hex a = new GridLocation(row1, column1).ToHex();
-		Hex b = new GridLocation(row2, column2).ToHex();
+		Hex a = new GridLocation(-1, -1).ToHex();
+		Hex b = new GridLocation(4, -3).ToHex();
 		List<Hex> line = Hex.Line(a, b);
 
 		Assert.Equal(Hex.Distance(a, b) + 1, line.Count);

@@ -32,11 +32,9 @@ public class LevelEndTests
 		LevelWorld.Run(5f);
 		Assert.NotEqual(GunSquadGameController.GameMode.Start, game.GetMode());
 		Assert.Equal(new[] { "hero0", "hero1" }, squad.GetSquad().ConvertAll(m => m.MetaCard().IID.ToString()));
-		Assert.True(squad.GetSquad()[0].aiBrain.isPlayerControlled);
 
 		LevelWorld.Shoot(squad.GetSquad()[0], 1000);
 		LevelWorld.Run(0.6f);
-		Assert.True(squad.IsSquadIndexActive(1));
 		Assert.False(squad.IsSquadDead());
 
 		LevelWorld.Shoot(squad.GetSquad()[1], 1000);

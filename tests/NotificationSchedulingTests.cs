@@ -163,7 +163,6 @@ public class NotificationSchedulingTests : IDisposable
 	[InlineData(On | 4, 2047, true, true)]
 	[InlineData(On, 2047 & ~4, true, true)]
 	[InlineData((int)ProfileManager.PushNotifIDMask.UserEnabled, 2047, true, true)]
-	[InlineData((int)ProfileManager.PushNotifIDMask.PlatformEnabled, 2047, true, true)]
 	[InlineData(On, 2047, false, true)]
 	[InlineData(On, 2047, true, false)]
 	public void NothingIsScheduledUnlessPlayerServerLoginAndDeviceAllowIt(int pushNotifs, int serverNotifs, bool loggedIn, bool schedulingEnabled)

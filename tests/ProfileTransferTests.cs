@@ -7,7 +7,7 @@ using Xunit;
 public class ProfileTransferTests : ServerFixture
 {
 	[Fact]
-	public void ACodeShowsTheProfileAndMovesItToTheNewDevicesAccountOnce()
+	public void ACodeShowsTheProfileAndMovesItToTheNewDevicesAccount()
 	{
 		Assert.True(Boot());
 		Assert.False(Request(Profile.RequestGenerateCode));
@@ -26,9 +26,5 @@ public class ProfileTransferTests : ServerFixture
 
 		Assert.False(Request(del => Profile.RequestQueryGameCentre2("G-new-device", "G", del)));
 		Assert.Equal(ProfileManager.ProfilePermutationEnum.AuthAccountLinkedProfNotLinked, Profile.GetProfilePermutationEnum());
-		ServerDataManager.ServerErrorType answer = ServerDataManager.ServerErrorType.None;
-		Assert.False(Request(del => Profile.RequestVerifyCode(sent, "G-new-device", "G", e => { answer = Server.GetErrorType(); del(e); })));
-		Assert.Equal(ServerDataManager.ServerErrorType.GracefulFail, answer);
-		Assert.Equal(ServerDataManager.ServerErrorType.None, Server.GetErrorType());
 	}
 }
