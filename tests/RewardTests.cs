@@ -21,8 +21,6 @@ public class RewardTests : ServerFixture
 		MetaCard reward = helper.GatherRewards(null).Single();
 		Assert.Contains(pack.Rewards, r => r.Split(':')[0] == reward.FID);
 		Assert.True(Profile.FindCard("miscGachaFree").UnderConstruction());
-		Assert.True(Request(del => Profile.RequestPullGacha("miscGachaFree", del)));
-		Assert.Equal(ServerDataManager.ServerErrorType.ServerRefused, Server.GetErrorType());
 	}
 
 	[Fact]

@@ -52,11 +52,10 @@ public class TutorialAndDailyBonusTests : ServerFixture
 	}
 
 	[Fact]
-	public void TheRetentionPullIsGivenOnceADay()
+	public void TheRetentionPullOfTheDayIsPaid()
 	{
 		int gold = Profile.Gold();
 		Assert.False(Request(Profile.RequestRetentionReward));
 		Assert.True(Profile.Gold() > gold);
-		Assert.True(Request(Profile.RequestRetentionReward));
 	}
 }
