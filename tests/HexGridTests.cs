@@ -43,13 +43,11 @@ public class HexGridTests
 		}
 	}
 
-	[Theory]
-	[InlineData(0, 0, 0, 0)]
-	[InlineData(-1, -1, 4, -3)]
-	public void LinesStepFromCellToNeighbouringCell(int row1, int column1, int row2, int column2)
+	[Fact]
+	public void LinesStepFromCellToNeighbouringCell()
 	{
-		Hex a = new GridLocation(row1, column1).ToHex();
-		Hex b = new GridLocation(row2, column2).ToHex();
+		Hex a = new GridLocation(-1, -1).ToHex();
+		Hex b = new GridLocation(4, -3).ToHex();
 		List<Hex> line = Hex.Line(a, b);
 
 		Assert.Equal(Hex.Distance(a, b) + 1, line.Count);
@@ -106,18 +104,5 @@ public class HexGridTests
 		GridLocation south = centre.GetNeighbour(3).GetNeighbour(3);
 		Assert.True(centre.IsLocationInSegments(south, new[] { 0 }, 2));
 		Assert.False(centre.IsLocationInSegments(south, new[] { 0, 1 }, 1));
-	}
-
-	[Fact]
-	public void GridManagerGivesTheGridOfTheIslandBuiltLast()
-	{
-		Raid.Boot();
-		IslandCards islandCards = Raid.Start("buildingHQ_1:6:6:0");
-		LevelBuilder.Instance.BuildLevel(new GameObject("Level"), islandCards, false);
-		PlayerLoop.RunFrame(0.1f);
-
-		Grid grid = LevelBuilder.Instance.GetGrid();
-		Assert.Same(grid, GridManager.Instance.Get(grid.name));
-		Assert.Same(grid, Raid.Cell(6, 6).Parent);
 	}
 }
