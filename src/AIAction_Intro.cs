@@ -31,7 +31,7 @@ public class AIAction_Intro : AIAction
 	
 	public override void InitialiseAction() 
 	{
- 		// Hit reactions stay blocked until the intro is set up or animation event 1006 allows
+ 		// Hit reactions stay blocked until animation event 1006 allows
  		// them.
  		ownerBrain.okToShoot = true;
 		ownerBrain.okToHitReact = false;
@@ -44,11 +44,11 @@ public class AIAction_Intro : AIAction
 
 	protected virtual void SetupIntroAnim() 
 	{
-		ownerBrain.okToHitReact = true;
+		ownerBrain.okToHitReact = false;
 		ownerBrain.okToDieReact = true;	
-		// Set here, so EvaluateWeight already counts the intro as complete from the next
-		// evaluation.
-		removeMeFromBrain = true;
+		// Cleared here, so EvaluateWeight waits for the spawn anim before counting the intro
+		// as complete.
+		removeMeFromBrain = false;
 		
 		if (useFaceToTarget)
 		{
