@@ -9,9 +9,10 @@ public class AIAction_IntroPVP : AIAction_Intro
 {
 	protected override void  SetInitialPosition()
 	{
-        // This needs pvpTriggerMarker to be set already, which SetupIntroAnim does. The spawn node
-        // is moved onto the marker before the base positioning runs, so the enemy is placed there.
-        ownerBrain.spawnNode.transform.position = ownerBrain.pvpTriggerMarker.transform.position;
+        // SetupIntroAnim looks for the marker first. When one was found, the spawn node is moved
+        // onto it before the base positioning runs, so the enemy is placed there.
+        if (ownerBrain.pvpTriggerMarker)
+            ownerBrain.spawnNode.transform.position = ownerBrain.pvpTriggerMarker.transform.position;
         base.SetInitialPosition();
 	}
 
@@ -43,9 +44,9 @@ public class AIAction_IntroPVP : AIAction_Intro
 		
 	//choose an action at random
 	List<EnemyBaseSpawn.spawnType> spawnOptions = new List<EnemyBaseSpawn.spawnType>();
-		bool nearEdge = ownerBrain.pvpTriggerMarker.nearScreenEdge;
 		if (ownerBrain.pvpTriggerMarker)
 		{
+			bool nearEdge = ownerBrain.pvpTriggerMarker.nearScreenEdge;
 			switch (ownerBrain.pvpTriggerMarker.entryDirection)
 			{
 				case PVPEnemyTriggerMarker.EntryDirection.FromLeft:
@@ -87,7 +88,8 @@ public class AIAction_IntroPVP : AIAction_Intro
 		
 		// The integer Random.Range excludes its maximum, so the index runs from 0 to Count-1. The
 		// chosen entrance enum is passed to the animator as a float.
-		ownerBrain.ownerAnim.SetFloat(spawnAnimID,(float)(spawnOptions[UnityEngine.Random.Range(0, spawnOptions.Count)]));
+		if (spawnOptions.Count > 0)
+			ownerBrain.ownerAnim.SetFloat(spawnAnimID,(float)(spawnOptions[UnityEngine.Random.Range(0, spawnOptions.Count)]));
 		ownerBrain.ownerAnim.SetTrigger(animID_SpawnTrigger);
 	}
 	
