@@ -66,6 +66,11 @@ public class AIAction_TrackSpawnNode : AIAction
                 spawnNodeTransform = ownerBrain.ownerBuilding.transform;
             }
 
+            if (searchRootTransform == null)
+            {
+                return;
+            }
+
             Transform[] _foundTransforms = searchRootTransform.GetComponentsInChildren<Transform>();
             foreach (Transform _trans in _foundTransforms)
             {
