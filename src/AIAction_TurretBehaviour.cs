@@ -45,9 +45,10 @@ public class AIAction_TurretBehaviour : AIAction
         SetupTurretBehaviourValues();
         SetupAttackPatterns();
 
-        // Reset just before the check, so only healthType decides the health link here.
+        // Flag is read before the reset, so either it or healthType can set up the health link here.
+        bool _fromBuilding = building;
         building = false;
-        if (building == true || healthType == "frombuilding")
+        if (_fromBuilding == true || healthType == "frombuilding")
         {
             if (ownerBrain != null)
             {
