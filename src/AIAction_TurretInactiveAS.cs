@@ -23,7 +23,7 @@ public class AIAction_TurretInactiveAS : AIAction {
         // Spreads the rate. With the defaults, turnRate ends up between 0.49 and 0.51.
         turnRateRandom = Random.Range(-turnRateRandom, turnRateRandom);
         turnRate += turnRateRandom;
-        startRot = ownerBrain.spawnNode.transform.rotation.y + 180f;
+        startRot = ownerBrain.spawnNode.transform.eulerAngles.y + 180f;
 
         if (ownerBrain && ownerBrain.spawnNode)
         {
