@@ -809,8 +809,8 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 	}
 
 	/// <summary>
-	/// Only the key lookup is pruned here; flagged actions are collected first because a dictionary
-	/// cannot be modified while it is being enumerated.
+	/// Both the key lookup and the value list are pruned here; flagged actions are collected first
+	/// because a dictionary cannot be modified while it is being enumerated.
 	/// </summary>
 	private void CleanUpActions()
 	{
@@ -828,6 +828,7 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 		}
 		foreach (string key in toRemove)
 		{
+			this.actionListValues.Remove(this.actionList[key]);
 			this.actionList.Remove(key);
 		}
 	}
