@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Globalization;
 using UnityEngine;
 using System.Linq;
 
@@ -389,10 +390,10 @@ public sealed class AIBrainManager : MonoSingletonAuto<AIBrainManager>
 	
 	public object ParseAIActionParameterValue(Type type, string value)
 	{
-		// Value types go through Convert.ChangeType, which uses the current culture's number
+		// Value types go through Convert.ChangeType, which uses the invariant culture's number
 		// format.
 		if (type.IsValueType)
-			return Convert.ChangeType(value, type);
+			return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 
 		// hardcoded types that might not seem to be value types, namely:
 		//strings, List<int>, List<float>
@@ -406,7 +407,7 @@ public sealed class AIBrainManager : MonoSingletonAuto<AIBrainManager>
 			return new List<int>(valueList);
 		}
 		if (type == typeof(List<float>)) {
-			var valueList = value.Split(',').Select(x => float.Parse (x));
+			var valueList = value.Split(',').Select(x => float.Parse (x, CultureInfo.InvariantCulture));
 			return new List<float>(valueList);
 		}
 
