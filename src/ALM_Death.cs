@@ -103,7 +103,7 @@ public class ALM_Death : AIActionLogicMode
 
     public override void End(int nextMode)
     {
-        if (ownerActionDeath.delayDeathMessage)
+        if (ownerActionDeath.delayDeathMessage && enemyController)
         {
             enemyController.SignalActionSceneOnDeath();
         }
