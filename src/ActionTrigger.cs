@@ -129,7 +129,7 @@ public class ActionTrigger : MonoBehaviour
         // Example: 6 points, min 1, range 5; from index 4 with step 3 we get 7, wrapped to 2.
         // Starting before min can still land below min.
         if (index > maxIndex)
-            index -= indexRange;
+            index -= indexRange + 1;
 
         coverPointFlowResult[0] = coverPointFlow[index];
         return coverPointFlowResult;
