@@ -63,7 +63,7 @@ public class AnimVFXController : MonoBehaviour {
 					cameraAnim[clipName].time = 2.45f;
 					cameraAnim[clipName].speed = 0;
 					
-					cameraAnim[clipName].time = cameraAnim["UnityTLANim"].length * curve;
+					cameraAnim[clipName].time = cameraAnim[clipName].length * curve;
 				}
 			}
 		}
