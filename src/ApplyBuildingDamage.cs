@@ -93,6 +93,7 @@ public class ApplyBuildingDamage : MonoBehaviour
             // Skills with repeated damage apply nothing on this call.
             if (skill.def.repeatDamageCount > 0)
             {
+                skill = null;
                 return;
             }
 
