@@ -298,7 +298,7 @@ public sealed class ArchGrid : MonoBehaviour
                     // arrays, so vertices stay in row-major order regardless of which submesh the
                     // cell lands in.
                     amountCells = amountRegularCells + amountAvailableCells + amountRevealCells;
-                    Vector3 centerPos = CalculateCellPos(R, C);
+                    Vector3 centerPos = CalculateCellPos(R + info.firstRow, C + info.firstColumn);
 
                     vertices[amountCells * 7 + 0] = centerPos;
                     // UVs are world x and z divided by grid size, so one texture can span the
