@@ -515,6 +515,11 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
             while (www.isDone == false) {
                 yield return null;
             }
+            if (string.IsNullOrEmpty(www.error) == false) {
+                Debug.LogError("WWW error - " + www.error);
+                del(ContentUpdateResult.errorFile);
+                yield break;
+            }
             bytes = www.bytes;
         }
 
@@ -522,6 +527,10 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
         json = System.Text.Encoding.ASCII.GetString(jsonbytes, 0, jsonbytes.Length);
 
         contentPackage = ZALVATIAJson.ToObject<ContentPackage>(json, ZALVATIAJson.JsonLib.LitJson);
+        if (contentPackage == null) {
+            del(ContentUpdateResult.errorFile);
+            yield break;
+        }
         installedContentPackageMap[contentPackage.packageID] = contentPackage;
 
         // Check if desired platform is supported for copy of this content package
