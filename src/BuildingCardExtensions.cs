@@ -87,7 +87,7 @@ public static class BuildingCardExtensions
             }
 
             //Force default attributes that are locked to a building type to the default on load
-            if (def != null)
+            if (def != null && def.DefaultAttributes() != null)
             {
                 string[] defaultAttrs = def.DefaultAttributes();
                 string[] defaultAttrsCheck = defaultAttrs;
@@ -135,8 +135,7 @@ public static class BuildingCardExtensions
     {
         if (card.AssignedFIDs != null && card.AssignedAmmos != null)
         {
-            // Only the first slot with a known definition decides the result, even if a later slot
-            // could rearm.
+            // Any slot with a known definition that can rearm makes the card rearmable.
             for (int i = 0; i < card.AssignedAmmos.Length; i++)
             {
                 // Ammo and attribute arrays are paired by index; a longer ammo array is treated as
@@ -149,9 +148,9 @@ public static class BuildingCardExtensions
 
                 string fid = card.AssignedFIDs[i];
                 AttributeCardDefinition def = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(fid);
-                if (def != null)
+                if (def != null && def.CanReArm())
                 {
-                    return def.CanReArm();
+                    return true;
                 }
             }
         }
@@ -384,7 +383,7 @@ public static class BuildingCardExtensions
             foreach (var kv in costsMap)
             {
                 //Scale according to ammo consumption
-                int scaledCost = (int) (kv.Value * (1.0f - spendPercent));
+                int scaledCost = (int) Mathf.Round(kv.Value * (1.0f - spendPercent));
                 string preText = string.Empty;
                 if (full)
                 {
