@@ -2135,7 +2135,7 @@ public class BuildingController : MonoBehaviour, IMapEditor
 						string[] split = buffCard.Split(':');
 						if (split.Length == 2)
 						{
-							boostedBuildingController.AddBooster(boostBuildingCell.Location, split[0], float.Parse(split[1]) * additiveBoosterEfficiency, overheat);
+							boostedBuildingController.AddBooster(boostBuildingCell.Location, split[0], float.Parse(split[1], System.Globalization.CultureInfo.InvariantCulture) * additiveBoosterEfficiency, overheat);
 						}
 					}
 				}
