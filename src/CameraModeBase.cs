@@ -286,6 +286,7 @@ public class CameraMode_Split : CameraLogicMode
 	
 	public override void End(int nextMode) {
 		
+		if (cameraViewTop == null) return;
 		cameraViewTop.gameObject.SetActive(false);
 		cameraViewBottom.gameObject.SetActive(false);
 		cameraScreenMask.gameObject.SetActive(false);
