@@ -361,20 +361,17 @@ public class CardDefinitionManager : MonoSingletonAuto<CardDefinitionManager>
 	
 	public void RegisterCardTitleTextMap<T>(System.Func<MetaCard, string> titleFunc) where T : CardDefinition
 	{
-		string type = CardTypeFromDefinitionType(typeof(T));
-		this.cardTypeToCardDefinitionMaps[type].RegisterCardTitleTextMap(titleFunc);
+		this.cardDefinitionTypeToCardDefinitionMaps[typeof(T)].RegisterCardTitleTextMap(titleFunc);
 	}
 	
 	public void RegisterCardBodyTextMap<T>(System.Func<MetaCard, string> titleFunc) where T : CardDefinition
 	{
-		string type = CardTypeFromDefinitionType(typeof(T));
-		this.cardTypeToCardDefinitionMaps[type].RegisterCardBodyTextMap(titleFunc);
+		this.cardDefinitionTypeToCardDefinitionMaps[typeof(T)].RegisterCardBodyTextMap(titleFunc);
 	}
 	
 	void RegisterCardInstanceDelegate<T>(System.Func<CardDefinition, MetaCard, System.Object, MetaCard> del) where T : CardDefinition
 	{
-		string type = CardTypeFromDefinitionType(typeof(T));
-		this.cardTypeToCardDefinitionMaps[type].RegisterCardInstanceDelegate(del);
+		this.cardDefinitionTypeToCardDefinitionMaps[typeof(T)].RegisterCardInstanceDelegate(del);
 	}
 
 
