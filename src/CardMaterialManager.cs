@@ -195,6 +195,10 @@ public class CardMaterialManager : MonoSingletonAuto<CardMaterialManager>
 		int index = cardLoadingAssets.FindIndex(delegate(CardLoadingAsset x) { return (x.assetPath.ToLower() == aref.AssetPath.ToLower()); });
 		if (index != -1)
 		{
+			foreach (AssetManager.AssetLoadedDelegate del in cardLoadingAssets[index].assetLoadedDelegates)
+			{
+				del(aref);
+			}
 			cardLoadingAssets.RemoveAt(index);
 			preLoadCount--;
 		}
