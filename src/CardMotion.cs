@@ -26,7 +26,7 @@ public class CardMotion : MonoBehaviour
 	    if (card != null)
 	        time += Time.deltaTime;
 
-        if (childObject != null)
+        if (childObject != null && card != null)
         {
             // Child size and depth follow the card's Y rotation as cos·1.7 − 0.6, clamped to 0..1.
             // It is 1 up to about 20°, falls to 0 at about 69°, and stays 0 beyond that.
