@@ -531,8 +531,8 @@ public class CartelEditSettingsUI
 		UIHelper.DismissServerWaitDialog();
 		ModalTopStripDialog.ResumeUpdate();
 
-		// Runs whether or not creation succeeded.
-		if( UITutorialArrowHelpers.tutorialType == UITutorialArrowHelpers.TutorialType.JoinCartel )
+		// Runs only when creation succeeded.
+		if( !errorOccurred && UITutorialArrowHelpers.tutorialType == UITutorialArrowHelpers.TutorialType.JoinCartel )
 		{
 			TutorialDialog.DoJoinedCartel();
 		}
