@@ -138,6 +138,7 @@ public class CharController : MonoBehaviour, IPauseable {
 		healthComponent = GetComponent<Health>();
 		hasDestination = false;
         
+		UpdateAnimatorRefs();
 		InitWeaponAnimSet();
 	}
 
@@ -613,7 +614,8 @@ public class CharController : MonoBehaviour, IPauseable {
 				{
 					// The projectile list is indexed in step with weapon, so the two lists must
 					// stay the same length.
-					weaponProjectileList[i].DropWeapon( deleteTime );
+					if (weaponProjectileList[i] != null)
+						weaponProjectileList[i].DropWeapon( deleteTime );
 				}
 			}
 			
@@ -913,9 +915,9 @@ public class CharController : MonoBehaviour, IPauseable {
 				if(text)
 				{
 					DamageHandlerBase.DamageElement attackingElement = hitinfo.attackDamageHandler.GetDamageElement();
-					// The receiver handler is not null-checked here. It was assigned in
-					// ApplyHitDamage only when a damage handler exists.
-					DamageHandlerBase.DamageElement receiverElement = hitinfo.receiverDamageHandler.GetDamageElement();
+					// The receiver handler was assigned in ApplyHitDamage only when a damage
+					// handler exists.
+					DamageHandlerBase.DamageElement receiverElement = hitinfo.receiverDamageHandler != null ? hitinfo.receiverDamageHandler.GetDamageElement() : DamageHandlerBase.DamageElement.Undefined;
 
 					int attackingFactor = 100;
 					if( attackingElement != DamageHandlerBase.DamageElement.Undefined && receiverElement != DamageHandlerBase.DamageElement.Undefined )
