@@ -65,7 +65,7 @@ public sealed class CharacterColliderSetup : MonoBehaviour
             if (part != null)
             {
                 CharacterJoint joint = instance.GetComponent<CharacterJoint>();
-                if (joint)
+                if (joint && joint.connectedBody != null)
                 {
                     // Only the connected body's name is kept.
                     // CopyCharacterJointComponentsToCharacter later finds a destination bone of
