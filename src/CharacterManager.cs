@@ -152,9 +152,9 @@ public sealed class CharacterManager : MonoSingletonAuto<CharacterManager>
 		foreach(Transform mine in myRenderer.bones)
 		{
 			if (!boneMap.ContainsKey(mine.name)) {
-				// Stops at the first unmatched bone, so the bone array is cut short at that point
-				// rather than skipping it.
-				break;
+				// An unmatched bone keeps its own transform, so later bone indices stay aligned.
+				newBones.Add(mine);
+				continue;
 			}
 			newBones.Add(boneMap[mine.name]);
 		}
