@@ -79,7 +79,7 @@ public sealed class CharacterPartSwap : MonoBehaviour
 							{
 								if (Application.isPlaying)
 								{
-									UnityEngine.Object.Destroy(component);
+									UnityEngine.Object.DestroyImmediate(component);
 								}
 								else
 								{
