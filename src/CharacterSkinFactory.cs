@@ -95,6 +95,11 @@ public class CharacterSkinFactory : IGameAssetFactory {
 			while (targetRigAsset.Loaded == false) {
 				yield return null;
 			}
+		} else {
+			// The skin cannot be built without a rig, so loading ends and reports the error.
+			loadingCount--;
+			del( true );
+			yield break;
 		}
 
 		Dictionary<string, string>	bodyParts = skinDefinition.BodyPartPrefabMap( );
@@ -289,10 +294,13 @@ public class CharacterSkinFactory : IGameAssetFactory {
 	}
 
 	public void Release( ) {
-		// The pool is keyed by rootGo, so it is emptied before rootGo is destroyed and cleared.
-		myObjectPool.Release( );
-		myObjectPool.DestroyInstances( );
-		myObjectPool = null;
+		// The pool is keyed by rootGo, so it is emptied before rootGo is destroyed and cleared. A
+		// factory whose load failed has no pool.
+		if (myObjectPool != null) {
+			myObjectPool.Release( );
+			myObjectPool.DestroyInstances( );
+			myObjectPool = null;
+		}
 
 		SceneManager.ObjectPools.EmptyPool( rootGo, true );
 
