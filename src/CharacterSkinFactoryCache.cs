@@ -49,9 +49,17 @@ public class CharacterSkinFactoryCache
 		if (skinFactoryMap.Count < maxFactories)
 		{
 			// The factory is stored only when the callback runs, so two requests for the same ID
-			// before it completes each create a factory and the later one overwrites the map
-			// entry.
+			// before it completes each create a factory; the later one is released and the
+			// stored one is kept.
 			MonoSingletonAuto<CharacterManager>.Instance.CreateCharacterSkinFactory(friendlyID, (factory) => {
+				CharacterSkinFactory existing;
+				if (skinFactoryMap.TryGetValue(friendlyID, out existing) && existing != factory)
+				{
+					if (factory != null)
+						factory.Release();
+					del(existing);
+					return;
+				}
 				skinFactoryMap[friendlyID] = factory;
 				del(factory);
 			});
