@@ -332,6 +332,11 @@ public class CharacterViewer : MonoBehaviour
 		}
 		if (enemyInstance != null)
 		{
+			if (weightGO != null)
+			{
+				weightGO.transform.parent = base.gameObject.transform;
+				weightGO.SetActive(value: false);
+			}
 			ReleaseEnemyInstance();
 		}
 	}
