@@ -338,7 +338,7 @@ public sealed class CoverPoint : MonoBehaviour, IPauseable
    		// stops early if a parent is null.
    		const int gTraverseDepth = 3;		 
 		Transform t = this.transform;
-		for(int i = 0; i< gTraverseDepth; i++)
+		for(int i = 0; i< gTraverseDepth && t != null; i++)
 		{	
 			actionTrigger = t.GetComponent<ActionTrigger>();
 			if(actionTrigger)
