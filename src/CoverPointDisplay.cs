@@ -57,11 +57,14 @@ public sealed class CoverPointDisplay : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Hides only when the cover point being left is not in the list.
+	/// Hides when a listed cover point ends, unless the point that has already started after it is
+	/// listed too.
 	/// </summary>
 	private void OnEndCoverPoint(CoverPointEventArgs args)
 	{
-		if (!displayOnActiveCoverPoint.Contains(args.coverPointIn.name))
+		CoverPoint active = MissionManager.ActiveCoverPoint;
+		bool nextIsListed = active != null && active != args.coverPointIn && displayOnActiveCoverPoint.Contains(active.name);
+		if (displayOnActiveCoverPoint.Contains(args.coverPointIn.name) && !nextIsListed)
 		{
 			base.gameObject.SetActive(false);
 		}
