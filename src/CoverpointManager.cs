@@ -312,8 +312,10 @@ public sealed class CoverPointManager : MonoSingletonAuto<CoverPointManager>
 	private int SelectablePointCount(CoverPoint[] cpArray) 
 	{
 		int count = 0;
-		// Throws if the array is null, which SelectableCoverPoints returns when there is no
-		// ActionController.
+		// A null array, which SelectableCoverPoints returns when there is no
+		// ActionController, counts as zero.
+		if(cpArray == null)
+			return count;
 		foreach(CoverPoint cp in cpArray)
 		{
 			if(cp != null)
