@@ -119,6 +119,7 @@ public class CullingManager : MonoSingleton<CullingManager>
 
         List<CullingManager.CellState> cellStates = new List<CullingManager.CellState>();
         Dictionary<string, int> cellIndexMap = new Dictionary<string, int>();
+        debugShowAll.Clear();
         int index = 0;
         GridCell[,] gridCells = g.Cells();
         int lengthI = gridCells.GetLength(0);
@@ -137,8 +138,8 @@ public class CullingManager : MonoSingleton<CullingManager>
                 // Every cell starts hidden with a cullingFrame of 0, matching the hidden state
                 // CellState expects.
                 gc.Show(false);
-                // debugShowAll is never cleared here, so a second CreateCellMaps call adds
-                // duplicate indices to it.
+                // debugShowAll is cleared before this loop, so it holds only indices of the
+                // current cell array.
                 debugShowAll.Add(index);
                 // An index is the cell's position in cellStates; null grid slots are skipped, so
                 // an index does not map back to [i, j].
@@ -185,6 +186,10 @@ public class CullingManager : MonoSingleton<CullingManager>
 
         foreach (BuildingController bc in routeBuildings)
         {
+            if (bc == null)
+            {
+                continue;
+            }
             MetaCard bcard = islandCards.CardFromMetaID("building", bc.BuildingCardMetaID());
             List<GridLocation> locations = bcard.GridLocations();
             foreach (GridLocation gl in locations)
