@@ -20,9 +20,9 @@ public class DailyLoginDisplay
 
 	public DailyLoginDisplay(ServerTime _startTime, MakeItRainData _data)
 	{
-		// The span is absolute, so a start time more than 24 hours away in either direction counts
+		// A start time more than 24 hours in the past counts
 		// as completed.
-		completed = (_startTime.AbsSpanFromServer ().TotalHours > 24);
+		completed = (!_startTime.IsInTheFuture () && _startTime.AbsSpanFromServer ().TotalHours > 24);
 		day = _data.day;
 		denomination = _data.cashValue;
 		timeSeconds = _data.seconds;
