@@ -10,6 +10,8 @@ public class DestructiblePart : MonoBehaviour
 
 	private int currentState;
 
+	private bool isDestroyed;
+
 	private DestructibleScene parentScene;
 
 	public DestructibleScene ParentScene
@@ -45,6 +47,10 @@ public class DestructiblePart : MonoBehaviour
 		// Uses the field directly, so ParentScene must already have been resolved (Start does
 		// this).
 		parentScene.OnHit(hit);
+		if (isDestroyed)
+		{
+			return;
+		}
 		// Damage of 0.5 per hit, so a stage of health 1 breaks on the second hit. Leftover damage
 		// carries into the next stage, and the last stage stays enabled when broken.
 		while (true)
@@ -59,6 +65,7 @@ public class DestructiblePart : MonoBehaviour
 			if (!flag2)
 			{
 				flag = true;
+				isDestroyed = true;
 				break;
 			}
 			currentState++;
