@@ -63,7 +63,7 @@ public class EnemyDeckManager : MonoSingletonAuto<EnemyDeckManager>
 				Debug.LogError("deckSetMap does not contain '" + text + "'");
 			}
 			Dictionary<string, IList<string>> dictionary2 = deckSetMap[text];
-			Dictionary<string, IList<EnemyCard>> dictionary3 = resolvedDeckSetMap[text];
+			Dictionary<string, IList<EnemyCard>> dictionary3 = new Dictionary<string, IList<EnemyCard>>(resolvedDeckSetMap[text]);
 			// Building buffs are built once per friendlyID; a later building with the same ID
 			// reuses the first map.
 			if (!resolvedDeckBuffMap.ContainsKey(buildingCardDefinition.friendlyID))
@@ -119,9 +119,9 @@ public class EnemyDeckManager : MonoSingletonAuto<EnemyDeckManager>
 				string text3 = array8[0];
 				string text4 = array8[1];
 				List<EnemyCard> list2 = new List<EnemyCard>();
-				// This writes into the cached resolved map, so the runtime deck stays visible to
-				// later buildings sharing the same deck set.
-				Dictionary<string, IList<EnemyCard>> dictionary7 = resolvedDeckSetMap[text];
+				// This writes into this building's copy of the resolved map, so the runtime deck
+				// is not seen by later buildings sharing the same deck set.
+				Dictionary<string, IList<EnemyCard>> dictionary7 = dictionary3;
 				foreach (KeyValuePair<string, int> item4 in dictionary6)
 				{
 					string text5 = item4.Key;
