@@ -546,6 +546,7 @@ public class GameFlow
             // item.
             while (true)
             {
+                responseComplete = false;
                 MonoSingletonAuto<MissionManager>.Instance.RequestStartMission(missionUID, delegate (bool b)
                 {
                     responseComplete = true;
