@@ -108,7 +108,7 @@ public sealed class GameFlowController : MonoSingleton<GameFlowController> {
 			return Instance.serverBootTime;
 		}
 		set {
-			Instance.serverBootTime = 0;
+			Instance.serverBootTime = value;
 		}
 	}
 
@@ -170,6 +170,9 @@ public sealed class GameFlowController : MonoSingleton<GameFlowController> {
 				while ( !gameResourceRef.Loaded ) {
 					yield return null;
 				}
+			}
+			if ( gameResourceRef == null ) {
+				yield break;
 			}
 			GameObject newGo = Instantiate(gameResourceRef.Asset) as GameObject;
 			// The instantiated resources object is registered as a singleton owner, so this must
