@@ -351,9 +351,14 @@ public class GridCell : MonoBehaviour
 
         {
             Int32 rotationDirection = 0;
+            MetaCard rotationCard = MissionManager.GetIslandCards().Card(buildingController.BuildingCardMetaID());
+            if (rotationCard != null)
+            {
+                rotationDirection = rotationCard.GridA;
+            }
 
-            // The footprint is walked with rotationDirection fixed at 0, so this call ignores the
-            // card's rotation, unlike IsLayoutValid and ChangeGroundHeightLayout.
+            // The footprint is walked with the card's rotation, like IsLayoutValid and
+            // ChangeGroundHeightLayout.
             for (Int32 index = 0; index < bcd.layout.Length; index++)
             {
                 Int32 direction = bcd.layout[index];
@@ -497,12 +502,18 @@ public class GridCell : MonoBehaviour
         RefreshBuildingOnMove(destinationCell, islandCards);
         MonoSingletonAuto<LevelBuilder>.Instance.RefreshBuildingOnMove(destinationCell, islandCards);
 
-        // This reads the override code at the source location, but it is applied to the
-        // destination footprint through the building that is now attached there.
-        groundOverride = GetGroundOverrideCode(islandCards);
-        if (groundOverride != GetGroundCode())
+        // The override is the destination's ground with the moved building's suffix, as the card
+        // may not be at the destination yet. It is applied to the destination footprint through
+        // the building that is now attached there.
+        groundOverride = destinationCell.GetGroundCode();
+        BuildingCardDefinition movedDefinition = (destinationCell.BuildingController != null) ? destinationCell.BuildingController.GetBuildingCardDefinition() : null;
+        if (movedDefinition != null && MonoSingletonAuto<LevelBuilder>.Instance.FindKitPieceGround(groundOverride + movedDefinition.GroundCodeSuffix()) != null)
         {
-            destinationCell.GroundOverride(GetGroundOverrideCode(islandCards));
+            groundOverride += movedDefinition.GroundCodeSuffix();
+        }
+        if (groundOverride != destinationCell.GetGroundCode())
+        {
+            destinationCell.GroundOverride(groundOverride);
         }
     }
 
