@@ -15,7 +15,7 @@ public class GroundKitPieceDef {
 
     public GroundKitPieceDef BaseDefinition() {
         if (baseDefinition == null) {
-            if(baseID == null) {
+            if(string.IsNullOrEmpty(baseID)) {
                 baseDefinition = this;
             }
             else {
