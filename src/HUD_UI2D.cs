@@ -302,12 +302,12 @@ public class HUD_UI2D : HUD_ElementBase
 		UpdateSlowMotion();
 
 		// forceFullSpeed is used as a countdown in seconds, set to 1 after a skill or squad swap.
-		// While it runs, this calls SetSlowMotion(true), despite the name. It counts down with
-		// scaled deltaTime, so at slow speed it lasts much longer in real time.
+		// While it runs, this calls SetSlowMotion(false) to hold full speed. It counts down with
+		// unscaled deltaTime, so it lasts the same in real time at any speed.
 		if( HUD_UI2D.forceFullSpeed > 0 )
 		{
-			SetSlowMotion(true);
-			HUD_UI2D.forceFullSpeed -= Time.deltaTime;
+			SetSlowMotion(false);
+			HUD_UI2D.forceFullSpeed -= Time.unscaledDeltaTime;
 		}
 		
 		// continuously update the special buttons
