@@ -67,7 +67,7 @@ public class InteractController : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if (MonoSingletonAuto<TargetMarkerManager>.ValidInstance())
+		if (MonoSingletonAuto<InteractManager>.ValidInstance())
 		{
 			MonoSingletonAuto<InteractManager>.Instance.RemoveInteractObj(this);
 		}
