@@ -1146,8 +1146,8 @@ public class IslandCards
 			"attributeLandSeg4_0",
 			"attributeLandSeg5_0"
 		};
-		// Counting starts at 1, so six attribute cards give 7, which is the last slot in the shunt
-		// table.
+		// Counting starts at 1, so six attribute cards give 7, which is one past the last slot in
+		// the shunt table.
 		int numLeveledPaths = 1; // the fallen are one capped path
 		foreach (string attKey in levelCaps) {
 			MetaCard attCard = Card("attribute", attKey);
@@ -1170,9 +1170,9 @@ public class IslandCards
 			1, // shunt all spoils to the last five piers
 			0 // no shunt
 		};
-		// CountPiers returns 1 to 7, so this index stays in range. Each attribute card found
-		// lowers the shunt by one, and with all six cards the shunt is 0.
-		return shunts[numPrimaryPaths];
+		// CountPiers returns 1 to 7, and 7 uses the last slot. Each attribute card found
+		// lowers the shunt by one, and with five or six cards the shunt is 0.
+		return shunts[Math.Min(numPrimaryPaths, shunts.Length - 1)];
 	}
 
 	// pve matches
@@ -1302,7 +1302,7 @@ public class IslandCards
 					foreach (MetaCard card in buildings) {
 						// usually the boardwalk, which is a layout building
 						// so no primary coordinate exists
-						if (path.Contains(card.FID)) {
+						if (path.Contains(card.IID)) {
 							continue;
 						}
 						foreach (GridLocation loc in locations) {
