@@ -192,8 +192,13 @@ public class IslandManager : MonoSingletonAuto<IslandManager>
 		}
 
 		Dictionary<int, List<int>> paths = pathCard.PierPaths();
+		if (paths == null) {
+			Debug.LogError("NO PATHS FOUND ON PATH CARD!");
+			del(false);
+			return;
+		}
 
-		// A null dictionary is not checked before this call.
+		// A null dictionary is checked before this call.
 		int[] encodedPaths = EncodePaths(paths);
 
 		MonoSingletonAuto<ProfileManager>.Instance.RequestMovePaths(encodedPaths, (err) =>
