@@ -75,13 +75,14 @@ public class LineWaveElectric : MonoBehaviour
 				{
 					randomoffset = UnityEngine.Random.Range(-1.5f,1.5f);
 				}
+		walkShift += walkAuto * Time.deltaTime;
 		for(int i = 0; i < size; i++)
 		{
 			// Parabolic envelope, 1 at the middle and 0 at the first point. For size 300, i=150
 			// gives 1.
 			float t = 1 - Mathf.Pow( (i- size*0.5f)/(size * 0.5f) ,2);
 			
-			wavesinAngleZ = Mathf.Cos(i * freq2 * 0.1f*randomoffset + walkManual +  Time.deltaTime);
+			wavesinAngleZ = Mathf.Cos(i * freq2 * 0.1f*randomoffset + walkManual +  (float)walkShift);
 			
 			lrComp2.SetPosition(i, new Vector3( 
 			                                   (lengh/ (size - 1) ) * i, 0 ,  wavesinAngleZ * amp2*clampedlength*t));
