@@ -16,8 +16,8 @@ public class MayaCameraConverter : MonoBehaviour {
             t.rotation = mayaCamera.transform.rotation * Quaternion.Euler (new Vector3 (0f,180f,0f));
             t.parent = mayaCamera.transform;
         }
-        // Zero gets through this check even though the error text asks for more than 0.
-        if (mayaCameraAngleOfView >= 0f)
+        // Only an angle greater than 0 gets through this check, as the error text asks.
+        if (mayaCameraAngleOfView > 0f)
         {
 		    // Maps the imported angle of view onto Unity's vertical field of view; 60 becomes
 		    // about 35.8.
