@@ -1345,9 +1345,10 @@ public sealed class MenuController : ResourceController<MenuController>
 			root.InvalidateRecursive(filter: UIElement.InvalidateFlags.All, forceImmediate: true);
 			root.ForceUpdate();
 		}
-		// releasedRoots is not cleared here, so roots collected in earlier releases are redrawn
-		// again on every later restore.
+		// releasedRoots is cleared along with the atlases, so each restore redraws only the roots
+		// collected since the previous restore.
 		releasedAtlases.Clear();
+		releasedRoots.Clear();
 	}
 
 	public void PlayUIAdMovie(string zone, Func<bool, bool> del)
