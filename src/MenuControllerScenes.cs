@@ -48,7 +48,7 @@ public class MenuControllerScenes : MonoSingleton<MenuControllerScenes>
 	}
 
 	/// <summary>
-	/// Reads sceneGroupMap directly, so it sees null unless SceneGroupMap was touched before.
+	/// Reads through SceneGroupMap, so the map is built on first use.
 	/// </summary>
 	public List<string> GroupIDsForScenes(string[] scenes)
 	{
@@ -56,7 +56,7 @@ public class MenuControllerScenes : MonoSingleton<MenuControllerScenes>
 
 		foreach (string sceneName in scenes)
 		{
-			foreach (KeyValuePair<string, SceneGroup> pair in sceneGroupMap)
+			foreach (KeyValuePair<string, SceneGroup> pair in SceneGroupMap)
 			{
 				if (pair.Value.sceneList.Contains(sceneName))
 				{
@@ -124,13 +124,13 @@ public class MenuControllerScenes : MonoSingleton<MenuControllerScenes>
 
 	/// <summary>
 	/// Depends on rootNodeMap, which is null before the first load and during an unload wait, so
-	/// calling then throws.
+	/// calling then reports not loaded.
 	/// </summary>
 	public bool ScenesLoaded(string[] names)
 	{
 		foreach (string name in names)
 		{
-			if (!rootNodeMap.ContainsKey(name))
+			if (rootNodeMap == null || !rootNodeMap.ContainsKey(name))
 			{
 				return false;
 			}
@@ -194,7 +194,7 @@ public class MenuControllerScenes : MonoSingleton<MenuControllerScenes>
 
 	public GameObject SceneRootNode(string name)
 	{
-		if (!rootNodeMap.ContainsKey(name))
+		if (rootNodeMap == null || !rootNodeMap.ContainsKey(name))
 		{
 			return null;
 		}
