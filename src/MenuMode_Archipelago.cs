@@ -529,8 +529,8 @@ public sealed class MenuMode_Archipelago : MenuMode
 				{
 					string foundMissionUID = plotUIs[islandIndex - 1].MissionUID();
 					// A plot that a visible mission has already claimed is left alone. A cycling
-					// mission only fills an empty plot or one it already owns.
-					if(foundMissionUID != string.Empty && foundMissionUID != cyclingData.hash)
+					// mission only fills a plot not yet claimed this pass or one it already owns.
+					if(populatedIndices.Contains(islandIndex - 1) && foundMissionUID != cyclingData.hash)
 					{
 						continue;
 					}
