@@ -2117,6 +2117,7 @@ public sealed class MenuMode_IslandInspector : MenuMode
             if (err)
             {
               ServerErrorHandler.ProcessServerError();
+              return;
             }
 
             // attack the enemy!
@@ -2135,6 +2136,7 @@ public sealed class MenuMode_IslandInspector : MenuMode
             if (err)
             {
               ServerErrorHandler.ProcessServerError();
+              return;
             }
 
             StartMission();
