@@ -655,6 +655,7 @@ public sealed class MenuMode_Leaderboards : MenuMode
 		protected bool isPopulated = false;
 		protected int seasonIndex = 0;
 		protected bool asyncPopulateActive = false;
+		protected int populateGeneration = 0;
 
 		// Constructor/Destructor
 		public PageLeaderboardBase()
@@ -1503,13 +1504,18 @@ public sealed class MenuMode_Leaderboards : MenuMode
 		private IEnumerator Populate_Async()
 		{
 			asyncPopulateActive = true;
+			int generation = ++populateGeneration;
 			yield return MonoSingleton<MenuController>.Instance.StartCoroutine(PopulateWithPanels_Async());
-			asyncPopulateActive = false;
+			if (generation == populateGeneration)
+			{
+				asyncPopulateActive = false;
+			}
 		}
 
 		private IEnumerator PopulateWithPanels_Async()
 		{
 			// Get parameters as per scenario, populate panels
+			int generation = populateGeneration;
 			int panelIndex = 0;
 			MetaCartelLB lbData = null;
 			if (lbDataLookup.TryGetValue(activeLeaderboardName, out lbData)
@@ -1519,7 +1525,7 @@ public sealed class MenuMode_Leaderboards : MenuMode
 				// Create entry panels
 				for (int position = 0; position < lbData.TopN.Count(); position++)
 				{
-					if (!asyncPopulateActive)
+					if (!asyncPopulateActive || generation != populateGeneration)
 					{
 						yield break;
 					}
@@ -1558,7 +1564,7 @@ public sealed class MenuMode_Leaderboards : MenuMode
 					// Create entry panels
 					for (int position = 0; position < lbData.AroundUs.Count(); position++)
 					{
-						if (!asyncPopulateActive)
+						if (!asyncPopulateActive || generation != populateGeneration)
 						{
 							yield break;
 						}
@@ -1685,13 +1691,18 @@ public sealed class MenuMode_Leaderboards : MenuMode
 		private IEnumerator Populate_Async()
 		{
 			asyncPopulateActive = true;
+			int generation = ++populateGeneration;
 			yield return MonoSingleton<MenuController>.Instance.StartCoroutine(PopulateWithPanels_Async());
-			asyncPopulateActive = false;
+			if (generation == populateGeneration)
+			{
+				asyncPopulateActive = false;
+			}
 		}
 
 		private IEnumerator PopulateWithPanels_Async()
 		{
 			// Get parameters as per scenario, populate panels
+			int generation = populateGeneration;
 			int panelIndex = 0;
 			MetaPersonalLB lbData = null;
 			if (lbDataLookup.TryGetValue(activeLeaderboardName, out lbData)
@@ -1702,7 +1713,7 @@ public sealed class MenuMode_Leaderboards : MenuMode
 				int position = 1;
 				for (int index = 0; index < lbData.TopN.Count(); index++)
 				{
-					if (!asyncPopulateActive)
+					if (!asyncPopulateActive || generation != populateGeneration)
 					{
 						yield break;
 					}
@@ -1748,7 +1759,7 @@ public sealed class MenuMode_Leaderboards : MenuMode
 					position = lbData.OurPosition - 1;
 					for (int index = 0; index < lbData.AroundUs.Count(); index++)
 					{
-						if (!asyncPopulateActive)
+						if (!asyncPopulateActive || generation != populateGeneration)
 						{
 							yield break;
 						}
