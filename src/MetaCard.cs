@@ -61,6 +61,7 @@ public partial class MetaCard {
 		IID = new MetaID((string)pc.IID);
 		fID = pc.fID;
 		V = pc.V;
+		VU = pc.VU;
 		VP = pc.VP;
 		VE = pc.VE;
 		EV = pc.EV;
