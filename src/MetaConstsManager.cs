@@ -59,12 +59,14 @@ public static class MetaConstsManager
 	//odd indices 0-range, evens 1-result
 	private static float PieceWiseLinear(int value, int[] ranges)
 	{
-		// Finds the first threshold above value and interpolates from the pair before it. Input at
+		// Finds the first threshold above value and interpolates from the pair before it, or returns
+		// its result if it is the first threshold. Input at
 		// or beyond the last threshold returns -1.
 		for(int i = 0; i < ranges.Length; i += 2)
 		{
 			if (ranges[i] > value)
 			{
+				if (i == 0) return ranges[1];
 				return Lerp(ranges[i], ranges[i - 2], ranges[i + 1], ranges[i - 1], value);
 			}
 		}
@@ -77,6 +79,7 @@ public static class MetaConstsManager
 		{
 			if (ranges[i] > value)
 			{
+				if (i == 0) return ranges[1];
 				return Lerp(ranges[i], ranges[i - 2], ranges[i + 1], ranges[i - 1], value);
 			}
 		}
