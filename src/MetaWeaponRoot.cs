@@ -24,7 +24,10 @@ public class MetaWeaponRoot : MonoBehaviour
 	{
 		foreach (GameObject value in weaponPartMap.Values)
 		{
-			value.gameObject.SetActive(state);
+			if (value != null)
+			{
+				value.gameObject.SetActive(state);
+			}
 		}
 	}
 
