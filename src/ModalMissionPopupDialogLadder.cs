@@ -289,9 +289,9 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 				uiElementTicked.gameObject.SetActive(false);
 				uiTextBlock.FontColour = colourTextHighlight;
 				button.SetBorderColour(colourPanelActive);
-				// Handlers are taken off in all three states, so the stage buttons don't react to
-				// clicks after ShowFor.
-				button.RemoveEventHandlers();
+				// Handlers are taken off for future stages only, so past and current stage
+				// buttons react to clicks after ShowFor.
+				button.InstallEventHandlers();
 				ShowHighlight(true);
 			}
 			else if (stageIndex < missionStage)
@@ -301,7 +301,7 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 				uiElementTicked.gameObject.SetActive(true);
 				uiTextBlock.FontColour = colourTextDefault;
 				button.SetBorderColour(colourPanelPast);
-				button.RemoveEventHandlers();
+				button.InstallEventHandlers();
 				ShowHighlight(false);
 			}
 			else
