@@ -82,14 +82,16 @@ public static class NativeDialog
     /// <param name="id"> button identifier. See also MessageBox3().</param>
     public static void OnMessageBoxButtonPositive(string id)
     {
-        if (msgBox_positiveButtonHandler != null)
-        {
-            msgBox_positiveButtonHandler(id);
-        }
+        System.Action<string> handler = msgBox_positiveButtonHandler;
 
-        // Handlers run at most once; they are cleared after any button, so a second event does
+        // Handlers run at most once; they are cleared on any button, so a second event does
         // nothing.
         ResetMessageBoxButtonHandlers();
+
+        if (handler != null)
+        {
+            handler(id);
+        }
     }
 
     /// <summary>
@@ -98,12 +100,14 @@ public static class NativeDialog
     /// <param name="id"> button identifier. See also MessageBox3().</param>
     public static void OnMessageBoxButtonNeutral(string id)
     {
-        if (msgBox_neutralButtonHandler != null)
-        {
-            msgBox_neutralButtonHandler(id);
-        }
+        System.Action<string> handler = msgBox_neutralButtonHandler;
 
         ResetMessageBoxButtonHandlers();
+
+        if (handler != null)
+        {
+            handler(id);
+        }
     }
 
     /// <summary>
@@ -112,12 +116,14 @@ public static class NativeDialog
     /// <param name="id"> button identifier. See also MessageBox3().</param>
     public static void OnMessageBoxButtonNegative(string id)
     {
-        if (msgBox_negativeButtonHandler != null)
-        {
-            msgBox_negativeButtonHandler(id);
-        }
+        System.Action<string> handler = msgBox_negativeButtonHandler;
 
         ResetMessageBoxButtonHandlers();
+
+        if (handler != null)
+        {
+            handler(id);
+        }
     }
 
     private static void CreateMessageBox(string id, string title, string msg,
@@ -172,19 +178,17 @@ public static class NativeDialog
 
     public static void OnMessageBoxButton(string id)
     {
-        // These checks are independent: if two captions are the same text, both handlers are
-        // tried, but the first one resets the others before they run.
+        // Only the first caption that matches is run, so a dialog opened by its handler is not
+        // answered by the same press.
         if (id == m_posCaption)
         {
             OnMessageBoxButtonPositive(id);
         }
-
-        if (id == m_ntlCaption)
+        else if (id == m_ntlCaption)
         {
             OnMessageBoxButtonNeutral(id);
         }
-
-        if (id == m_negCaption)
+        else if (id == m_negCaption)
         {
             OnMessageBoxButtonNegative(id);
         }
