@@ -25,6 +25,7 @@ public sealed class NotifyIcon_Archipelago
 			// Disabling clears the badge at once; re-enabling keeps the old result until the next
 			// check.
 			haveRewardsToCollect = false;
+			lastGoodCardVersion = ProfileManager.CardsVersion - 1;
 		}
 	}
 
