@@ -106,11 +106,11 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
 						// maxWordLength passed to BeginEdit.
 						int languageTextEntryMaxWordLength = MetaConstsManager.metaConsts.languageTextEntryMaxWordLength;
 						int lastSpace = 0;
-						// The index counts text elements but GetNextTextElement takes a char
-						// index, so the two agree only when every element is one char.
+						// The index counts text elements, and each element is read by its
+						// element index.
 						for (int i = 0; i < newLength; i++)
 						{
-							string nextTextElement = StringInfo.GetNextTextElement(text, i);
+							string nextTextElement = stringInfo.SubstringByTextElements(i, 1);
 							if (nextTextElement == " ")
 							{
 								lastSpace = i;
@@ -131,7 +131,7 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
 								int breakAt = lastSpace + languageTextEntryMaxWordLength + 1;
 								for (int j = 0; j < newLength; j++)
 								{
-									string element = StringInfo.GetNextTextElement(text, j);
+									string element = stringInfo.SubstringByTextElements(j, 1);
 									stringBuilder.Append(element);
 									if (j == breakAt)
 									{
@@ -161,6 +161,10 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
 						text = text.ToUpper();
 					}
 					this.text = text;
+					if (onScreenKeyboard.text != text)
+					{
+						onScreenKeyboard.text = text;
+					}
 				}
 				// Done or cancelled keyboards end the session; a keyboard that closed by other
 				// means is treated as hidden.
