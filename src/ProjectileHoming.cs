@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class ProjectileHoming : MonoBehaviour, IPoolRecycleable
 {
@@ -83,24 +84,24 @@ public class ProjectileHoming : MonoBehaviour, IPoolRecycleable
 				case "time":
 					if(elements.Length == 3)
 					{
-						// float.Parse throws on a malformed number and uses the current culture's
+						// float.Parse throws on a malformed number and uses the invariant culture's
 						// decimal separator.
-						time1 = float.Parse(elements[1]);
-						time2 = float.Parse(elements[2]);
+						time1 = float.Parse(elements[1], CultureInfo.InvariantCulture);
+						time2 = float.Parse(elements[2], CultureInfo.InvariantCulture);
 					}
 					break;
 				case "turn":
 					if(elements.Length == 4)
 					{
-						turn1 = float.Parse(elements[1]);
-						turn2 = float.Parse(elements[2]);
-						turn3 = float.Parse(elements[3]);
+						turn1 = float.Parse(elements[1], CultureInfo.InvariantCulture);
+						turn2 = float.Parse(elements[2], CultureInfo.InvariantCulture);
+						turn3 = float.Parse(elements[3], CultureInfo.InvariantCulture);
 					}
 					break;
 				case "acc":
 					if(elements.Length == 2)
 					{
-						accTime = float.Parse(elements[1]);
+						accTime = float.Parse(elements[1], CultureInfo.InvariantCulture);
 					}
 					break;
 				case "target":
@@ -184,10 +185,12 @@ public class ProjectileHoming : MonoBehaviour, IPoolRecycleable
 			}
 			else if(bGroundTarget)
 			{
+				homingTargetMarker = null;
 				vHomingDestination = target.gameObject.transform.position;
 			}
 			else
 			{
+				homingTargetMarker = null;
 				vHomingDestination = target.vWorldPos;
 			}
 		}
@@ -265,6 +268,11 @@ public class ProjectileHoming : MonoBehaviour, IPoolRecycleable
 	
 	void UpdateTurnRates()
 	{
+		// A negative turn1 means no "turn" section was decoded, so the turn rate is left as it is.
+		if( turn1 < 0f )
+		{
+			return;
+		}
 		// Fraction of the way from time1 to time2; with time1 = 1 and time2 = 3, a homingTime of 2
 		// gives 0.5. Negative means time1 has not been reached yet.
 		float factor = (homingTime - time1)/(time2 - time1);
