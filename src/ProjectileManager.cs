@@ -318,7 +318,7 @@ public sealed class ProjectileManager : MonoSingletonAuto<ProjectileManager>
             return found;
         }
 
-        return found;
+        return 1.0f;
     }
 
     public GameObject GetProjectilePrefabByID (string id)
