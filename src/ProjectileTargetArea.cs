@@ -120,6 +120,7 @@ public class ProjectileTargetArea: Projectile, IPoolRecycleable {
 			// The outer radius does not override the inner radius result, or restart itself, once
 			// either range is playing.
 			if (timeline.ActiveRange.identifier != proximityAJumpRange && 
+			    timeline.ActiveRange.identifier != "Disarm" &&
 			    timeline.ActiveRange.identifier != proximityBJumpRange) {
 				timeline.PlayRange(proximityBJumpRange, false);
 			}
