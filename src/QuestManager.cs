@@ -54,7 +54,7 @@ public class QuestManager : MonoSingletonAuto<QuestManager>
 
 		// A UID not in the list, or a null quest list, reports true, the same as a collected
 		// quest.
-		foreach (var quest in questList)
+		foreach (var quest in questList ?? Enumerable.Empty<Item>())
 		{
 			if (quest.UID == uid)
 			{
@@ -70,8 +70,9 @@ public class QuestManager : MonoSingletonAuto<QuestManager>
 
 	public string[] GetReward(string uid)
 	{
-		// This returns null when no quest has the UID; the first match wins if UIDs repeat.
-		return (from quest in questList where quest.UID == uid select quest.reward).FirstOrDefault();
+		// This returns null when no quest has the UID, or the quest list is null; the first match
+		// wins if UIDs repeat.
+		return (from quest in questList ?? Enumerable.Empty<Item>() where quest.UID == uid select quest.reward).FirstOrDefault();
 	}
 
 	[Serializable]
