@@ -42,11 +42,11 @@ public class RemapPropToRig : MonoBehaviour
 		for (int j = 0; j < component.bones.Length; j++)
 		{
 			GameObject gameObject = component.bones[j].gameObject;
-			// Stops at the first unmatched bone, leaving it and all later entries null in the
+			// An unmatched bone is skipped, leaving its entry null in the
 			// assigned array.
 			if (!dictionary.TryGetValue(gameObject.name, out array[j]))
 			{
-				break;
+				continue;
 			}
 		}
 		component.bones = array;
