@@ -82,6 +82,9 @@ public class RenderSettingsComponent : MonoBehaviour
 			// Blend settings to target over time
 			LeanTween.value(gameObject, x => RenderSettings.fogColor = x, RenderSettings.fogColor, fogColour, blendTime).setEase(LeanTweenType.linear);
 			LeanTween.value(gameObject, x => RenderSettings.ambientLight = x, RenderSettings.ambientLight, ambientLightColour, blendTime).setEase(LeanTweenType.linear);
+			Shader.SetGlobalColor("shallowWaterColor", shallowWaterColour);
+			Shader.SetGlobalColor("deepWaterColor", deepWaterColour);
+			Shader.SetGlobalColor("foamColor", foamColour);
 			
 			Light[] lightsComponents = GetComponentsInChildren<Light>(true);
 			for (int i=0; i<lightsComponents.Length; ++i)
