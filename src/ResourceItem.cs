@@ -1335,6 +1335,7 @@ public class ResourceItem : MonoBehaviour
         else
         {
             buildMessageCardVersion = ProfileManager.CardsVersion;
+            buildMessage = string.Empty;
         }
 
         IslandCards islandCards = MonoSingletonAuto<MapEditorManager>.Instance.EditorIslandCards(true);
