@@ -1207,7 +1207,7 @@ public class RouteGenerator {
             // Find a path to our closest goal -- from the last goal -- and check to see if 
             // it's a valid building, by comparing all locations to all valid buildings. 
 
-            grid.info.pathFindingAvoidHQ = (goalGridCells.Count > 0);
+            grid.info.pathFindingAvoidHQ = !goalGridCells.Contains(hqGridCell);
             List<GridCell> path = PathFinding.Instance.CalculatePathMultipleGoals(currentGoalCell, goalGridCells);
             grid.info.pathFindingAvoidHQ = false;
 
@@ -1938,8 +1938,9 @@ public class RouteGenerator {
             usedHexes.Clear();
             bool gotAllRequiredWayPoints = false;
             // At most 4 waypoints are placed. The loop also ends after a batch of 25 draws that
-            // places none, then tries another batch, so it can run forever if no spot is valid.
+            // places none.
             while (!gotAllRequiredWayPoints && usedHexes.Count < 4) {
+                bool placedInBatch = false;
                 for (int safetyAttempts = 0; safetyAttempts < 25; safetyAttempts++) {
                     float dist = Rand.RandomFloat(rps.lengthMin, rps.lengthMax) * vDist;
                     float offs = Rand.RandomFloat(rps.widthMin, rps.widthMax) * gridRadius;
@@ -1970,8 +1971,10 @@ public class RouteGenerator {
                     }
                     usedHexes.Add(gridHex);
                     gotAllRequiredWayPoints = (usedHexes.Count >= rps.numWaypoints);
+                    placedInBatch = true;
                     break;
                 }
+                if (!placedInBatch) { break; }
             }
 
             List<Waypoint> buildingsIncludedInSet = new List<Waypoint>(5);
