@@ -212,7 +212,7 @@ public sealed class ScopeCamera : MonoBehaviour
   private void UpdateCameraRecoil()
   {
     // Used when there is no recoil animation, and as the recoilAmount 0 end of the final Slerp.
-    Quaternion restingRot = Quaternion.Euler(0, 0, 1.0f);
+    Quaternion restingRot = Quaternion.identity;
     if (recoilCameraAnim[0] == null)
     {
       qRecoil = restingRot;
