@@ -884,14 +884,19 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
     {
         string unos = serverURL + message;
         var w = new WWW(unos);
+        this.StartCoroutine(iWaitRawMessage(w));
+    }
+
+    private IEnumerator iWaitRawMessage(WWW w)
+    {
         int kat = 0;
         while (!w.isDone)
         {
-            System.Threading.Thread.Sleep(100);
+            yield return new WaitForSeconds(0.1f);
             kat++;
             if (kat > 50)
             {
-                return;
+                yield break;
             }
         }
     }
