@@ -152,9 +152,9 @@ public class EquippedSkill
 				if (squadHealth >= 0)
 				{
 					float threshold = 0.0f;
-					// The number is read after "SquadHealth", so "SquadHealth<50%" fails to parse
-					// and is dropped. A number has to follow the tag directly.
-					if (float.TryParse(extra.Substring(squadHealth + "SquadHealth".Length), out threshold))
+					// The number is read after "SquadHealth" with any comparison sign and "%" trimmed,
+					// so "SquadHealth<50%" gives 50.
+					if (float.TryParse(extra.Substring(squadHealth + "SquadHealth".Length).Trim('<', '>', '=', '%', ' '), out threshold))
 					{
 						extraEffect[extraEffectIndex] = ExtraEffect.SquadHealth;
 						extraEffectValue[extraEffectIndex] = threshold;
