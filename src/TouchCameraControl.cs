@@ -848,11 +848,14 @@ public class TouchCameraControl : MonoBehaviour
 
                     Vector3 frameTotalVelocity = new Vector3(inputCameraPosition.x - currentCameraPosition.x, 0.0f, inputCameraPosition.z - currentCameraPosition.z);
                     // Only horizontal motion feeds inertia, and it is divided by deltaTime to give
-                    // units per second. A deltaTime of zero would make this infinite.
-                    frameTotalVelocity /= Time.deltaTime;
-                    // An exponential average that weights the newest frame by a quarter. This
-                    // smooths the release speed handed to the inertia tween in Inactive mode.
-                    dragVelocity = (dragVelocity * 0.75f) + (frameTotalVelocity * 0.25f);
+                    // units per second. Frames with a deltaTime of zero are skipped.
+                    if (Time.deltaTime > 0.0f)
+                    {
+                        frameTotalVelocity /= Time.deltaTime;
+                        // An exponential average that weights the newest frame by a quarter. This
+                        // smooths the release speed handed to the inertia tween in Inactive mode.
+                        dragVelocity = (dragVelocity * 0.75f) + (frameTotalVelocity * 0.25f);
+                    }
                     cameraUserModified = true;
                 }
             }
