@@ -126,11 +126,11 @@ public sealed class Trail : MonoBehaviour,
 	void Update()
 	{
 		pointRingFrame++;
-		// The ring is not circular: after 63 frames every update writes slot 63.
-		int index = Mathf.Min(pointRingSize - 1, pointRingFrame);
+		// The ring is circular: the head wraps back to slot 0 after slot 63.
+		int index = pointRingFrame % pointRingSize;
 		// The tail sample lags the head by about lifetime × frame-count frames, for example 6
 		// frames behind with lifetime 0.15.
-		int showIndex = Mathf.Min(pointRingSize - 1, Mathf.Max(0, -(int)lifeTimeRatio + pointRingFrame));
+		int showIndex = Mathf.Max(0, pointRingFrame - Mathf.Min(pointRingSize - 1, (int)lifeTimeRatio)) % pointRingSize;
         pointRing[index].update(transform);
  		
 		mat.SetTRS(transform.position, transform.rotation, Vector3.one);			
