@@ -415,7 +415,7 @@ public class TurretController : MonoBehaviour {
             Debug.DrawLine(firePointObject.position, firePointObject.position + (firePointObject.forward * 100), Color.black);
         }
         
-        if (attackPatternManager != null && attackPatternManager.enabled)
+        if (animationTurret && attackPatternManager != null && attackPatternManager.enabled)
         {
             if (yawObject != null)
             {
@@ -435,8 +435,8 @@ public class TurretController : MonoBehaviour {
         }
         else if (attackPatternManager != null && attackPatternManager.enabled)
         {
-            yawObject.transform.rotation = yawObject.transform.rotation * Quaternion.Inverse(qFaceAdjust);
-            pitchObject.transform.rotation = pitchObject.transform.rotation * Quaternion.Inverse(qPitchAdjust);
+            if (yawObject != null) yawObject.transform.rotation = yawObject.transform.rotation * Quaternion.Inverse(qFaceAdjust);
+            if (pitchObject != null) pitchObject.transform.rotation = pitchObject.transform.rotation * Quaternion.Inverse(qPitchAdjust);
         }
 
         bool aimStep2Facing = true;
@@ -479,7 +479,7 @@ public class TurretController : MonoBehaviour {
         // once, and the animation curve blends the whole result.
         if (yawObject == pitchObject && pitchObject != null)
         {
-            Quaternion qSunTurretSum = qFacing * qPitch;
+            Quaternion qSunTurretSum = qFacing * Quaternion.Euler(newPitchStartAngle, 0, 0);
             pitchObject.transform.rotation = Quaternion.Slerp(Quaternion.identity, qSunTurretSum, pitchAnimInfluence);
         }
         else
@@ -843,16 +843,16 @@ public class TurretController : MonoBehaviour {
 
         if (turretHitReact)
         {
-            // The W, T, H, F and L keys trigger hit reactions, random targets, animation triggers
-            // and fire-point lookups while the game runs.
-            if (Input.GetKey(KeyCode.W))
+            // With doDebug set, the W and T keys trigger hit reactions and random targets. The H, F
+            // and L keys trigger animation triggers and fire-point lookups while the game runs.
+            if (doDebug && Input.GetKey(KeyCode.W))
             {
                 turretHitReact.ApplyHit(Random.onUnitSphere);
             }
             turretHitReact.UpdateHitReact();
         }
 
-        if (Input.GetKeyDown(KeyCode.T))
+        if (doDebug && Input.GetKeyDown(KeyCode.T))
         {
             // The random target lies on an ellipsoid, 50 units wide horizontally and from -15 to
             // 45 units in height around the turret.
