@@ -385,7 +385,7 @@ public class TutorialEventManager : MonoSingletonAuto<TutorialEventManager>
 					}
 				}
 				var d = GetActive(k);
-				if(d != null)
+				if(d != null && d.criteria != null)
 				{
 					foreach(var crit in d.criteria)
 					{
