@@ -13,6 +13,8 @@ public sealed class UI3DScaler : MonoBehaviour
 	private UIElement element;
 	private UIElement parentElement;
 	private float scale = 1f;
+	private Vector3 orgPosition = Vector3.zero;
+	private int orgZIndex = 0;
 	
 	bool? previousVisibility = null;
 	
@@ -44,7 +46,7 @@ public sealed class UI3DScaler : MonoBehaviour
 		// position are scaled and Z is left alone.
 		if(element)
 		{
-			int zIndex = element.ZIndex;
+			int zIndex = orgZIndex;
 			
 			// The product is truncated toward zero, so ZIndex 5 at factor 0.5 becomes 2.
 			element.ZIndex = (int)(zIndex * uiSize);
@@ -53,8 +55,8 @@ public sealed class UI3DScaler : MonoBehaviour
 		{
 			Vector3 pos = transform.localPosition;
 									
-			pos.x *= uiSize;
-			pos.y *= uiSize;
+			pos.x = orgPosition.x * uiSize;
+			pos.y = orgPosition.y * uiSize;
 			
 			transform.localPosition = pos;
 		}
@@ -65,6 +67,7 @@ public sealed class UI3DScaler : MonoBehaviour
 		// The authored scale is captured once here; later rescaling multiplies this value, not the
 		// current scale.
 		orgScale = transform.localScale;
+		orgPosition = transform.localPosition;
 		
 		if(useParentRenderSize)
 		{
@@ -81,6 +84,8 @@ public sealed class UI3DScaler : MonoBehaviour
 			// The own UIElement is looked up only in this branch, so with useParentRenderSize it
 			// stays unset and the transform path is used.
 			element = GetComponent<UIElement>();
+			if(element)
+				orgZIndex = element.ZIndex;
 		}
 		
 		DoScale();
