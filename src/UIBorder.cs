@@ -270,6 +270,8 @@ public sealed class UIBorder : UIDecorator, IAtlas
       new PropertyChangedSubscriber<UIBorder>("AtlasSprite").Do (x => x.CreateMaterial());
       new PropertyChangedSubscriber<UIBorder>("AtlasOverrideMaterial").Do (x => x.CreateMaterial());
       new PropertyChangedSubscriber<UIBorder>("BatchingGroup").Do (x => x.CreateMaterial());
+      new PropertyChangedSubscriber<UIBorder>("VertexColour").Do (x => x.CreateMaterial());
+      new PropertyChangedSubscriber<UIBorder>("ImageMaterial").Do (x => x.CreateMaterial());
       new PropertyChangedSubscriber<UIBorder>("CastShadows").Do (x => x.OnCastShadowsChanged(x.CastShadows));
       new PropertyChangedSubscriber<UIBorder>("ReceiveShadows").Do (x => x.OnReceiveShadowsChanged(x.ReceiveShadows));
 
