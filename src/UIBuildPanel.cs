@@ -378,6 +378,8 @@ public class UIBuildingIcon {
   GameObject iconGameObject = null;
   IGameAssetInstance iconAssetInterface = null;
   string assetKey = null;
+  bool released = false;
+  bool factoryLoaded = false;
 
   private UIBuildingIcon() {
   }
@@ -402,6 +404,11 @@ public class UIBuildingIcon {
     while (loadDone == false) { 
       yield return null;
     }
+    if (released) {
+      assetFactory.Unload(err => { });
+      yield break;
+    }
+    factoryLoaded = true;
     
     IGameAssetInstance iAsset = assetFactory.InstantiateDisabled();
     if (iAsset != null) {
@@ -464,16 +471,20 @@ public class UIBuildingIcon {
 
   /// <summary>
   /// The factory is unloaded once per icon, so each constructed icon should be released exactly
-  /// once. A second call is a no-op, because iconAssetInterface is cleared.
+  /// once. A second call is a no-op, because iconAssetInterface and factoryLoaded are cleared.
   /// </summary>
   public void Release() {
+    released = true;
     if (iconAssetInterface != null) {
       GameObject go = iconAssetInterface.GameObject();
       Object.Destroy(go);
-      IGameAssetFactory assetFactory = MonoSingletonAuto<GameAssetManager>.Instance.GetAssetFactory(assetKey);
-      assetFactory.Unload(err => { });
       iconAssetInterface = null;
       iconGameObject = null;
+    }
+    if (factoryLoaded) {
+      factoryLoaded = false;
+      IGameAssetFactory assetFactory = MonoSingletonAuto<GameAssetManager>.Instance.GetAssetFactory(assetKey);
+      assetFactory.Unload(err => { });
     }
   }
 
