@@ -54,6 +54,7 @@ public sealed class UIDefenceConfirmDialog : MonoBehaviour {
 	
 	private string attributeConfirm;
 	private Action<bool> exitAction = null;
+	private bool backButtonPushed = false;
     private Vector3 iconOffset;
     private Vector3 iconRotation;
     private float iconScale;
@@ -104,9 +105,12 @@ public sealed class UIDefenceConfirmDialog : MonoBehaviour {
         decoratorHP.Refresh();
         decoratorATK.Refresh();
 
-        // The back-button delegate pushed here is popped in OnDestroy, so every Initialise needs a
-        // matching destroy to keep the stack balanced.
-        MonoSingleton<MenuController>.Instance.PushBackButtonDelegate(OnAndroidBackButton);
+        // The back-button delegate is pushed here once per instance and popped in OnDestroy, keeping
+        // the stack balanced.
+        if(!backButtonPushed) {
+            MonoSingleton<MenuController>.Instance.PushBackButtonDelegate(OnAndroidBackButton);
+            backButtonPushed = true;
+        }
 	}
 	
 	void OnDestroy()
