@@ -763,7 +763,7 @@ public class UIGame : MonoSingleton<UIGame>
 						// Every footprint cell must have non-negative ground height equal to the
 						// anchor's height. A cell that sits higher or lower rejects the whole
 						// layout.
-						if (obstructed == true || cell.GetGroundHeight() < 0 || cell.GetGroundHeight() != heightAtCell)
+						if (obstructed == true || cell == null || cell.GetGroundHeight() < 0 || cell.GetGroundHeight() != heightAtCell)
 						{
 							return false;
 						}
