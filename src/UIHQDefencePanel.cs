@@ -118,8 +118,8 @@ public class UIHQDefencePanel : MonoBehaviour
 			float ModelSize = 200;
 
 			int iLayer = (layer == -1) ? this.gameObject.layer : layer;
-			// The raw layer argument is passed here, so -1 reaches the icon unchanged.
-			this.buildingIcon = new UIBuildingIcon(PrefabKey, this.iconRoot.gameObject, scale, ModelSize, offset, rotate, layer);
+			// The resolved layer is passed here, so -1 falls back to this panel's layer.
+			this.buildingIcon = new UIBuildingIcon(PrefabKey, this.iconRoot.gameObject, scale, ModelSize, offset, rotate, iLayer);
 			if(textState != null) {
 				textState.Text = string.Empty;			
 			}
