@@ -93,7 +93,7 @@ public sealed class UIInfoDialog : MonoBehaviour
 					// The dialog is destroyed only once the background fade ends, and the static
 					// is cleared so the next Show creates a fresh one. With no background fader,
 					// it stays alive.
-					fader.OnComplete(() => { dialog.SetActive(false); Destroy(dialog); dialog = null;  });
+					fader.OnComplete(() => { if(hiding == false) { return; } dialog.SetActive(false); Destroy(dialog); dialog = null;  });
 					fader.BeginFade(ZALVATIA.EasingFunctions.EaseType.CubicEaseIn, 1.0f, 0.0f, 0.5f, 0.0f);
 				}
 			}
