@@ -23,10 +23,10 @@ public class UIMechController : MonoBehaviour
 	{
 		Animator a = GetComponentInChildren<Animator>();
 
-		if(!setAnimController)
+		if(!setAnimController && a != null)
 		{
-			// The first trigger fires 2 to 5 seconds after start. After that, Roar and Taunt
-			// alternate every 5 to 15 seconds.
+			// The first trigger fires 2 to 5 seconds after the Animator is found. After that, Roar
+			// and Taunt alternate every 5 to 15 seconds.
 			animDelay = ZALVATIA.Rand.RandomFloat(2.0f, 5.0f);
 			setAnimController = true;
 
@@ -40,8 +40,8 @@ public class UIMechController : MonoBehaviour
 
 		if(a == null)
 		{
-			// With no Animator yet, the delay is zeroed, so a trigger fires as soon as one
-			// appears.
+			// With no Animator yet, nothing is triggered; the controller and first delay are
+			// set once one appears.
 			animDelay = 0.0f;
 			return;
 		}
