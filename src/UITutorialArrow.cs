@@ -127,15 +127,16 @@ public class UITutorialArrow : MonoBehaviour
   }
 
   /// <summary>
-  /// Unlike the Track methods, this calls the controller without a null check, so it fails if no
-  /// instance has run Start.
+  /// Like the Track methods, this skips the controller if no instance has run Start.
   /// </summary>
   public static void Remove()
   {
     uiElementToTrack = null;
     position = Position.None;
     UITutorialArrow.isTrackingBottomStrip = false;
-    UITutorialArrow.GetTimelineController().enabled = false;
+    ZALVATIA.TimelineController controller = UITutorialArrow.GetTimelineController();
+    if (controller != null)
+      controller.enabled = false;
   }
 
   public static bool Is3DArrow()
