@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class USAMapPositioner : MonoBehaviour {
 	
@@ -37,15 +38,15 @@ public class USAMapPositioner : MonoBehaviour {
 
 		foreach(string s in lines){
 			
-			if(s != ""){
+			if(s.Trim() != ""){
 				string[] s1 = s.Split(new char[] {','} );
 				string key = s1[0];
-				float.TryParse(s1[1],out pos.x);
-				float.TryParse(s1[2],out pos.y );
-				float.TryParse(s1[4],out icopos.x );
-				float.TryParse(s1[5],out icopos.y );
-				float.TryParse(s1[7],out respos.x );
-				float.TryParse(s1[8],out respos.y );
+				float.TryParse(s1[1],NumberStyles.Float,CultureInfo.InvariantCulture,out pos.x);
+				float.TryParse(s1[2],NumberStyles.Float,CultureInfo.InvariantCulture,out pos.y );
+				float.TryParse(s1[4],NumberStyles.Float,CultureInfo.InvariantCulture,out icopos.x );
+				float.TryParse(s1[5],NumberStyles.Float,CultureInfo.InvariantCulture,out icopos.y );
+				float.TryParse(s1[7],NumberStyles.Float,CultureInfo.InvariantCulture,out respos.x );
+				float.TryParse(s1[8],NumberStyles.Float,CultureInfo.InvariantCulture,out respos.y );
 				
 				Debug.Log(s + " - " + key + " : " + pos);
 				Debug.Log("respos " + respos);
