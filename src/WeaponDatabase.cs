@@ -270,8 +270,8 @@ public sealed class WeaponDatabase : MonoSingletonAuto<WeaponDatabase>
 		}
 		
 		/// <summary>
-		/// subWeapons is not copied here, so a WeaponInstance has a null subWeapons and AllWeapons
-		/// on it returns only its own id. The cached enum fields are not copied either, and are
+		/// subWeapons is copied into a new array, so a WeaponInstance keeps its sub weapons. The
+		/// cached enum fields are not copied, and are
 		/// parsed again on first use.
 		/// </summary>
 		public void Copy(WeaponDBItem src)
@@ -279,6 +279,7 @@ public sealed class WeaponDatabase : MonoSingletonAuto<WeaponDatabase>
 			friendlyID = 			src.friendlyID;
 			prefabPath = 			src.prefabPath;
 			weaponType = 			src.weaponType;
+			subWeapons =			src.subWeapons == null ? null : (string[])src.subWeapons.Clone();
 			fireMode =				src.fireMode;
 			elementType = 			src.elementType;
 			animType = 				src.animType;
