@@ -52,10 +52,9 @@ public sealed class WeaponManager : MonoSingletonAuto<WeaponManager>
 
         public bool Loaded()
         {
-            // A part with no transition asset never counts as loaded, and CraftingPart never fills
-            // transitionAssetRef for a "Skin" part, so a skin reports false here even after
-            // LoadPartAsync completes.
-            if (assetRef == null || transitionAssetRef == null)
+            // A part with no transition asset never counts as loaded, except a "Skin" part, for
+            // which CraftingPart never fills transitionAssetRef.
+            if (assetRef == null || (transitionAssetRef == null && cardDefinition.partType != "Skin"))
                 return false;
 
 
@@ -510,6 +509,10 @@ public sealed class WeaponManager : MonoSingletonAuto<WeaponManager>
 
 	void WarmUpProjectileObjectPools()
 	{
+		// don't do this until the decks are available
+		if (MissionManager.ActiveMissionInstance == null)
+			return;
+
 		// get all enemy weapon IDs and gin up the effects/projectiles for these weapons
 		var weaponRefIDs = new List<string> { };
 		EnumerateEnemyWeaponIDs(weaponRefIDs);
