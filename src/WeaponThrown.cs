@@ -291,17 +291,17 @@ public sealed class WeaponThrown : Weapon, IPauseable, IPoolRecycleable
 			MakeVisisble();
 		}
 
-		// Each check can call Explode, which may return the object to the pool; the remaining
-		// steps still run this frame.
-		UpdateCoverPointSelect();
-		UpdateTimer();
-		UpdateExplodeOnContact();
-		UpdateProximity();
+		// Each check can call Explode, which may return the object to the pool; once the object
+		// has exploded, the later checks are skipped this frame.
+		if (!hasExploded) UpdateCoverPointSelect();
+		if (!hasExploded) UpdateTimer();
+		if (!hasExploded) UpdateExplodeOnContact();
+		if (!hasExploded) UpdateProximity();
         UpdateMapFallOutFailsafe();
 
 
       // Velocity is rewritten every step from throwVelocity, so physics collisions do not change
-      // the flight path; only local gravity alters it.
+      // the flight path; only gravity alters it.
       objRigidBody.isKinematic = false;
 
       if (useLocalGravity)
@@ -309,6 +309,11 @@ public sealed class WeaponThrown : Weapon, IPauseable, IPoolRecycleable
           // Local gravity is integrated by hand here because Unity gravity is switched off for
           // this body.
           throwVelocity.y += localGravity.y * Time.deltaTime;
+          objRigidBody.useGravity = false;
+      }
+      else
+      {
+          throwVelocity.y += Physics.gravity.y * Time.deltaTime;
           objRigidBody.useGravity = false;
       }
 
