@@ -72,8 +72,12 @@ public sealed class XUIButton  {
 		if (helper != null)
 		{
 			helper.RestoreToOriginal();
+			if (helper.gameObject != this.uiButton.gameObject)
+			{
+				helper = null;
+			}
 		}
-		else
+		if (helper == null)
 		{
 			// Reuses a helper left on the GameObject by an earlier wrapper instead of adding a
 			// second component.
