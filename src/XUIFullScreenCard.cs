@@ -127,7 +127,7 @@ public sealed class XUIFullScreenCard
 					baseProcessedSet.Add(cardDef.baseID);
 					
 					// This follows the levelUpID chain forward from the owned card. It stops on a
-					// step that lowers rank, or keeps rank but lowers level, so a looping chain
+					// step that lowers rank, or keeps rank without raising level, so a looping chain
 					// cannot run forever. A card is suggested when a rank-raising step lists this
 					// card's FID in its cost.
 					while(cardDef != null)
@@ -138,7 +138,7 @@ public sealed class XUIFullScreenCard
 						if(nxtCardDef != null)
 						{
 							if(nxtCardDef.rank < cardDef.rank ||
-								(nxtCardDef.rank == cardDef.rank && nxtCardDef.level < cardDef.level))
+								(nxtCardDef.rank == cardDef.rank && nxtCardDef.level <= cardDef.level))
 							{
 								break;
 							}
