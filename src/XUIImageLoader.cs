@@ -40,9 +40,10 @@ public sealed class XUIImageLoader : XUIObjectLoader
 	private void OnObjectLoaded( AssetRef assetRef )
 	{
 		originalMaterial = null;
+		Material sourceMaterial = assetRef.Asset as Material;
 		// Works on its own copy of the material, so changes to it leave the shared asset
 		// untouched; CleanUp destroys this copy.
-		newMaterial = new Material( assetRef.Asset as Material );
+		newMaterial = ( sourceMaterial != null ) ? new Material( sourceMaterial ) : null;
 
 		if ( newMaterial != null )
 		{
