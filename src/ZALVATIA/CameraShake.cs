@@ -95,12 +95,12 @@ namespace ZALVATIA
 
         void UpdateRange()
         {
-            // When the timeline range ends, targets are forgotten as they stand, without being
-            // moved back to their start positions.
+            // When the timeline range ends, targets are moved back to their start positions
+            // and then forgotten.
             if (activeTimelineRange != null && timelineController.ActiveRange == null)
             {
                 activeTimelineRange = null;
-                activeTargetTransforms.Clear();
+                ReleaseTransforms();
                 initialPositions.Clear();
             }
         }
