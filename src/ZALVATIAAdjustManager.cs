@@ -20,7 +20,6 @@ public sealed class ZALVATIAAdjustManager : MonoSingletonAuto<ZALVATIAAdjustMana
 			bool disabled = !MetaConstsManager.metaConsts.enableAdAttributionAndroid; // meta const 
 
 			string appToken = "YOUR_ADJUST_APP_TOKEN";
-			disabled = false;
 
 			if (!disabled ) {
 
