@@ -115,9 +115,9 @@ public sealed class ZALVATIAFacebookManager : MonoSingletonAuto<ZALVATIAFacebook
 		Facebook.Unity.FB.FeedShare(
 			link: new Uri(url),
 			picture: new Uri(icon),
-			linkName: "Test Title",
-			linkCaption: "Test caption",
-			linkDescription: "Test Description",
+			linkName: caption,
+			linkCaption: caption,
+			linkDescription: message,
 			callback: resultCallback == null ? ShareCallback : resultCallback);
 	}
 	
