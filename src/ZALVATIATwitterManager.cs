@@ -50,10 +50,10 @@ public class ZALVATIATwitterManager : MonoSingletonAuto<ZALVATIATwitterManager>
     {
         if (isInitialized && !isLoggedIn)
         {
+            isLoggingIn = true;
             TwitterAndroid.showLoginDialog(false);
 
-            // Nothing shown here sets isLoggingIn to true, so this loop only waits if a caller set
-            // it beforehand.
+            // isLoggingIn is set above, so this loop waits until the listener clears it.
             while (isLoggingIn)
                 yield return Core.WaitForEndOfFrame;
 
