@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Globalization;
 using UnityEngine;
 
 public sealed class AIBrain : MonoBehaviour, IPauseable
@@ -461,7 +462,7 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 								switch (typeName)
 								{
 								case "Single":
-									field.SetValue(action, float.Parse(assignment[1]));
+									field.SetValue(action, float.Parse(assignment[1], CultureInfo.InvariantCulture));
 									break;
 								case "Boolean":
 									field.SetValue(action, bool.Parse(assignment[1]));
@@ -500,7 +501,7 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 												floatList.Clear();
 												for (int l = 0; l < floatValues.Length; l++)
 												{
-													floatList.Add(float.Parse(floatValues[l]));
+													floatList.Add(float.Parse(floatValues[l], CultureInfo.InvariantCulture));
 												}
 											}
 										}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 
 using ZALVATIA;
 
@@ -401,7 +402,7 @@ public class BuffManager: MonoSingletonAuto<BuffManager>
 						{
 							float mod		= 0;	
 							
-							if ( float.TryParse( modifyStr.Substring(1, modifyStr.Length - 1), out mod ) )
+							if ( float.TryParse( modifyStr.Substring(1, modifyStr.Length - 1), NumberStyles.Float, CultureInfo.InvariantCulture, out mod ) )
 							{
 								value = mod;
 							}
@@ -410,7 +411,7 @@ public class BuffManager: MonoSingletonAuto<BuffManager>
 						{
 							float mod		= 0;	
 							
-							if ( float.TryParse( modifyStr.Substring(0, modifyStr.Length - 1), out mod ) )
+							if ( float.TryParse( modifyStr.Substring(0, modifyStr.Length - 1), NumberStyles.Float, CultureInfo.InvariantCulture, out mod ) )
 							{
 								// A "10%" effect scales by (100 + 10) / 100, so 50 becomes 55;
 								// "-20%" turns 50 into 40.
@@ -421,7 +422,7 @@ public class BuffManager: MonoSingletonAuto<BuffManager>
 						{
 							float mod		= 0;	
 							
-							if ( float.TryParse( modifyStr.Substring(1, modifyStr.Length - 1), out mod ) )
+							if ( float.TryParse( modifyStr.Substring(1, modifyStr.Length - 1), NumberStyles.Float, CultureInfo.InvariantCulture, out mod ) )
 							{
 								value *= ( 100 + mod ) / 100;
 							}
@@ -430,7 +431,7 @@ public class BuffManager: MonoSingletonAuto<BuffManager>
 						{
 							float mod		= 0;	
 							
-							if ( float.TryParse( modifyStr, out mod ) )
+							if ( float.TryParse( modifyStr, NumberStyles.Float, CultureInfo.InvariantCulture, out mod ) )
 							{
 								value += mod;
 							}
@@ -579,7 +580,7 @@ public class BuffManager: MonoSingletonAuto<BuffManager>
 										float countAmount	= 0;
 										// The comparison operator is always two characters, so the
 										// number starts at index 2, e.g. ">%50" gives 50.
-										if (float.TryParse(statAmount.Substring(2), out countAmount))
+										if (float.TryParse(statAmount.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out countAmount))
 										{
 											effectList.Add( new DamageHandlerBase.DamageCondition(
 																	(DamageHandlerBase.ConditionType)EnumHelper.EnumIntValue(typeof(DamageHandlerBase.ConditionType), type),
@@ -662,7 +663,7 @@ public class BuffManager: MonoSingletonAuto<BuffManager>
 			
 			float		hUnit		=  100;
 			
-			if (float.TryParse(condSubStr.Substring(2), out condVal))
+			if (float.TryParse(condSubStr.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out condVal))
 			{
 				condSubStr		= condSubStr.Substring(0, 2);
 				switch (condSubStr)
@@ -688,7 +689,7 @@ public class BuffManager: MonoSingletonAuto<BuffManager>
 		{
 			string			lbMoveStrCond	= condition.Substring(opIndex + ("Rand").Length);
 			float			compVal;
-			if (float.TryParse(lbMoveStrCond.Substring(2), out compVal))
+			if (float.TryParse(lbMoveStrCond.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out compVal))
 			{
 				// Random.Range gives a value in 0 to 100, so "Rand<%25" passes roughly a quarter
 				// of the time.

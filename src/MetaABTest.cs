@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 
 [Serializable]
 public abstract class MetaABTest
@@ -146,9 +147,9 @@ public class MetaABTestFloat : MetaABTest
 		string[] values = val.Split ('?');
 		data = new float[values.Length];
 		for(int i=0; i<values.Length; i++) {
-			// float.Parse follows the current culture, so a decimal separator can parse
-			// differently by locale.
-			data[i] = float.Parse (values [i]);
+			// float.Parse reads the invariant culture's decimal point, whatever the device's
+			// locale.
+			data[i] = float.Parse (values [i], CultureInfo.InvariantCulture);
 		}
 	}
 	

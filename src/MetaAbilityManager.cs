@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 {
@@ -427,7 +428,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 			// "Rand<%25"; this passes when a 0 to 100 roll is below 25.
 			string val = condition.Substring(index+"Rand".Length);
 			float param = 0;
-			if (float.TryParse(val.Substring(2), out param)) {
+			if (float.TryParse(val.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out param)) {
 				float rand = UnityEngine.Random.Range (0f, 100f);
 
 				val = val.Substring(0, 2);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -214,7 +215,7 @@ public class ModalBuildingDefenceDialog : ModalBuildingDefenceDialogBase
 				string type = parts[0];
 				string value = parts[1];
 				float amount = 0;
-				float.TryParse(value, out amount);
+				float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out amount);
 
 				amount *= percent;
 

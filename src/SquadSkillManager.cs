@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using System.Globalization;
 using ZALVATIA;
 
 [Serializable]
@@ -127,7 +128,7 @@ public class EquippedSkill
 			int squadHealth = def.triggerCondition.IndexOf(squadHealthTag);
 			if (squadHealth >= 0)
             {
-				if (float.TryParse(def.triggerCondition.Substring(squadHealth + squadHealthTag.Length), out triggerConditionValue))
+				if (float.TryParse(def.triggerCondition.Substring(squadHealth + squadHealthTag.Length), NumberStyles.Float, CultureInfo.InvariantCulture, out triggerConditionValue))
                 {
 					triggerCondition = TriggerCondition.OnSquadHealth;
                 }
@@ -154,7 +155,7 @@ public class EquippedSkill
 					float threshold = 0.0f;
 					// The number is read after "SquadHealth" with any comparison sign and "%" trimmed,
 					// so "SquadHealth<50%" gives 50.
-					if (float.TryParse(extra.Substring(squadHealth + "SquadHealth".Length).Trim('<', '>', '=', '%', ' '), out threshold))
+					if (float.TryParse(extra.Substring(squadHealth + "SquadHealth".Length).Trim('<', '>', '=', '%', ' '), NumberStyles.Float, CultureInfo.InvariantCulture, out threshold))
 					{
 						extraEffect[extraEffectIndex] = ExtraEffect.SquadHealth;
 						extraEffectValue[extraEffectIndex] = threshold;
@@ -171,7 +172,7 @@ public class EquippedSkill
 					extraEffect[extraEffectIndex] = ExtraEffect.ResetSkills;
 					extraEffectValue[extraEffectIndex] = 0.0f;
 					// A missing or invalid number leaves the value at 0.
-					float.TryParse(extra.Substring("ResetSkills".Length), out extraEffectValue[extraEffectIndex]);
+					float.TryParse(extra.Substring("ResetSkills".Length), NumberStyles.Float, CultureInfo.InvariantCulture, out extraEffectValue[extraEffectIndex]);
 					++extraEffectIndex;
 				}
 			}

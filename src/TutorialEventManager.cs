@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 /// <summary>
 /// Singleton that tracks tutorial steps: definitions come from the server file, done flags come
@@ -309,9 +310,9 @@ public class TutorialEventManager : MonoSingletonAuto<TutorialEventManager>
 			{
 				if(m.data[0] == missionID)
 				{
-					if(m.data.Length > 1 + stage && float.TryParse(m.data[1 + stage],out retVal))
+					if(m.data.Length > 1 + stage && float.TryParse(m.data[1 + stage], NumberStyles.Float, CultureInfo.InvariantCulture, out retVal))
 						return retVal;
-					else if(float.TryParse(m.data[1],out retVal))
+					else if(float.TryParse(m.data[1], NumberStyles.Float, CultureInfo.InvariantCulture, out retVal))
 						return retVal;
 				}
 			}
