@@ -275,8 +275,8 @@ public class MenuMode_SquadMember : MenuMode
 		}
 
 		/// <summary>
-		/// Walks the levelUpID chain while the rank stays the same and the level does not drop, and
-		/// returns the last definition reached, which is the top level of the current rank.
+		/// Walks the levelUpID chain while the rank stays the same and the level rises, and returns
+		/// the last definition reached, which is the top level of the current rank.
 		/// </summary>
 		private SquadCardDefinition GetMaxLevel(string cardID)
 		{
@@ -285,7 +285,7 @@ public class MenuMode_SquadMember : MenuMode
 			while (!string.IsNullOrEmpty(squadCardDefinition.levelUpID))
 			{
 				SquadCardDefinition squadCardDefinition2 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCardDefinition.levelUpID);
-				if (squadCardDefinition2.rank != rank || squadCardDefinition2.level < squadCardDefinition.level)
+				if (squadCardDefinition2.rank != rank || squadCardDefinition2.level <= squadCardDefinition.level)
 				{
 					break;
 				}

@@ -155,9 +155,9 @@ public class SquadCardDefinition : CardDefinition, ISerializationCallbackReceive
         {
             SquadCardDefinition next = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(lastDef.levelUpID);
             
-            // Stops at the end of the current rank, or where the level goes down, so the walk
+            // Stops at the end of the current rank, or where the level does not rise, so the walk
             // cannot loop forever on a chain that goes back on itself.
-            if (next == null || currentRank != next.rank || next.level < lastDef.level)
+            if (next == null || currentRank != next.rank || next.level <= lastDef.level)
             {
                 break;
             }
@@ -253,9 +253,9 @@ public class SquadCardDefinition : CardDefinition, ISerializationCallbackReceive
         while (cardDef.levelUpID != null && cardDef.levelUpID.Length > 0)
         {
             cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(cardDef.levelUpID);
-            // Stops when the chain steps back in rank, or in level within a rank, which prevents a
-            // loop on a cyclic chain.
-            if (cardDef.rank < rank || ((cardDef.rank == rank) && cardDef.level < level))
+            // Stops when the chain steps back in rank, or does not rise in level within a rank,
+            // which prevents a loop on a cyclic chain.
+            if (cardDef.rank < rank || ((cardDef.rank == rank) && cardDef.level <= level))
             {
                 break;
             }
@@ -274,7 +274,7 @@ public class SquadCardDefinition : CardDefinition, ISerializationCallbackReceive
             SquadCardDefinition nextDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(cardDef.levelUpID);
             // Only follows upgrades within the same rank, so the result is the top level of the
             // current rank.
-            if (nextDef.rank != rank || nextDef.level < cardDef.level)
+            if (nextDef.rank != rank || nextDef.level <= cardDef.level)
             {
                 break;
             }
