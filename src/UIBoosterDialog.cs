@@ -84,6 +84,10 @@ public sealed class UIBoosterDialog : MonoBehaviour
 					// border nothing is destroyed and the static reference stays set.
 					orAddComponent.OnComplete(delegate()
 					{
+						if (!UIBoosterDialog.hiding)
+						{
+							return;
+						}
 						UIBoosterDialog.dialog.SetActive(false);
 						UnityEngine.Object.Destroy(UIBoosterDialog.dialog);
 						UIBoosterDialog.dialog = null;

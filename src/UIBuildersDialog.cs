@@ -169,6 +169,8 @@ public class UIBuildersDialog : MonoBehaviour
                     // set to hiding.
                     fader.OnComplete(delegate
                     {
+                        if (!hiding)
+                            return;
                         dialog.SetActive(false);
                         GameObject.Destroy(dialog);
                         dialog = null;

@@ -60,6 +60,7 @@ public sealed class UIFinishNowDialog : MonoBehaviour {
 					// The dialog is destroyed only when the backdrop fade ends. Without a
 					// Border:BGTrans child it stays alive but hidden-flagged.
 					fader.OnComplete(()=>{
+						if (!hiding) { return; }
 						dialog.SetActive(false);
 						Destroy(dialog);
 						dialog = null;

@@ -130,10 +130,12 @@ public sealed class UIUpgradeDialog : MonoBehaviour
                 {
                     orAddComponent.SetMode(UIFader.Mode.UISingle);
                     // The dialog and the static reference are released only after the 0.5 second
-                    // fade ends. If Show runs during the fade, it finds the old instance still
-                    // assigned.
+                    // fade ends. If Show runs during the fade, it reuses the old instance, which is
+                    // then kept.
                     orAddComponent.OnComplete(() =>
                     {
+                        if (!hiding)
+                            return;
                         dialog.SetActive(false);
                         UnityEngine.Object.Destroy(dialog);
                         dialog = null;
