@@ -1483,10 +1483,13 @@ public class UIGame : MonoSingleton<UIGame>
 
 				Vector3 diff = new Vector3(newPosition.x - lastPosition.x, 0, newPosition.z - lastPosition.z);
 				// Velocity is in world units per second on the XZ plane only, blended 75/25 with
-				// the previous value. It later seeds the release inertia in Inactive. A zero
-				// deltaTime would divide by zero here.
-				diff /= Time.deltaTime;
-				this.dragVelocity = this.dragVelocity * 0.75f + diff * 0.25f;
+				// the previous value. It later seeds the release inertia in Inactive. Frames with a
+				// zero deltaTime are skipped.
+				if (Time.deltaTime > 0.0f)
+				{
+					diff /= Time.deltaTime;
+					this.dragVelocity = this.dragVelocity * 0.75f + diff * 0.25f;
+				}
 			}
 		}
 		else if (count >= 2)
