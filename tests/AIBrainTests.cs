@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -60,6 +61,26 @@ public class AIBrainTests
 		Assert.Equal(3, death.extraDeath);
 		Assert.Equal(new List<int> { 5, 6 }, death.deathAnims);
 		Assert.Equal(2f, death.weaponDrop);
+	}
+
+	[Fact]
+	public void ScriptNumbersReadTheSameOnADeviceWithCommaDecimals()
+	{
+		CultureInfo device = CultureInfo.CurrentCulture;
+		CultureInfo commaDecimals = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		commaDecimals.NumberFormat.NumberDecimalSeparator = ",";
+		commaDecimals.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = commaDecimals;
+		try
+		{
+			EnemyBaseSpawn spawn = LevelWorld.Spawner("troops", "enemy:grunt|H:100|AI:grunt");
+			PlayerLoop.RunFrame(0.1f);
+			Assert.Equal(0.5f, ((AIAction_Hit)spawn.enemy.GetComponent<AIBrain>().FindAIAction("hit")).hitReactTime);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = device;
+		}
 	}
 
 	static Transform Part(Transform parent, string name, Vector3 position)

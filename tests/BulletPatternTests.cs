@@ -88,7 +88,32 @@ public class BulletPatternTests
 	}
 
 	[Fact]
-	public void SweepPatternSwingsATurretAroundItsAim()
+	public void AHomingShotWithNoBehaviourTurnsTowardsItsDestination()
+	{
+		GameObject shot = new GameObject("Shot");
+		Projectile projectile = shot.AddComponent<Projectile>();
+		projectile.speed = 10f;
+		projectile.SetLifeTime(10f);
+		ProjectileHoming homing = shot.AddComponent<ProjectileHoming>();
+		homing.vHomingDestination = new Vector3(20f, 0f, 0f);
+		// It flies straight for its first second, then steers.
+		LevelWorld.Run(1f);
+		float onCourse = OnCourse(shot, homing.vHomingDestination);
+		LevelWorld.Run(0.5f);
+		Assert.True(OnCourse(shot, homing.vHomingDestination) > onCourse + 0.1f);
+	}
+
+	// The cosine of the angle between the shot's heading and its way to the destination.
+	static float OnCourse(GameObject shot, Vector3 destination)
+	{
+		return Vector3.Dot(shot.transform.forward, (destination - shot.transform.position).normalized);
+	}
+
+	// A turret moved by code or by its animation.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void SweepPatternSwingsATurretAroundItsAim(bool animationTurret)
 	{
 		GameObject turret = new GameObject("Turret");
 		turret.AddComponent<PrefabInstance>();
@@ -105,6 +130,7 @@ public class BulletPatternTests
 		TurretController controller = turret.AddComponent<TurretController>();
 		controller.pitchObjectName = string.Empty;
 		controller.aimOrder = TurretController.AimOrder.FacingOnly;
+		controller.animationTurret = animationTurret;
 		AIBrain brain = turret.AddComponent<AIBrain>();
 		brain.SetupOwnerInfo();
 		PlayerLoop.RunFrame(0.05f);

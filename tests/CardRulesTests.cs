@@ -129,6 +129,18 @@ public class CardRulesTests
 	}
 
 	[Fact]
+	public void TheHomeIslandIsMadeWithEveryLandSegmentUnlocked()
+	{
+		for (int segment = 0; segment < 6; segment++)
+		{
+			LevelWorld.Cards<AttributeCardDefinition>(new AttributeCardDefinition { friendlyID = "attributeLandSeg" + segment + "_0", cardType = "attribute" });
+			Card("attributeLandSeg" + segment + "_0");
+		}
+		IslandCards island = new IslandCards(0);
+		Assert.Equal(6, island.Cards("attribute").Count(c => c.FID.StartsWith("attributeLandSeg")));
+	}
+
+	[Fact]
 	public void CommodityIdsCarryTheirAmountAndShortfallsAreMerged()
 	{
 		CardDefinitionManager cards = MonoSingletonAuto<CardDefinitionManager>.Instance;

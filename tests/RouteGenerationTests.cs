@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -63,6 +64,27 @@ public class RouteGenerationTests
 		generator.SelectPierRoute(pier.id, islandCards);
 		Assert.Same(pier.route, generator.CurrentRoute.route);
 		Assert.True(pier.route.All(l => Raid.Cell(l.column, l.row).PathCostExtra > 0f));
+	}
+
+	[Fact]
+	public async Task AShuffleWithNowhereToPutAWaypointStillEnds()
+	{
+		Raid.Boot();
+		IslandCards islandCards = Raid.Start("buildingHQ_1:6:6:0");
+		RouteGenerator generator = LevelBuilder.Instance.Route;
+		RouteGenerator.PierInfo pier = generator.Piers[0];
+		// Every cell away from the HQ is blocked to the path finder.
+		foreach (GridCell cell in LevelBuilder.Instance.GetGrid().GetComponentsInChildren<GridCell>())
+		{
+			if (Hex.Distance(new Hex(cell.Location), new Hex(new GridLocation(6, 6))) > 1)
+			{
+				cell.gameObject.SetActive(false);
+			}
+		}
+
+		Task shuffle = Task.Run(() => generator.ShufflePierRoute(pier.id, islandCards));
+		Assert.Same(shuffle, await Task.WhenAny(shuffle, Task.Delay(5000)));
+		Assert.True(pier.wasShuffled);
 	}
 
 	[Theory]
