@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;  
 using System.Net;  
 using MiniJSON;
-using ZALVATIASystem.Text;
+using System.Text;
 
 /// <summary>
 /// Gets an OAuth client-credentials access token for the translator service.

@@ -13,6 +13,6 @@ public static class AssetCompressor
         byte[] packed = bytes;
         byte[] unpacked = null;
         ZALVATIA.LZ4Ash.Unpack(ref packed, ref unpacked);
-        ZALVATIASystem.IO.File.WriteAllBytes(deviceFile, unpacked);
+        System.IO.File.WriteAllBytes(deviceFile, unpacked);
     }
 }

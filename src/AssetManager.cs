@@ -707,7 +707,7 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
                     Debug.Log("[DLC] Try create folder : " + deviceFolder);
                     try
                     {
-                        ZALVATIASystem.IO.Directory.CreateDirectory(deviceFolder);
+                        System.IO.Directory.CreateDirectory(deviceFolder);
                     }
                     catch (Exception e)
                     {
@@ -724,7 +724,7 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
                     Debug.Log("[DLC] Try write file : " + deviceFile);
                     if (compressed == false)
                     {
-                        ZALVATIASystem.IO.File.WriteAllBytes(deviceFile, www.bytes);
+                        System.IO.File.WriteAllBytes(deviceFile, www.bytes);
                     }
                     else
                     {
@@ -1287,7 +1287,7 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
             // Remote packages are read from the device copy written during install. Local packages
             // are read through a jar URL inside the application archive.
             if( remote == true ) {
-                bytes = ZALVATIASystem.IO.File.ReadAllBytes(resolvedPath);
+                bytes = System.IO.File.ReadAllBytes(resolvedPath);
             }
             if (remote == false)
             {

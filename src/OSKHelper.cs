@@ -263,8 +263,8 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
 	{
 		try
 		{
-			System.Text.Encoding ascii = ZALVATIASystem.Text.Encoding.ASCII;
-			System.Text.Encoding unicode = ZALVATIASystem.Text.Encoding.Unicode;
+			System.Text.Encoding ascii = System.Text.Encoding.ASCII;
+			System.Text.Encoding unicode = System.Text.Encoding.Unicode;
 			byte[] bytes = unicode.GetBytes(unicodeText);
 			byte[] asciiBytes = System.Text.Encoding.Convert(unicode, ascii, bytes);
 			char[] chars = new char[ascii.GetCharCount(asciiBytes, 0, asciiBytes.Length)];

@@ -336,7 +336,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
     private void SaveDataFile(string fileName, byte[] data)
     {
         var persistentFileName = Application.persistentDataPath + "/" + fileName;
-        ZALVATIASystem.IO.File.WriteAllBytes(persistentFileName, EncryptAes(data, d1, d2));
+        System.IO.File.WriteAllBytes(persistentFileName, EncryptAes(data, d1, d2));
     }
 
     private void LoadDataFile(string fileName, out string hash, out byte[] loadedData)
@@ -346,7 +346,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
         try
         {
             var t = new ZALVATIA.Utils.DebugTimeSpan("[SDATA] : DecryptAes : " + fileName);
-            loadedData = DecryptAes(ZALVATIASystem.IO.File.ReadAllBytes(persistentFileName), d1, d2);
+            loadedData = DecryptAes(System.IO.File.ReadAllBytes(persistentFileName), d1, d2);
             t.Log();
 
             var t2 = new ZALVATIA.Utils.DebugTimeSpan("[SDATA] : MD5 : " + fileName);
@@ -508,9 +508,9 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
     {
         try
         {
-            if (ZALVATIASystem.IO.File.Exists(uIDPath))
+            if (System.IO.File.Exists(uIDPath))
             {
-                string myString = ZALVATIASystem.IO.File.ReadAllText(uIDPath);
+                string myString = System.IO.File.ReadAllText(uIDPath);
                 LitJson.JsonData reader = LitJson.JsonMapper.ToObject(myString);
 
                 outUID = (MetaID)(string)reader["u"];
@@ -529,7 +529,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
     public void SaveUID(MetaID profileID, MetaID profileSecret)
     {
         string myString = String.Format("{{\"u\":\"{0}\",\"s\":\"{1}\"}}", profileID, profileSecret);
-        ZALVATIASystem.IO.File.WriteAllText(uIDPath, myString);
+        System.IO.File.WriteAllText(uIDPath, myString);
     }
 
     public bool DeleteUIDFile()
@@ -537,9 +537,9 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
         bool reval = false;
         try
         {
-            if (ZALVATIASystem.IO.File.Exists(uIDPath))
+            if (System.IO.File.Exists(uIDPath))
             {
-                ZALVATIASystem.IO.File.Delete(uIDPath);
+                System.IO.File.Delete(uIDPath);
                 reval = true;
             }
         }
@@ -554,11 +554,11 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
     {
         try
         {
-            if (ZALVATIASystem.IO.File.Exists(uIDPath))
+            if (System.IO.File.Exists(uIDPath))
             {
-                string myString = ZALVATIASystem.IO.File.ReadAllText(uIDPath);
+                string myString = System.IO.File.ReadAllText(uIDPath);
                 string backupPath = uIDPath + ".bak";
-                ZALVATIASystem.IO.File.WriteAllText(backupPath, myString);
+                System.IO.File.WriteAllText(backupPath, myString);
             }
         }
         catch (Exception)
@@ -572,7 +572,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
         string backupPath = uIDPath + ".bak";
         try
         {
-            reval = ZALVATIASystem.IO.File.Exists(backupPath);
+            reval = System.IO.File.Exists(backupPath);
         }
         catch (Exception)
         {
@@ -587,10 +587,10 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
         try
         {
             string backupPath = uIDPath + ".bak";
-            if (ZALVATIASystem.IO.File.Exists(backupPath))
+            if (System.IO.File.Exists(backupPath))
             {
-                string myString = ZALVATIASystem.IO.File.ReadAllText(backupPath);
-                ZALVATIASystem.IO.File.WriteAllText(uIDPath, myString);
+                string myString = System.IO.File.ReadAllText(backupPath);
+                System.IO.File.WriteAllText(uIDPath, myString);
                 reval = true;
             }
         }
@@ -631,7 +631,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
 
     private void DoItToIt(byte[] id0)
     {
-        byte[] idBanMap = ZALVATIASystem.Text.Encoding.ASCII.GetBytes(bankMessage);
+        byte[] idBanMap = System.Text.Encoding.ASCII.GetBytes(bankMessage);
 
         for (int i = 0; i < id0.Length; i++)
         {
@@ -672,7 +672,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
 
     public static string GetD5(string inputString)
     {
-        return GetD5(ZALVATIASystem.Text.Encoding.ASCII.GetBytes(inputString));
+        return GetD5(System.Text.Encoding.ASCII.GetBytes(inputString));
     }
 
     public static void DumpBase85Time()
@@ -687,7 +687,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
         var eParams = ZALVATIA.Base85V2.GetEncodeLen( inputBytes );
         var outBuffer = new byte[eParams.DstLen];
         ZALVATIA.Base85V2.Encode( inputBytes, outBuffer, eParams );
-        var body = ZALVATIASystem.Text.Encoding.ASCII.GetString( outBuffer, 0, outBuffer.Length );
+        var body = System.Text.Encoding.ASCII.GetString( outBuffer, 0, outBuffer.Length );
         base85EncTime += DateTime.UtcNow - start;
         base85EncCount++;
         return body;
@@ -714,7 +714,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
 
     public static byte[] Compress(string inputStr)
     {
-        return Compress(ZALVATIASystem.Text.Encoding.ASCII.GetBytes(inputStr));
+        return Compress(System.Text.Encoding.ASCII.GetBytes(inputStr));
     }
 
     static byte[] Decompress(byte[] input)
@@ -727,7 +727,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
     public static string DecompressToSting(byte[] input)
     {
         var d = Decompress(input);
-        string stringData = ZALVATIASystem.Text.Encoding.ASCII.GetString(d, 0, Decompress(input).Length);
+        string stringData = System.Text.Encoding.ASCII.GetString(d, 0, Decompress(input).Length);
 
         return stringData;
     }
