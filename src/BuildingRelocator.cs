@@ -126,7 +126,7 @@ public class BuildingRelocator : MonoBehaviour
 					float gridHeight = MonoSingletonAuto<LevelBuilder>.Instance.GetGrid().transform.position.y;
 					// The drag plane is never below the grid, so the ray still hits it over low or
 					// missing ground.
-					float planeHeight = Mathf.Max(gridHeight, hitInfo.point.y + (locA.y = locB.y));
+					float planeHeight = Mathf.Max(gridHeight, hitInfo.point.y + locB.y);
 
 					Plane p = new Plane(Vector3.up, Vector3.up * planeHeight);
 					Ray touchRay = MonoSingleton<UIGame>.Instance.Camera3D.ScreenPointToRay(new Vector3(touchPosition.x, touchPosition.y, 0));
