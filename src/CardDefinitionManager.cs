@@ -406,7 +406,6 @@ public class CardDefinitionManager : MonoSingletonAuto<CardDefinitionManager>
 		}
 
 		System.Type defType = def.GetType();
-		string type = CardTypeFromDefinitionType(defType);
 
 		MetaCard card = cardDefinitionTypeToCardDefinitionMaps[defType].DummyCard();
 
@@ -480,8 +479,6 @@ public class CardDefinitionManager : MonoSingletonAuto<CardDefinitionManager>
 		{
 			return null;
 		}
-
-		string type = CardTypeFromDefinitionType(def.GetType());
 
 		MetaCard card = new MetaCard();
 		card.IID = DEBUG_GetFreeInternalID();
