@@ -882,19 +882,18 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
 
     public void SendRawMessage(string message)
     {
-        string unos = serverURL + message;
-        var w = new WWW(unos);
+        var w = new WWW(serverURL + message);
         this.StartCoroutine(iWaitRawMessage(w));
     }
 
     private IEnumerator iWaitRawMessage(WWW w)
     {
-        int kat = 0;
+        int waits = 0;
         while (!w.isDone)
         {
             yield return new WaitForSeconds(0.1f);
-            kat++;
-            if (kat > 50)
+            waits++;
+            if (waits > 50)
             {
                 yield break;
             }
