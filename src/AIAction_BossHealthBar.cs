@@ -18,8 +18,7 @@ public class AIAction_BossHealthBar : AIAction
 		{
 			this.SetUpHealthBar();
 		}
-		// Same value as ActionWeights.BACKGROUND.
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	private void SetUpHealthBar()

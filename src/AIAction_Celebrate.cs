@@ -35,7 +35,7 @@ public class AIAction_Celebrate : AIAction
 				this.hasBegunCelebration = true;
 			}
 			// FORCE_ACTIVE once the game is complete; 0 before that.
-			return 99999;
+			return (int)ActionWeights.FORCE_ACTIVE;
 		}
 		return 0;
 	}

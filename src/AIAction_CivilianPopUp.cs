@@ -62,7 +62,7 @@ public class AIAction_CivilianPopUp : AIAction
 
     protected override int EvaluateWeight()
     {
-        return 1085;
+        return (int)ActionWeights.COWER;
     }
 
     public bool inHide()

@@ -72,9 +72,9 @@ public class AIAction_CutsceneCharacter : AIAction {
             }
             // A high weight makes this action win while it is active. Once the cutscene has begun
             // and ActivateMe turns false, -99999 drops it.
-            return 99999; 
+            return (int)ActionWeights.FORCE_ACTIVE; 
         } else if (hasBegunCutscene) {
-            return -99999;
+            return (int)ActionWeights.FORCE_REMOVE;
         }
         return 0; 
     }

@@ -53,7 +53,7 @@ public class AIAction_Death : AIAction
         // Weight 2000 takes priority once the brain is dead and allowed to react.
         if (ownerBrain.isDead() && ownerBrain.okToDieReact)
         {
-            return 2000;
+            return (int)ActionWeights.DEATH;
         }
 
         return 0;

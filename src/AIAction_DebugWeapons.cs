@@ -9,7 +9,7 @@ public class AIAction_DebugWeapons : AIAction_SquadMember
 	/// </summary>
 	protected override int EvaluateWeight()
 	{
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	public override string ActionName()

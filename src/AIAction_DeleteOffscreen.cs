@@ -19,7 +19,7 @@ public class AIAction_DeleteOffscreen : AIAction
 
 	protected override int EvaluateWeight()
 	{
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	/// <summary>

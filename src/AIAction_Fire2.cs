@@ -67,7 +67,7 @@ public class AIAction_Fire2 : AIAction
 			addedWeaponCallbacks = true;
 		}
 
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	/// <summary>

@@ -32,7 +32,7 @@ public class AIAction_FlyCharacterMove : AIAction
 			return 0;
 		}
 
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	public override void BrainAwakeUpdate()

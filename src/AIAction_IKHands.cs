@@ -114,7 +114,7 @@ public class AIAction_IKHands : AIAction
 	
 	protected override int EvaluateWeight()
 	{
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	public override string ActionName()

@@ -157,7 +157,7 @@ public class AIAction_Intro : AIAction
 				return -1;
 			}
 			
-			return 1450;	
+			return (int)ActionWeights.INTRO;	
 		}
 		
 		if (complete)
@@ -165,7 +165,7 @@ public class AIAction_Intro : AIAction
 			return -1;
 		}
 			
-		return 1450;
+		return (int)ActionWeights.INTRO;
 	}
 
 	public override void BrainActiveUpdate()

@@ -80,7 +80,7 @@ public class AIAction_MechBossDeath : AIAction
 				}
 
 				// Weight 2000 is returned only while dead and die-react is allowed; otherwise 0.
-				return 2000;
+				return (int)ActionWeights.DEATH;
 			}
 		}
 		else

@@ -76,7 +76,7 @@ public class AIAction_MechBossFire : AIAction_Fire2
         }
 
         // Returns a large fixed weight only while strafing.
-        return 999;
+        return (int)ActionWeights.BACKGROUND;
     }
 
     /// <summary>

@@ -126,10 +126,10 @@ public class AIAction_MechBossMove : AIAction {
 				ownerBrain.ownerAnim.SetTrigger(AIAction_Intro.animID_SpawnTrigger);
 				ownerBrain.SetRender(true);
 			}
-			return 1450;
+			return (int)ActionWeights.INTRO;
 		}
 		
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 	
 	#region Update

@@ -23,10 +23,10 @@ public class AIAction_MechWeapon : AIAction {
 		}
 
 		if (reparentedWeapons){
-			return -99999;
+			return (int)ActionWeights.FORCE_REMOVE;
 		}
 		
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	private void ReparentWeapons(){

@@ -85,7 +85,7 @@ public class AIAction_MoveTo : AIAction {
             return 0;
         }
 
-        return 999;
+        return (int)ActionWeights.BACKGROUND;
     }
 	
 	public override string ActionName() {

@@ -35,7 +35,7 @@ public class AIAction_Multibehaviour : AIAction
 
     }
     protected override int EvaluateWeight() {
-        return 999;
+        return (int)ActionWeights.BACKGROUND;
     }
 	
 	public override string ActionName()

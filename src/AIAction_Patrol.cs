@@ -116,7 +116,7 @@ public class AIAction_Patrol : AIAction
     }
     protected override int EvaluateWeight()
     {
-        return 1050;
+        return (int)ActionWeights.PATROL;
     }
 
     public override string ActionName()

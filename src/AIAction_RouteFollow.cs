@@ -12,7 +12,7 @@ public class AIAction_RouteFollow : AIAction
 			return 0;
 		}
 
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	public override void BrainAwakeUpdate()

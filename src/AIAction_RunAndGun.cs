@@ -37,7 +37,7 @@ public class AIAction_RunAndGun : AIAction_Fire
 			return 0;
 		}
 
-		return (ownerBrain.currentMoveSpeed > movingSpeed) ? 999 : 0;
+		return (ownerBrain.currentMoveSpeed > movingSpeed) ? (int)ActionWeights.BACKGROUND : 0;
 	}
 
 	/// <summary>

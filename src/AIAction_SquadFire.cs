@@ -30,7 +30,7 @@ public class AIAction_SquadFire : AIAction_SquadMember
 	/// </summary>
 	protected override int EvaluateWeight()
 	{
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	public bool CanFire()

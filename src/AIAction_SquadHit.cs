@@ -31,7 +31,7 @@ public class AIAction_SquadHit : AIAction_SquadMember
 			return 0;
 		}
 
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	public override void BrainAwakeUpdate()

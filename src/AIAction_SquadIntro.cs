@@ -34,7 +34,7 @@ public class AIAction_SquadIntro : AIAction
 		if (cameraMode == CameraManager.CameraMode.Proxy)
 		{
 			foundProxyMode = true;
-			return 1450;
+			return (int)ActionWeights.INTRO;
 		}
 
 		// Once proxy mode has been seen, every later non-proxy frame returns -1; nothing here
@@ -43,7 +43,7 @@ public class AIAction_SquadIntro : AIAction
 		{
 			return -1;
 		}
-		return 1450;
+		return (int)ActionWeights.INTRO;
 	}
 
 	public override void OnAnimEvent_AIBrainHandler(string messageString)

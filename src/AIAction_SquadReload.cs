@@ -28,7 +28,7 @@ public class AIAction_SquadReload : AIAction_SquadMember
 		// While reloading, the high weight keeps this action chosen until the clip is full.
 		if (activeReloading)
 		{
-			return 999;
+			return (int)ActionWeights.BACKGROUND;
 		}
 		
 		if (mainWeapon != null && !activeReloading)

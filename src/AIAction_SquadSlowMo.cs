@@ -92,7 +92,7 @@ public class AIAction_SquadSlowMo : AIAction_SquadMember
             }
         }
 
-        return 999;
+        return (int)ActionWeights.BACKGROUND;
     }
 
     public override void BrainAwakeUpdate()

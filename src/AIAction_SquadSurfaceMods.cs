@@ -15,7 +15,7 @@ public class AIAction_SquadSurfaceMods: AIAction_SquadMember
 
     protected override int EvaluateWeight()
     { 
-        return 999;
+        return (int)ActionWeights.BACKGROUND;
     }
 
     public override void BrainAwakeUpdate()

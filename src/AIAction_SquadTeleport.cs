@@ -50,7 +50,7 @@ public class AIAction_SquadTeleport : AIAction_SquadMember
         if (State != TeleportState.None)
         {
             // Intermediate Action (don't fight)
-            return 999;
+            return (int)ActionWeights.BACKGROUND;
         }
         
         if (IsActiveSquadMember() == true)
@@ -59,7 +59,7 @@ public class AIAction_SquadTeleport : AIAction_SquadMember
             swapPosition = ownerBrain.transform.position;
         }
        
-        return 999;
+        return (int)ActionWeights.BACKGROUND;
     }
 
     void Activate_TeleportOut()

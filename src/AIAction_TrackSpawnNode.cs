@@ -114,7 +114,7 @@ public class AIAction_TrackSpawnNode : AIAction
         // Lowest weight, so this action drops out after a one-shot placement.
         if (deleteMe == true)
         {
-            return -99999;
+            return (int)ActionWeights.FORCE_REMOVE;
         }
 
         // Gives up once released or when nothing was found to follow.
@@ -123,7 +123,7 @@ public class AIAction_TrackSpawnNode : AIAction
             return -1;
         }
 
-        return 999999;
+        return (int)ActionWeights.FORCE_ACTIVE_NO_OTHERS;
     }
 
     public override void BrainActiveUpdate()

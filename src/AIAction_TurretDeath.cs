@@ -83,7 +83,7 @@ public class AIAction_TurretDeath : AIAction
                 ownerBrain.ownerChar.healthComponent.ClearHealthBar();
             }
 
-            return 2000;
+            return (int)ActionWeights.DEATH;
         }
 
         return 0;

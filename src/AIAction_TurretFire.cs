@@ -104,7 +104,7 @@ public class AIAction_TurretFire : AIAction {
             return 0;
         }
 
-        return 999;
+        return (int)ActionWeights.BACKGROUND;
     }
 
     //------ ------ ------ ------ ------ ------ ------ ------ ------ ------

@@ -71,7 +71,7 @@ public class AIAction_TurretMineDeployer : AIAction {
     //------ ------ ------ ------ ------ ------ ------ ------ ------ ------
     protected override int EvaluateWeight () {
         // Always the top weight, so deployment is tried on every update.
-        return 999;
+        return (int)ActionWeights.BACKGROUND;
 	}
 
     //------ ------ ------ ------ ------ ------ ------ ------ ------ ------

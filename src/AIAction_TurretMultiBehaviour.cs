@@ -68,7 +68,7 @@ public class AIAction_TurretMultiBehaviour : AIAction_Multibehaviour {
 
     //------ ------ ------ ------ ------ ------ ------ ------ ------ ------
     protected override int EvaluateWeight () {
-        return 999;
+        return (int)ActionWeights.BACKGROUND;
     }
 
     //------ ------ ------ ------ ------ ------ ------ ------ ------ ------

@@ -24,7 +24,7 @@ public class AIAction_UISquadFire : AIAction_SquadMember
 			return 0;
 		}
 
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	public override void BrainAwakeUpdate()

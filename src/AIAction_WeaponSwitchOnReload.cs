@@ -35,7 +35,7 @@ public class AIAction_WeaponSwitchOnReload : AIAction
 			HideSecondaryWeapon ();
 		}
 		hdeSecondaryCounter--;
-		return 999;
+		return (int)ActionWeights.BACKGROUND;
 	}
 
 	public override void BrainAwakeUpdate ()

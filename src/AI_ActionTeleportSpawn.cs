@@ -101,7 +101,7 @@ public class AI_ActionTeleportSpawn : AIAction
             return -1;
         }
         // 1450 is returned every evaluation until the timer runs out.
-        return 1450;
+        return (int)ActionWeights.INTRO;
     }
 
     public override string ActionName()
