@@ -711,19 +711,19 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 		// At these weight levels only actions at or above the threshold get UpdateFromBrain. The
 		// early return also skips the background controllers and the camera weight decay below for
 		// this frame.
-		if (this.maximumEvaluatedWeight >= 999999)
+		if (this.maximumEvaluatedWeight >= (int)AIAction.ActionWeights.FORCE_ACTIVE_NO_OTHERS)
 		{
-			this.DoActionUpdates(999999);
+			this.DoActionUpdates((int)AIAction.ActionWeights.FORCE_ACTIVE_NO_OTHERS);
 			return;
 		}
-		if (this.maximumEvaluatedWeight >= 99999)
+		if (this.maximumEvaluatedWeight >= (int)AIAction.ActionWeights.FORCE_ACTIVE)
 		{
-			this.DoActionUpdates(99999);
+			this.DoActionUpdates((int)AIAction.ActionWeights.FORCE_ACTIVE);
 			return;
 		}
-		if (this.maximumEvaluatedWeight == 1450)
+		if (this.maximumEvaluatedWeight == (int)AIAction.ActionWeights.INTRO)
 		{
-			this.DoActionUpdates(1450);
+			this.DoActionUpdates((int)AIAction.ActionWeights.INTRO);
 			return;
 		}
 		this.DoActionUpdates(-1);
@@ -863,7 +863,7 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 			action.updateStates = AIAction.ActionUpdateState.Update;
 			int evaluateParam = -1;
 			int weight = action.Evaluate(evaluateParam);
-			if (weight != 999)
+			if (weight != (int)AIAction.ActionWeights.BACKGROUND)
 			{
 				if (weight > bestWeight)
 				{
@@ -878,7 +878,7 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 		}
 		// A winning weight of 999999 drops every background action this frame; they re-register on
 		// later frames if they still return 999.
-		if (bestWeight == 999999)
+		if (bestWeight == (int)AIAction.ActionWeights.FORCE_ACTIVE_NO_OTHERS)
 		{
 			this.backgroundActions.Clear();
 		}
