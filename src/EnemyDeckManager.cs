@@ -32,171 +32,171 @@ public class EnemyDeckManager : MonoSingletonAuto<EnemyDeckManager>
 		{
 			BuildingCardDefinition buildingCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<BuildingCardDefinition>(metaCard.FID);
 			string deckset = buildingCardDefinition.DeckSet();
-			string[] array = buildingCardDefinition.EnemyDecks();
-			string[] array2 = buildingCardDefinition.EnemyDeckBuffs();
-			string[] array3 = buildingCardDefinition.RuntimeEnemyDecks();
-			string text = buildingCardDefinition.LevelledDeckSet();
+			string[] enemyDecks = buildingCardDefinition.EnemyDecks();
+			string[] enemyDeckBuffs = buildingCardDefinition.EnemyDeckBuffs();
+			string[] runtimeEnemyDecks = buildingCardDefinition.RuntimeEnemyDecks();
+			string levelledDeckSetName = buildingCardDefinition.LevelledDeckSet();
 			// Keyed by the levelled name, so the same deck set at two levels loads twice.
-			if (!deckSetMap.ContainsKey(text))
+			if (!deckSetMap.ContainsKey(levelledDeckSetName))
 			{
 				Dictionary<string, IList<string>> tokenizedImportEnemyDeck = MonoSingletonAuto<EnemyManager>.Instance.GetTokenizedImportEnemyDeck(deckset, "enemy", buildingCardDefinition.level);
-				deckSetMap.Add(text, tokenizedImportEnemyDeck);
-				Dictionary<string, IList<EnemyCard>> dictionary = new Dictionary<string, IList<EnemyCard>>();
+				deckSetMap.Add(levelledDeckSetName, tokenizedImportEnemyDeck);
+				Dictionary<string, IList<EnemyCard>> resolvedDecks = new Dictionary<string, IList<EnemyCard>>();
 				// A null import still stores an empty resolved map, so the lookups below find the
 				// key and the building simply gets no decks.
 				if (tokenizedImportEnemyDeck != null)
 				{
-					foreach (KeyValuePair<string, IList<string>> item in tokenizedImportEnemyDeck)
+					foreach (KeyValuePair<string, IList<string>> tokenizedDeck in tokenizedImportEnemyDeck)
 					{
-						List<EnemyCard> list = new List<EnemyCard>();
-						foreach (string item2 in item.Value)
+						List<EnemyCard> enemyCards = new List<EnemyCard>();
+						foreach (string cardToken in tokenizedDeck.Value)
 						{
-							list.Add(new EnemyCard(item2));
+							enemyCards.Add(new EnemyCard(cardToken));
 						}
-						dictionary[item.Key] = list;
+						resolvedDecks[tokenizedDeck.Key] = enemyCards;
 					}
 				}
-				resolvedDeckSetMap.Add(text, dictionary);
+				resolvedDeckSetMap.Add(levelledDeckSetName, resolvedDecks);
 			}
-			if (!deckSetMap.ContainsKey(text))
+			if (!deckSetMap.ContainsKey(levelledDeckSetName))
 			{
-				Debug.LogError("deckSetMap does not contain '" + text + "'");
+				Debug.LogError("deckSetMap does not contain '" + levelledDeckSetName + "'");
 			}
-			Dictionary<string, IList<string>> dictionary2 = deckSetMap[text];
-			Dictionary<string, IList<EnemyCard>> dictionary3 = new Dictionary<string, IList<EnemyCard>>(resolvedDeckSetMap[text]);
+			Dictionary<string, IList<string>> tokenizedDeckSet = deckSetMap[levelledDeckSetName];
+			Dictionary<string, IList<EnemyCard>> buildingDecks = new Dictionary<string, IList<EnemyCard>>(resolvedDeckSetMap[levelledDeckSetName]);
 			// Building buffs are built once per friendlyID; a later building with the same ID
 			// reuses the first map.
 			if (!resolvedDeckBuffMap.ContainsKey(buildingCardDefinition.friendlyID))
 			{
-				Dictionary<string, EnemyBuffCard> dictionary4 = new Dictionary<string, EnemyBuffCard>();
-				string[] array4 = array2;
-				foreach (string cardFID in array4)
+				Dictionary<string, EnemyBuffCard> buildingBuffMap = new Dictionary<string, EnemyBuffCard>();
+				string[] buffCardFIDs = enemyDeckBuffs;
+				foreach (string cardFID in buffCardFIDs)
 				{
 					EnemyBuffCard enemyBuffCard = new EnemyBuffCard(cardFID);
 					// A duplicate buff name is logged, and the later card replaces the earlier
 					// one.
-					if (dictionary4.ContainsKey(enemyBuffCard.name))
+					if (buildingBuffMap.ContainsKey(enemyBuffCard.name))
 					{
 						Debug.LogError("enemyDeckBuffMap already contains " + enemyBuffCard.name);
 					}
-					dictionary4[enemyBuffCard.name] = enemyBuffCard;
+					buildingBuffMap[enemyBuffCard.name] = enemyBuffCard;
 				}
-				resolvedDeckBuffMap[buildingCardDefinition.friendlyID] = dictionary4;
+				resolvedDeckBuffMap[buildingCardDefinition.friendlyID] = buildingBuffMap;
 			}
-			foreach (string item3 in metaCard.CombinedAttributes())
+			foreach (string attributeFID in metaCard.CombinedAttributes())
 			{
-				AttributeCardDefinition attributeCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(item3);
+				AttributeCardDefinition attributeCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(attributeFID);
 				if (attributeCardDefinition != null)
 				{
-					string[] array5 = attributeCardDefinition.AttributeEnemyDeckBuffs();
+					string[] attributeDeckBuffs = attributeCardDefinition.AttributeEnemyDeckBuffs();
 					// Attribute buffs carry the attribute's level, but only the first occurrence
 					// of a friendlyID is kept, so a second level of the same attribute reuses the
 					// first one's buffs.
-					if (array5 != null && !resolvedDeckBuffMap.ContainsKey(attributeCardDefinition.friendlyID))
+					if (attributeDeckBuffs != null && !resolvedDeckBuffMap.ContainsKey(attributeCardDefinition.friendlyID))
 					{
-						Dictionary<string, EnemyBuffCard> dictionary5 = new Dictionary<string, EnemyBuffCard>();
-						string[] array6 = array5;
-						foreach (string cardFID2 in array6)
+						Dictionary<string, EnemyBuffCard> attributeBuffMap = new Dictionary<string, EnemyBuffCard>();
+						string[] attributeBuffFIDs = attributeDeckBuffs;
+						foreach (string attributeBuffFID in attributeBuffFIDs)
 						{
-							EnemyBuffCard enemyBuffCard2 = new EnemyBuffCard(cardFID2, attributeCardDefinition.level);
-							if (dictionary5.ContainsKey(enemyBuffCard2.name))
+							EnemyBuffCard attributeBuffCard = new EnemyBuffCard(attributeBuffFID, attributeCardDefinition.level);
+							if (attributeBuffMap.ContainsKey(attributeBuffCard.name))
 							{
-								Debug.LogError("enemyDeckBuffMap already contains " + enemyBuffCard2.name);
+								Debug.LogError("enemyDeckBuffMap already contains " + attributeBuffCard.name);
 							}
-							dictionary5[enemyBuffCard2.name] = enemyBuffCard2;
+							attributeBuffMap[attributeBuffCard.name] = attributeBuffCard;
 						}
-						resolvedDeckBuffMap[attributeCardDefinition.friendlyID] = dictionary5;
+						resolvedDeckBuffMap[attributeCardDefinition.friendlyID] = attributeBuffMap;
 					}
 				}
 			}
-			Dictionary<string, int> dictionary6 = metaCard.ExtraAttributesMap();
-			string[] array7 = array3;
-			foreach (string text2 in array7)
+			Dictionary<string, int> extraAttributes = metaCard.ExtraAttributesMap();
+			string[] runtimeDecks = runtimeEnemyDecks;
+			foreach (string runtimeDeckEntry in runtimeDecks)
 			{
 				// Each runtime entry is "source:target"; an entry with no colon throws on the
 				// second index.
-				string[] array8 = text2.Split(':');
-				string text3 = array8[0];
-				string text4 = array8[1];
-				List<EnemyCard> list2 = new List<EnemyCard>();
+				string[] runtimeDeckParts = runtimeDeckEntry.Split(':');
+				string sourceDeckName = runtimeDeckParts[0];
+				string runtimeDeckName = runtimeDeckParts[1];
+				List<EnemyCard> runtimeDeckCards = new List<EnemyCard>();
 				// This writes into this building's copy of the resolved map, so the runtime deck
 				// is not seen by later buildings sharing the same deck set.
-				Dictionary<string, IList<EnemyCard>> dictionary7 = dictionary3;
-				foreach (KeyValuePair<string, int> item4 in dictionary6)
+				Dictionary<string, IList<EnemyCard>> decks = buildingDecks;
+				foreach (KeyValuePair<string, int> extraAttribute in extraAttributes)
 				{
-					string text5 = item4.Key;
-					int num = item4.Value;
-					AttributeCardDefinition attributeCardDefinition2 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(text5);
-					Dictionary<string, string> dictionary8 = attributeCardDefinition2.AttributeEnemyDeckMap();
-					foreach (KeyValuePair<string, string> item5 in dictionary8)
+					string extraAttributeFID = extraAttribute.Key;
+					int extraCount = extraAttribute.Value;
+					AttributeCardDefinition extraAttributeDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(extraAttributeFID);
+					Dictionary<string, string> attributeDeckMap = extraAttributeDefinition.AttributeEnemyDeckMap();
+					foreach (KeyValuePair<string, string> deckMapping in attributeDeckMap)
 					{
-						if (item5.Key != text3)
+						if (deckMapping.Key != sourceDeckName)
 						{
 							continue;
 						}
-						if (!dictionary7.ContainsKey(item5.Value))
+						if (!decks.ContainsKey(deckMapping.Value))
 						{
 							continue;
 						}
-						IList<EnemyCard> list3 = dictionary7[item5.Value];
+						IList<EnemyCard> mappedDeckCards = decks[deckMapping.Value];
 						// Takes one card per extra attribute count; with a count of 3 the first
 						// three cards of the mapped deck become single-use cards tagged with the
 						// attribute.
-						for (int k = 0; k < num; k++)
+						for (int k = 0; k < extraCount; k++)
 						{
-							EnemyCard enemyCard = new EnemyCard(list3.Get(k));
-							enemyCard.attributeFID = text5;
+							EnemyCard enemyCard = new EnemyCard(mappedDeckCards.Get(k));
+							enemyCard.attributeFID = extraAttributeFID;
 							enemyCard.consumeCard = true;
-							list2.Add(enemyCard);
+							runtimeDeckCards.Add(enemyCard);
 						}
 					}
 				}
 				// An empty result leaves any existing target deck untouched.
-				if (list2.Count > 0)
+				if (runtimeDeckCards.Count > 0)
 				{
-					dictionary7[text4] = list2;
+					decks[runtimeDeckName] = runtimeDeckCards;
 				}
 			}
-			Dictionary<string, EnemyBuffCard> dictionary9 = resolvedDeckBuffMap[buildingCardDefinition.friendlyID];
-			// Keys come from dictionary3 itself, so the missing-deck branch below never runs here.
-			foreach (string key3 in dictionary3.Keys)
+			Dictionary<string, EnemyBuffCard> buildingBuffs = resolvedDeckBuffMap[buildingCardDefinition.friendlyID];
+			// Keys come from buildingDecks itself, so the missing-deck branch below never runs here.
+			foreach (string deckKey in buildingDecks.Keys)
 			{
-				string text6 = key3;
-				string text7 = metaCard.TargetEnemyDeckName(text6);
-				if (!dictionary3.ContainsKey(text6))
+				string deckName = deckKey;
+				string targetDeckName = metaCard.TargetEnemyDeckName(deckName);
+				if (!buildingDecks.ContainsKey(deckName))
 				{
-					if (!text6.Contains("runtime"))
+					if (!deckName.Contains("runtime"))
 					{
-						Debug.LogWarning("inputDeckMap does not contain " + text6);
+						Debug.LogWarning("inputDeckMap does not contain " + deckName);
 					}
 				}
 				else
 				{
-					IList<EnemyCard> cards = dictionary3[text6];
-					EnemyDeck enemyDeck = new EnemyDeck(text7, cards, true);
-					EnemyBuffCard value = null;
+					IList<EnemyCard> cards = buildingDecks[deckName];
+					EnemyDeck enemyDeck = new EnemyDeck(targetDeckName, cards, true);
+					EnemyBuffCard buffCard = null;
 					// The building's own buff goes first, then any buff from each assigned
 					// attribute, in assigned order.
-					if (dictionary9.TryGetValue(text6, out value))
+					if (buildingBuffs.TryGetValue(deckName, out buffCard))
 					{
-						enemyDeck.TryApplyBuffCard(value);
+						enemyDeck.TryApplyBuffCard(buffCard);
 					}
 					if (metaCard.AssignedFIDs != null)
 					{
 						string[] assignedFIDs = metaCard.AssignedFIDs;
-						foreach (string fID in assignedFIDs)
+						foreach (string assignedFID in assignedFIDs)
 						{
-							if (resolvedDeckBuffMap.ContainsKey(fID))
+							if (resolvedDeckBuffMap.ContainsKey(assignedFID))
 							{
-								Dictionary<string, EnemyBuffCard> dictionary10 = resolvedDeckBuffMap[fID];
-								if (dictionary10.TryGetValue(text6, out value))
+								Dictionary<string, EnemyBuffCard> assignedBuffs = resolvedDeckBuffMap[assignedFID];
+								if (assignedBuffs.TryGetValue(deckName, out buffCard))
 								{
-									enemyDeck.TryApplyBuffCard(value);
+									enemyDeck.TryApplyBuffCard(buffCard);
 								}
 							}
 						}
 					}
-					targetDecks.AddEnemyDeck(text7, enemyDeck);
+					targetDecks.AddEnemyDeck(targetDeckName, enemyDeck);
 				}
 			}
 		}
@@ -208,18 +208,18 @@ public class EnemyDeckManager : MonoSingletonAuto<EnemyDeckManager>
 	{
 		foreach (MetaCard metaCard in buildingCards)
 		{
-			Dictionary<string, string> dictionary = BuildInstanceDeckMap(metaCard);
-			foreach (KeyValuePair<string, string> item in dictionary)
+			Dictionary<string, string> instanceDeckMap = BuildInstanceDeckMap(metaCard);
+			foreach (KeyValuePair<string, string> deckMapping in instanceDeckMap)
 			{
-				string value = item.Value;
+				string dataDeckName = deckMapping.Value;
 				// Empty values mark spawner slots cleared by attributes below; "NONE" is skipped
 				// too.
-				if (value == string.Empty || value == "NONE")
+				if (dataDeckName == string.Empty || dataDeckName == "NONE")
 				{
 					continue;
 				}
-				string text = metaCard.TargetEnemyDeckName(value);
-				targetDecks.AddEnemyAssetDeck(text);
+				string targetDeckName = metaCard.TargetEnemyDeckName(dataDeckName);
+				targetDecks.AddEnemyAssetDeck(targetDeckName);
 			}
 		}
 	}
@@ -231,61 +231,61 @@ public class EnemyDeckManager : MonoSingletonAuto<EnemyDeckManager>
 	public Dictionary<string, string> BuildInstanceDeckMap(MetaCard card)
 	{
 		BuildingCardDefinition buildingCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<BuildingCardDefinition>(card.FID);
-		Dictionary<string, string> dictionary = buildingCardDefinition.SpawnerDeckToDataDeckMap();
+		Dictionary<string, string> deckMap = buildingCardDefinition.SpawnerDeckToDataDeckMap();
 		if (card.AssignedFIDs != null)
 		{
-			List<string> list = new List<string>();
-			Dictionary<string, string> dictionary2 = new Dictionary<string, string>(dictionary);
+			List<string> attributeDeckKeys = new List<string>();
+			Dictionary<string, string> instanceDeckMap = new Dictionary<string, string>(deckMap);
 			string[] assignedFIDs = card.AssignedFIDs;
 			foreach (string cardFID in assignedFIDs)
 			{
 				AttributeCardDefinition attributeCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(cardFID);
-				Dictionary<string, string> dictionary3 = attributeCardDefinition.AttributeEnemyDeckMap();
-				if (dictionary3 != null)
+				Dictionary<string, string> attributeDeckMap = attributeCardDefinition.AttributeEnemyDeckMap();
+				if (attributeDeckMap != null)
 				{
-					foreach (string key in dictionary3.Keys)
+					foreach (string key in attributeDeckMap.Keys)
 					{
-						list.AddUnique(key);
+						attributeDeckKeys.AddUnique(key);
 					}
 				}
 			}
 			// Every key any attribute can drive is cleared first, so only attributes still holding
 			// ammo refill it.
-			foreach (string item in list)
+			foreach (string deckKey in attributeDeckKeys)
 			{
-				if (dictionary2.ContainsKey(item))
+				if (instanceDeckMap.ContainsKey(deckKey))
 				{
-					dictionary2.Remove(item);
+					instanceDeckMap.Remove(deckKey);
 				}
 			}
-			// flag is never read below.
-			bool flag = card.AssignedFIDs.Length == 1;
-			string[] assignedFIDs2 = card.AssignedFIDs;
-			foreach (string text in assignedFIDs2)
+			// isSingleAttribute is never read below.
+			bool isSingleAttribute = card.AssignedFIDs.Length == 1;
+			string[] attributeFIDs = card.AssignedFIDs;
+			foreach (string attributeFID in attributeFIDs)
 			{
-				AttributeCardDefinition attributeCardDefinition2 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(text);
-				Dictionary<string, string> dictionary4 = attributeCardDefinition2.AttributeEnemyDeckMap();
-				if (dictionary4 == null)
+				AttributeCardDefinition attributeCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(attributeFID);
+				Dictionary<string, string> attributeDeckMap = attributeCardDefinition.AttributeEnemyDeckMap();
+				if (attributeDeckMap == null)
 				{
 					continue;
 				}
 				// The non-short-circuit "|" evaluates both calls; an attribute applies if its ammo
 				// is unused or it overrides ammo.
-				bool flag2 = !card.AmmoConsumed(text) | attributeCardDefinition2.OverrideAmmo();
-				if (!flag2)
+				bool attributeApplies = !card.AmmoConsumed(attributeFID) | attributeCardDefinition.OverrideAmmo();
+				if (!attributeApplies)
 				{
 					continue;
 				}
-				foreach (KeyValuePair<string, string> item2 in dictionary4)
+				foreach (KeyValuePair<string, string> deckMapping in attributeDeckMap)
 				{
-					if (dictionary2.ContainsKey(item2.Key))
+					if (instanceDeckMap.ContainsKey(deckMapping.Key))
 					{
 						continue;
 					}
-					dictionary2[item2.Key] = item2.Value;
+					instanceDeckMap[deckMapping.Key] = deckMapping.Value;
 					// Unless overrideAllDecks is set, only the first free key is filled per
 					// attribute.
-					if (!attributeCardDefinition2.overrideAllDecks)
+					if (!attributeCardDefinition.overrideAllDecks)
 					{
 						break;
 					}
@@ -293,15 +293,15 @@ public class EnemyDeckManager : MonoSingletonAuto<EnemyDeckManager>
 			}
 			// Keys no attribute filled are kept as empty strings, so BuildEnemyAssetDecks skips
 			// them.
-			foreach (string item3 in list)
+			foreach (string deckKey in attributeDeckKeys)
 			{
-				if (!dictionary2.ContainsKey(item3))
+				if (!instanceDeckMap.ContainsKey(deckKey))
 				{
-					dictionary2[item3] = string.Empty;
+					instanceDeckMap[deckKey] = string.Empty;
 				}
 			}
-			dictionary = dictionary2;
+			deckMap = instanceDeckMap;
 		}
-		return dictionary;
+		return deckMap;
 	}
 }
