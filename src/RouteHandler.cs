@@ -332,30 +332,30 @@ public class RouteHandler
 	/// </summary>
 	public Vector3 GetFormationOffset(RouteLocation location)
 	{
-		Vector3 vector = new Vector3(Mathf.Sin(location.yaw), 0f, Mathf.Cos(location.yaw));
-		Vector3 vector2 = new Vector3(vector.z, 0f, 0f - vector.x);
-		float num;
-		float num2;
+		Vector3 forward = new Vector3(Mathf.Sin(location.yaw), 0f, Mathf.Cos(location.yaw));
+		Vector3 right = new Vector3(forward.z, 0f, 0f - forward.x);
+		float forwardAmount;
+		float sideAmount;
 		switch (reservationId)
 		{
 		default:
-			num = 0f;
-			num2 = 0f;
+			forwardAmount = 0f;
+			sideAmount = 0f;
 			break;
 		case ReservationId.Priority2:
-			num = -1f;
-			num2 = 1.5f;
+			forwardAmount = -1f;
+			sideAmount = 1.5f;
 			break;
 		case ReservationId.Priority3:
-			num = -1f;
-			num2 = 0f;
+			forwardAmount = -1f;
+			sideAmount = 0f;
 			break;
 		case ReservationId.Priority4:
-			num = -1f;
-			num2 = -1.5f;
+			forwardAmount = -1f;
+			sideAmount = -1.5f;
 			break;
 		}
-		Vector3 result = vector * num + vector2 * num2;
+		Vector3 result = forward * forwardAmount + right * sideAmount;
 		return result;
 	}
 
@@ -370,10 +370,10 @@ public class RouteHandler
 		if (ownerAnim != null && animDrivesRouteStep)
 		{
 			float deltaTime = Time.deltaTime;
-			float magnitude = ownerAnim.deltaPosition.magnitude;
-			float num = ((deltaTime > 0f) ? (magnitude / deltaTime) : 0f);
-			routeMoveSpeed = num;
-			routeMoveSpeedTarget = num;
+			float animDistance = ownerAnim.deltaPosition.magnitude;
+			float animSpeed = ((deltaTime > 0f) ? (animDistance / deltaTime) : 0f);
+			routeMoveSpeed = animSpeed;
+			routeMoveSpeedTarget = animSpeed;
 		}
 		else
 		{
@@ -411,14 +411,14 @@ public class RouteHandler
 	{
 		if (!(routeMoveSpeed == 0f))
 		{
-			float num = routeMoveSpeed * Time.deltaTime;
-			Vector3 pos = positionerTarget.pos;
-			Vector3 pos2 = positionerSource.pos;
-			Vector3 vector = pos - pos2;
-			float magnitude = vector.magnitude;
-			if (magnitude != 0f)
+			float stepDistance = routeMoveSpeed * Time.deltaTime;
+			Vector3 targetPos = positionerTarget.pos;
+			Vector3 sourcePos = positionerSource.pos;
+			Vector3 sectionDelta = targetPos - sourcePos;
+			float sectionLength = sectionDelta.magnitude;
+			if (sectionLength != 0f)
 			{
-				positionerBlend += num / magnitude;
+				positionerBlend += stepDistance / sectionLength;
 				positionerBlend = ZALVATIA.Math.Limit(positionerBlend, 0f, 1f);
 			}
 		}
@@ -472,18 +472,18 @@ public class RouteHandler
 		}
 		float deltaTime = Time.deltaTime;
 		// A zero deltaTime gives zero velocity instead of dividing by zero.
-		float num = ((deltaTime != 0f) ? (1f / deltaTime) : 0f);
-		Vector3 pos = location.pos;
-		Vector3 pos2 = currLocation.pos;
-		Vector3 vector = pos - pos2;
-		velPos.x = vector.x * num;
-		velPos.z = vector.z * num;
-		velPos.y = vector.y * num;
+		float invDeltaTime = ((deltaTime != 0f) ? (1f / deltaTime) : 0f);
+		Vector3 targetPos = location.pos;
+		Vector3 currentPos = currLocation.pos;
+		Vector3 moveDelta = targetPos - currentPos;
+		velPos.x = moveDelta.x * invDeltaTime;
+		velPos.z = moveDelta.z * invDeltaTime;
+		velPos.y = moveDelta.y * invDeltaTime;
 		velRot = Vector3.zero;
 		// Yaw difference converted from radians to degrees per second, because Quaternion.Euler
 		// takes degrees.
 		velRot.y = ZALVATIA.Math.AngleDiff(currLocation.moveYaw, location.moveYaw) * 57.29578f;
-		velRot.y *= num;
+		velRot.y *= invDeltaTime;
 		currLocation = location;
 	}
 
@@ -493,32 +493,32 @@ public class RouteHandler
 		{
 			return;
 		}
-		bool flag = false;
+		bool velPosIsLocal = false;
 		float deltaTime = Time.deltaTime;
-		Vector3 vector = Vector3.zero;
-		float num = 0f;
-		Vector3 vector2;
-		Quaternion quaternion;
+		Vector3 extraPosDelta = Vector3.zero;
+		float extraYaw = 0f;
+		Vector3 animDeltaPos;
+		Quaternion animDeltaRot;
 		// Animator deltas are added only when the route step is not driven by the animator;
 		// otherwise the same motion would be applied twice.
 		if (ownerAnim != null && !animDrivesRouteStep)
 		{
-			vector2 = ownerAnim.deltaPosition;
-			quaternion = ownerAnim.deltaRotation;
+			animDeltaPos = ownerAnim.deltaPosition;
+			animDeltaRot = ownerAnim.deltaRotation;
 		}
 		else
 		{
-			vector2 = Vector3.zero;
-			quaternion = Quaternion.identity;
+			animDeltaPos = Vector3.zero;
+			animDeltaRot = Quaternion.identity;
 		}
 		Vector3 euler = velRot * deltaTime;
-		euler.y += num * 57.29578f;
+		euler.y += extraYaw * 57.29578f;
 		ownerObj.transform.localRotation *= Quaternion.Euler(euler);
-		ownerObj.transform.localRotation *= quaternion;
-		Vector3 vector3 = vector2;
-		vector3 = ((!flag) ? (vector3 + velPos * deltaTime) : (vector3 + ownerObj.transform.rotation * velPos * deltaTime));
-		vector3 += vector;
-		ownerObj.transform.localPosition += vector3;
+		ownerObj.transform.localRotation *= animDeltaRot;
+		Vector3 posDelta = animDeltaPos;
+		posDelta = ((!velPosIsLocal) ? (posDelta + velPos * deltaTime) : (posDelta + ownerObj.transform.rotation * velPos * deltaTime));
+		posDelta += extraPosDelta;
+		ownerObj.transform.localPosition += posDelta;
 	}
 
 	public void UpdateAnimMoveSpeed()
@@ -565,57 +565,57 @@ public class RouteHandler
 	/// </summary>
 	public void UpdateLookAtTargeting(EnemyTargetGroup targetGroup)
 	{
-		Vector3 point = Vector3.zero;
-		float radius = 0f;
-		int num = 0;
+		Vector3 groupPoint = Vector3.zero;
+		float groupRadius = 0f;
+		int groupID = 0;
 		if (targetGroup.groupTargetID != 0)
 		{
-			point = targetGroup.groupTargetPos;
-			radius = targetGroup.groupTargetRadius;
-			num = targetGroup.groupTargetID;
+			groupPoint = targetGroup.groupTargetPos;
+			groupRadius = targetGroup.groupTargetRadius;
+			groupID = targetGroup.groupTargetID;
 		}
 		BuildingController activeBuilding = MonoSingletonAuto<GunSquadGameController>.Instance.GetActiveBuilding(true);
-		Vector3 point2 = Vector3.zero;
-		float radius2 = 0f;
-		int num2 = 0;
+		Vector3 focalPoint = Vector3.zero;
+		float focalRadius = 0f;
+		int focalPointID = 0;
 		if (activeBuilding != null)
 		{
 			GameObject focalPointObject = activeBuilding.FocalPointObject;
 			if (focalPointObject != null)
 			{
-				point2 = activeBuilding.FocalPointOriginal;
-				radius2 = 4f;
-				num2 = focalPointObject.gameObject.GetInstanceID();
+				focalPoint = activeBuilding.FocalPointOriginal;
+				focalRadius = 4f;
+				focalPointID = focalPointObject.gameObject.GetInstanceID();
 			}
 		}
 		// For a wall with both targets present, both handlers share one bounding volume that
 		// covers both. Its id is the OR of the two ids, so it stays nonzero.
-		if (activeBuilding != null && activeBuilding.BuildingSubType() == BuildingCardDefinition.buildingSubTypeWall && num != 0 && num2 != 0)
+		if (activeBuilding != null && activeBuilding.BuildingSubType() == BuildingCardDefinition.buildingSubTypeWall && groupID != 0 && focalPointID != 0)
 		{
-			Bounds bounds = new Bounds(point, new Vector3(radius, radius, radius));
-			Bounds b = new Bounds(point2, new Vector3(radius2, radius2, radius2));
-			bounds.Encapsulate(b);
-			int num3 = num | num2;
-			point = bounds.center;
-			radius = bounds.extents.magnitude;
-			num = num3;
-			point2 = bounds.center;
-			radius2 = bounds.extents.magnitude;
-			num2 = num3;
+			Bounds bounds = new Bounds(groupPoint, new Vector3(groupRadius, groupRadius, groupRadius));
+			Bounds focalBounds = new Bounds(focalPoint, new Vector3(focalRadius, focalRadius, focalRadius));
+			bounds.Encapsulate(focalBounds);
+			int combinedID = groupID | focalPointID;
+			groupPoint = bounds.center;
+			groupRadius = bounds.extents.magnitude;
+			groupID = combinedID;
+			focalPoint = bounds.center;
+			focalRadius = bounds.extents.magnitude;
+			focalPointID = combinedID;
 		}
-		if (num2 != 0)
+		if (focalPointID != 0)
 		{
-			lookAtHandler.UpdateOverride(point2, radius2, radius2, num2);
+			lookAtHandler.UpdateOverride(focalPoint, focalRadius, focalRadius, focalPointID);
 		}
 		lookAtHandler.Update();
 		lookAtHandler.Disable();
-		if (num != 0)
+		if (groupID != 0)
 		{
-			lookAtHandler2.UpdateOverride(point, radius, radius, num);
+			lookAtHandler2.UpdateOverride(groupPoint, groupRadius, groupRadius, groupID);
 		}
-		else if (num2 != 0)
+		else if (focalPointID != 0)
 		{
-			lookAtHandler2.UpdateOverride(point2, radius2, radius2, num2);
+			lookAtHandler2.UpdateOverride(focalPoint, focalRadius, focalRadius, focalPointID);
 		}
 		lookAtHandler2.Update();
 		lookAtHandler2.Disable();
@@ -660,18 +660,18 @@ public class RouteHandler
 		{
 			return null;
 		}
-		int num = routeSectionIndex;
+		int sectionIndex = routeSectionIndex;
 		while (true)
 		{
-			num++;
-			if (num >= routeSections.Count)
+			sectionIndex++;
+			if (sectionIndex >= routeSections.Count)
 			{
 				break;
 			}
-			RouteSection routeSection = routeSections[num];
+			RouteSection routeSection = routeSections[sectionIndex];
 			if (!attackSectionOnly || routeSection.attackRequired)
 			{
-				routeSectionIndex = num;
+				routeSectionIndex = sectionIndex;
 				routeSectionAttackIndex = 0;
 				SetRouteSectionPositionerTarget();
 				return routeSection;
@@ -721,8 +721,8 @@ public class RouteHandler
 		positionerSource.routeStepIndexPos = positionerTarget.routeStepIndexPos;
 		positionerSource.routeStepIndexTarget = positionerTarget.routeStepIndexTarget;
 		RouteSection routeSection = routeSections[routeSectionIndex];
-		bool flag = routeSectionAttackIndex >= 0 && routeSectionAttackIndex < routeSection.attackInfo.Count;
-		if (routeSection.attackRequired && flag)
+		bool attackIndexValid = routeSectionAttackIndex >= 0 && routeSectionAttackIndex < routeSection.attackInfo.Count;
+		if (routeSection.attackRequired && attackIndexValid)
 		{
 			positionerTarget = routeSection.attackInfo[routeSectionAttackIndex].positioner;
 		}
@@ -741,10 +741,10 @@ public class RouteHandler
 	{
 		float rot = positionerTarget.rot;
 		Vector3 direction = new Vector3(Mathf.Sin(rot), 0f, Mathf.Cos(rot));
-		Vector3 lhs = cameraPos - positionerTarget.pos;
-		float num = Vector3.Dot(lhs, direction);
-		Vector3 vector = direction * (num + extraDist);
-		positionerSource.pos = positionerTarget.pos + vector;
+		Vector3 cameraOffset = cameraPos - positionerTarget.pos;
+		float cameraDist = Vector3.Dot(cameraOffset, direction);
+		Vector3 sourceOffset = direction * (cameraDist + extraDist);
+		positionerSource.pos = positionerTarget.pos + sourceOffset;
 		positionerSource.rot = positionerTarget.rot;
 	}
 
@@ -755,14 +755,14 @@ public class RouteHandler
 		positionerSource.rot = ZALVATIA.Math.InterpAngle(positionerSource.rot, positionerTarget.rot, positionerBlend);
 		positionerSource.routeStepIndexPos = positionerTarget.routeStepIndexPos;
 		positionerSource.routeStepIndexTarget = positionerTarget.routeStepIndexTarget;
-		Vector3 vector = target - positionerSource.pos;
-		vector.y = 0f;
-		vector.Normalize();
+		Vector3 direction = target - positionerSource.pos;
+		direction.y = 0f;
+		direction.Normalize();
 		// Heading uses the convention yaw = atan2(x, z), matching the sin/cos forward vectors used
 		// elsewhere.
-		float num = Mathf.Atan2(vector.x, vector.z);
+		float heading = Mathf.Atan2(direction.x, direction.z);
 		positionerTarget.pos = target;
-		positionerTarget.rot = num;
+		positionerTarget.rot = heading;
 		// With index -1 the blend is a straight line rather than following the linear path.
 		positionerTarget.routeStepIndexPos = -1;
 		positionerTarget.routeStepIndexTarget = -1;
@@ -783,88 +783,88 @@ public class RouteHandler
 
 	public float GetDistanceToTargetPositioner()
 	{
-		Vector3 a = CalculatePos(positionerSource, positionerTarget, positionerBlend);
-		Vector3 pos = positionerTarget.pos;
-		float magnitude = (pos - a).magnitude;
-		return magnitude;
+		Vector3 currentPos = CalculatePos(positionerSource, positionerTarget, positionerBlend);
+		Vector3 targetPos = positionerTarget.pos;
+		float distance = (targetPos - currentPos).magnitude;
+		return distance;
 	}
 
 	public float GetSectionPathLength()
 	{
-		int routeStepIndexPos = positionerSource.routeStepIndexPos;
-		int routeStepIndexPos2 = positionerTarget.routeStepIndexPos;
-		if (routeLinearPathCameraPos != null && routeStepIndexPos >= 0 && routeStepIndexPos2 >= 0)
+		int sourceStepIndex = positionerSource.routeStepIndexPos;
+		int targetStepIndex = positionerTarget.routeStepIndexPos;
+		if (routeLinearPathCameraPos != null && sourceStepIndex >= 0 && targetStepIndex >= 0)
 		{
 			LinearPath linearPath = routeLinearPathCameraPos;
-			float num = linearPath.TotalLength();
-			if (routeStepIndexPos >= 0 && routeStepIndexPos2 >= 0)
+			float totalLength = linearPath.TotalLength();
+			if (sourceStepIndex >= 0 && targetStepIndex >= 0)
 			{
-				float num2 = linearPath.LengthToSegment(routeStepIndexPos);
-				float num3 = linearPath.LengthToSegment(routeStepIndexPos2);
-				float num4 = num3 - num2;
-				return num4;
+				float sourcePathDist = linearPath.LengthToSegment(sourceStepIndex);
+				float targetPathDist = linearPath.LengthToSegment(targetStepIndex);
+				float sectionLength = targetPathDist - sourcePathDist;
+				return sectionLength;
 			}
-			if (routeStepIndexPos >= 0)
+			if (sourceStepIndex >= 0)
 			{
-				float num5 = linearPath.LengthToSegment(routeStepIndexPos);
-				float s = ((num != 0f) ? (num5 / num) : 0f);
-				Vector3 vector = linearPath.Position(s);
-				Vector3 pos = positionerTarget.pos;
-				float magnitude = (pos - vector).magnitude;
-				return magnitude;
+				float sourceSegmentDist = linearPath.LengthToSegment(sourceStepIndex);
+				float sourceFraction = ((totalLength != 0f) ? (sourceSegmentDist / totalLength) : 0f);
+				Vector3 sourcePathPos = linearPath.Position(sourceFraction);
+				Vector3 targetPositionerPos = positionerTarget.pos;
+				float pathToTargetDist = (targetPositionerPos - sourcePathPos).magnitude;
+				return pathToTargetDist;
 			}
-			float num6 = linearPath.LengthToSegment(routeStepIndexPos2);
-			float s2 = ((num != 0f) ? (num6 / num) : 0f);
-			Vector3 vector2 = linearPath.Position(s2);
-			Vector3 pos2 = positionerSource.pos;
-			float magnitude2 = (vector2 - pos2).magnitude;
-			return magnitude2;
+			float targetSegmentDist = linearPath.LengthToSegment(targetStepIndex);
+			float targetFraction = ((totalLength != 0f) ? (targetSegmentDist / totalLength) : 0f);
+			Vector3 targetPathPos = linearPath.Position(targetFraction);
+			Vector3 sourcePositionerPos = positionerSource.pos;
+			float sourceToPathDist = (targetPathPos - sourcePositionerPos).magnitude;
+			return sourceToPathDist;
 		}
-		Vector3 pos3 = positionerTarget.pos;
-		Vector3 pos4 = positionerSource.pos;
-		return (pos3 - pos4).magnitude;
+		Vector3 targetPos = positionerTarget.pos;
+		Vector3 sourcePos = positionerSource.pos;
+		return (targetPos - sourcePos).magnitude;
 	}
 
 	public Vector3 CalculatePos(RouteSectionPositioner rspSource, RouteSectionPositioner rspTarget, float blend)
 	{
-		int routeStepIndexPos = rspSource.routeStepIndexPos;
-		int routeStepIndexPos2 = rspTarget.routeStepIndexPos;
+		int sourceStepIndex = rspSource.routeStepIndexPos;
+		int targetStepIndex = rspTarget.routeStepIndexPos;
 		// Both positioners must be on the path to follow it. The later branches handle mixed cases
 		// and apply only if that condition is relaxed.
-		if (routeLinearPathCameraPos != null && routeStepIndexPos >= 0 && routeStepIndexPos2 >= 0)
+		if (routeLinearPathCameraPos != null && sourceStepIndex >= 0 && targetStepIndex >= 0)
 		{
 			LinearPath linearPath = routeLinearPathCameraPos;
-			float num = linearPath.TotalLength();
-			if (routeStepIndexPos >= 0 && routeStepIndexPos2 >= 0)
+			float totalLength = linearPath.TotalLength();
+			if (sourceStepIndex >= 0 && targetStepIndex >= 0)
 			{
-				float num2 = linearPath.LengthToSegment(routeStepIndexPos);
-				float num3 = linearPath.LengthToSegment(routeStepIndexPos2);
+				float sourcePathDist = linearPath.LengthToSegment(sourceStepIndex);
+				float targetPathDist = linearPath.LengthToSegment(targetStepIndex);
 				// This uses the positionerBlend field, not the blend parameter, so on this branch
 				// the blend argument is ignored.
-				float num4 = Mathf.Lerp(num2, num3, positionerBlend);
-				float s = ((num != 0f) ? (num4 / num) : 0f);
-				return linearPath.Position(s);
+				float blendedPathDist = Mathf.Lerp(sourcePathDist, targetPathDist, positionerBlend);
+				float blendedFraction = ((totalLength != 0f) ? (blendedPathDist / totalLength) : 0f);
+				return linearPath.Position(blendedFraction);
 			}
-			if (routeStepIndexPos >= 0)
+			if (sourceStepIndex >= 0)
 			{
-				float num5 = linearPath.LengthToSegment(routeStepIndexPos);
-				float s2 = ((num != 0f) ? (num5 / num) : 0f);
-				return Vector3.Lerp(linearPath.Position(s2), rspTarget.pos, blend);
+				float sourceSegmentDist = linearPath.LengthToSegment(sourceStepIndex);
+				float sourceFraction = ((totalLength != 0f) ? (sourceSegmentDist / totalLength) : 0f);
+				return Vector3.Lerp(linearPath.Position(sourceFraction), rspTarget.pos, blend);
 			}
-			float num6 = linearPath.LengthToSegment(routeStepIndexPos2);
-			float s3 = ((num != 0f) ? (num6 / num) : 0f);
-			return Vector3.Lerp(rspSource.pos, linearPath.Position(s3), blend);
+			float targetSegmentDist = linearPath.LengthToSegment(targetStepIndex);
+			float targetFraction = ((totalLength != 0f) ? (targetSegmentDist / totalLength) : 0f);
+			return Vector3.Lerp(rspSource.pos, linearPath.Position(targetFraction), blend);
 		}
 		return Vector3.Lerp(rspSource.pos, rspTarget.pos, blend);
 	}
 
 	public Vector3 CalculateTarget(RouteSectionPositioner rspSource, RouteSectionPositioner rspTarget, float blend)
 	{
-		Vector3 a = CalculatePos(rspSource, rspTarget, blend);
-		float f = ZALVATIA.Math.InterpAngle(rspSource.rot, rspTarget.rot, blend);
-		Vector3 vector = new Vector3(Mathf.Sin(f), 0f, Mathf.Cos(f));
+		Vector3 position = CalculatePos(rspSource, rspTarget, blend);
+		float yaw = ZALVATIA.Math.InterpAngle(rspSource.rot, rspTarget.rot, blend);
+		Vector3 forward = new Vector3(Mathf.Sin(yaw), 0f, Mathf.Cos(yaw));
 		// The look target is 5 units ahead along the heading and 6 units up.
-		Vector3 result = a + vector * 5f + Vector3.up * 6f;
+		Vector3 result = position + forward * 5f + Vector3.up * 6f;
 		return result;
 	}
 }
