@@ -211,10 +211,10 @@ public class RouteGenerator {
     }
     public bool IsLocationOnRoute(GridLocation location) {
         if (currentRoute == null) { return false; }
-        List<GridLocation> list = currentRoute.route;
-        if (list == null) { return false; }
-        for (int i = 0; i < list.Count; i++) {
-            if (location == list[i]) {
+        List<GridLocation> route = currentRoute.route;
+        if (route == null) { return false; }
+        for (int i = 0; i < route.Count; i++) {
+            if (location == route[i]) {
                 return true;
             }
         }
@@ -223,8 +223,8 @@ public class RouteGenerator {
 
     public bool IsBuildingOnRoute(GridLocation location, MetaCard card, BuildingCardDefinition definition) {
         if (currentRoute == null) { return false; }
-        List<GridLocation> list = currentRoute.route;
-        if (list == null) { return false; }
+        List<GridLocation> route = currentRoute.route;
+        if (route == null) { return false; }
         if (card == null || definition == null) { return false; }
         Grid grid = LevelBuilder.Instance.GetGrid();
         if (grid == null) { return false; }
@@ -232,18 +232,18 @@ public class RouteGenerator {
         if (cell == null) { return false; }
         BuildingController buildingController = cell.BuildingController;
         if (buildingController == null || buildingController.Destroyed) { return false; }
-        for (int i = 0; i < list.Count; i++) {
-            // location2 is reset for each route cell. It follows the layout directions, turned by
+        for (int i = 0; i < route.Count; i++) {
+            // coveredLocation is reset for each route cell. It follows the layout directions, turned by
             // the card's rotation GridA, to visit every cell the building covers. -1 means the
             // cell stays where it is.
-            GridLocation location2 = location;
+            GridLocation coveredLocation = location;
             var grida = card.GridA;
             for (int j = 0; j < definition.layout.Length; j++) {
                 int dir = definition.layout[j];
                 if (dir != -1) {
-                    location2 = location2.GetNeighbour(dir + grida);
+                    coveredLocation = coveredLocation.GetNeighbour(dir + grida);
                 }
-                if (location2 == list[i]) {
+                if (coveredLocation == route[i]) {
                     return true;
                 }
             }
@@ -259,14 +259,14 @@ public class RouteGenerator {
         if (grid == null) { return false; }
         if (islandCards == null) { return false; }
         if (currentRoute == null) { return false; }
-        List<GridLocation> list = currentRoute.route;
-        if (list == null) { return false; }
-        if (routeIndex < 0 || routeIndex >= list.Count) { return false; }
-        GridLocation location = list[routeIndex];
-        List<GridLocation> list2 = currentRoute.buildingsOnRoute;
-        if (list2 == null) { return false; }
-        foreach (GridLocation current in list2) {
-            GridCell cell = grid.Cell(current);
+        List<GridLocation> route = currentRoute.route;
+        if (route == null) { return false; }
+        if (routeIndex < 0 || routeIndex >= route.Count) { return false; }
+        GridLocation location = route[routeIndex];
+        List<GridLocation> buildingsOnRoute = currentRoute.buildingsOnRoute;
+        if (buildingsOnRoute == null) { return false; }
+        foreach (GridLocation buildingLocation in buildingsOnRoute) {
+            GridCell cell = grid.Cell(buildingLocation);
             if (cell == null) { continue; }
             building = cell.BuildingController;
             if (building == null) { continue; }
@@ -277,14 +277,14 @@ public class RouteGenerator {
             if (card.A == null) {
                 Debug.LogError("card.A == null : fid=" + (card.FID ?? string.Empty) + ",iid=" + (string)(card.IID ?? (MetaID)string.Empty) + ",typ=" + (card.Type() ?? string.Empty));
             }
-            GridLocation location2 = current;
+            GridLocation coveredLocation = buildingLocation;
             var grida = card.GridA;
             for (int i = 0; i < definition.layout.Length; i++) {
                 int dir = definition.layout[i];
                 if (dir != -1) {
-                    location2 = location2.GetNeighbour(dir + grida);
+                    coveredLocation = coveredLocation.GetNeighbour(dir + grida);
                 }
-                if (location2 == location) {
+                if (coveredLocation == location) {
                     return true;
                 }
             }
@@ -451,77 +451,77 @@ public class RouteGenerator {
         Grid grid = LevelBuilder.Instance.GetGrid();
         if (grid == null) { return null; }
         if (currentRoute == null) { return null; }
-        List<GridLocation> list = currentRoute.route;
-        if (list == null) { return null; }
-        List<GridCell> list2 = new List<GridCell>(list.Count);
-        for (int i = 0; i < list.Count; i++) {
-            GridCell cell = grid.Cell(list[i]);
+        List<GridLocation> route = currentRoute.route;
+        if (route == null) { return null; }
+        List<GridCell> cells = new List<GridCell>(route.Count);
+        for (int i = 0; i < route.Count; i++) {
+            GridCell cell = grid.Cell(route[i]);
             if (cell != null) {
-                list2.Add(cell);
+                cells.Add(cell);
             }
         }
-        return list2;
+        return cells;
     }
     
     public List<ResourceItem> GetResourceItemsOnRoute() {
         Grid grid = LevelBuilder.Instance.GetGrid();
         if (grid == null) { return null; }
         if (currentRoute == null) { return null; }
-        List<GridLocation> list = currentRoute.buildingsOnRoute;
-        if (list == null) { return null; }
-        List<ResourceItem> list2 = new List<ResourceItem>(list.Count);
-        for (int i = 0; i < list.Count; i++) {
-            GridCell cell = grid.Cell(list[i]);
+        List<GridLocation> buildingsOnRoute = currentRoute.buildingsOnRoute;
+        if (buildingsOnRoute == null) { return null; }
+        List<ResourceItem> resourceItems = new List<ResourceItem>(buildingsOnRoute.Count);
+        for (int i = 0; i < buildingsOnRoute.Count; i++) {
+            GridCell cell = grid.Cell(buildingsOnRoute[i]);
             if (cell == null) { continue; }
             BuildingController buildingController = cell.BuildingController;
             if (buildingController == null) { continue; }
             ResourceItem ri = buildingController.gameObject.GetComponent<ResourceItem>();
             if (ri == null) { continue; }
-            list2.AddUnique(ri);
+            resourceItems.AddUnique(ri);
         }
-        return list2;
+        return resourceItems;
     }
 
     public List<BuildingController> GetBuildingsOnRoute() {
         Grid grid = LevelBuilder.Instance.GetGrid();
         if (grid == null) { return null; }
         if (currentRoute == null) { return null; }
-        List<GridLocation> list = currentRoute.buildingsOnRoute;
-        if (list == null) { return null; }
-        List<BuildingController> list2 = new List<BuildingController>(list.Count);
-        for (int i = 0; i < list.Count; i++) {
-            GridCell cell = grid.Cell(list[i]);
+        List<GridLocation> buildingsOnRoute = currentRoute.buildingsOnRoute;
+        if (buildingsOnRoute == null) { return null; }
+        List<BuildingController> buildings = new List<BuildingController>(buildingsOnRoute.Count);
+        for (int i = 0; i < buildingsOnRoute.Count; i++) {
+            GridCell cell = grid.Cell(buildingsOnRoute[i]);
             if (cell == null) { continue; }
             BuildingController buildingController = cell.BuildingController;
             if (buildingController == null) { continue; }
-            list2.AddUnique(buildingController);
+            buildings.AddUnique(buildingController);
         }
-        return list2;
+        return buildings;
     }
 
     // Returns the battle-attackable buildings on the current route.
     public List<BuildingController> GetAttackableBuildingsOnRoute() {
         List<BuildingController> allBuildings = GetBuildingsOnRoute();
-        List<BuildingController> list = new List<BuildingController>();
+        List<BuildingController> attackableBuildings = new List<BuildingController>();
         foreach (var bc in allBuildings) {
             BuildingCardDefinition defn = bc.GetBuildingCardDefinition();
             if (defn.Attackable() == KitPieceDef.Attackable.RouteOnly ||
                 defn.Attackable() == KitPieceDef.Attackable.RouteAndAdjacent) {
-                list.Add(bc);
+                attackableBuildings.Add(bc);
             }
         }
-        return list;
+        return attackableBuildings;
     }
 
     public List<GridLocation> GetRouteLocationsUnique() {
         if (currentRoute == null) { return null; }
-        List<GridLocation> list = currentRoute.buildingsOnRoute;
-        if (list == null) { return null; }
-        List<GridLocation> list2 = new List<GridLocation>(list.Count);
-        for (int i = 0; i < list.Count; i++) {
-            list2.AddUnique(list[i]);
+        List<GridLocation> buildingsOnRoute = currentRoute.buildingsOnRoute;
+        if (buildingsOnRoute == null) { return null; }
+        List<GridLocation> uniqueLocations = new List<GridLocation>(buildingsOnRoute.Count);
+        for (int i = 0; i < buildingsOnRoute.Count; i++) {
+            uniqueLocations.AddUnique(buildingsOnRoute[i]);
         }
-        return list2;
+        return uniqueLocations;
     }
     #endregion // Shared Route Helpers
 
@@ -1094,18 +1094,18 @@ public class RouteGenerator {
         result.Add(startCell.Location);
 
         bool completed = false;
-        int[] perm2 = permutations[bestIndex];
-        for (int j = 0; j <= perm2.Length; j++) {
+        int[] bestPerm = permutations[bestIndex];
+        for (int j = 0; j <= bestPerm.Length; j++) {
             int rtIdx0, rtIdx1;
             bool moveTowardsHQ = false;
             if (j == 0) {
-                rtIdx0 = perm2[j];
+                rtIdx0 = bestPerm[j];
                 rtIdx1 = 0;
-            } else if (j != perm2.Length) {
-                rtIdx0 = perm2[j - 1];
-                rtIdx1 = perm2[j] + 1;
+            } else if (j != bestPerm.Length) {
+                rtIdx0 = bestPerm[j - 1];
+                rtIdx1 = bestPerm[j] + 1;
             } else {
-                rtIdx0 = perm2[perm2.Length - 1];
+                rtIdx0 = bestPerm[bestPerm.Length - 1];
                 rtIdx1 = visitableWaypoints + 1;
                 moveTowardsHQ = true;
             }
@@ -1226,12 +1226,12 @@ public class RouteGenerator {
                         // cell is not checked for null here, unlike the goal loop above.
                         BuildingController buildingController = cell.BuildingController;
                         if (buildingController != null) {
-                            MetaCard card2 = islandCards.Card(buildingController.BuildingCardMetaID());
-                            BuildingCardDefinition bcd2 = buildingController.GetBuildingCardDefinition();
+                            MetaCard wpCard = islandCards.Card(buildingController.BuildingCardMetaID());
+                            BuildingCardDefinition wpBcd = buildingController.GetBuildingCardDefinition();
                             // Any unvisited waypoint whose building covers a cell on this path is
                             // marked visited. A waypoint passed on the way to another one is
                             // therefore not targeted later.
-                            if (LevelBuilder.Instance.IsBuildingAtLocation(gl, card2, bcd2)) {
+                            if (LevelBuilder.Instance.IsBuildingAtLocation(gl, wpCard, wpBcd)) {
                                 wp.visited = true;
                                 if (wp.isHQ) { // stop at HQ
                                     anyHQInPath = true;
@@ -1563,8 +1563,8 @@ public class RouteGenerator {
 
                 for (int j = 0; j < pierInfo.Count; j++) {
                     if (j != i) {
-                        PierInfo pi2 = pierInfo[j];
-                        InvalidateDuplicates(ref newHexesThisPier, pi2.hexes);
+                        PierInfo otherPi = pierInfo[j];
+                        InvalidateDuplicates(ref newHexesThisPier, otherPi.hexes);
                     }
                 }
 
@@ -1627,10 +1627,10 @@ public class RouteGenerator {
         if (grid == null) { return null; }
         PierInfo pi = GetPierInfoByID(pierID);
         if (pi == null) { return null; }
-        List<GridLocation> list = pi.validBuildingLocations;
-        if (list == null) {
-            list = GetAllBuildingLocations();
-            if (list == null) { return null; }
+        List<GridLocation> buildingLocations = pi.validBuildingLocations;
+        if (buildingLocations == null) {
+            buildingLocations = GetAllBuildingLocations();
+            if (buildingLocations == null) { return null; }
         }
         var buildingSubTypes = new Dictionary<string, int>(16);
         buildingSubTypes.Add(BuildingCardDefinition.buildingSubTypeHomeBase, 2);
@@ -1644,7 +1644,7 @@ public class RouteGenerator {
         buildingSubTypes.Add(BuildingCardDefinition.buildingSubTypeTurret, 1);
         var storageList = new List<Waypoint>(16);
         var nonStorageList = new List<Waypoint>(16);
-        foreach (GridLocation gl in list) {
+        foreach (GridLocation gl in buildingLocations) {
             GridCell cell = grid.Cell(gl);
             if (cell == null) {
                 continue;
@@ -1685,24 +1685,24 @@ public class RouteGenerator {
     public List<GridLocation> GetAllBuildingLocations() {
         Grid grid = LevelBuilder.Instance.GetGrid();
         if (grid == null) { return null; }
-        var list = new List<GridLocation>(32);
+        var buildingLocations = new List<GridLocation>(32);
         for (int row = grid.info.firstRow; row < grid.info.firstRow + grid.info.rows; row++) {
             for (int col = grid.info.firstColumn; col < grid.info.firstColumn + grid.info.columns; col++) {
                 GridCell cell = grid.Cell(row, col);
                 if (cell != null && cell.BuildingController != null) {
                     GridLocation gl = cell.Location;
-                    list.Add(gl);
+                    buildingLocations.Add(gl);
                 }
             }
         }
-        return list;
+        return buildingLocations;
     }
 
     public List<GridLocation> GetBuildingLocationsFromPierHexes(List<Hex> hexes) {
         Grid grid = LevelBuilder.Instance.GetGrid();
         if (grid == null) { return null; }
         if (hexes == null) { return null; }
-        List<GridLocation> list = new List<GridLocation>(16);
+        List<GridLocation> buildingLocations = new List<GridLocation>(16);
         for (int i = 0; i < hexes.Count; i++) {
             Hex hex = hexes[i];
             GridLocation gl = hex.ToGridLocation();
@@ -1716,9 +1716,9 @@ public class RouteGenerator {
             if (cell.BuildingObj == null) {
                 continue;
             }
-            list.Add(gl);
+            buildingLocations.Add(gl);
         }
-        return list;
+        return buildingLocations;
     }
 
     public List<Hex> SwellHexes(Grid grid, List<Hex> hexes) {
