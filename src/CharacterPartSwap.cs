@@ -29,51 +29,51 @@ public sealed class CharacterPartSwap : MonoBehaviour
 	{
 		if ((bool)replacementPart)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(replacementPart);
-			if ((bool)gameObject)
+			GameObject replacementInstance = UnityEngine.Object.Instantiate(replacementPart);
+			if ((bool)replacementInstance)
 			{
-				SkinnedMeshRenderer componentInChildren = gameObject.GetComponentInChildren<SkinnedMeshRenderer>();
-				SkinnedMeshRenderer componentInChildren2 = GetComponentInChildren<SkinnedMeshRenderer>();
-				if ((bool)componentInChildren2 && (bool)componentInChildren)
+				SkinnedMeshRenderer replacementMesh = replacementInstance.GetComponentInChildren<SkinnedMeshRenderer>();
+				SkinnedMeshRenderer targetMesh = GetComponentInChildren<SkinnedMeshRenderer>();
+				if ((bool)targetMesh && (bool)replacementMesh)
 				{
-					Transform transform = componentInChildren2.transform;
-					Transform transform2 = null;
-					string name = componentInChildren2.name;
+					Transform ancestor = targetMesh.transform;
+					Transform gameRoot = null;
+					string originalName = targetMesh.name;
 					// Walks up from the target mesh until an ancestor has a direct child named
 					// "GameRoot"; bone lookup is limited to that rig.
-					while ((bool)transform)
+					while ((bool)ancestor)
 					{
-						transform2 = transform.FindChild("GameRoot");
-						if ((bool)transform2)
+						gameRoot = ancestor.FindChild("GameRoot");
+						if ((bool)gameRoot)
 						{
 							break;
 						}
-						transform = transform.parent;
+						ancestor = ancestor.parent;
 					}
-					if ((bool)transform2)
+					if ((bool)gameRoot)
 					{
-						Transform[] bones = componentInChildren.bones;
+						Transform[] bones = replacementMesh.bones;
 						for (int i = 0; i < bones.Length; i++)
 						{
 							// Bones with no same-named transform under GameRoot keep the
 							// replacement instance's bone, which is destroyed below.
-							Transform transform3 = Helper.FindInChildren(transform2, bones[i].name);
-							if ((bool)transform3)
+							Transform matchingBone = Helper.FindInChildren(gameRoot, bones[i].name);
+							if ((bool)matchingBone)
 							{
-								bones[i] = transform3;
+								bones[i] = matchingBone;
 							}
 						}
-						componentInChildren2.bones = bones;
-						componentInChildren2.rootBone = Helper.FindInChildren(transform2, componentInChildren.rootBone.name);
-						componentInChildren2.sharedMesh = componentInChildren.sharedMesh;
-						componentInChildren2.sharedMaterials = componentInChildren.sharedMaterials;
-						Component[] components = componentInChildren2.GetComponents<Component>();
-						Component[] components2 = componentInChildren.GetComponents<Component>();
+						targetMesh.bones = bones;
+						targetMesh.rootBone = Helper.FindInChildren(gameRoot, replacementMesh.rootBone.name);
+						targetMesh.sharedMesh = replacementMesh.sharedMesh;
+						targetMesh.sharedMaterials = replacementMesh.sharedMaterials;
+						Component[] existingComponents = targetMesh.GetComponents<Component>();
+						Component[] replacementComponents = replacementMesh.GetComponents<Component>();
 						// Existing components are destroyed in reverse order so ones added later,
 						// which may depend on earlier ones, go first.
-						Array.Reverse(components);
-						Component[] array = components;
-						foreach (Component component in array)
+						Array.Reverse(existingComponents);
+						Component[] componentsToDestroy = existingComponents;
+						foreach (Component component in componentsToDestroy)
 						{
 							if (!(component is Transform) && !(component is SkinnedMeshRenderer) && !(component is CharacterPartSwap))
 							{
@@ -87,25 +87,25 @@ public sealed class CharacterPartSwap : MonoBehaviour
 								}
 							}
 						}
-						Component[] array2 = components2;
-						foreach (Component from in array2)
+						Component[] componentsToCopy = replacementComponents;
+						foreach (Component from in componentsToCopy)
 						{
 							if (!(from is Transform) && !(from is SkinnedMeshRenderer))
 							{
-								CopyComponent(from, componentInChildren2.gameObject);
+								CopyComponent(from, targetMesh.gameObject);
 							}
 						}
 						// The original name is restored after the copied components are applied.
-						componentInChildren2.name = name;
+						targetMesh.name = originalName;
 					}
 				}
 				if (Application.isPlaying)
 				{
-					UnityEngine.Object.Destroy(gameObject);
+					UnityEngine.Object.Destroy(replacementInstance);
 				}
 				else
 				{
-					UnityEngine.Object.DestroyImmediate(gameObject);
+					UnityEngine.Object.DestroyImmediate(replacementInstance);
 				}
 			}
 			// In play mode the swap happens once and this component removes itself; in edit mode
