@@ -24,10 +24,10 @@ public class EnemyDefinition
 	/// </summary>
 	public string RawAssetInfoForLevel(int level, int detailLevel)
 	{
-		string text = AssetInfoForLevel(level, detailLevel);
-		text = text.Replace("SK:", string.Empty);
-		text = text.Replace("PF:", string.Empty);
-		return text;
+		string assetInfo = AssetInfoForLevel(level, detailLevel);
+		assetInfo = assetInfo.Replace("SK:", string.Empty);
+		assetInfo = assetInfo.Replace("PF:", string.Empty);
+		return assetInfo;
 	}
 
 	/// <summary>
@@ -49,34 +49,34 @@ public class EnemyDefinition
 			assetTokens = new List<KeyValuePair<string, string>>();
 			if (assetPathTokens != null)
 			{
-				string[] array = assetPathTokens;
-				foreach (string text in array)
+				string[] pathTokens = assetPathTokens;
+				foreach (string pathToken in pathTokens)
 				{
-					string[] array2 = text.Split(':');
+					string[] tokenParts = pathToken.Split(':');
 					// Entries without exactly one colon are ignored.
-					if (array2.Length == 2)
+					if (tokenParts.Length == 2)
 					{
-						assetTokens.Add(new KeyValuePair<string, string>("<" + array2[0] + ">", array2[1]));
+						assetTokens.Add(new KeyValuePair<string, string>("<" + tokenParts[0] + ">", tokenParts[1]));
 					}
 				}
 			}
 		}
-		List<string> list = assetInfoLevelL;
+		List<string> assetInfoLevels = assetInfoLevelL;
 		if (detailLevel == 1)
 		{
-			list = assetInfoLevelH;
+			assetInfoLevels = assetInfoLevelH;
 		}
-		level = Mathf.Min(level, list.Count() - 1);
-		string text2 = list[level];
+		level = Mathf.Min(level, assetInfoLevels.Count() - 1);
+		string assetInfo = assetInfoLevels[level];
 		if (assetPathTokens != null)
 		{
 			foreach (KeyValuePair<string, string> assetToken in assetTokens)
 			{
 				// Replaces each "<name>" with its value, in the order the tokens were listed.
-				text2 = text2.Replace(assetToken.Key, assetToken.Value);
+				assetInfo = assetInfo.Replace(assetToken.Key, assetToken.Value);
 			}
 		}
-		return text2;
+		return assetInfo;
 	}
 
 	/// <summary>
@@ -85,21 +85,21 @@ public class EnemyDefinition
 	/// </summary>
 	private List<string> BuildAssetInfoLevels(string[] assetInfoLevels)
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		Dictionary<string, string> assetInfoByKey = new Dictionary<string, string>();
 		char[] separator = new char[1]
 		{
 			':'
 		};
-		string[] array = assetInfoLevels;
-		foreach (string text in array)
+		string[] entries = assetInfoLevels;
+		foreach (string entry in entries)
 		{
-			string[] array2 = text.Split(separator, 2);
-			dictionary[array2[0]] = array2[1];
+			string[] keyAndValue = entry.Split(separator, 2);
+			assetInfoByKey[keyAndValue[0]] = keyAndValue[1];
 		}
-		List<string> list = new List<string>(dictionary.Count);
-		foreach (KeyValuePair<string, string> item in dictionary)
+		List<string> list = new List<string>(assetInfoByKey.Count);
+		foreach (KeyValuePair<string, string> keyedAssetInfo in assetInfoByKey)
 		{
-			list.Add(item.Value);
+			list.Add(keyedAssetInfo.Value);
 		}
 		return list;
 	}
