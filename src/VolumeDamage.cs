@@ -74,7 +74,7 @@ public sealed class VolumeDamage : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = false;
+		bool hitAny = false;
 		if (lifetime > 0f)
 		{
 			lifetime -= Time.deltaTime;
@@ -82,8 +82,8 @@ public sealed class VolumeDamage : MonoBehaviour
 			// every frame. With hitRate 2 the gap is 0.5 s.
 			if (hitTimer <= 0f)
 			{
-				flag = DoCollisionChecks();
-				if (flag)
+				hitAny = DoCollisionChecks();
+				if (hitAny)
 				{
 					hitTimer = 1f / hitRate;
 				}
@@ -103,17 +103,17 @@ public sealed class VolumeDamage : MonoBehaviour
 	{
 		bool result = false;
 		HashSet<TargetMarker> targetMarkerList = TargetMarkerManager.GetTargetMarkerList(targetType);
-		Vector3 vector = base.transform.position;
-		float num = radius * radius;
-		foreach (TargetMarker current in targetMarkerList)
+		Vector3 center = base.transform.position;
+		float radiusSq = radius * radius;
+		foreach (TargetMarker targetMarker in targetMarkerList)
 		{
-			if (current != null)
+			if (targetMarker != null)
 			{
-				Vector3 vector2 = current.vWorldPos - vector;
-				vector2.y = 0f;
-				if (vector2.sqrMagnitude < num)
+				Vector3 offset = targetMarker.vWorldPos - center;
+				offset.y = 0f;
+				if (offset.sqrMagnitude < radiusSq)
 				{
-					ApplyDamageToVictim(current);
+					ApplyDamageToVictim(targetMarker);
 					result = true;
 				}
 			}
@@ -128,10 +128,10 @@ public sealed class VolumeDamage : MonoBehaviour
 	{
 		if (!(tm == null) && !(tm.ownerObj == null))
 		{
-			CharController component = tm.ownerObj.GetComponent<CharController>();
-			if (component != null)
+			CharController character = tm.ownerObj.GetComponent<CharController>();
+			if (character != null)
 			{
-				ApplyDamageToCharacter(component);
+				ApplyDamageToCharacter(character);
 			}
 		}
 	}
@@ -158,32 +158,32 @@ public sealed class VolumeDamage : MonoBehaviour
 	/// </summary>
 	private void DoDebugVolumeDamage(bool successfulHit, bool activelyAttacking)
 	{
-		Color color = Color.magenta;
-		Color color2 = Color.magenta;
+		Color baseColor = Color.magenta;
+		Color altColor = Color.magenta;
 		if (((uint)targetType & 6u) > 0u)
 		{
-			color = Color.red;
-			color2 = (successfulHit ? Color.yellow : Color.red);
+			baseColor = Color.red;
+			altColor = (successfulHit ? Color.yellow : Color.red);
 		}
 		else if (((uint)targetType & 0x81u) > 0u)
 		{
-			color = Color.blue;
-			color2 = (successfulHit ? Color.cyan : Color.blue);
+			baseColor = Color.blue;
+			altColor = (successfulHit ? Color.cyan : Color.blue);
 		}
 		if (!activelyAttacking)
 		{
-			color = Color.black;
-			color2 = Color.black;
+			baseColor = Color.black;
+			altColor = Color.black;
 		}
-		Vector3 vector = base.transform.position;
-		bool flag = true;
-		for (float num = 0f; num < Mathf.PI * 2f; num += Mathf.PI / 6f)
+		Vector3 prevPoint = base.transform.position;
+		bool useBaseColor = true;
+		for (float angle = 0f; angle < Mathf.PI * 2f; angle += Mathf.PI / 6f)
 		{
-			Vector3 vector2 = Mathf.Sin(num) * base.transform.forward * radius + Mathf.Cos(num) * base.transform.right * radius;
-			vector2 += base.transform.position;
-			Debug.DrawLine(vector, vector2, flag ? color : color2);
-			flag = !flag;
-			vector = vector2;
+			Vector3 point = Mathf.Sin(angle) * base.transform.forward * radius + Mathf.Cos(angle) * base.transform.right * radius;
+			point += base.transform.position;
+			Debug.DrawLine(prevPoint, point, useBaseColor ? baseColor : altColor);
+			useBaseColor = !useBaseColor;
+			prevPoint = point;
 		}
 	}
 }
