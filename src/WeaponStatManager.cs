@@ -99,13 +99,13 @@ public sealed class WeaponStatManager : MonoSingletonAuto<WeaponStatManager>
 
 	public static int RegisterWeapon(GameObject srcPrefab, GameObject weaponObject)
 	{
-		Weapon component = weaponObject.GetComponent<Weapon>();
+		Weapon weapon = weaponObject.GetComponent<Weapon>();
 		// Keyed by object name and owner, so copies sharing a name and owner share one stat entry.
-		string key = weaponObject.name + "_" + component.ownerType.ToString();
+		string key = weaponObject.name + "_" + weapon.ownerType.ToString();
 		WeaponStatManager.WeaponStat weaponStat;
 		if (!MonoSingletonAuto<WeaponStatManager>.Instance.weaponStatMap.TryGetValue(key, out weaponStat))
 		{
-			weaponStat = new WeaponStatManager.WeaponStat(component);
+			weaponStat = new WeaponStatManager.WeaponStat(weapon);
 			MonoSingletonAuto<WeaponStatManager>.Instance.weaponStats.Add(weaponStat);
 			MonoSingletonAuto<WeaponStatManager>.Instance.weaponStatMap[key] = weaponStat;
 			// The new entry is last in the list, so its index equals Count - 1.
@@ -146,46 +146,46 @@ public sealed class WeaponStatManager : MonoSingletonAuto<WeaponStatManager>
 	{
 		// Explosions carry no weapon index, so the owner comes from the crew slot: slot 0 is the
 		// human player, slots 1 and 2 the AI player; other sources stay Unknown.
-		Weapon.OwnerType key = Weapon.OwnerType.Unknown;
+		Weapon.OwnerType owner = Weapon.OwnerType.Unknown;
 		switch (hitInfo.attackSource)
 		{
 		case Weapon.AttackSource.Crew_Slot0:
-			key = Weapon.OwnerType.PlayerHuman;
+			owner = Weapon.OwnerType.PlayerHuman;
 			break;
 		case Weapon.AttackSource.Crew_Slot1:
-			key = Weapon.OwnerType.PlayerAI;
+			owner = Weapon.OwnerType.PlayerAI;
 			break;
 		case Weapon.AttackSource.Crew_Slot2:
-			key = Weapon.OwnerType.PlayerAI;
+			owner = Weapon.OwnerType.PlayerAI;
 			break;
 		}
 		// Unknown owners are counted only if the reset has added them to globalOwnerStats.
-		bool flag = MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats.ContainsKey(key);
+		bool hasOwnerStats = MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats.ContainsKey(owner);
 		if (hitInfo.hitKill)
 		{
-			if (flag)
+			if (hasOwnerStats)
 			{
-				MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[key].totalKills++;
+				MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[owner].totalKills++;
 			}
 			// Civilian kills never count as enemy or shield kills.
 			if ((hitInfo.hitBonus & HitBonus.Civilian) != HitBonus.None)
 			{
-				if (flag)
+				if (hasOwnerStats)
 				{
-					MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[key].civilianKills++;
+					MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[owner].civilianKills++;
 				}
 			}
 			else
 			{
-				if (flag)
+				if (hasOwnerStats)
 				{
-					MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[key].enemyKills++;
+					MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[owner].enemyKills++;
 				}
-				if (hitInfo.hitKillShield && flag)
+				if (hitInfo.hitKillShield && hasOwnerStats)
 				{
-					MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[key].enemyShieldKills++;
+					MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[owner].enemyShieldKills++;
 				}
-				if (key == Weapon.OwnerType.PlayerHuman)
+				if (owner == Weapon.OwnerType.PlayerHuman)
 				{
 					MonoSingletonAuto<MissionManager>.Instance.OnPlayerHitEnemy();
 				}
@@ -193,9 +193,9 @@ public sealed class WeaponStatManager : MonoSingletonAuto<WeaponStatManager>
 			// The kill is listed even when no owner totals were updated.
 			WeaponStatManager.RegisterKill(hitInfo);
 		}
-		if (hitInfo.hitDestructibleDestroyed && flag)
+		if (hitInfo.hitDestructibleDestroyed && hasOwnerStats)
 		{
-			MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[key].damageCash += hitInfo.damageCash;
+			MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[owner].damageCash += hitInfo.damageCash;
 		}
 	}
 
@@ -204,14 +204,14 @@ public sealed class WeaponStatManager : MonoSingletonAuto<WeaponStatManager>
 	/// </summary>
 	public static void RegisterShotHit(int statIndex, HitInfo hitInfo)
 	{
-		Layers layers = Layers.Default;
+		Layers hitLayer = Layers.Default;
 		if (hitInfo.receivingCollider)
 		{
-			layers = (Layers)hitInfo.receivingCollider.gameObject.layer;
+			hitLayer = (Layers)hitInfo.receivingCollider.gameObject.layer;
 		}
 		// Only hits on player or enemy layers count as hits; kills and cash below are counted
 		// regardless of layer.
-		if (layers == Layers.User_Player || layers == Layers.User_Enemy)
+		if (hitLayer == Layers.User_Player || hitLayer == Layers.User_Enemy)
 		{
 			MonoSingletonAuto<WeaponStatManager>.Instance.weaponStats[statIndex].shotsHit++;
 			MonoSingletonAuto<WeaponStatManager>.Instance.globalOwnerStats[MonoSingletonAuto<WeaponStatManager>.Instance.weaponStats[statIndex].weaponOwner].shotsHit++;
@@ -252,10 +252,10 @@ public sealed class WeaponStatManager : MonoSingletonAuto<WeaponStatManager>
 	private static void RegisterKill(HitInfo hitInfo)
 	{
 		Projectile projectile = hitInfo.attackingObject as Projectile;
-		int num = 0;
+		int cardID = 0;
 		string weaponID = string.Empty;
 		// Mission time cut to two decimals, e.g. 12.3456 is stored as 12.34.
-		float num2 = ZALVATIA.Math.Truncate(MissionManager.MissionTimeElapsed(), 2);
+		float timeStamp = ZALVATIA.Math.Truncate(MissionManager.MissionTimeElapsed(), 2);
 		// Kills not made by a projectile with weapon data get an empty weapon ID.
 		if (projectile != null && projectile.WeaponDBInstance != null)
 		{
@@ -264,8 +264,8 @@ public sealed class WeaponStatManager : MonoSingletonAuto<WeaponStatManager>
 		// cardID is always 0 and killType is left at its default.
 		MonoSingletonAuto<WeaponStatManager>.Instance.allKills.Add(new WeaponStatManager.Kill
 		{
-			cardID = num,
-			timeStamp = num2,
+			cardID = cardID,
+			timeStamp = timeStamp,
 			weaponID = weaponID
 		});
 	}
@@ -277,46 +277,46 @@ public sealed class WeaponStatManager : MonoSingletonAuto<WeaponStatManager>
 
 	public static float GetShotHitPercentage(Weapon.OwnerType owner)
 	{
-		float num = 0f;
-		float num2 = 0f;
+		float projectilesFired = 0f;
+		float shotsHit = 0f;
 		foreach (WeaponStatManager.WeaponStat weaponStat in MonoSingletonAuto<WeaponStatManager>.Instance.weaponStats)
 		{
 			if (weaponStat.weaponOwner == owner)
 			{
-				num += (float)weaponStat.projectilesFired;
-				num2 += (float)weaponStat.shotsHit;
+				projectilesFired += (float)weaponStat.projectilesFired;
+				shotsHit += (float)weaponStat.shotsHit;
 			}
 		}
 		// Divides hits by projectiles fired, not shots, giving a percentage rounded to two
 		// decimals; e.g. 3 hits from 8 projectiles gives 37.5; no projectiles gives 0.
-		float result = (num != 0f) ? ZALVATIA.Math.Round(num2 / num * 100f, 2) : 0f;
+		float result = (projectilesFired != 0f) ? ZALVATIA.Math.Round(shotsHit / projectilesFired * 100f, 2) : 0f;
 		return result;
 	}
 
 	public static int GetTotalKills(Weapon.OwnerType owner)
 	{
-		int num = 0;
+		int totalKills = 0;
 		foreach (WeaponStatManager.WeaponStat weaponStat in MonoSingletonAuto<WeaponStatManager>.Instance.weaponStats)
 		{
 			if (weaponStat.weaponOwner == owner)
 			{
-				num += weaponStat.totalKills;
+				totalKills += weaponStat.totalKills;
 			}
 		}
-		return num;
+		return totalKills;
 	}
 
 	public static int GetEnemyKills(Weapon.OwnerType owner)
 	{
-		int num = 0;
+		int enemyKills = 0;
 		foreach (WeaponStatManager.WeaponStat weaponStat in MonoSingletonAuto<WeaponStatManager>.Instance.weaponStats)
 		{
 			if (weaponStat.weaponOwner == owner)
 			{
-				num += weaponStat.enemyKills;
+				enemyKills += weaponStat.enemyKills;
 			}
 		}
-		return num;
+		return enemyKills;
 	}
 
 	/// <summary>
@@ -334,31 +334,31 @@ public sealed class WeaponStatManager : MonoSingletonAuto<WeaponStatManager>
 
 	public static int GetShotsFired(Weapon.OwnerType owner)
 	{
-		int num = 0;
+		int shotsFired = 0;
 		foreach (WeaponStatManager.WeaponStat weaponStat in MonoSingletonAuto<WeaponStatManager>.Instance.weaponStats)
 		{
 			if (weaponStat.weaponOwner == owner)
 			{
-				num += weaponStat.shotsFired;
+				shotsFired += weaponStat.shotsFired;
 			}
 		}
-		return num;
+		return shotsFired;
 	}
 
 	public static WeaponStatManager.WeaponStat[] GetRawWeaponStats(Weapon.OwnerType owner)
 	{
-		IEnumerable<WeaponStatManager.WeaponStat> source = from stat in MonoSingletonAuto<WeaponStatManager>.Instance.weaponStats
+		IEnumerable<WeaponStatManager.WeaponStat> allStats = from stat in MonoSingletonAuto<WeaponStatManager>.Instance.weaponStats
 		select stat;
-		return source.Where((WeaponStatManager.WeaponStat stat) => stat.weaponOwner == owner).ToArray<WeaponStatManager.WeaponStat>();
+		return allStats.Where((WeaponStatManager.WeaponStat stat) => stat.weaponOwner == owner).ToArray<WeaponStatManager.WeaponStat>();
 	}
 
 	public static List<WeaponStatManager.Kill> CopyKillList()
 	{
 		// Returns a new list so callers cannot change the stored kills.
 		List<WeaponStatManager.Kill> list = new List<WeaponStatManager.Kill>();
-		foreach (WeaponStatManager.Kill item in MonoSingletonAuto<WeaponStatManager>.Instance.allKills)
+		foreach (WeaponStatManager.Kill kill in MonoSingletonAuto<WeaponStatManager>.Instance.allKills)
 		{
-			list.Add(item);
+			list.Add(kill);
 		}
 		return list;
 	}
