@@ -23,10 +23,10 @@ public class DestructiblePartState
 		// that is toggled alongside it.
 		if (gameObject.GetComponent<Collider>() == null)
 		{
-			Collider[] componentsInChildren = gameObject.GetComponentsInChildren<Collider>(true);
-			if (componentsInChildren.Length > 0)
+			Collider[] childColliders = gameObject.GetComponentsInChildren<Collider>(true);
+			if (childColliders.Length > 0)
 			{
-				colliderProxy = componentsInChildren[0].gameObject;
+				colliderProxy = childColliders[0].gameObject;
 			}
 		}
 		destructibleActions = gameObject.GetComponentsInChildren<DestructibleAction>(true);
@@ -40,12 +40,12 @@ public class DestructiblePartState
 	public bool ApplyDamage(ref float damageToApply)
 	{
 		bool result = false;
-		float num = health - damageToApply;
-		float num2 = health - Mathf.Max(0f, num);
-		health = num;
-		if (num <= 0f)
+		float remainingHealth = health - damageToApply;
+		float healthUsed = health - Mathf.Max(0f, remainingHealth);
+		health = remainingHealth;
+		if (remainingHealth <= 0f)
 		{
-			damageToApply -= num2;
+			damageToApply -= healthUsed;
 			result = true;
 		}
 		return result;
@@ -91,8 +91,8 @@ public class DestructiblePartState
 
 	private void ProcessActions(DestructibleAction.conditions condition)
 	{
-		DestructibleAction[] array = destructibleActions;
-		foreach (DestructibleAction destructibleAction in array)
+		DestructibleAction[] actions = destructibleActions;
+		foreach (DestructibleAction destructibleAction in actions)
 		{
 			destructibleAction.OnCondition(condition, parentPart.ParentScene);
 		}
