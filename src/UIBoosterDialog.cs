@@ -28,37 +28,37 @@ public sealed class UIBoosterDialog : MonoBehaviour
 		{
 			UIBoosterDialog.dialog.name = MonoSingleton<UIGame>.Instance.prefabDialogBooster.name;
 			UIBoosterDialog.dialog.SetActive(true);
-			UIBorder uiborder = Helper.FindInChildren<UIBorder>(UIBoosterDialog.dialog, "Border:BGTrans");
-			if (uiborder != null)
+			UIBorder background = Helper.FindInChildren<UIBorder>(UIBoosterDialog.dialog, "Border:BGTrans");
+			if (background != null)
 			{
-				UIFader orAddComponent = Helper.GetOrAddComponent<UIFader>(uiborder);
-				if (orAddComponent != null)
+				UIFader fader = Helper.GetOrAddComponent<UIFader>(background);
+				if (fader != null)
 				{
-					orAddComponent.SetMode(UIFader.Mode.UISingle);
-					orAddComponent.BeginFade(EasingFunctions.EaseType.CubicEaseOut, 0f, 1f, 0.5f, 0f);
+					fader.SetMode(UIFader.Mode.UISingle);
+					fader.BeginFade(EasingFunctions.EaseType.CubicEaseOut, 0f, 1f, 0.5f, 0f);
 				}
 			}
-			UIGrid uigrid = Helper.FindInChildren<UIGrid>(UIBoosterDialog.dialog, "Grid:Dialog");
-			if (uigrid != null)
+			UIGrid grid = Helper.FindInChildren<UIGrid>(UIBoosterDialog.dialog, "Grid:Dialog");
+			if (grid != null)
 			{
-				UIFader orAddComponent2 = Helper.GetOrAddComponent<UIFader>(uigrid);
-				if (orAddComponent2 != null)
+				UIFader gridFader = Helper.GetOrAddComponent<UIFader>(grid);
+				if (gridFader != null)
 				{
-					orAddComponent2.BeginFade(EasingFunctions.EaseType.CubicEaseOut, 0f, 1f, 0.15f, 0f);
+					gridFader.BeginFade(EasingFunctions.EaseType.CubicEaseOut, 0f, 1f, 0.15f, 0f);
 				}
-				UIScaler orAddComponent3 = Helper.GetOrAddComponent<UIScaler>(uigrid);
-				if (orAddComponent3 != null)
+				UIScaler gridScaler = Helper.GetOrAddComponent<UIScaler>(grid);
+				if (gridScaler != null)
 				{
-					orAddComponent3.BeginScaleIn(0.15f, 0f);
+					gridScaler.BeginScaleIn(0.15f, 0f);
 				}
 			}
-			UI3DScaler componentInChildren = UIBoosterDialog.dialog.GetComponentInChildren<UI3DScaler>();
-			if (componentInChildren != null)
+			UI3DScaler background3D = UIBoosterDialog.dialog.GetComponentInChildren<UI3DScaler>();
+			if (background3D != null)
 			{
-				UIScaler orAddComponent4 = Helper.GetOrAddComponent<UIScaler>(componentInChildren);
-				if (orAddComponent4 != null)
+				UIScaler scaler = Helper.GetOrAddComponent<UIScaler>(background3D);
+				if (scaler != null)
 				{
-					orAddComponent4.BeginScale(EasingFunctions.EaseType.CubicEaseOut, 0.01f, 1f, 0.15f, 0f);
+					scaler.BeginScale(EasingFunctions.EaseType.CubicEaseOut, 0.01f, 1f, 0.15f, 0f);
 				}
 			}
 			UIBoosterDialog.hiding = false;
@@ -73,16 +73,16 @@ public sealed class UIBoosterDialog : MonoBehaviour
 	{
 		if (UIBoosterDialog.dialog != null && !UIBoosterDialog.hiding)
 		{
-			UIBorder uiborder = Helper.FindInChildren<UIBorder>(UIBoosterDialog.dialog, "Border:BGTrans");
-			if (uiborder != null)
+			UIBorder background = Helper.FindInChildren<UIBorder>(UIBoosterDialog.dialog, "Border:BGTrans");
+			if (background != null)
 			{
-				UIFader orAddComponent = Helper.GetOrAddComponent<UIFader>(uiborder);
-				if (orAddComponent != null)
+				UIFader fader = Helper.GetOrAddComponent<UIFader>(background);
+				if (fader != null)
 				{
-					orAddComponent.SetMode(UIFader.Mode.UISingle);
+					fader.SetMode(UIFader.Mode.UISingle);
 					// The object is destroyed only when the background fade ends; without that
 					// border nothing is destroyed and the static reference stays set.
-					orAddComponent.OnComplete(delegate()
+					fader.OnComplete(delegate()
 					{
 						if (!UIBoosterDialog.hiding)
 						{
@@ -92,30 +92,30 @@ public sealed class UIBoosterDialog : MonoBehaviour
 						UnityEngine.Object.Destroy(UIBoosterDialog.dialog);
 						UIBoosterDialog.dialog = null;
 					});
-					orAddComponent.BeginFade(EasingFunctions.EaseType.CubicEaseIn, 1f, 0f, 0.5f, 0f);
+					fader.BeginFade(EasingFunctions.EaseType.CubicEaseIn, 1f, 0f, 0.5f, 0f);
 				}
 			}
-			UIGrid uigrid = Helper.FindInChildren<UIGrid>(UIBoosterDialog.dialog, "Grid:Dialog");
-			if (uigrid != null)
+			UIGrid grid = Helper.FindInChildren<UIGrid>(UIBoosterDialog.dialog, "Grid:Dialog");
+			if (grid != null)
 			{
-				UIFader orAddComponent2 = Helper.GetOrAddComponent<UIFader>(uigrid);
-				if (orAddComponent2 != null)
+				UIFader gridFader = Helper.GetOrAddComponent<UIFader>(grid);
+				if (gridFader != null)
 				{
-					orAddComponent2.BeginFade(EasingFunctions.EaseType.CubicEaseIn, 1f, 0f, 0.15f, 0f);
+					gridFader.BeginFade(EasingFunctions.EaseType.CubicEaseIn, 1f, 0f, 0.15f, 0f);
 				}
-				UIScaler orAddComponent3 = Helper.GetOrAddComponent<UIScaler>(uigrid);
-				if (orAddComponent3 != null)
+				UIScaler gridScaler = Helper.GetOrAddComponent<UIScaler>(grid);
+				if (gridScaler != null)
 				{
-					orAddComponent3.BeginScaleOut(0.15f, 0f);
+					gridScaler.BeginScaleOut(0.15f, 0f);
 				}
 			}
-			UI3DScaler componentInChildren = UIBoosterDialog.dialog.GetComponentInChildren<UI3DScaler>();
-			if (componentInChildren != null)
+			UI3DScaler background3D = UIBoosterDialog.dialog.GetComponentInChildren<UI3DScaler>();
+			if (background3D != null)
 			{
-				UIScaler orAddComponent4 = Helper.GetOrAddComponent<UIScaler>(componentInChildren);
-				if (orAddComponent4 != null)
+				UIScaler scaler = Helper.GetOrAddComponent<UIScaler>(background3D);
+				if (scaler != null)
 				{
-					orAddComponent4.BeginScale(EasingFunctions.EaseType.CubicEaseIn, 1f, 0.01f, 0.15f, 0f);
+					scaler.BeginScale(EasingFunctions.EaseType.CubicEaseIn, 1f, 0.01f, 0.15f, 0f);
 				}
 			}
 			UIBoosterDialog.hiding = true;
@@ -151,13 +151,13 @@ public sealed class UIBoosterDialog : MonoBehaviour
 			string boost = buildingCardDefinition.GetBoost(this.selectedCard);
 			if (boost != null)
 			{
-				string[] array = boost.Split(new char[]
+				string[] boostParts = boost.Split(new char[]
 				{
 					':'
 				});
-				if (array.Length > 1)
+				if (boostParts.Length > 1)
 				{
-					this.textBlockDesc.Text = TextManager.Msg("BUFFDESC_" + array[0]).Replace("<VALUE>", array[1]);
+					this.textBlockDesc.Text = TextManager.Msg("BUFFDESC_" + boostParts[0]).Replace("<VALUE>", boostParts[1]);
 				}
 				else
 				{
@@ -179,25 +179,25 @@ public sealed class UIBoosterDialog : MonoBehaviour
 				this.AddPurchaseRequirement(buildingCardDefinition.boostShuffleCost[0], this.stackPanelCurrency);
 				this.buttonCloseDialog = Helper.FindInChildren<UIButton>(base.gameObject, "Button: Close");
 				this.buttonCloseDialog.onReleaseEvent += this.OnCancel;
-				UIGrid uigrid = Helper.FindInChildren<UIGrid>(base.gameObject, "Grid:Content");
-				if (uigrid != null)
+				UIGrid grid = Helper.FindInChildren<UIGrid>(base.gameObject, "Grid:Content");
+				if (grid != null)
 				{
-					UITextBlock uitextBlock = Helper.FindInChildren<UITextBlock>(uigrid, "TextBlock:Level");
-					UIImage elem = Helper.FindInChildren<UIImage>(uigrid, "Image:Type");
-					UITextBlock uitextBlock2 = Helper.FindInChildren<UITextBlock>(uigrid, "TextBlock:TypeInfo");
-					if (uitextBlock != null)
+					UITextBlock level = Helper.FindInChildren<UITextBlock>(grid, "TextBlock:Level");
+					UIImage type = Helper.FindInChildren<UIImage>(grid, "Image:Type");
+					UITextBlock typeInfo = Helper.FindInChildren<UITextBlock>(grid, "TextBlock:TypeInfo");
+					if (level != null)
 					{
-						uitextBlock.Text = string.Format(TextManager.Msg("INFODIALOG_Level"), buildingCardDefinition.level);
+						level.Text = string.Format(TextManager.Msg("INFODIALOG_Level"), buildingCardDefinition.level);
 					}
 					if (this.textBlockTitle != null)
 					{
 						this.textBlockTitle.Text = TextManager.Msg(buildingCardDefinition.name);
 					}
-					if (uitextBlock2 != null)
+					if (typeInfo != null)
 					{
-						uitextBlock2.Text = TextManager.Msg(buildingCardDefinition.description);
+						typeInfo.Text = TextManager.Msg(buildingCardDefinition.description);
 					}
-					this.buildingIcon = new UIBuildingIcon(buildingCardDefinition.IconAssetKey(), elem.gameObject, 15f, (float)buildingCardDefinition.modelSize, new Vector3(0f, -10f, 180f), true, -1);
+					this.buildingIcon = new UIBuildingIcon(buildingCardDefinition.IconAssetKey(), type.gameObject, 15f, (float)buildingCardDefinition.modelSize, new Vector3(0f, -10f, 180f), true, -1);
 					this.Repopulate();
 				}
 			}
@@ -213,30 +213,30 @@ public sealed class UIBoosterDialog : MonoBehaviour
 	{
 		if (stackPanel != null)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(MonoSingleton<UIGame>.Instance.prefabCurrencyAmountLarge);
-			if (gameObject != null)
+			GameObject currencyItem = UnityEngine.Object.Instantiate<GameObject>(MonoSingleton<UIGame>.Instance.prefabCurrencyAmountLarge);
+			if (currencyItem != null)
 			{
-				gameObject.name = MonoSingleton<UIGame>.Instance.prefabCurrencyAmount.name;
-				UIElement component = gameObject.GetComponent<UIElement>();
-				if (component != null)
+				currencyItem.name = MonoSingleton<UIGame>.Instance.prefabCurrencyAmount.name;
+				UIElement currencyElement = currencyItem.GetComponent<UIElement>();
+				if (currencyElement != null)
 				{
-					string[] array = commodity.Split(new char[]
+					string[] commodityParts = commodity.Split(new char[]
 					{
 						':'
 					});
-					if (array.Length == 2)
+					if (commodityParts.Length == 2)
 					{
-						UITextBlock uitextBlock = Helper.FindInChildren<UITextBlock>(component, "TextBlock:Amount");
-						if (uitextBlock != null)
+						UITextBlock amountTextBlock = Helper.FindInChildren<UITextBlock>(currencyElement, "TextBlock:Amount");
+						if (amountTextBlock != null)
 						{
-							uitextBlock.Text = string.Format("{0:n0}", int.Parse(array[1]));
+							amountTextBlock.Text = string.Format("{0:n0}", int.Parse(commodityParts[1]));
 						}
-						UIImage uiimage = Helper.FindInChildren<UIImage>(component, "Image:Currency");
-						if (uiimage != null)
+						UIImage commodityImage = Helper.FindInChildren<UIImage>(currencyElement, "Image:Currency");
+						if (commodityImage != null)
 						{
-							uiimage.AtlasSprite = array[0];
+							commodityImage.AtlasSprite = commodityParts[0];
 						}
-						stackPanel.AddChild(component);
+						stackPanel.AddChild(currencyElement);
 					}
 				}
 			}
