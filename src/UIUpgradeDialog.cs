@@ -45,7 +45,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
     public static void Show()
     {
         UIHelper.ShowServerWaitDialog(5f);
-        bool flag = true;
+        bool doDismissDialog = true;
 
         if (!dialog)
         {
@@ -59,45 +59,45 @@ public sealed class UIUpgradeDialog : MonoBehaviour
 
             dialog.SetActive(true);
 
-            UIBorder componentInChildren = Helper.FindInChildren<UIBorder>(dialog, "Border:BGTrans");
-            if (componentInChildren)
+            UIBorder background = Helper.FindInChildren<UIBorder>(dialog, "Border:BGTrans");
+            if (background)
             {
-                var orAddComponent = Helper.GetOrAddComponent<UIFader>(componentInChildren);
-                if (orAddComponent)
+                var fader = Helper.GetOrAddComponent<UIFader>(background);
+                if (fader)
                 {
-                    orAddComponent.SetMode(UIFader.Mode.UISingle);
-                    orAddComponent.BeginFade(ZALVATIA.EasingFunctions.EaseType.CubicEaseOut, 0f, 1f, 0.5f, 0f);
+                    fader.SetMode(UIFader.Mode.UISingle);
+                    fader.BeginFade(ZALVATIA.EasingFunctions.EaseType.CubicEaseOut, 0f, 1f, 0.5f, 0f);
                 }
             }
 
-            var componentInChildren2 = Helper.FindInChildren<UIGrid>(dialog, "Grid:Dialog");
-            if ((UnityEngine.Object)componentInChildren2 != null)
+            var grid = Helper.FindInChildren<UIGrid>(dialog, "Grid:Dialog");
+            if ((UnityEngine.Object)grid != null)
             {
-                var orAddComponent2 = Helper.GetOrAddComponent<UIFader>(componentInChildren2);
-                if (orAddComponent2)
+                var gridFader = Helper.GetOrAddComponent<UIFader>(grid);
+                if (gridFader)
                 {
                     // Clearing the flag hands the dismissal of the wait dialog to this fader's
                     // completion callback, so the code after the block does not dismiss it a
                     // second time.
-                    flag = false;
-                    orAddComponent2.OnComplete(() => UIHelper.DismissServerWaitDialog());
-                    orAddComponent2.BeginFade(ZALVATIA.EasingFunctions.EaseType.CubicEaseOut, 0f, 1f, 0.15f, 0f);
+                    doDismissDialog = false;
+                    gridFader.OnComplete(() => UIHelper.DismissServerWaitDialog());
+                    gridFader.BeginFade(ZALVATIA.EasingFunctions.EaseType.CubicEaseOut, 0f, 1f, 0.15f, 0f);
                 }
 
-                var orAddComponent3 = Helper.GetOrAddComponent<UIScaler>(componentInChildren2);
-                if (orAddComponent3)
+                var gridScaler = Helper.GetOrAddComponent<UIScaler>(grid);
+                if (gridScaler)
                 {
-                    orAddComponent3.BeginScaleIn(0.15f, 0f);
+                    gridScaler.BeginScaleIn(0.15f, 0f);
                 }
             }
 
-            var componentInChildren3 = dialog.GetComponentInChildren<UI3DScaler>();
-            if (componentInChildren3)
+            var background3D = dialog.GetComponentInChildren<UI3DScaler>();
+            if (background3D)
             {
-                var orAddComponent4 = Helper.GetOrAddComponent<UIScaler>(componentInChildren3);
-                if (orAddComponent4)
+                var scaler = Helper.GetOrAddComponent<UIScaler>(background3D);
+                if (scaler)
                 {
-                    orAddComponent4.BeginScale(ZALVATIA.EasingFunctions.EaseType.CubicEaseOut, 0.01f, 1f, 0.15f, 0f);
+                    scaler.BeginScale(ZALVATIA.EasingFunctions.EaseType.CubicEaseOut, 0.01f, 1f, 0.15f, 0f);
                 }
             }
 
@@ -105,7 +105,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
         }
 
         // Reached when no grid fader was set up, so nothing else would dismiss the wait dialog.
-        if (flag)
+        if (doDismissDialog)
         {
             UIHelper.DismissServerWaitDialog();
         }
@@ -122,17 +122,17 @@ public sealed class UIUpgradeDialog : MonoBehaviour
     {
         if (dialog && !hiding)
         {
-            UIBorder componentInChildren = Helper.FindInChildren<UIBorder>(dialog, "Border:BGTrans");
-            if (componentInChildren)
+            UIBorder background = Helper.FindInChildren<UIBorder>(dialog, "Border:BGTrans");
+            if (background)
             {
-                UIFader orAddComponent = Helper.GetOrAddComponent<UIFader>(componentInChildren);
-                if (orAddComponent)
+                UIFader fader = Helper.GetOrAddComponent<UIFader>(background);
+                if (fader)
                 {
-                    orAddComponent.SetMode(UIFader.Mode.UISingle);
+                    fader.SetMode(UIFader.Mode.UISingle);
                     // The dialog and the static reference are released only after the 0.5 second
                     // fade ends. If Show runs during the fade, it reuses the old instance, which is
                     // then kept.
-                    orAddComponent.OnComplete(() =>
+                    fader.OnComplete(() =>
                     {
                         if (!hiding)
                             return;
@@ -142,26 +142,26 @@ public sealed class UIUpgradeDialog : MonoBehaviour
                         if (onComplete != null)
                             onComplete();
                     });
-                    orAddComponent.BeginFade(ZALVATIA.EasingFunctions.EaseType.CubicEaseIn, 1f, 0.0f, 0.5f, 0.0f);
+                    fader.BeginFade(ZALVATIA.EasingFunctions.EaseType.CubicEaseIn, 1f, 0.0f, 0.5f, 0.0f);
                 }
             }
             
-            UIGrid componentInChildren2 = Helper.FindInChildren<UIGrid>(dialog, "Grid:Dialog");
-            if ((UnityEngine.Object) componentInChildren2 != null)
+            UIGrid grid = Helper.FindInChildren<UIGrid>(dialog, "Grid:Dialog");
+            if ((UnityEngine.Object) grid != null)
             {
-                UIFader orAddComponent2 = Helper.GetOrAddComponent<UIFader>(componentInChildren2);
-                if (orAddComponent2)
-                    orAddComponent2.BeginFade(ZALVATIA.EasingFunctions.EaseType.CubicEaseIn, 1f, 0.0f, 0.15f, 0.0f);
-                UIScaler orAddComponent3 = Helper.GetOrAddComponent<UIScaler>(componentInChildren2);
-                if (orAddComponent3)
-                    orAddComponent3.BeginScaleOut(0.15f, 0f);
+                UIFader gridFader = Helper.GetOrAddComponent<UIFader>(grid);
+                if (gridFader)
+                    gridFader.BeginFade(ZALVATIA.EasingFunctions.EaseType.CubicEaseIn, 1f, 0.0f, 0.15f, 0.0f);
+                UIScaler gridScaler = Helper.GetOrAddComponent<UIScaler>(grid);
+                if (gridScaler)
+                    gridScaler.BeginScaleOut(0.15f, 0f);
             }
-            UI3DScaler componentInChildren3 = dialog.GetComponentInChildren<UI3DScaler>();
-            if (componentInChildren3)
+            UI3DScaler background3D = dialog.GetComponentInChildren<UI3DScaler>();
+            if (background3D)
             {
-                UIScaler orAddComponent4 = Helper.GetOrAddComponent<UIScaler>(componentInChildren3);
-                if (orAddComponent4)
-                    orAddComponent4.BeginScale(ZALVATIA.EasingFunctions.EaseType.CubicEaseIn, 1f, 0.01f, 0.15f, 0f);
+                UIScaler scaler = Helper.GetOrAddComponent<UIScaler>(background3D);
+                if (scaler)
+                    scaler.BeginScale(ZALVATIA.EasingFunctions.EaseType.CubicEaseIn, 1f, 0.01f, 0.15f, 0f);
             }
             MenuMode_MainMenu.UpdateTutorialArrow();
             // Set after the animations have started, so a second Hide before destruction does
