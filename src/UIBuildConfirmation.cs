@@ -51,10 +51,10 @@ public class UIBuildConfirmation : MonoBehaviour
 		this.processingBuildRequest = false;
 		this.buttonOK.InstallEventHandlers();
 		this.buttonCancel.InstallEventHandlers();
-		UIFader orAddComponent = Helper.GetOrAddComponent<UIFader>(this);
-		if (orAddComponent != null)
+		UIFader fader = Helper.GetOrAddComponent<UIFader>(this);
+		if (fader != null)
 		{
-			orAddComponent.BeginFade(ZALVATIA.EasingFunctions.EaseType.BackEaseOut, 0f, 1f, 0.33f, 0f);
+			fader.BeginFade(ZALVATIA.EasingFunctions.EaseType.BackEaseOut, 0f, 1f, 0.33f, 0f);
 		}
 		UIBuildConfirmation.instance = this;
 	}
@@ -93,12 +93,12 @@ public class UIBuildConfirmation : MonoBehaviour
 					{
 						resourceErrorType = buildingCardDefinition.CanBuild();
 					}
-					ResourceErrorType resourceErrorType2 = resourceErrorType;
-					if (resourceErrorType2 != ResourceErrorType.None)
+					ResourceErrorType errorType = resourceErrorType;
+					if (errorType != ResourceErrorType.None)
 					{
-						if (resourceErrorType2 != ResourceErrorType.InsufficientBuilders)
+						if (errorType != ResourceErrorType.InsufficientBuilders)
 						{
-							if (resourceErrorType2 != ResourceErrorType.InsufficientFunds)
+							if (errorType != ResourceErrorType.InsufficientFunds)
 							{
 								Debug.LogError("CANNOT BUILD : " + resourceErrorType);
 							}
@@ -109,17 +109,17 @@ public class UIBuildConfirmation : MonoBehaviour
 								if (modalPurchaseResourceDialog != null)
 								{
 									List<CommodityAmount> buildCost = buildingCardDefinition.GetBuildCost();
-									List<string> list = new List<string>();
-									int num = 0;
+									List<string> errorList = new List<string>();
+									int hardCurrency = 0;
 									// Sums each missing amount converted to gems, e.g. 500 gold
 									// short adds GoldToHard(500); commodities other than the four
 									// named are listed but add nothing to the gem total.
 									foreach (CommodityAmount commodityAmount in buildCost)
 									{
-										int num2 = Mathf.Max(0, commodityAmount.Amount - MonoSingletonAuto<ProfileManager>.Instance.Commodity(commodityAmount.Commodity));
-										if (num2 > 0)
+										int missingFunds = Mathf.Max(0, commodityAmount.Amount - MonoSingletonAuto<ProfileManager>.Instance.Commodity(commodityAmount.Commodity));
+										if (missingFunds > 0)
 										{
-											list.Add(string.Format("{0}:{1}", commodityAmount.Commodity, num2));
+											errorList.Add(string.Format("{0}:{1}", commodityAmount.Commodity, missingFunds));
 											string commodity = commodityAmount.Commodity;
 											if (commodity != null)
 											{
@@ -131,29 +131,29 @@ public class UIBuildConfirmation : MonoBehaviour
 														{
 															if (commodity == "commodityGem")
 															{
-																num += num2;
+																hardCurrency += missingFunds;
 															}
 														}
 														else
 														{
-															num += MetaConstsManager.ElixirToHard(num2);
+															hardCurrency += MetaConstsManager.ElixirToHard(missingFunds);
 														}
 													}
 													else
 													{
-														num += MetaConstsManager.OilToHard(num2);
+														hardCurrency += MetaConstsManager.OilToHard(missingFunds);
 													}
 												}
 												else
 												{
-													num += MetaConstsManager.GoldToHard(num2);
+													hardCurrency += MetaConstsManager.GoldToHard(missingFunds);
 												}
 											}
 										}
 									}
 									modalPurchaseResourceDialog.SetActionHandler(new Action<UIControl>(this.DoBuild), true);
 									modalPurchaseResourceDialog.SetCloseHandler(new Action<UIControl>(this.OnBuildCancel), true);
-									modalPurchaseResourceDialog.InvokeDialog(list, string.Format("commodityGem:{0}", num));
+									modalPurchaseResourceDialog.InvokeDialog(errorList, string.Format("commodityGem:{0}", hardCurrency));
 								}
 							}
 						}
@@ -189,18 +189,18 @@ public class UIBuildConfirmation : MonoBehaviour
 			GridCell gridCell = MonoSingletonAuto<LevelBuilder>.Instance.GetGridCell(location);
 			if (gridCell != null && gridCell.BuildingObj != null)
 			{
-				int num = MonoSingletonAuto<ProfileManager>.Instance.cards.FindIndex((MetaCard x) => x == CardDefinitionManager.fakeCard);
-				if (num != -1)
+				int fakeCardIndex = MonoSingletonAuto<ProfileManager>.Instance.cards.FindIndex((MetaCard x) => x == CardDefinitionManager.fakeCard);
+				if (fakeCardIndex != -1)
 				{
-					List<GridCell> list = new List<GridCell>();
-					bool flag = gridCell.IsLayoutValid(gridCell, list);
-					for (int i = 0; i < list.Count; i++)
+					List<GridCell> layout = new List<GridCell>();
+					bool layoutIsValid = gridCell.IsLayoutValid(gridCell, layout);
+					for (int i = 0; i < layout.Count; i++)
 					{
-						list[i].SetGroundHeightTemporary(list[i].GetGroundHeight(false));
+						layout[i].SetGroundHeightTemporary(layout[i].GetGroundHeight(false));
 					}
 					MonoSingleton<UIGame>.Instance.HideSelection(true);
 					gridCell.DestroyBuilding(MonoSingletonAuto<MapEditorManager>.Instance.EditorIslandCards(true));
-					MonoSingletonAuto<ProfileManager>.Instance.cards.RemoveAt(num);
+					MonoSingletonAuto<ProfileManager>.Instance.cards.RemoveAt(fakeCardIndex);
 					MonoSingletonAuto<ProfileManager>.Instance.CardsDirty = true;
 					MonoSingleton<UIGame>.Instance.LockSelection = false;
 					Fabric.EventManager.Instance.PostEvent("Hud/InsufficientFunds", base.gameObject);
@@ -277,8 +277,8 @@ public class UIBuildConfirmation : MonoBehaviour
 					{
 						// The real card is taken from the first new card of type "building"
 						// returned by the server; without one this counts as an error.
-						MetaCard newCardByType = this.GetNewCardByType("building");
-						if (newCardByType == null)
+						MetaCard newCard = this.GetNewCardByType("building");
+						if (newCard == null)
 						{
 							del(true);
 							this.processingBuildRequest = false;
@@ -287,17 +287,17 @@ public class UIBuildConfirmation : MonoBehaviour
 						{
 							// The placeholder card is removed only after the server accepted the
 							// build.
-							int num = MonoSingletonAuto<ProfileManager>.Instance.cards.FindIndex((MetaCard x) => x == CardDefinitionManager.fakeCard);
-							if (num != -1)
+							int fakeCardIndex = MonoSingletonAuto<ProfileManager>.Instance.cards.FindIndex((MetaCard x) => x == CardDefinitionManager.fakeCard);
+							if (fakeCardIndex != -1)
 							{
-								MonoSingletonAuto<ProfileManager>.Instance.cards.RemoveAt(num);
+								MonoSingletonAuto<ProfileManager>.Instance.cards.RemoveAt(fakeCardIndex);
 								MonoSingletonAuto<ProfileManager>.Instance.CardsDirty = true;
 							}
 							Fabric.EventManager.Instance.PostEvent("Hud/Structure/Begin_Construction", gridCell.gameObject);
-							UICanvasDrawer component = gridCell.BuildingObj.GetComponent<UICanvasDrawer>();
-							if (component != null)
+							UICanvasDrawer canvasDrawer = gridCell.BuildingObj.GetComponent<UICanvasDrawer>();
+							if (canvasDrawer != null)
 							{
-								UnityEngine.Object.Destroy(component);
+								UnityEngine.Object.Destroy(canvasDrawer);
 							}
 							string groundOverrideCode = gridCell.GetGroundOverrideCode(MonoSingletonAuto<MapEditorManager>.Instance.EditorIslandCards(true));
 							if (groundOverrideCode != gridCell.GetGroundCode())
@@ -306,24 +306,24 @@ public class UIBuildConfirmation : MonoBehaviour
 							}
 							// The ground offset is read before baking the height and subtracted
 							// afterwards, so the building keeps its place in the world.
-							Vector3 localPosition = gridCell.GroundObj.transform.localPosition;
+							Vector3 groundOffset = gridCell.GroundObj.transform.localPosition;
 							gridCell.BakeGroundHeight();
-							gridCell.BuildingObj.transform.localPosition -= localPosition;
-							MonoSingleton<UIGame>.Instance.UpdateSelectedCard(newCardByType);
+							gridCell.BuildingObj.transform.localPosition -= groundOffset;
+							MonoSingleton<UIGame>.Instance.UpdateSelectedCard(newCard);
 							// Walls skip the layout overlay and the context panel.
 							if (definition.buildingSubType != "Wall")
 							{
 								MonoSingleton<UIGame>.Instance.ShowLayout(true, true);
 							}
-							ResourceItem component2 = gridCell.BuildingObj.GetComponent<ResourceItem>();
-							if (component2 != null)
+							ResourceItem resourceItem = gridCell.BuildingObj.GetComponent<ResourceItem>();
+							if (resourceItem != null)
 							{
-								component2.LinkToCard(newCardByType);
+								resourceItem.LinkToCard(newCard);
 							}
 							BuildingController buildingController = gridCell.BuildingController;
 							if (buildingController != null)
 							{
-								buildingController.LinkToCard(newCardByType);
+								buildingController.LinkToCard(newCard);
 							}
 							if (definition.buildingSubType != "Wall")
 							{
