@@ -35,8 +35,8 @@ public class CartelViewUI
 		{
 			this.parentObject = parentObject;
 			CreateAndBind(uiParent);
-			UIElement component = goPanel.GetComponent<UIElement>();
-			Helper.SetClipMethod(component, UIElement.ClipMethodType.Partial, true);
+			UIElement uiElt = goPanel.GetComponent<UIElement>();
+			Helper.SetClipMethod(uiElt, UIElement.ClipMethodType.Partial, true);
 		}
 
 		public void Populate(MetaCartelMember memberData, int position)
@@ -44,13 +44,13 @@ public class CartelViewUI
 			this.memberData = memberData;
 			// The local player's row uses live trophies and league from the profile instead of the
 			// member record, which may be older.
-			bool flag = memberData.ProfileID == MonoSingletonAuto<ProfileManager>.Instance.GetAnalID();
-			int trophies = ((!flag) ? memberData.Trophies : MonoSingletonAuto<ProfileManager>.Instance.Trophies());
-			int num = ((!flag) ? memberData.League : MonoSingletonAuto<ProfileManager>.Instance.PersonalLeague());
+			bool isLocalPlayer = memberData.ProfileID == MonoSingletonAuto<ProfileManager>.Instance.GetAnalID();
+			int trophies = ((!isLocalPlayer) ? memberData.Trophies : MonoSingletonAuto<ProfileManager>.Instance.Trophies());
+			int league = ((!isLocalPlayer) ? memberData.League : MonoSingletonAuto<ProfileManager>.Instance.PersonalLeague());
 			// Passes true for the menu button only if GetMenuOptions returns something. The
 			// player's own row in their own cartel can still show a menu if the permit table
 			// allows it.
-			Populate(memberData.Name, num, new MetaUTF8String(MenuMode_Helpers.GetCartelRankAsText(memberData.Rank)), null, string.Empty, memberData.XP, trophies, memberData.ProfileID, memberData.FaceBookID, memberData.VIPTokens, string.Format("{0}.", position), GetMenuOptions() != MenuOptions.None);
+			Populate(memberData.Name, league, new MetaUTF8String(MenuMode_Helpers.GetCartelRankAsText(memberData.Rank)), null, string.Empty, memberData.XP, trophies, memberData.ProfileID, memberData.FaceBookID, memberData.VIPTokens, string.Format("{0}.", position), GetMenuOptions() != MenuOptions.None);
 		}
 
 		private void OnServerResponseRequestChangeCartelMemberRank(bool errorOccurred)
@@ -230,43 +230,43 @@ public class CartelViewUI
 			ModalPopupMenuDialog modalPopupMenuDialog = ModalPopupMenuDialog.FetchDialog();
 			if (modalPopupMenuDialog != null)
 			{
-				List<KeyValuePair<string, Action<UIControl>>> list = new List<KeyValuePair<string, Action<UIControl>>>();
+				List<KeyValuePair<string, Action<UIControl>>> buttons = new List<KeyValuePair<string, Action<UIControl>>>();
 				MenuOptions menuOptions = GetMenuOptions();
 				if ((menuOptions & MenuOptions.DemoteToMember) != 0)
 				{
-					list.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_DemoteToMember"), OnMenuDemoteToMember));
+					buttons.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_DemoteToMember"), OnMenuDemoteToMember));
 				}
 				if ((menuOptions & MenuOptions.PromoteToElder) != 0)
 				{
-					list.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_PromoteToElder"), OnMenuPromoteToElder));
+					buttons.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_PromoteToElder"), OnMenuPromoteToElder));
 				}
 				if ((menuOptions & MenuOptions.PromoteToLeader) != 0)
 				{
-					list.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_PromoteToLeader"), OnMenuPromoteToLeader));
+					buttons.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_PromoteToLeader"), OnMenuPromoteToLeader));
 				}
 				if ((menuOptions & MenuOptions.Kick) != 0)
 				{
-					list.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_Kick"), OnMenuKick));
+					buttons.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_Kick"), OnMenuKick));
 				}
 				if ((menuOptions & MenuOptions.ViewBase) != 0)
 				{
-					list.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_ViewBase"), OnMenuViewBase));
+					buttons.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_ViewBase"), OnMenuViewBase));
 				}
 				if ((menuOptions & MenuOptions.TestPVPSafehouse) != 0)
 				{
-					list.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_TestPVPSafehouse"), OnMenuTestPVPSafehouse));
+					buttons.Add(new KeyValuePair<string, Action<UIControl>>(TextManager.Msg("CARTEL_PopUpMenu_TestPVPSafehouse"), OnMenuTestPVPSafehouse));
 				}
-				TimeSpan timeSpan = memberData.LastActive.SpanFromServer();
-				string text = string.Empty;
+				TimeSpan timeSinceActive = memberData.LastActive.SpanFromServer();
+				string lastOnlineText = string.Empty;
 				// Values of 10000 days or more hide the "last online" line. This keeps a missing
 				// or far-off timestamp from being shown as an age.
-				if (timeSpan.TotalDays < 10000.0)
+				if (timeSinceActive.TotalDays < 10000.0)
 				{
-					string arg = MenuMode_Helpers.FormatTimeAgo(timeSpan);
-					text = TextManager.Msg("CARTEL_PopUpMenu_LastOnline").Replace("<VALUE>", arg);
+					string timeAgo = MenuMode_Helpers.FormatTimeAgo(timeSinceActive);
+					lastOnlineText = TextManager.Msg("CARTEL_PopUpMenu_LastOnline").Replace("<VALUE>", timeAgo);
 				}
-				Rect rect = UIUtility.CalculateRenderRect(buttonMenu.GetUIButton());
-				modalPopupMenuDialog.InvokeDialog(rect.center, uiSystemTextName.Text, list, text);
+				Rect screenRect = UIUtility.CalculateRenderRect(buttonMenu.GetUIButton());
+				modalPopupMenuDialog.InvokeDialog(screenRect.center, uiSystemTextName.Text, buttons, lastOnlineText);
 			}
 		}
 	}
@@ -374,30 +374,30 @@ public class CartelViewUI
 			// Fades alpha up by deltaTime over the duration from the config, so the fade takes
 			// that many seconds from 0. The trophy text alpha drives every detail element, which
 			// relies on ClearCartelDetails setting them all to 0 together.
-			float num = uiTextBlockTrophies.FontColour.a + Time.deltaTime / MetaConstsManager.metaConsts.uiElementGenericFadeInDuration;
-			if (num >= 1f)
+			float detailsAlpha = uiTextBlockTrophies.FontColour.a + Time.deltaTime / MetaConstsManager.metaConsts.uiElementGenericFadeInDuration;
+			if (detailsAlpha >= 1f)
 			{
-				num = 1f;
+				detailsAlpha = 1f;
 				fadeInDetails = false;
 			}
-			uiTextBlockTrophies.FontColour = SetAlpha(uiTextBlockTrophies.FontColour, num);
-			uiTextBlockMembers.FontColour = SetAlpha(uiTextBlockMembers.FontColour, num);
-			uiTextBlockRequiredTrophy.FontColour = SetAlpha(uiTextBlockRequiredTrophy.FontColour, num);
-			uiSystemTextMotto.FontColour = SetAlpha(uiSystemTextMotto.FontColour, num);
-			uiImageClanMinTrophy.VertexColour = SetAlpha(uiImageClanMinTrophy.VertexColour, num);
-			uiImageClanTrophies.VertexColour = SetAlpha(uiImageClanTrophies.VertexColour, num);
+			uiTextBlockTrophies.FontColour = SetAlpha(uiTextBlockTrophies.FontColour, detailsAlpha);
+			uiTextBlockMembers.FontColour = SetAlpha(uiTextBlockMembers.FontColour, detailsAlpha);
+			uiTextBlockRequiredTrophy.FontColour = SetAlpha(uiTextBlockRequiredTrophy.FontColour, detailsAlpha);
+			uiSystemTextMotto.FontColour = SetAlpha(uiSystemTextMotto.FontColour, detailsAlpha);
+			uiImageClanMinTrophy.VertexColour = SetAlpha(uiImageClanMinTrophy.VertexColour, detailsAlpha);
+			uiImageClanTrophies.VertexColour = SetAlpha(uiImageClanTrophies.VertexColour, detailsAlpha);
 		}
 		if (fadeInMembers)
 		{
 			// The shutter set to opaque in PrePopulate fades to 0 over the same duration,
 			// revealing the member list.
-			float num2 = uiBorderMembersShutter.Colour.a - Time.deltaTime / MetaConstsManager.metaConsts.uiElementGenericFadeInDuration;
-			if (num2 <= 0f)
+			float shutterAlpha = uiBorderMembersShutter.Colour.a - Time.deltaTime / MetaConstsManager.metaConsts.uiElementGenericFadeInDuration;
+			if (shutterAlpha <= 0f)
 			{
-				num2 = 0f;
+				shutterAlpha = 0f;
 				fadeInMembers = false;
 			}
-			uiBorderMembersShutter.Colour = SetAlpha(uiBorderMembersShutter.Colour, num2);
+			uiBorderMembersShutter.Colour = SetAlpha(uiBorderMembersShutter.Colour, shutterAlpha);
 		}
 	}
 
@@ -451,28 +451,28 @@ public class CartelViewUI
 		// Any one of them being true makes it visible.
 		if (MonoSingletonAuto<ProfileManager>.Instance.CartelData.InternalID == MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID)
 		{
-			bool flag = false;
-			bool flag2 = false;
-			bool flag3 = false;
+			bool permit8 = false;
+			bool permit7 = false;
+			bool permit6 = false;
 			switch (MonoSingletonAuto<ProfileManager>.Instance.CartelMember.Rank)
 			{
 			case MetaCartelRank.Elder:
-				flag = MetaConstsManager.metaConsts.cartelElderPermit[8];
-				flag2 = MetaConstsManager.metaConsts.cartelElderPermit[7];
-				flag3 = MetaConstsManager.metaConsts.cartelElderPermit[6];
+				permit8 = MetaConstsManager.metaConsts.cartelElderPermit[8];
+				permit7 = MetaConstsManager.metaConsts.cartelElderPermit[7];
+				permit6 = MetaConstsManager.metaConsts.cartelElderPermit[6];
 				break;
 			case MetaCartelRank.Leader:
-				flag = MetaConstsManager.metaConsts.cartelLeaderPermit[8];
-				flag2 = MetaConstsManager.metaConsts.cartelLeaderPermit[7];
-				flag3 = MetaConstsManager.metaConsts.cartelLeaderPermit[6];
+				permit8 = MetaConstsManager.metaConsts.cartelLeaderPermit[8];
+				permit7 = MetaConstsManager.metaConsts.cartelLeaderPermit[7];
+				permit6 = MetaConstsManager.metaConsts.cartelLeaderPermit[6];
 				break;
 			case MetaCartelRank.Member:
-				flag = MetaConstsManager.metaConsts.cartelMemberPermit[8];
-				flag2 = MetaConstsManager.metaConsts.cartelMemberPermit[7];
-				flag3 = MetaConstsManager.metaConsts.cartelMemberPermit[6];
+				permit8 = MetaConstsManager.metaConsts.cartelMemberPermit[8];
+				permit7 = MetaConstsManager.metaConsts.cartelMemberPermit[7];
+				permit6 = MetaConstsManager.metaConsts.cartelMemberPermit[6];
 				break;
 			}
-			buttonSettings.SetVisibility((!flag && !flag2 && !flag3) ? UIElement.VisibilityType.Collapsed : UIElement.VisibilityType.Visible);
+			buttonSettings.SetVisibility((!permit8 && !permit7 && !permit6) ? UIElement.VisibilityType.Collapsed : UIElement.VisibilityType.Visible);
 			buttonAction.SetText(TextManager.Msg("CARTEL_Details_LeaveButton"));
 			buttonAction.EnableButton();
 			buttonAction.SetActive(true);
@@ -560,11 +560,11 @@ public class CartelViewUI
 
 	private void ClearCartelMembers()
 	{
-		List<GameObject> list = Helper.FetchChildList(uiStackPanel.transform);
-		foreach (GameObject item in list)
+		List<GameObject> children = Helper.FetchChildList(uiStackPanel.transform);
+		foreach (GameObject child in children)
 		{
-			UIElement component = item.GetComponent<UIElement>();
-			uiStackPanel.DestroyChild(component);
+			UIElement childElement = child.GetComponent<UIElement>();
+			uiStackPanel.DestroyChild(childElement);
 		}
 		uiStackPanel.ForceUpdate();
 	}
@@ -701,12 +701,12 @@ public class CartelViewUI
 			}
 			else
 			{
-				ModalGenericDialog modalGenericDialog2 = ModalGenericDialog.FetchDialog();
-				if (modalGenericDialog2 != null)
+				ModalGenericDialog modalGenericDialog = ModalGenericDialog.FetchDialog();
+				if (modalGenericDialog != null)
 				{
-					modalGenericDialog2.SetActionHandler();
-					modalGenericDialog2.SetCloseHandler();
-					modalGenericDialog2.InvokeDialog(TextManager.Msg("CARTEL_NotEnoughTrophies_Title"), TextManager.Msg("CARTEL_NotEnoughTrophies_Message"), TextManager.Msg("CARTEL_NotEnoughTrophies_ButtonText"));
+					modalGenericDialog.SetActionHandler();
+					modalGenericDialog.SetCloseHandler();
+					modalGenericDialog.InvokeDialog(TextManager.Msg("CARTEL_NotEnoughTrophies_Title"), TextManager.Msg("CARTEL_NotEnoughTrophies_Message"), TextManager.Msg("CARTEL_NotEnoughTrophies_ButtonText"));
 				}
 			}
 		}
