@@ -1255,16 +1255,16 @@ public sealed class CameraManager : MonoSingletonAuto<CameraManager>
 
         if (hitShake.UpdateShake())
         {
-            Vector3 vector = hitShake.shakeOffset * shakeMult * shakeRotToPosScalar;
-            hitShake.vShake += vector.x * camera.transform.right;
-            hitShake.vShake += vector.y * camera.transform.up;
+            Vector3 hitOffset = hitShake.shakeOffset * shakeMult * shakeRotToPosScalar;
+            hitShake.vShake += hitOffset.x * camera.transform.right;
+            hitShake.vShake += hitOffset.y * camera.transform.up;
         }
 
         if (recoilShake.UpdateShake())
         {
-            Vector3 vector2 = recoilShake.shakeOffset * shakeMult * shakeRotToPosScalar;
-            hitShake.vShake += vector2.x * camera.transform.right;
-            hitShake.vShake += vector2.y * camera.transform.up;
+            Vector3 recoilOffset = recoilShake.shakeOffset * shakeMult * shakeRotToPosScalar;
+            hitShake.vShake += recoilOffset.x * camera.transform.right;
+            hitShake.vShake += recoilOffset.y * camera.transform.up;
         }
     }
 

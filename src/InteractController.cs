@@ -75,19 +75,19 @@ public class InteractController : MonoBehaviour
 
 	public bool CheckActivationOK(Vector3 vActivationPos)
 	{
-		Vector3 vector = base.transform.position;
+		Vector3 objectPosition = base.transform.position;
 		if (objectLocator != null)
 		{
-			vector = objectLocator.position;
+			objectPosition = objectLocator.position;
 		}
-		Vector3 vector2 = vActivationPos - vector;
+		Vector3 offset = vActivationPos - objectPosition;
 		if (rangeCheck2d)
 		{
-			vector2.y = 0f;
+			offset.y = 0f;
 		}
-		float num = vector2.sqrMagnitude;
+		float sqrDistance = offset.sqrMagnitude;
 		// Strictly less than: with range 3, a distance of exactly 3 fails.
-		if (num < interactRangeSQ)
+		if (sqrDistance < interactRangeSQ)
 		{
 			ActivateMe();
 			return true;

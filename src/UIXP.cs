@@ -27,11 +27,11 @@ public class UIXP : MonoBehaviour
 		imageFill = Helper.FindInChildren<UIImage>(base.gameObject, "Image:Fill");
 		textBlockLevel = Helper.FindInChildren<UITextBlock>(base.gameObject, "TextBlock: Level");
 		textBlockAmount = Helper.FindInChildren<UITextBlock>(base.gameObject, "TextBlock:Amount");
-		UIButton uibutton = Helper.FindInChildren<UIButton>(base.gameObject, "Button:Add");
-		if (uibutton != null)
+		UIButton addButton = Helper.FindInChildren<UIButton>(base.gameObject, "Button:Add");
+		if (addButton != null)
 		{
 			buttonAdd = new XUIButton();
-			buttonAdd.Bind(uibutton, OnAdd, XUIButton.StateType.AnimateBorderColours);
+			buttonAdd.Bind(addButton, OnAdd, XUIButton.StateType.AnimateBorderColours);
 			buttonAdd.InstallEventHandlers();
 		}
 		buttonToolTip = Helper.FindInChildren<UIButton>(base.gameObject, "Button:ToolTip");
@@ -95,15 +95,15 @@ public class UIXP : MonoBehaviour
 			// level by one. Several gained levels therefore play out one after another.
 			if (currentXPLevel < level)
 			{
-				float value = imageFill.FillAmount;
+				float startFraction = imageFill.FillAmount;
 				float fullFraction = 1f;
 				// Duration equals the distance left, so a full bar always takes one second.
-				float time = Mathf.Abs(fullFraction - value);
+				float duration = Mathf.Abs(fullFraction - startFraction);
 				tweening = true;
 				LeanTween.value(base.gameObject, delegate(float x)
 				{
 					imageFill.FillAmount = x;
-				}, value, fullFraction, time).setEase(LeanTweenType.linear).setOnComplete((Action)delegate
+				}, startFraction, fullFraction, duration).setEase(LeanTweenType.linear).setOnComplete((Action)delegate
 				{
 					tweening = false;
 					imageFill.FillAmount = 0f;
@@ -113,14 +113,14 @@ public class UIXP : MonoBehaviour
 			}
 			else if (targetFraction > imageFill.FillAmount)
 			{
-				float value2 = imageFill.FillAmount;
+				float startFraction = imageFill.FillAmount;
 				float endFraction = targetFraction;
-				float time2 = Mathf.Abs(endFraction - value2);
+				float duration = Mathf.Abs(endFraction - startFraction);
 				tweening = true;
 				LeanTween.value(base.gameObject, delegate(float x)
 				{
 					imageFill.FillAmount = x;
-				}, value2, endFraction, time2).setEase(LeanTweenType.linear).setOnComplete((Action)delegate
+				}, startFraction, endFraction, duration).setEase(LeanTweenType.linear).setOnComplete((Action)delegate
 				{
 					tweening = false;
 				});
@@ -138,11 +138,11 @@ public class UIXP : MonoBehaviour
 
 	private void OnAdd(UIControl control)
 	{
-		List<ModalPurchaseListDialog.PurchaseItem> list = new List<ModalPurchaseListDialog.PurchaseItem>();
+		List<ModalPurchaseListDialog.PurchaseItem> purchaseOptions = new List<ModalPurchaseListDialog.PurchaseItem>();
 		string[] playerXPPurchaseItems = MetaConstsManager.metaConsts.playerXPPurchaseItems;
-		foreach (string text in playerXPPurchaseItems)
+		foreach (string purchaseUID in playerXPPurchaseItems)
 		{
-			PurchaseItem purchaseItem = MonoSingletonAuto<MetaPurchaseManager>.Instance.GetPurchaseItem(text);
+			PurchaseItem purchaseItem = MonoSingletonAuto<MetaPurchaseManager>.Instance.GetPurchaseItem(purchaseUID);
 			if (purchaseItem != null)
 			{
 				// Only the first item of each purchase entry is read, and it must have the form
@@ -152,14 +152,14 @@ public class UIXP : MonoBehaviour
 				if (itemParts.Length == 2 && itemParts[0] == "commodityXP")
 				{
 					ModalPurchaseListDialog.PurchaseItem xpItem = new ModalPurchaseListDialog.PurchaseItem();
-					xpItem.purchaseUID = text;
+					xpItem.purchaseUID = purchaseUID;
 					xpItem.goPanel = MonoSingleton<MenuController>.Instance.uiPrefabs.prefabPurchasePanel_XP;
 					xpItem.promptText = TextManager.Msg("HEROPURCHASE_XP_Prompt").Replace("<VALUE>", MenuMode_Helpers.FormatNumber(Convert.ToInt32(itemParts[1])));
 					xpItem.iconAtlas = MonoSingleton<MenuController>.Instance.uiAtlases.atlasHeroItems;
 					xpItem.iconAtlasSprite = purchaseItem.cardIcon;
 					xpItem.commodity = purchaseItem.costs[0];
 					xpItem.onPurchase = OnPurchaseXP;
-					list.Add(xpItem);
+					purchaseOptions.Add(xpItem);
 				}
 			}
 		}
@@ -168,26 +168,26 @@ public class UIXP : MonoBehaviour
 		if (MetaConstsManager.metaConsts.advertXPReward != null && MetaConstsManager.metaConsts.advertXPReward.Length == 1 && MonoSingleton<MenuController>.Instance.VideoAdEnabled())
 		{
 			string[] rewardParts = MetaConstsManager.metaConsts.advertXPReward[0].Split(':');
-			if (rewardParts.Length == 2 && rewardParts[0] == "commodityXP" && int.TryParse(rewardParts[1], out var result))
+			if (rewardParts.Length == 2 && rewardParts[0] == "commodityXP" && int.TryParse(rewardParts[1], out var xpAmount))
 			{
 				ModalPurchaseListDialog.PurchaseItem adItem = new ModalPurchaseListDialog.PurchaseItem();
 				// This reserved id sends OnPurchaseXP down the ad path, not a store purchase.
 				adItem.purchaseUID = "__adBased";
 				adItem.goPanel = MonoSingleton<MenuController>.Instance.uiPrefabs.prefabPurchasePanel_XP;
-				adItem.promptText = TextManager.Msg("HEROPURCHASE_XP_Prompt").Replace("<VALUE>", MenuMode_Helpers.FormatNumber(result));
+				adItem.promptText = TextManager.Msg("HEROPURCHASE_XP_Prompt").Replace("<VALUE>", MenuMode_Helpers.FormatNumber(xpAmount));
 				adItem.iconAtlas = MonoSingleton<MenuController>.Instance.uiAtlases.atlasHeroItems;
 				adItem.iconAtlasSprite = string.Empty;
 				adItem.commodity = "commodityViewAd";
 				adItem.onPurchase = OnPurchaseXP;
-				list.Add(adItem);
+				purchaseOptions.Add(adItem);
 			}
 		}
 		// No dialog is shown when nothing can be offered.
-		if (list.Count <= 0)
+		if (purchaseOptions.Count <= 0)
 		{
 			return;
 		}
-		ModalPurchaseListDialog.InvokeAsync(list, false, TextManager.Msg("HEROPURCHASE_Title"), null, TextManager.Msg("HEROPURCHASE_ButtonText_Attributes"), delegate
+		ModalPurchaseListDialog.InvokeAsync(purchaseOptions, false, TextManager.Msg("HEROPURCHASE_Title"), null, TextManager.Msg("HEROPURCHASE_ButtonText_Attributes"), delegate
 		{
 			MenuController.TransitionToMode(MenuController.MenuModes.attributes);
 		}, TextManager.Msg("HEROPURCHASE_ButtonText_Settings"), delegate
