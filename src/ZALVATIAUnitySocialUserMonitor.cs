@@ -83,8 +83,8 @@ public sealed class ZALVATIAUnitySocialUserMonitor : MonoBehaviour
 		case ZALVATIAUnitySocialUserMonitor.CheckStage.WaitProfilePermutationResult:
 			if (this.HasResultArrived() && this.CanProcessProfilePermutationResult())
 			{
-				bool flag = this.ResolveProfilePermutationResult();
-				if (flag)
+				bool dialogShown = this.ResolveProfilePermutationResult();
+				if (dialogShown)
 				{
 					this.SetNextStage(ZALVATIAUnitySocialUserMonitor.CheckStage.WaitingDialogComplete);
 				}
@@ -296,27 +296,27 @@ public sealed class ZALVATIAUnitySocialUserMonitor : MonoBehaviour
 		// stored hash.
 		this.CacheProfilePermutation(profilePermutation, this.workingUserID);
 		Debug.Log("[ZALVATIAUnitySocialUserMonitor] Processing user change (" + this.workingUserID + ") profile permutation= " + profilePermutation);
-		bool result;
+		bool dialogShown;
 		// Only 4, 5 and 7 show a dialog; returning true holds the flow in WaitingDialogComplete.
 		switch (profilePermutation)
 		{
 		case 4:
-			result = true;
+			dialogShown = true;
 			this.ShowProfileError4Dialog(ProfileManager.LoginHandlerUnitySocial.LoginParams);
 			break;
 		case 5:
-			result = true;
+			dialogShown = true;
 			this.ShowProfileError5Dialog(ProfileManager.LoginHandlerUnitySocial.LoginParams);
 			break;
 		case 7:
-			result = true;
+			dialogShown = true;
 			this.ShowProfileError7Dialog(ProfileManager.LoginHandlerUnitySocial.LoginParams);
 			break;
 		default:
-			result = false;
+			dialogShown = false;
 			break;
 		}
-		return result;
+		return dialogShown;
 	}
 
 	/// <summary>
@@ -338,11 +338,11 @@ public sealed class ZALVATIAUnitySocialUserMonitor : MonoBehaviour
 		{
 			if (PlayerPrefsHelper.ContainsKey("Perm36"))
 			{
-				string arg = MonoSingletonAuto<ProfileManager>.Instance.GetLoginHandlerAuthProvider();
-				string text = string.Format("{0}:{1}", arg, authID);
-				string d = ServerDataManager.GetD5(text);
-				string @string = PlayerPrefsHelper.ReadString("Perm36", string.Empty);
-				if (d == @string)
+				string loginHandlerAuthProvider = MonoSingletonAuto<ProfileManager>.Instance.GetLoginHandlerAuthProvider();
+				string providerAuthID = string.Format("{0}:{1}", loginHandlerAuthProvider, authID);
+				string hash = ServerDataManager.GetD5(providerAuthID);
+				string storedHash = PlayerPrefsHelper.ReadString("Perm36", string.Empty);
+				if (hash == storedHash)
 				{
 					Debug.Log(string.Concat(new object[]
 					{
@@ -351,7 +351,7 @@ public sealed class ZALVATIAUnitySocialUserMonitor : MonoBehaviour
 						"; authID=",
 						authID,
 						"; hash=",
-						d,
+						hash,
 						"; result=6"
 					}));
 					return 6;
@@ -363,17 +363,17 @@ public sealed class ZALVATIAUnitySocialUserMonitor : MonoBehaviour
 
 	private void CacheProfilePermutation(int perm, string authID)
 	{
-		string text = string.Empty;
+		string hash = string.Empty;
 		if (!string.IsNullOrEmpty(authID))
 		{
 			if (perm == 3 || perm == 6)
 			{
-				string arg = MonoSingletonAuto<ProfileManager>.Instance.GetLoginHandlerAuthProvider();
-				string text2 = string.Format("{0}:{1}", arg, authID);
-				text = ServerDataManager.GetD5(text2);
+				string loginHandlerAuthProvider = MonoSingletonAuto<ProfileManager>.Instance.GetLoginHandlerAuthProvider();
+				string providerAuthID = string.Format("{0}:{1}", loginHandlerAuthProvider, authID);
+				hash = ServerDataManager.GetD5(providerAuthID);
 			}
 		}
-		PlayerPrefsHelper.WriteString("Perm36", text);
+		PlayerPrefsHelper.WriteString("Perm36", hash);
 		// Saves at once so the cached entry survives the restart that may follow.
 		PlayerPrefs.Save();
 		Debug.Log(string.Concat(new object[]
@@ -383,7 +383,7 @@ public sealed class ZALVATIAUnitySocialUserMonitor : MonoBehaviour
 			"; authID=",
 			authID,
 			"; Perm36Hash=",
-			text
+			hash
 		}));
 	}
 
