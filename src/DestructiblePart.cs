@@ -20,9 +20,9 @@ public class DestructiblePart : MonoBehaviour
 		{
 			if (parentScene == null)
 			{
-				for (Transform transform = base.transform.parent; transform != null && parentScene == null; transform = transform.parent)
+				for (Transform ancestor = base.transform.parent; ancestor != null && parentScene == null; ancestor = ancestor.parent)
 				{
-					parentScene = transform.gameObject.GetComponent<DestructibleScene>();
+					parentScene = ancestor.gameObject.GetComponent<DestructibleScene>();
 				}
 			}
 			return parentScene;
@@ -41,9 +41,9 @@ public class DestructiblePart : MonoBehaviour
 
 	public void Hit(HitInfo hit)
 	{
-		int num = currentState;
+		int stateBeforeHit = currentState;
 		float damageToApply = 0.5f;
-		bool flag = false;
+		bool partDestroyed = false;
 		// Uses the field directly, so ParentScene must already have been resolved (Start does
 		// this).
 		parentScene.OnHit(hit);
@@ -60,22 +60,22 @@ public class DestructiblePart : MonoBehaviour
 			{
 				break;
 			}
-			bool flag2 = currentState < partStates.Count - 1;
-			destructiblePartState.DestroyPart(flag2);
-			if (!flag2)
+			bool hasNextState = currentState < partStates.Count - 1;
+			destructiblePartState.DestroyPart(hasNextState);
+			if (!hasNextState)
 			{
-				flag = true;
+				partDestroyed = true;
 				isDestroyed = true;
 				break;
 			}
 			currentState++;
 		}
 		// Enables the new stage only if at least one stage broke during this hit.
-		if (num != currentState)
+		if (stateBeforeHit != currentState)
 		{
 			partStates[currentState].EnablePart();
 		}
-		if (flag)
+		if (partDestroyed)
 		{
 			ParentScene.OnPartDestroyed();
 		}
@@ -93,22 +93,22 @@ public class DestructiblePart : MonoBehaviour
 	public List<DestructiblePartState> DoEnumeratePartStates()
 	{
 		int childCount = base.transform.childCount;
-		int num = 0;
-		List<DestructiblePartState> list = new List<DestructiblePartState>();
-		foreach (Transform item in base.transform)
+		int nextIndex = 0;
+		List<DestructiblePartState> states = new List<DestructiblePartState>();
+		foreach (Transform child in base.transform)
 		{
-			for (int i = num; i < childCount; i++)
+			for (int i = nextIndex; i < childCount; i++)
 			{
-				if (item.gameObject.name.IndexOf(num + "_") == 0)
+				if (child.gameObject.name.IndexOf(nextIndex + "_") == 0)
 				{
-					DestructiblePartState item2 = new DestructiblePartState(item.gameObject, this);
-					list.Add(item2);
-					num++;
+					DestructiblePartState partState = new DestructiblePartState(child.gameObject, this);
+					states.Add(partState);
+					nextIndex++;
 					break;
 				}
 			}
 		}
-		return list;
+		return states;
 	}
 
 	private void ReparentColliders()
