@@ -224,26 +224,26 @@ public class AIAction
 
 	public string BasicStatus()
 	{
-		string text = "NO LOGIC MODE";
+		string logicModeName = "NO LOGIC MODE";
 		if (this.logicController != null)
 		{
-			text = ((AIBrainManager.ActionModes)this.logicController.CurrentMode).ToString();
+			logicModeName = ((AIBrainManager.ActionModes)this.logicController.CurrentMode).ToString();
 		}
-		string text2 = string.Format("[{0}]", this.ActionWeight());
+		string weightLabel = string.Format("[{0}]", this.ActionWeight());
 		// For example, a weight of 1075 shows as "[1075]", while 99999 shows as "[FActv]".
 		if (this.ActionWeight() == 99999)
 		{
-			text2 = "[FActv]";
+			weightLabel = "[FActv]";
 		}
 		else if (this.ActionWeight() == 999999)
 		{
-			text2 = "[FExcl]";
+			weightLabel = "[FExcl]";
 		}
 		else if (this.ActionWeight() == -99999)
 		{
-			text2 = "[Remove]";
+			weightLabel = "[Remove]";
 		}
-		return string.Format("{0} {1} Logic '{2}'", text2, this.ActionName(), text);
+		return string.Format("{0} {1} Logic '{2}'", weightLabel, this.ActionName(), logicModeName);
 	}
 
 	public virtual string ActionStatus()

@@ -29,14 +29,14 @@ public class AIAction_DeathRagdoll : AIAction_Death
 	/// </summary>
 	protected override int EvaluateWeight()
 	{
-		int num = base.EvaluateWeight();
-		if (num > 0)
+		int weight = base.EvaluateWeight();
+		if (weight > 0)
 		{
 			this.ownerBrain.okToShoot = false;
 			this.ownerBrain.DisableTargetMarkers();
 			if (!this.ragdollDeathActivated)
 			{
-				bool flag = true;
+				bool useRagdoll = true;
 				EnemyBaseSpawn enemyBaseSpawn = this.ownerBrain.ownerChar.spawnNode as EnemyBaseSpawn;
 				if (enemyBaseSpawn)
 				{
@@ -45,22 +45,22 @@ public class AIAction_DeathRagdoll : AIAction_Death
 					// keeps the ragdoll.
 					if (enemyBaseSpawn.ragdollMode == EnemyBaseSpawn.RagdollMode.NoRagdoll)
 					{
-						flag = false;
+						useRagdoll = false;
 					}
 					else if (enemyBaseSpawn.ragdollMode == EnemyBaseSpawn.RagdollMode.CanRagdoll)
 					{
 						if (this.hitByExplosion)
 						{
-							flag = (UnityEngine.Random.Range(0, 100) < 90);
+							useRagdoll = (UnityEngine.Random.Range(0, 100) < 90);
 						}
 						else
 						{
-							flag = (UnityEngine.Random.Range(0, 100) < 50);
+							useRagdoll = (UnityEngine.Random.Range(0, 100) < 50);
 						}
 					}
 				}
 				// forceAnimation wins over both the roll and forceRagdoll.
-				if ((flag || this.forceRagdoll) && !this.forceAnimation)
+				if ((useRagdoll || this.forceRagdoll) && !this.forceAnimation)
 				{
 					// The blast origin sits one unit ahead of the enemy, or one unit ahead of the
 					// attacker when one is known, so the body is pushed away from that point.
@@ -69,19 +69,19 @@ public class AIAction_DeathRagdoll : AIAction_Death
 					{
 						position = this.killedByHitInfo.attackingObject.transform.position + this.ownerBrain.transform.forward;
 					}
-					float num2 = 700f;
-					float num3 = 1000f;
-					float num4 = 0.5f;
-					float num5 = 1f;
+					float minForce = 700f;
+					float maxForce = 1000f;
+					float minUpMod = 0.5f;
+					float maxUpMod = 1f;
 					// Explosions widen the force range from 700-1000 to 900-1000 and the radius
 					// from 0.5-1 to 1-2.
 					if (this.hitByExplosion)
 					{
-						num2 = 900f;
-						num4 = 1f;
-						num5 = 2f;
+						minForce = 900f;
+						minUpMod = 1f;
+						maxUpMod = 2f;
 					}
-					this.characterExplodeRagdoll.ApplyWorldExplosion(position, UnityEngine.Random.Range(num2, num3), UnityEngine.Random.Range(num4, num5));
+					this.characterExplodeRagdoll.ApplyWorldExplosion(position, UnityEngine.Random.Range(minForce, maxForce), UnityEngine.Random.Range(minUpMod, maxUpMod));
 				}
 				else
 				{
@@ -90,7 +90,7 @@ public class AIAction_DeathRagdoll : AIAction_Death
 				this.ragdollDeathActivated = true;
 			}
 		}
-		return num;
+		return weight;
 	}
 
 	/// <summary>
