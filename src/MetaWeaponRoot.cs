@@ -22,11 +22,11 @@ public class MetaWeaponRoot : MonoBehaviour
 
 	public void Show(bool state)
 	{
-		foreach (GameObject value in weaponPartMap.Values)
+		foreach (GameObject part in weaponPartMap.Values)
 		{
-			if (value != null)
+			if (part != null)
 			{
-				value.gameObject.SetActive(state);
+				part.gameObject.SetActive(state);
 			}
 		}
 	}
@@ -45,11 +45,11 @@ public class MetaWeaponRoot : MonoBehaviour
 	/// </summary>
 	public void ComposeWeapon(IEnumerable<GameObject> weaponPrefabs)
 	{
-		List<GameObject> list = new List<GameObject>();
+		List<GameObject> parts = new List<GameObject>();
 		Show(false);
-		EnumerateWeaponParts(weaponPrefabs, list);
-		AttachWeaponParts(list);
-		ShowWeaponParts(list);
+		EnumerateWeaponParts(weaponPrefabs, parts);
+		AttachWeaponParts(parts);
+		ShowWeaponParts(parts);
 		// Runs after attaching, because the hand and tip locators are looked up by name anywhere
 		// under the root.
 		BindWeaponLocators(weaponProjectile);
@@ -57,27 +57,27 @@ public class MetaWeaponRoot : MonoBehaviour
 
 	public void ComposeWeaponAndTransitions(IEnumerable<GameObject> weaponPrefabs, IEnumerable<GameObject> transitionPrefabs)
 	{
-		List<GameObject> list = new List<GameObject>();
-		List<GameObject> list2 = new List<GameObject>();
-		EnumerateWeaponParts(weaponPrefabs, list);
-		EnumerateTransitions(transitionPrefabs, list2);
+		List<GameObject> parts = new List<GameObject>();
+		List<GameObject> transitions = new List<GameObject>();
+		EnumerateWeaponParts(weaponPrefabs, parts);
+		EnumerateTransitions(transitionPrefabs, transitions);
 		// Parts from the previous composition that are absent from the new one are only queued
 		// here; HideInactiveParts destroys them later.
 		inactiveWeaponParts.Clear();
 		foreach (GameObject activeWeaponPart in activeWeaponParts)
 		{
-			if (!list.Contains(activeWeaponPart))
+			if (!parts.Contains(activeWeaponPart))
 			{
 				inactiveWeaponParts.Add(activeWeaponPart);
 			}
 		}
-		AttachWeaponParts(list);
-		ShowWeaponParts(list);
+		AttachWeaponParts(parts);
+		ShowWeaponParts(parts);
 		BindWeaponLocators(weaponProjectile);
 		// Replaced after attaching, so the previous set is still available for the comparison
 		// above.
 		activeWeaponParts.Clear();
-		activeWeaponParts.AddRange(list);
+		activeWeaponParts.AddRange(parts);
 	}
 
 	public void HideInactiveParts()
@@ -97,23 +97,23 @@ public class MetaWeaponRoot : MonoBehaviour
 	/// </summary>
 	public void ApplyWeaponSkin(IDictionary<string, Material> materialMap)
 	{
-		MeshFilter[] componentsInChildren = base.gameObject.GetComponentsInChildren<MeshFilter>(true);
+		MeshFilter[] meshFilters = base.gameObject.GetComponentsInChildren<MeshFilter>(true);
 		string propertyName = "_MainTex";
-		List<Material> list = new List<Material>();
+		List<Material> skinMaterials = new List<Material>();
 		foreach (KeyValuePair<string, Material> materialPair in materialMap)
 		{
-			MeshFilter[] array = componentsInChildren;
-			foreach (MeshFilter meshFilter in array)
+			MeshFilter[] filters = meshFilters;
+			foreach (MeshFilter meshFilter in filters)
 			{
-				string[] array2 = materialPair.Key.Split('_');
-				string text = string.Empty;
-				text = ((array2.Length != 1) ? array2[1] : array2[0]);
-				if (!(meshFilter.sharedMesh != null) || !(meshFilter.sharedMesh.name != null) || !meshFilter.sharedMesh.name.Contains(text))
+				string[] keyParts = materialPair.Key.Split('_');
+				string meshNamePart = string.Empty;
+				meshNamePart = ((keyParts.Length != 1) ? keyParts[1] : keyParts[0]);
+				if (!(meshFilter.sharedMesh != null) || !(meshFilter.sharedMesh.name != null) || !meshFilter.sharedMesh.name.Contains(meshNamePart))
 				{
 					continue;
 				}
-				MeshRenderer component = meshFilter.GetComponent<MeshRenderer>();
-				Material[] sharedMaterials = component.sharedMaterials;
+				MeshRenderer meshRenderer = meshFilter.GetComponent<MeshRenderer>();
+				Material[] sharedMaterials = meshRenderer.sharedMaterials;
 				if (sharedMaterials.Length <= 0 || !(sharedMaterials[0] != null))
 				{
 					continue;
@@ -126,8 +126,8 @@ public class MetaWeaponRoot : MonoBehaviour
 				material.name += " COPY";
 				material.SetTexture(propertyName, source.GetTexture(propertyName));
 				sharedMaterials[0] = material;
-				component.materials = sharedMaterials;
-				list.Add(material);
+				meshRenderer.materials = sharedMaterials;
+				skinMaterials.Add(material);
 			}
 		}
 		// The previous copies are destroyed only after the new ones are assigned, so each renderer
@@ -136,27 +136,27 @@ public class MetaWeaponRoot : MonoBehaviour
 		{
 			UnityEngine.Object.Destroy(activeSkinMaterial);
 		}
-		activeSkinMaterials = list;
+		activeSkinMaterials = skinMaterials;
 	}
 
 	private void EnumerateWeaponParts(IEnumerable<GameObject> prefabs, List<GameObject> instances)
 	{
 		foreach (GameObject prefab in prefabs)
 		{
-			GameObject value = null;
+			GameObject instance = null;
 			// Instances are cached by prefab name, so a repeated prefab reuses one instance and is
 			// added to the list once per occurrence.
-			weaponPartMap.TryGetValue(prefab.name, out value);
-			if (value == null)
+			weaponPartMap.TryGetValue(prefab.name, out instance);
+			if (instance == null)
 			{
-				value = UnityEngine.Object.Instantiate(prefab);
-				value.name = value.name.Replace("(Clone)", string.Empty);
-				value.transform.parent = base.transform;
-				value.transform.localPosition = Vector3.zero;
-				value.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
-				weaponPartMap[prefab.name] = value;
+				instance = UnityEngine.Object.Instantiate(prefab);
+				instance.name = instance.name.Replace("(Clone)", string.Empty);
+				instance.transform.parent = base.transform;
+				instance.transform.localPosition = Vector3.zero;
+				instance.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
+				weaponPartMap[prefab.name] = instance;
 			}
-			instances.Add(value);
+			instances.Add(instance);
 		}
 	}
 
@@ -164,16 +164,16 @@ public class MetaWeaponRoot : MonoBehaviour
 	{
 		foreach (GameObject prefab in prefabs)
 		{
-			GameObject value = null;
-			weaponPartTransitionMap.TryGetValue(prefab.name, out value);
-			if (value == null)
+			GameObject instance = null;
+			weaponPartTransitionMap.TryGetValue(prefab.name, out instance);
+			if (instance == null)
 			{
-				value = UnityEngine.Object.Instantiate(prefab);
-				value.name = value.name.Replace("(Clone)", string.Empty);
-				value.transform.parent = base.transform;
-				weaponPartTransitionMap[prefab.name] = value;
+				instance = UnityEngine.Object.Instantiate(prefab);
+				instance.name = instance.name.Replace("(Clone)", string.Empty);
+				instance.transform.parent = base.transform;
+				weaponPartTransitionMap[prefab.name] = instance;
 			}
-			instances.Add(value);
+			instances.Add(instance);
 		}
 	}
 
@@ -186,10 +186,10 @@ public class MetaWeaponRoot : MonoBehaviour
 				continue;
 			}
 			// Parts with no parent locator stay directly under the root at the origin.
-			Transform transform = MetaWeaponPart.FindParent(instance, instances);
-			if (transform != null)
+			Transform parentLocator = MetaWeaponPart.FindParent(instance, instances);
+			if (parentLocator != null)
 			{
-				instance.transform.parent = transform;
+				instance.transform.parent = parentLocator;
 				instance.transform.localPosition = Vector3.zero;
 				instance.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			}
@@ -206,8 +206,8 @@ public class MetaWeaponRoot : MonoBehaviour
 
 	private void RefreshLocators(string locatorPrefix)
 	{
-		MetaWeaponPart[] componentsInChildren = base.GetComponentsInChildren<MetaWeaponPart>(true);
-		foreach (MetaWeaponPart metaWeaponPart in componentsInChildren)
+		MetaWeaponPart[] weaponParts = base.GetComponentsInChildren<MetaWeaponPart>(true);
+		foreach (MetaWeaponPart metaWeaponPart in weaponParts)
 		{
 			metaWeaponPart.EnumerateLocators(locatorPrefix);
 		}
@@ -215,23 +215,23 @@ public class MetaWeaponRoot : MonoBehaviour
 
 	private void BindWeaponLocators(WeaponProjectile weapon)
 	{
-		Transform transform = Helper.FindInChildren<Transform>(base.gameObject, "locator_RightHandGoal");
-		Transform transform2 = Helper.FindInChildren<Transform>(base.gameObject, "locator_LeftHandGoal");
-		Transform transform3 = Helper.FindInChildren<Transform>(base.gameObject, "locator_LeftHandGoalFemale");
+		Transform rightHandLocator = Helper.FindInChildren<Transform>(base.gameObject, "locator_RightHandGoal");
+		Transform leftHandLocator = Helper.FindInChildren<Transform>(base.gameObject, "locator_LeftHandGoal");
+		Transform leftHandLocatorFemale = Helper.FindInChildren<Transform>(base.gameObject, "locator_LeftHandGoalFemale");
 		Transform weaponTipLocator = Helper.FindInChildren<Transform>(base.gameObject, "locator_WeaponTip");
 		// Fallback chain: a missing left-hand goal uses the right-hand goal, and a missing female
 		// goal uses the left-hand goal. The tip locator may still be null.
-		if (transform2 == null)
+		if (leftHandLocator == null)
 		{
-			transform2 = transform;
+			leftHandLocator = rightHandLocator;
 		}
-		if (transform3 == null)
+		if (leftHandLocatorFemale == null)
 		{
-			transform3 = transform2;
+			leftHandLocatorFemale = leftHandLocator;
 		}
-		weapon.leftHandLocator = transform2;
-		weapon.rightHandLocator = transform;
-		weapon.leftHandLocator_Female = transform3;
+		weapon.leftHandLocator = leftHandLocator;
+		weapon.rightHandLocator = rightHandLocator;
+		weapon.leftHandLocator_Female = leftHandLocatorFemale;
 		weapon.weaponTipLocator = weaponTipLocator;
 	}
 }
