@@ -34,10 +34,10 @@ public class AIAction_Fire : AIAction
 	{
 		if (this.forceInitial)
 		{
-			float num;
+			float deltaAng;
 			if (this.enemyController.EnemyTarget != null)
 			{
-				this.ownerBrain.ownerChar.RotateTowardsDest(1f, this.enemyController.EnemyTarget.transform.position, out num);
+				this.ownerBrain.ownerChar.RotateTowardsDest(1f, this.enemyController.EnemyTarget.transform.position, out deltaAng);
 			}
 		}
 		this.crouching = (UnityEngine.Random.Range(0f, 1f) < this.crouchFire);
@@ -211,8 +211,8 @@ public class AIAction_Fire : AIAction
 		this.currentFireTime += Time.deltaTime;
 		if (this.ownerBrain.squadAiming.enemyTarget != null && this.forceFace)
 		{
-			float num;
-			this.ownerBrain.ownerChar.RotateTowardsDest(1f, this.ownerBrain.squadAiming.enemyTarget.transform.position, out num);
+			float deltaAng;
+			this.ownerBrain.ownerChar.RotateTowardsDest(1f, this.ownerBrain.squadAiming.enemyTarget.transform.position, out deltaAng);
 		}
 	}
 
@@ -300,7 +300,7 @@ public class AIAction_Fire : AIAction
 
 	public override string ActionStatus()
 	{
-		string text = base.ActionStatus() + string.Format(" Weight {0:0.0}/{1:0.0} Agg{2} Ammo {3} Burst{4}", new object[]
+		string status = base.ActionStatus() + string.Format(" Weight {0:0.0}/{1:0.0} Agg{2} Ammo {3} Burst{4}", new object[]
 		{
 			this.trackWeight,
 			this.trackWeightTarget,
@@ -310,29 +310,29 @@ public class AIAction_Fire : AIAction
 		});
 		if (this.shootCount != 99999)
 		{
-			text += string.Format(" Shots{0}/{1}", this.shotsFired, this.shootCount);
+			status += string.Format(" Shots{0}/{1}", this.shotsFired, this.shootCount);
 		}
 		else
 		{
-			text += "FIRE FOREVER";
+			status += "FIRE FOREVER";
 		}
 		if (this.fireTime < 3600f)
 		{
-			text += string.Format(" Time{0:0.0}/{1:0.0}", this.currentFireTime, this.fireTime);
+			status += string.Format(" Time{0:0.0}/{1:0.0}", this.currentFireTime, this.fireTime);
 		}
 		if (this.ownerBrain.squadAiming != null && this.ownerBrain.squadAiming.enemyTarget != null)
 		{
-			text = text + "\nTarget : " + this.ownerBrain.squadAiming.enemyTarget.name + " " + this.ownerBrain.squadAiming.enemyTarget.GetInstanceID() + "\n";
+			status = status + "\nTarget : " + this.ownerBrain.squadAiming.enemyTarget.name + " " + this.ownerBrain.squadAiming.enemyTarget.GetInstanceID() + "\n";
 			if (this.ownerBrain.squadAiming.enemyTarget.transform.parent != null)
 			{
-				text = text + "\n" + this.ownerBrain.squadAiming.enemyTarget.transform.parent.name;
+				status = status + "\n" + this.ownerBrain.squadAiming.enemyTarget.transform.parent.name;
 			}
 		}
 		else
 		{
-			text += " NO TARGET";
+			status += " NO TARGET";
 		}
-		return text;
+		return status;
 	}
 
 	/// <summary>
@@ -345,8 +345,8 @@ public class AIAction_Fire : AIAction
 		if (this.aimAccuracyTrack)
 		{
 			this.vTargetAccuracyTracker = Vector3.Lerp(this.vTargetAccuracyTracker, this.vTargetAccuracyOffset, 0.1f);
-			Vector3 vector = this.vTargetAccuracyTracker - this.vTargetAccuracyOffset;
-			if (vector.sqrMagnitude < 0.1f)
+			Vector3 trackerToOffset = this.vTargetAccuracyTracker - this.vTargetAccuracyOffset;
+			if (trackerToOffset.sqrMagnitude < 0.1f)
 			{
 				this.vTargetAccuracyOffset = UnityEngine.Random.onUnitSphere * this.accuracyOffset;
 			}
@@ -359,13 +359,13 @@ public class AIAction_Fire : AIAction
 		// it, scaled to accuracyOffset.
 		if (this.isRPGWeapon && this.enemyController.EnemyTarget != null)
 		{
-			Transform transform = this.enemyController.EnemyTarget.transform;
-			Vector3 vector2 = transform.position - this.ownerBrain.transform.position;
-			vector2.y = 0f;
-			vector2.Normalize();
-			Vector3 vector3 = new Vector3(vector2.z, vector2.y, vector2.x);
-			this.vTargetAccuracyOffset = UnityEngine.Random.Range(-1f, 1f) * vector3;
-			this.vTargetAccuracyOffset += UnityEngine.Random.Range(0f, -1f) * vector2;
+			Transform targetTransform = this.enemyController.EnemyTarget.transform;
+			Vector3 toTarget = targetTransform.position - this.ownerBrain.transform.position;
+			toTarget.y = 0f;
+			toTarget.Normalize();
+			Vector3 sideways = new Vector3(toTarget.z, toTarget.y, toTarget.x);
+			this.vTargetAccuracyOffset = UnityEngine.Random.Range(-1f, 1f) * sideways;
+			this.vTargetAccuracyOffset += UnityEngine.Random.Range(0f, -1f) * toTarget;
 			this.vTargetAccuracyOffset.y = 0f;
 			this.vTargetAccuracyOffset.Normalize();
 			this.vTargetAccuracyOffset *= this.accuracyOffset;
@@ -406,40 +406,40 @@ public class AIAction_Fire : AIAction
 		{
 			return;
 		}
-		GameObject gameObject = this.ownerBrain.squadAiming.enemyTarget.gameObject;
-		if (gameObject == null)
+		GameObject targetObject = this.ownerBrain.squadAiming.enemyTarget.gameObject;
+		if (targetObject == null)
 		{
 			return;
 		}
 		Vector3 vWorldPos = this.ownerBrain.squadAiming.enemyTarget.vWorldPos;
-		Vector3 position = vWorldPos;
-		bool flag = false;
-		CharController component = gameObject.GetComponent<CharController>();
-		if (component)
+		Vector3 headPos = vWorldPos;
+		bool isCharacter = false;
+		CharController targetChar = targetObject.GetComponent<CharController>();
+		if (targetChar)
 		{
-			position = component.GetHeadPos();
-			flag = true;
+			headPos = targetChar.GetHeadPos();
+			isCharacter = true;
 		}
-		this.ownerBrain.vFireAtPos = ((!flag || this.isRPGWeapon) ? vWorldPos : position);
-		this.ownerBrain.vFireAtPos += gameObject.transform.forward * this.forwardOffset;
-		float num = 5f;
-		float num2 = 10f;
-		Vector3 vector = this.ownerBrain.vFireAtPos - this.ownerBrain.ownerChar.transform.position;
+		this.ownerBrain.vFireAtPos = ((!isCharacter || this.isRPGWeapon) ? vWorldPos : headPos);
+		this.ownerBrain.vFireAtPos += targetObject.transform.forward * this.forwardOffset;
+		float noSpreadDistance = 5f;
+		float fullSpreadDistance = 10f;
+		Vector3 toTarget = this.ownerBrain.vFireAtPos - this.ownerBrain.ownerChar.transform.position;
 		if (this.ownerBrain.ownerChar.weaponProjectileList != null && this.activeWeapon != null)
 		{
-			vector = this.ownerBrain.vFireAtPos - this.activeWeapon.transform.position;
+			toTarget = this.ownerBrain.vFireAtPos - this.activeWeapon.transform.position;
 		}
-		float num3 = 1f;
-		float sqrMagnitude = vector.sqrMagnitude;
-		if (sqrMagnitude < num * num)
+		float spreadScale = 1f;
+		float sqrMagnitude = toTarget.sqrMagnitude;
+		if (sqrMagnitude < noSpreadDistance * noSpreadDistance)
 		{
-			num3 = 0f;
+			spreadScale = 0f;
 		}
-		else if (sqrMagnitude < num2 * num2)
+		else if (sqrMagnitude < fullSpreadDistance * fullSpreadDistance)
 		{
-			num3 = Mathf.Clamp((vector.magnitude - num) / (num2 - num), 0f, 1f);
+			spreadScale = Mathf.Clamp((toTarget.magnitude - noSpreadDistance) / (fullSpreadDistance - noSpreadDistance), 0f, 1f);
 		}
-		this.ownerBrain.vFireAtPos += this.vTargetAccuracyTracker * num3;
+		this.ownerBrain.vFireAtPos += this.vTargetAccuracyTracker * spreadScale;
 		this.trackWeight = Mathf.Lerp(this.trackWeight, this.trackWeightTarget, 0.5f);
 		this.ownerBrain.AdjustAimToTargetPoint(this.ownerBrain.vFireAtPos, this.trackWeight, 0.4f);
 	}
@@ -458,14 +458,14 @@ public class AIAction_Fire : AIAction
 		{
 			this.AimToTarget();
 		}
-		float num = 1f;
+		float aimWeight = 1f;
 		if (this.ownerBrain != null)
 		{
 			if (this.ownerBrain.ownerAnim != null)
 			{
-				num = this.ownerBrain.ownerAnim.GetFloat(AIAction_Fire.animVAR_Curve_TargetAimWeight);
+				aimWeight = this.ownerBrain.ownerAnim.GetFloat(AIAction_Fire.animVAR_Curve_TargetAimWeight);
 			}
-			this.ownerBrain.UpdateLookAt(num);
+			this.ownerBrain.UpdateLookAt(aimWeight);
 		}
 		// Automatic fire is tried first; a weapon that refuses it fires a single shot instead.
 		if (this.activeWeapon != null && this.activeWeapon.InReadyState() && !this.activeWeapon.FireAutomatic(new Vector3?(this.ownerBrain.vFireAtPos)))
@@ -484,11 +484,11 @@ public class AIAction_Fire : AIAction
 		{
 			return;
 		}
-		bool flag = this.inReload();
-		bool flag2 = this.inSpawn();
-		bool flag3 = this.inStop();
-		bool flag4 = this.inDraw();
-		if (flag2 || flag3 || flag || flag4)
+		bool isReloading = this.inReload();
+		bool isSpawning = this.inSpawn();
+		bool isStopping = this.inStop();
+		bool isDrawing = this.inDraw();
+		if (isSpawning || isStopping || isReloading || isDrawing)
 		{
 			this.trackWeightTarget = 0f;
 		}
