@@ -230,48 +230,48 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       // dropped.
       if (this.highlightMenuMode == MenuController.GetMode())
         this.highlightMenuMode = MenuController.MenuModes.noMode;
-      bool flag = false;
-      int num1 = 0;
-      MenuController.MenuModes menuModes = mode;
+      bool hasArrowTarget = false;
+      int arrowSlot = 0;
+      MenuController.MenuModes shownMode = mode;
       if (this.highlightMenuMode != MenuController.MenuModes.noMode)
-        menuModes = this.highlightMenuMode;
+        shownMode = this.highlightMenuMode;
       // The tutorial arrow is re-evaluated only when the shown mode changes; resetting
       // lastGoodTutorialMode to noMode forces a re-check on the next frame.
-      if (this.lastGoodTutorialMode != menuModes)
+      if (this.lastGoodTutorialMode != shownMode)
       {
-        this.lastGoodTutorialMode = menuModes;
+        this.lastGoodTutorialMode = shownMode;
         MenuController.MenuModes focusOnBottomStripMode = UITutorialArrowHelpers.GetFocusOn_BottomStripMode();
-        if (focusOnBottomStripMode != MenuController.MenuModes.noMode && focusOnBottomStripMode != menuModes && menuModes != MenuController.MenuModes.noMode)
+        if (focusOnBottomStripMode != MenuController.MenuModes.noMode && focusOnBottomStripMode != shownMode && shownMode != MenuController.MenuModes.noMode)
         {
           switch (focusOnBottomStripMode)
           {
             case MenuController.MenuModes.mainMenu:
-              if (menuModes != MenuController.MenuModes.mainMenu)
+              if (shownMode != MenuController.MenuModes.mainMenu)
               {
-                flag = this.mapButtonIDtoSlot.TryGetValue(ModalBottomStripDialog.ButtonID.Home, out num1);
+                hasArrowTarget = this.mapButtonIDtoSlot.TryGetValue(ModalBottomStripDialog.ButtonID.Home, out arrowSlot);
                 break;
               }
               break;
             case MenuController.MenuModes.archipelago:
-              if (menuModes != MenuController.MenuModes.archipelago)
+              if (shownMode != MenuController.MenuModes.archipelago)
               {
-                flag = this.mapButtonIDtoSlot.TryGetValue(ModalBottomStripDialog.ButtonID.Map, out num1);
+                hasArrowTarget = this.mapButtonIDtoSlot.TryGetValue(ModalBottomStripDialog.ButtonID.Map, out arrowSlot);
                 break;
               }
               break;
             case MenuController.MenuModes.squad:
               // The squad member screen counts as already being in squad, so the arrow is not
               // shown there.
-              if (menuModes != MenuController.MenuModes.squad && menuModes != MenuController.MenuModes.squadMember)
+              if (shownMode != MenuController.MenuModes.squad && shownMode != MenuController.MenuModes.squadMember)
               {
-                flag = this.mapButtonIDtoSlot.TryGetValue(ModalBottomStripDialog.ButtonID.Squad, out num1);
+                hasArrowTarget = this.mapButtonIDtoSlot.TryGetValue(ModalBottomStripDialog.ButtonID.Squad, out arrowSlot);
                 break;
               }
               break;
             case MenuController.MenuModes.gacha:
-              if (menuModes != MenuController.MenuModes.gacha)
+              if (shownMode != MenuController.MenuModes.gacha)
               {
-                flag = this.mapButtonIDtoSlot.TryGetValue(ModalBottomStripDialog.ButtonID.Gacha, out num1);
+                hasArrowTarget = this.mapButtonIDtoSlot.TryGetValue(ModalBottomStripDialog.ButtonID.Gacha, out arrowSlot);
                 break;
               }
               break;
@@ -284,9 +284,9 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
           }
           else
           {
-            if (flag)
+            if (hasArrowTarget)
             {
-              UIButton uiButton = this.buttonRibbon[num1].GetUIButton();
+              UIButton uiButton = this.buttonRibbon[arrowSlot].GetUIButton();
               UITutorialArrow.Track(uiButton, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 20, LayerMask.LayerToName(((Component) uiButton).gameObject.layer));
               UITutorialArrow.isTrackingBottomStrip = true;
               UITutorialArrow.SetFadeInTimer(2f);
@@ -297,27 +297,27 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       if (this.lastGoodMenuMode != mode)
       {
         // A zero-width rect means no active button was found.
-        Rect rect = Rect.MinMaxRect(0.0f, 0.0f, 0.0f, 0.0f);
-        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Gacha, mode == MenuController.MenuModes.gacha, ref rect);
-        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Squad, mode == MenuController.MenuModes.squad, ref rect);
-        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Home, mode == MenuController.MenuModes.mainMenu, ref rect);
-        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Map, mode == MenuController.MenuModes.archipelago, ref rect);
-        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Leaderboards, mode == MenuController.MenuModes.leaderboards, ref rect);
-        // If no button matches the mode, the rect falls back to the tutorial target button; rect
+        Rect activeRect = Rect.MinMaxRect(0.0f, 0.0f, 0.0f, 0.0f);
+        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Gacha, mode == MenuController.MenuModes.gacha, ref activeRect);
+        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Squad, mode == MenuController.MenuModes.squad, ref activeRect);
+        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Home, mode == MenuController.MenuModes.mainMenu, ref activeRect);
+        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Map, mode == MenuController.MenuModes.archipelago, ref activeRect);
+        this.UpdateButtonState(ModalBottomStripDialog.ButtonID.Leaderboards, mode == MenuController.MenuModes.leaderboards, ref activeRect);
+        // If no button matches the mode, the rect falls back to the tutorial target button; activeRect
         // is otherwise unused here.
-        if ((double) rect.width <= 0.0 && flag)
-          rect = this.buttonRibbon[num1].GetUIButton().CalculateRenderRect();
-        int num2;
-        if (this.mapMenuModeToSlot.TryGetValue(mode, out num2))
+        if ((double) activeRect.width <= 0.0 && hasArrowTarget)
+          activeRect = this.buttonRibbon[arrowSlot].GetUIButton().CalculateRenderRect();
+        int newSlot;
+        if (this.mapMenuModeToSlot.TryGetValue(mode, out newSlot))
         {
-          int num3 = 0;
-          if (!this.mapMenuModeToSlot.TryGetValue(this.lastGoodMenuMode, out num3))
-            num3 = num2;
+          int oldSlot = 0;
+          if (!this.mapMenuModeToSlot.TryGetValue(this.lastGoodMenuMode, out oldSlot))
+            oldSlot = newSlot;
           // A negative timer marks no slide in progress; starting at 0.01 when the slot is
           // unchanged makes the animation finish on the next frame, while 1 runs a full slide from
           // the old slot to the new one.
           if ((double) this.animationTimer < 0.0)
-            this.animationTimer = num2 == num3 ? 0.01f : 1f;
+            this.animationTimer = newSlot == oldSlot ? 0.01f : 1f;
           // The timer counts down from 1 to 0 at a rate of 1/animDuration per second, so with the
           // default 0.125 a full slide takes about an eighth of a second.
           this.animationTimer -= Time.deltaTime * (1f / this.animDuration);
@@ -343,30 +343,30 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
               uiGridColumnList[index].Width = new UIGridLength(this.buttonRibbon[index].GetButtonStarWidth(), UIGridUnitType.Star);
           }
           this.uiGridButtons.ColumnDefinitions = uiGridColumnList;
-          float num4 = this.uiBorderHighlightBkgnd.Root.CalculateRenderRect().width / UIManager.DefinitionScalar;
+          float stripWidth = this.uiBorderHighlightBkgnd.Root.CalculateRenderRect().width / UIManager.DefinitionScalar;
           // The strip width is split into sixths, and the slot index counts sixths from the left
           // edge; with a 600-unit strip each slot step is 100, so slot 2 gives a left margin of
           // 200 and a right margin of (4 - 2) * 100 = 200, leaving a 200-wide highlight, the
           // double width of the expanded button.
-          float num5 = num4 / 6f;
-          float num6 = this.animCurveHighlight.Evaluate(normalisedAnimTime);
+          float slotStep = stripWidth / 6f;
+          float curveValue = this.animCurveHighlight.Evaluate(normalisedAnimTime);
           // Mid-slide the position is fractional; moving from slot 1 to slot 3 with the curve at
           // 0.5 puts the highlight at slot 2.
-          float num7 = Mathf.Lerp((float) num3, (float) num2, num6);
-          float num8 = num7 * num5;
-          float num9 = (4f - num7) * num5;
+          float slotPosition = Mathf.Lerp((float) oldSlot, (float) newSlot, curveValue);
+          float leftMargin = slotPosition * slotStep;
+          float rightMargin = (4f - slotPosition) * slotStep;
           // A 2-unit inset is added on any side that does not touch the strip edge, so the
           // outermost slots 0 and 4 stay flush with the edges.
-          if (num2 > 0)
-            num8 += 2f;
-          if (num2 < 4)
-            num9 += 2f;
-          this.uiBorderHighlightBkgnd.MarginFloat = Rect.MinMaxRect(num8, 0.0f, num9, 0.0f);
-          float textWidth1 = this.buttonRibbon[num2].GetTextWidth();
-          float textWidth2 = this.buttonRibbon[num3].GetTextWidth();
+          if (newSlot > 0)
+            leftMargin += 2f;
+          if (newSlot < 4)
+            rightMargin += 2f;
+          this.uiBorderHighlightBkgnd.MarginFloat = Rect.MinMaxRect(leftMargin, 0.0f, rightMargin, 0.0f);
+          float newTextWidth = this.buttonRibbon[newSlot].GetTextWidth();
+          float oldTextWidth = this.buttonRibbon[oldSlot].GetTextWidth();
           // The cutout width blends from the old button's label width to the new one's using the
           // same curve value as the highlight position.
-          this.uiBorderHighlightCutout.Width = Mathf.Lerp(textWidth2, textWidth1, num6);
+          this.uiBorderHighlightCutout.Width = Mathf.Lerp(oldTextWidth, newTextWidth, curveValue);
         }
       }
       int slot = 0;
@@ -379,11 +379,11 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       this.UpdateNotificationIcon(ModalBottomStripDialog.ButtonID.Leaderboards, NotifyIcon_Leaderboards.GetNotifyCount(), XUIBottomStripButton.NotifyType.Red);
       this.UpdateNotificationIcon(ModalBottomStripDialog.ButtonID.Map, NotifyIcon_Archipelago.GetNotifyCount(), XUIBottomStripButton.NotifyType.Red);
       this.UpdateNotificationIcon(ModalBottomStripDialog.ButtonID.Home, NotifyIcon_MainMenu.GetNotifyCount(), XUIBottomStripButton.NotifyType.Red);
-      NotifyIcon_Squad.NotifyType notify;
-      int notifyCount = NotifyIcon_Squad.GetNotifyCount(out notify);
+      NotifyIcon_Squad.NotifyType squadNotifyType;
+      int notifyCount = NotifyIcon_Squad.GetNotifyCount(out squadNotifyType);
       // Squad uses a green badge for promotions and red for new items; any other type hides the
       // badge.
-      switch (notify)
+      switch (squadNotifyType)
       {
         case NotifyIcon_Squad.NotifyType.New:
           this.UpdateNotificationIcon(ModalBottomStripDialog.ButtonID.Squad, notifyCount, XUIBottomStripButton.NotifyType.Red);
@@ -401,9 +401,9 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
         return;
       // The pending mode is cleared before TransitionToMode is called so that a re-entrant Update
       // during the transition cannot fire it twice.
-      MenuController.MenuModes transitionToMenuMode = this.transitionToMenuMode;
+      MenuController.MenuModes pendingMode = this.transitionToMenuMode;
       this.transitionToMenuMode = MenuController.MenuModes.noMode;
-      MenuController.TransitionToMode(transitionToMenuMode);
+      MenuController.TransitionToMode(pendingMode);
     }
 
     private void UpdateNotificationIcon(ModalBottomStripDialog.ButtonID buttonID, int notifyCount, ModalBottomStripDialog.XUIBottomStripButton.NotifyType notifyType)
@@ -465,9 +465,9 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       switch (buttonID)
       {
         case ModalBottomStripDialog.ButtonID.Leaderboards:
-          bool flag1 = MonoSingletonAuto<ProfileManager>.Instance.FindCard("attributePVPUnlock_1") != null;
-          bool flag2 = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID != (MetaID) null && MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID.Valid();
-          return flag1 || flag2;
+          bool hasPVPUnlockCard = MonoSingletonAuto<ProfileManager>.Instance.FindCard("attributePVPUnlock_1") != null;
+          bool hasValidCartel = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID != (MetaID) null && MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID.Valid();
+          return hasPVPUnlockCard || hasValidCartel;
         case ModalBottomStripDialog.ButtonID.Map:
           return true;
         case ModalBottomStripDialog.ButtonID.Home:
@@ -581,8 +581,8 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       float inDuration = 0.5f;
       // This always uses the out easing over a fixed half second, whichever of the two was chosen
       // in TransitionShow; transitionAnim only marks whether a slide is running.
-      float num = this.transitionAnimOut.Calculate(this.transformTime, 0.0f, 1f, inDuration);
-      this.uiDialogRoot.Offset = new Vector2(0.0f, this.sourceYOffset + (this.destinationYOffset - this.sourceYOffset) * num);
+      float progress = this.transitionAnimOut.Calculate(this.transformTime, 0.0f, 1f, inDuration);
+      this.uiDialogRoot.Offset = new Vector2(0.0f, this.sourceYOffset + (this.destinationYOffset - this.sourceYOffset) * progress);
       this.transformTime += Time.deltaTime;
       // The slide ends once more than 0.5 seconds have passed; the last frame may evaluate
       // slightly beyond the duration.
@@ -740,41 +740,41 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
 
       public bool Update(float normalisedAnimTime, bool lastFrame)
       {
-        bool flag = false;
-        float num1 = 0.0f;
-        float num2 = 0.0f;
-        float num3 = 0.0f;
-        float num4 = 0.0f;
+        bool isAnimating = false;
+        float newStarWidth = 0.0f;
+        float textFade = 0.0f;
+        float iconTopMargin = 0.0f;
+        float iconBottomMargin = 0.0f;
         switch (this.animationState)
         {
           case ModalBottomStripDialog.XUIBottomStripButton.AnimationState.Expanding:
-            flag = true;
+            isAnimating = true;
             // Width in star units is kept between 1 and 2: expanding grows from 1 and contracting
             // shrinks from 2 by the same curve.
-            num1 = Mathf.Min(2f, 1f + this.owner.animCurveButtonWidth.Evaluate(normalisedAnimTime));
-            num2 = this.owner.animCurveButtonFade.Evaluate(normalisedAnimTime);
-            num3 = this.owner.animCurveButtonIconTopMargin.Evaluate(normalisedAnimTime);
-            num4 = this.owner.animCurveButtonIconBottomMargin.Evaluate(normalisedAnimTime);
+            newStarWidth = Mathf.Min(2f, 1f + this.owner.animCurveButtonWidth.Evaluate(normalisedAnimTime));
+            textFade = this.owner.animCurveButtonFade.Evaluate(normalisedAnimTime);
+            iconTopMargin = this.owner.animCurveButtonIconTopMargin.Evaluate(normalisedAnimTime);
+            iconBottomMargin = this.owner.animCurveButtonIconBottomMargin.Evaluate(normalisedAnimTime);
             break;
           case ModalBottomStripDialog.XUIBottomStripButton.AnimationState.Contracting:
-            flag = true;
-            num1 = Mathf.Max(1f, 2f - this.owner.animCurveButtonWidth.Evaluate(normalisedAnimTime));
-            num2 = this.owner.animCurveOutButtonFade.Evaluate(normalisedAnimTime);
-            num3 = this.owner.animCurveOutButtonIconTopMargin.Evaluate(normalisedAnimTime);
-            num4 = this.owner.animCurveOutButtonIconBottomMargin.Evaluate(normalisedAnimTime);
+            isAnimating = true;
+            newStarWidth = Mathf.Max(1f, 2f - this.owner.animCurveButtonWidth.Evaluate(normalisedAnimTime));
+            textFade = this.owner.animCurveOutButtonFade.Evaluate(normalisedAnimTime);
+            iconTopMargin = this.owner.animCurveOutButtonIconTopMargin.Evaluate(normalisedAnimTime);
+            iconBottomMargin = this.owner.animCurveOutButtonIconBottomMargin.Evaluate(normalisedAnimTime);
             break;
         }
-        if (flag)
+        if (isAnimating)
         {
-          this.starWidth = num1;
-          this.uiTextBlock.FontColour = Color.Lerp(colourTextTransparent, colourTextFullColour, num2);
-          this.uiGridImage.MarginFloat = Rect.MinMaxRect(8f, num3, 8f, num4);
+          this.starWidth = newStarWidth;
+          this.uiTextBlock.FontColour = Color.Lerp(colourTextTransparent, colourTextFullColour, textFade);
+          this.uiGridImage.MarginFloat = Rect.MinMaxRect(8f, iconTopMargin, 8f, iconBottomMargin);
         }
         // After the last frame the button stays Static, and Update returns false until it is
         // highlighted or un-highlighted again.
         if (lastFrame)
           this.animationState = ModalBottomStripDialog.XUIBottomStripButton.AnimationState.Static;
-        return flag;
+        return isAnimating;
       }
 
       public float GetButtonStarWidth()
