@@ -51,10 +51,10 @@ public class MenuMode_SquadMember : MenuMode
 				// margin so it overlaps its neighbour, and a future rank is drawn greyed.
 				if (currentRank > rankSlot)
 				{
-					int num = 80;
+					int size = 80;
 					int left = 0;
-					this.uiRoot.Width = num;
-					this.uiRoot.Height = num;
+					this.uiRoot.Width = size;
+					this.uiRoot.Height = size;
 					this.uiRoot.Margin = new RectOffset(left, 0, this.uiRoot.Margin.top, this.uiRoot.Margin.bottom);
 					this.uiImageIcon.AtlasSprite = "SquadCard_TabRankRedSimple";
 					this.uiTextBlock.FontColour = XUIRankStrip.Element.colourEnabled;
@@ -62,22 +62,22 @@ public class MenuMode_SquadMember : MenuMode
 				}
 				else if (currentRank == rankSlot)
 				{
-					int num2 = 100;
-					int left2 = -10;
-					this.uiRoot.Width = num2;
-					this.uiRoot.Height = num2;
-					this.uiRoot.Margin = new RectOffset(left2, 0, this.uiRoot.Margin.top, this.uiRoot.Margin.bottom);
+					int size = 100;
+					int left = -10;
+					this.uiRoot.Width = size;
+					this.uiRoot.Height = size;
+					this.uiRoot.Margin = new RectOffset(left, 0, this.uiRoot.Margin.top, this.uiRoot.Margin.bottom);
 					this.uiImageIcon.AtlasSprite = "SquadCard_TabRankRed";
 					this.uiTextBlock.FontColour = XUIRankStrip.Element.colourEnabled;
 					this.uiImageStar.VertexColour = XUIRankStrip.Element.colourEnabled;
 				}
 				else
 				{
-					int num3 = 80;
-					int left3 = 0;
-					this.uiRoot.Width = num3;
-					this.uiRoot.Height = num3;
-					this.uiRoot.Margin = new RectOffset(left3, 0, this.uiRoot.Margin.top, this.uiRoot.Margin.bottom);
+					int size = 80;
+					int left = 0;
+					this.uiRoot.Width = size;
+					this.uiRoot.Height = size;
+					this.uiRoot.Margin = new RectOffset(left, 0, this.uiRoot.Margin.top, this.uiRoot.Margin.bottom);
 					this.uiImageIcon.AtlasSprite = "SquadCard_TabRankGreyDots";
 					this.uiTextBlock.FontColour = XUIRankStrip.Element.colourGreyed;
 					this.uiImageStar.VertexColour = XUIRankStrip.Element.colourGreyed;
@@ -141,16 +141,16 @@ public class MenuMode_SquadMember : MenuMode
 				}
 				// The two star columns share the width between the star and the number. A weight
 				// of 0 collapses the column whose element is hidden.
-				List<UIGridColumn> list = new List<UIGridColumn>();
-				list.Add(new UIGridColumn
+				List<UIGridColumn> columns = new List<UIGridColumn>();
+				columns.Add(new UIGridColumn
 				{
 					Width = new UIGridLength(star, UIGridUnitType.Star)
 				});
-				list.Add(new UIGridColumn
+				columns.Add(new UIGridColumn
 				{
 					Width = new UIGridLength(number, UIGridUnitType.Star)
 				});
-				this.uiGridRankContent.ColumnDefinitions = list;
+				this.uiGridRankContent.ColumnDefinitions = columns;
 			}
 
 			public void SetVisibility(bool vis)
@@ -224,15 +224,15 @@ public class MenuMode_SquadMember : MenuMode
 		public override void GetStats(out int currentHP, out int maxHP, out float currentATK, out float maxATK, out int currentLevel, out int maxLevel, out DamageHandlerBase.DamageElement attackType, out string levelUpCost)
 		{
 			base.GetStats(out currentHP, out maxHP, out currentATK, out maxATK, out currentLevel, out maxLevel, out attackType, out levelUpCost);
-			SquadCardDefinition squadCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(this.card.FID);
-			SquadCardDefinition baseCardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCardDefinition.baseID);
-			SquadCardDefinition squadCardDefinition2 = (squadCardDefinition.levelUpID == null) ? null : MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCardDefinition.levelUpID);
+			SquadCardDefinition cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(this.card.FID);
+			SquadCardDefinition baseCardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(cardDef.baseID);
+			SquadCardDefinition nextDef = (cardDef.levelUpID == null) ? null : MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(cardDef.levelUpID);
 			SquadCardDefinition maxLevelDef = this.GetMaxLevel(this.card.FID);
-			float hP = squadCardDefinition.GetHP(this.card, baseCardDef);
-			float hP2 = maxLevelDef.GetHP(this.card, baseCardDef);
-			float aTK = squadCardDefinition.GetATK(this.card, baseCardDef);
+			float hp = cardDef.GetHP(this.card, baseCardDef);
+			float maxLevelHP = maxLevelDef.GetHP(this.card, baseCardDef);
+			float baseATK = cardDef.GetATK(this.card, baseCardDef);
 			maxATK = maxLevelDef.GetATK(this.card, baseCardDef);
-			currentLevel = squadCardDefinition.level;
+			currentLevel = cardDef.level;
 			// The itemInfoStrip maxLevel field is stored so the level-up effect can scale against
 			// it.
 			maxLevel = maxLevelDef.level;
@@ -241,31 +241,31 @@ public class MenuMode_SquadMember : MenuMode
 			DamageAttacker damageAttacker = new DamageAttacker();
 			damageAttacker.SetOwner(DamageHandlerBase.Owner.Player);
 			string damageString = MonoSingletonAuto<BuffManager>.Instance.ModifyDamageString(string.Empty, "SquadAttack", damageAttacker, null, false, null, EquippedBuff.SourceType.all);
-			damageAttacker.ParseAttacker(attackType, aTK, damageString, null);
+			damageAttacker.ParseAttacker(attackType, baseATK, damageString, null);
 			currentATK = damageAttacker.GetResolvedDamage(attackType.ToString());
 			// Max ATK is scaled by the same buff ratio that turned base ATK into resolved ATK. For
 			// example, a base of 100 that resolves to 120 scales a max of 200 up to 240. A zero
 			// base ATK would divide by zero.
-			maxATK = maxATK * (currentATK / aTK);
+			maxATK = maxATK * (currentATK / baseATK);
 			currentATK = Mathf.FloorToInt(currentATK);
 			maxATK = Mathf.FloorToInt(maxATK);
 			DamageReceiver damageReceiver = new DamageReceiver();
 			damageReceiver.ParseReceiver(attackType, string.Empty);
-			hP = MonoSingletonAuto<BuffManager>.Instance.ModifyStat(hP, "SquadHP", false, damageReceiver, null, false, null, EquippedBuff.SourceType.all);
-			hP2 = MonoSingletonAuto<BuffManager>.Instance.ModifyStat(hP2, "SquadHP", false, damageReceiver, null, false, null, EquippedBuff.SourceType.all);
-			currentHP = Mathf.FloorToInt(hP);
-			maxHP = Mathf.FloorToInt(hP2);
-			if (squadCardDefinition2 != null)
+			hp = MonoSingletonAuto<BuffManager>.Instance.ModifyStat(hp, "SquadHP", false, damageReceiver, null, false, null, EquippedBuff.SourceType.all);
+			maxLevelHP = MonoSingletonAuto<BuffManager>.Instance.ModifyStat(maxLevelHP, "SquadHP", false, damageReceiver, null, false, null, EquippedBuff.SourceType.all);
+			currentHP = Mathf.FloorToInt(hp);
+			maxHP = Mathf.FloorToInt(maxLevelHP);
+			if (nextDef != null)
 			{
-				if (squadCardDefinition.rank == squadCardDefinition2.rank && squadCardDefinition.level < squadCardDefinition2.level)
+				if (cardDef.rank == nextDef.rank && cardDef.level < nextDef.level)
 				{
-					levelUpCost = squadCardDefinition.levelUpCost[0];
+					levelUpCost = cardDef.levelUpCost[0];
 				}
 				else
 				{
 					// The "<PROMOTE>" prefix marks a cost that leads to a promotion rather than a
 					// level-up within the rank.
-					levelUpCost = "<PROMOTE>" + squadCardDefinition.levelUpCost[0];
+					levelUpCost = "<PROMOTE>" + cardDef.levelUpCost[0];
 				}
 			}
 			else
@@ -280,18 +280,18 @@ public class MenuMode_SquadMember : MenuMode
 		/// </summary>
 		private SquadCardDefinition GetMaxLevel(string cardID)
 		{
-			SquadCardDefinition squadCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(cardID);
-			int rank = squadCardDefinition.rank;
-			while (!string.IsNullOrEmpty(squadCardDefinition.levelUpID))
+			SquadCardDefinition cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(cardID);
+			int rank = cardDef.rank;
+			while (!string.IsNullOrEmpty(cardDef.levelUpID))
 			{
-				SquadCardDefinition squadCardDefinition2 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCardDefinition.levelUpID);
-				if (squadCardDefinition2.rank != rank || squadCardDefinition2.level <= squadCardDefinition.level)
+				SquadCardDefinition nextDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(cardDef.levelUpID);
+				if (nextDef.rank != rank || nextDef.level <= cardDef.level)
 				{
 					break;
 				}
-				squadCardDefinition = squadCardDefinition2;
+				cardDef = nextDef;
 			}
-			return squadCardDefinition;
+			return cardDef;
 		}
 	}
 
@@ -623,25 +623,25 @@ public class MenuMode_SquadMember : MenuMode
 		}
 		this.prestigeTimeline = Helper.FindInChildren<ZALVATIA.TimelineController>(sceneRootNode, "PF_HUD_Prestige");
 		this.prestigeTimeline.gameObject.SetActive(false);
-		GameObject gameObject = Helper.FindInChildren<UIGrid>(sceneRootNode, "PrestigeStats").gameObject;
-		this.uiTextBlockPrestigeHP = Helper.FindInChildren<UITextBlock>(gameObject, "TextBlock: HP");
-		this.uiTextBlockPrestigeHPDelta = Helper.FindInChildren<UITextBlock>(gameObject, "TextBlock: HP delta");
-		this.uiTextBlockPrestigeATK = Helper.FindInChildren<UITextBlock>(gameObject, "TextBlock: ATK");
-		this.uiTextBlockPrestigeATKDelta = Helper.FindInChildren<UITextBlock>(gameObject, "TextBlock: ATK delta");
-		this.uiTextBlockPrestigeLevel = Helper.FindInChildren<UITextBlock>(gameObject, "TextBlock: XP");
-		this.uiImagePrestigeLevel = Helper.FindInChildren<UIImage>(gameObject, "Image: XP");
-		string[] array = this.cameraNames;
-		for (int i = 0; i < array.Length; i++)
+		GameObject prestigeStats = Helper.FindInChildren<UIGrid>(sceneRootNode, "PrestigeStats").gameObject;
+		this.uiTextBlockPrestigeHP = Helper.FindInChildren<UITextBlock>(prestigeStats, "TextBlock: HP");
+		this.uiTextBlockPrestigeHPDelta = Helper.FindInChildren<UITextBlock>(prestigeStats, "TextBlock: HP delta");
+		this.uiTextBlockPrestigeATK = Helper.FindInChildren<UITextBlock>(prestigeStats, "TextBlock: ATK");
+		this.uiTextBlockPrestigeATKDelta = Helper.FindInChildren<UITextBlock>(prestigeStats, "TextBlock: ATK delta");
+		this.uiTextBlockPrestigeLevel = Helper.FindInChildren<UITextBlock>(prestigeStats, "TextBlock: XP");
+		this.uiImagePrestigeLevel = Helper.FindInChildren<UIImage>(prestigeStats, "Image: XP");
+		string[] names = this.cameraNames;
+		for (int i = 0; i < names.Length; i++)
 		{
-			string text = array[i];
-			this.cameraTargets[text] = Helper.FindInChildren<Transform>(this.characterViewer, text);
+			string cameraName = names[i];
+			this.cameraTargets[cameraName] = Helper.FindInChildren<Transform>(this.characterViewer, cameraName);
 		}
 		this.characterCamera = Helper.FindInChildren<Camera>(this.characterViewer, "Camera");
 		this.gymBench = Helper.FindInChildren<Transform>(sceneRootNode, "GYM_Bench");
-		ZALVATIA.TimelineController timelineController = Helper.FindInChildren<ZALVATIA.TimelineController>(sceneRootNode, "PF_HUD_PromotionGeneralComplete");
-		if (timelineController != null)
+		ZALVATIA.TimelineController generalCompleteTimeline = Helper.FindInChildren<ZALVATIA.TimelineController>(sceneRootNode, "PF_HUD_PromotionGeneralComplete");
+		if (generalCompleteTimeline != null)
 		{
-			timelineController.gameObject.SetActive(false);
+			generalCompleteTimeline.gameObject.SetActive(false);
 		}
 		this.uiGridGeneralBuffs = Helper.FindInChildren<UIGrid>(sceneRootNode, "Grid: GeneralBuffs");
 		this.buttonAddBuff.Bind(Helper.FindInChildren<UIButton>(this.uiGridGeneralBuffs.gameObject, "UI Purchase Button: Accept"), new Action<UIControl>(this.OnAddBuff), false, false);
@@ -704,8 +704,8 @@ public class MenuMode_SquadMember : MenuMode
 
 	private void SetPromotingBackground(bool promoting)
 	{
-		GameObject gameObject = Helper.FindInChildren<Transform>(this.characterViewer, "PromotionScene").gameObject;
-		gameObject.SetActive(promoting);
+		GameObject promotionScene = Helper.FindInChildren<Transform>(this.characterViewer, "PromotionScene").gameObject;
+		promotionScene.SetActive(promoting);
 	}
 
 	public override bool CanBeginTransitionIn()
@@ -766,17 +766,17 @@ public class MenuMode_SquadMember : MenuMode
 		SquadCardDefinition cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
 		int rankIndex = cardDef.rank;
 		SquadCardDefinition prevCardDef = null;
-		using (IEnumerator<SquadCardDefinition> enumerator = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitions<SquadCardDefinition>().GetEnumerator())
+		using (IEnumerator<SquadCardDefinition> squadCardDefs = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitions<SquadCardDefinition>().GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (squadCardDefs.MoveNext())
 			{
-				SquadCardDefinition current = enumerator.Current;
+				SquadCardDefinition candidateDef = squadCardDefs.Current;
 				// Finds the definition whose levelUpID points at this card, which is the one it
 				// was promoted from. If none is found, prevCard keeps default values, and
 				// prevCardDef is still dereferenced below when the stats grid is present.
-				if (current.levelUpID == cardDef.friendlyID)
+				if (candidateDef.levelUpID == cardDef.friendlyID)
 				{
-					prevCardDef = current;
+					prevCardDef = candidateDef;
 					break;
 				}
 			}
@@ -813,14 +813,14 @@ public class MenuMode_SquadMember : MenuMode
 		if (this.uiGridPromotionStats != null)
 		{
 			SquadCardDefinition maxCardDef = cardDef.GetMaxLevelDef();
-			MetaCard maxLevel = new MetaCard();
-			maxLevel.FID = maxCardDef.friendlyID;
-			maxLevel.BaseAP = squadCard.BaseAP;
-			maxLevel.BaseHP = squadCard.BaseHP;
-			maxLevel.PrestigeLevel = squadCard.PrestigeLevel;
-			float maxHP = SquadCardDefinition.GetHP(maxLevel);
+			MetaCard maxLevelCard = new MetaCard();
+			maxLevelCard.FID = maxCardDef.friendlyID;
+			maxLevelCard.BaseAP = squadCard.BaseAP;
+			maxLevelCard.BaseHP = squadCard.BaseHP;
+			maxLevelCard.PrestigeLevel = squadCard.PrestigeLevel;
+			float maxHP = SquadCardDefinition.GetHP(maxLevelCard);
 			float hp = SquadCardDefinition.GetHP(prevCard);
-			float maxATK = SquadCardDefinition.GetATK(maxLevel);
+			float maxATK = SquadCardDefinition.GetATK(maxLevelCard);
 			float atk = SquadCardDefinition.GetATK(prevCard);
 			this.uiGridPromotionStats.gameObject.SetActive(true);
 			this.uiGridPromotionStats.Visibility = UIElement.VisibilityType.Visible;
@@ -864,15 +864,15 @@ public class MenuMode_SquadMember : MenuMode
 					// Progress through each timeline event is mapped to 0..1, stretched around 0.5
 					// and clamped. For the level bar, ×1.2 makes it reach 0 and 1 slightly before
 					// the event's edges.
-					float num = (this.promotionCompleteTimeline.Time - this.promotionStatsEventLevel.StartTime) / (this.promotionStatsEventLevel.EndTime - this.promotionStatsEventLevel.StartTime);
-					num = (num - 0.5f) * 1.2f + 0.5f;
-					num = Mathf.Min(1f, Mathf.Max(0f, num));
-					this.uiImagePromotionStatsLevel.FillAmount = 1f - num;
-					if (num < 1f)
+					float levelProgress = (this.promotionCompleteTimeline.Time - this.promotionStatsEventLevel.StartTime) / (this.promotionStatsEventLevel.EndTime - this.promotionStatsEventLevel.StartTime);
+					levelProgress = (levelProgress - 0.5f) * 1.2f + 0.5f;
+					levelProgress = Mathf.Min(1f, Mathf.Max(0f, levelProgress));
+					this.uiImagePromotionStatsLevel.FillAmount = 1f - levelProgress;
+					if (levelProgress < 1f)
 					{
 						// The level count falls from the old top level to 1 as the bar drains, and
 						// then switches to "1/" plus the new max level.
-						this.uiTextBlockPromotionStatsLevel.Text = (1 + (int)((1f - num) * (float)(prevCardDef.level - 1))).ToString() + "/" + prevCardDef.level.ToString();
+						this.uiTextBlockPromotionStatsLevel.Text = (1 + (int)((1f - levelProgress) * (float)(prevCardDef.level - 1))).ToString() + "/" + prevCardDef.level.ToString();
 					}
 					else
 					{
@@ -882,18 +882,18 @@ public class MenuMode_SquadMember : MenuMode
 				}
 				if (!doneStatHP && this.promotionStatsEventHP.StartTime != 0f && this.promotionStatsEventHP.EndTime != 0f)
 				{
-					float num2 = (this.promotionCompleteTimeline.Time - this.promotionStatsEventHP.StartTime) / (this.promotionStatsEventHP.EndTime - this.promotionStatsEventHP.StartTime);
-					num2 = (num2 - 0.5f) * 1.01f + 0.5f;
-					num2 = Mathf.Min(1f, Mathf.Max(0f, num2));
-					this.uiTextBlockPromotionStatsHP.Text = MenuMode_Helpers.FormatNumber(Mathf.FloorToInt(hp + (maxHP - hp) * num2));
+					float hpProgress = (this.promotionCompleteTimeline.Time - this.promotionStatsEventHP.StartTime) / (this.promotionStatsEventHP.EndTime - this.promotionStatsEventHP.StartTime);
+					hpProgress = (hpProgress - 0.5f) * 1.01f + 0.5f;
+					hpProgress = Mathf.Min(1f, Mathf.Max(0f, hpProgress));
+					this.uiTextBlockPromotionStatsHP.Text = MenuMode_Helpers.FormatNumber(Mathf.FloorToInt(hp + (maxHP - hp) * hpProgress));
 					doneStatHP = (this.promotionCompleteTimeline.Time >= this.promotionStatsEventHP.EndTime);
 				}
 				if (!doneStatATK && this.promotionStatsEventATK.StartTime != 0f && this.promotionStatsEventATK.EndTime != 0f)
 				{
-					float num3 = (this.promotionCompleteTimeline.Time - this.promotionStatsEventATK.StartTime) / (this.promotionStatsEventATK.EndTime - this.promotionStatsEventATK.StartTime);
-					num3 = (num3 - 0.5f) * 1.01f + 0.5f;
-					num3 = Mathf.Min(1f, Mathf.Max(0f, num3));
-					this.uiTextBlockPromotionStatsATK.Text = MenuMode_Helpers.FormatNumber(Mathf.FloorToInt(atk + (maxATK - atk) * num3));
+					float atkProgress = (this.promotionCompleteTimeline.Time - this.promotionStatsEventATK.StartTime) / (this.promotionStatsEventATK.EndTime - this.promotionStatsEventATK.StartTime);
+					atkProgress = (atkProgress - 0.5f) * 1.01f + 0.5f;
+					atkProgress = Mathf.Min(1f, Mathf.Max(0f, atkProgress));
+					this.uiTextBlockPromotionStatsATK.Text = MenuMode_Helpers.FormatNumber(Mathf.FloorToInt(atk + (maxATK - atk) * atkProgress));
 					doneStatATK = (this.promotionCompleteTimeline.Time >= this.promotionStatsEventATK.EndTime);
 				}
 				yield return null;
@@ -1022,12 +1022,12 @@ public class MenuMode_SquadMember : MenuMode
 				this.mouseDragActive = false;
 				// The angle is wrapped into (-180, 180], so the ease back to facing forward takes
 				// the shorter direction.
-				float num = this.characterViewer.GetSkinRotation().y % 360f;
-				if (num > 180f)
+				float yaw = this.characterViewer.GetSkinRotation().y % 360f;
+				if (yaw > 180f)
 				{
-					num -= 360f;
+					yaw -= 360f;
 				}
-				this.characterViewer.SetSkinRotation(this.characterViewer.GetSkinRotation() + new Vector3(0f, -num * Time.deltaTime * 3f, 0f));
+				this.characterViewer.SetSkinRotation(this.characterViewer.GetSkinRotation() + new Vector3(0f, -yaw * Time.deltaTime * 3f, 0f));
 			}
 			else
 			{
@@ -1041,14 +1041,14 @@ public class MenuMode_SquadMember : MenuMode
 							Camera sceneCamera = MenuController.GetSceneCamera(MenuController.CurrentPrimaryMenuScene());
 							Ray ray = sceneCamera.ScreenPointToRay(Input.mousePosition);
 							RaycastHit raycastHit;
-							bool flag = Physics.Raycast(ray.origin, ray.direction, out raycastHit, 1000f);
+							bool dragBlocked = Physics.Raycast(ray.origin, ray.direction, out raycastHit, 1000f);
 							// A ray that hits the fire toggle is ignored, so pressing that button
 							// can still start a drag. Any other collider hit blocks the drag.
-							if (flag && raycastHit.collider.gameObject.name == "Button:FireToggle")
+							if (dragBlocked && raycastHit.collider.gameObject.name == "Button:FireToggle")
 							{
-								flag = false;
+								dragBlocked = false;
 							}
-							if (!flag)
+							if (!dragBlocked)
 							{
 								this.mouseDragActive = true;
 								this.previousMouseDragPos = Input.mousePosition;
@@ -1122,7 +1122,7 @@ public class MenuMode_SquadMember : MenuMode
 
 	protected void PopulateSquadMemberDetailsFromCard(MetaCard squadCard, bool promoted = false, bool pickSquad = false, int maxHP = -1, float maxATK = -1f)
 	{
-		SquadCardDefinition squadCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
+		SquadCardDefinition cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
 		NotifyIcon_Squad.RemoveNewCard(squadCard);
 		if (squadCard != null && squadCard.IID != null)
 		{
@@ -1131,21 +1131,21 @@ public class MenuMode_SquadMember : MenuMode
 			this.uiImageFavouriteToggle.AtlasSprite = ((!isFavouriteCard) ? "Icon_FavOff" : "Icon_FavOn");
 		}
 		this.headerStrip.HideImage1();
-		this.headerStrip.ShowNumber(TextManager.Msg(string.Format("CNUMBER_{0}", squadCardDefinition.baseID)));
-		this.headerStrip.SetName(TextManager.Msg(string.Format("CTITLE_{0}", squadCardDefinition.baseID)), false);
-		string tid = string.Format("CBODY_{0}", squadCardDefinition.baseID);
+		this.headerStrip.ShowNumber(TextManager.Msg(string.Format("CNUMBER_{0}", cardDef.baseID)));
+		this.headerStrip.SetName(TextManager.Msg(string.Format("CTITLE_{0}", cardDef.baseID)), false);
+		string tid = string.Format("CBODY_{0}", cardDef.baseID);
 		if (pickSquad)
 		{
-			string text = string.Format("DESC_{0}", squadCard.FID.Substring(0, 9));
-			if (TextManager.GetHasMessage(text))
+			string descTid = string.Format("DESC_{0}", squadCard.FID.Substring(0, 9));
+			if (TextManager.GetHasMessage(descTid))
 			{
-				tid = text;
+				tid = descTid;
 			}
 		}
 		this.headerStrip.ShowType(TextManager.Msg(tid));
 		this.headerStrip.ShowPrestigeImage(squadCard.PrestigeLevel);
-		int maxRank = SquadCardDefinition.GetMaxRank(squadCardDefinition);
-		this.rankStrip.Populate(squadCardDefinition.rank, maxRank, squadCard);
+		int maxRank = SquadCardDefinition.GetMaxRank(cardDef);
+		this.rankStrip.Populate(cardDef.rank, maxRank, squadCard);
 		this.itemInfoStrip.Populate(squadCard, this.pendingMedalsDeducted, !pickSquad, maxHP, maxATK);
 		if (pickSquad)
 		{
@@ -1159,17 +1159,17 @@ public class MenuMode_SquadMember : MenuMode
 		}
 		// Rank 1, level 1 after a promotion means a prestige reset. The prestige panel shows the
 		// difference between this card and the same card at one lower prestige level.
-		if (promoted && squadCardDefinition.rank == 1 && squadCardDefinition.level == 1)
+		if (promoted && cardDef.rank == 1 && cardDef.level == 1)
 		{
 			this.playPromotion = false;
 			this.prestigeTimeline.Time = 0f;
 			this.prestigeTimeline.gameObject.SetActive(true);
-			MetaCard metaCard = new MetaCard(squadCard);
-			metaCard.PrestigeLevel--;
-			float hP = SquadCardDefinition.GetHP(squadCard);
-			float aTK = SquadCardDefinition.GetATK(squadCard);
-			float num = hP - SquadCardDefinition.GetHP(metaCard);
-			float num2 = aTK - SquadCardDefinition.GetATK(metaCard);
+			MetaCard prevPrestigeCard = new MetaCard(squadCard);
+			prevPrestigeCard.PrestigeLevel--;
+			float hp = SquadCardDefinition.GetHP(squadCard);
+			float atk = SquadCardDefinition.GetATK(squadCard);
+			float hpDelta = hp - SquadCardDefinition.GetHP(prevPrestigeCard);
+			float atkDelta = atk - SquadCardDefinition.GetATK(prevPrestigeCard);
 			if (this.uiTextBlockPrestigeHP != null)
 			{
 				this.uiTextBlockPrestigeHP.TextManagerMessage = string.Empty;
@@ -1177,10 +1177,10 @@ public class MenuMode_SquadMember : MenuMode
 				this.uiTextBlockPrestigeATK.TextManagerMessage = string.Empty;
 				this.uiTextBlockPrestigeATKDelta.TextManagerMessage = string.Empty;
 				this.uiTextBlockPrestigeLevel.TextManagerMessage = string.Empty;
-				this.uiTextBlockPrestigeHP.Text = MenuMode_Helpers.FormatNumber(hP);
-				this.uiTextBlockPrestigeHPDelta.Text = "+" + MenuMode_Helpers.FormatNumber(num);
-				this.uiTextBlockPrestigeATK.Text = MenuMode_Helpers.FormatNumber(aTK);
-				this.uiTextBlockPrestigeATKDelta.Text = "+" + MenuMode_Helpers.FormatNumber(num2);
+				this.uiTextBlockPrestigeHP.Text = MenuMode_Helpers.FormatNumber(hp);
+				this.uiTextBlockPrestigeHPDelta.Text = "+" + MenuMode_Helpers.FormatNumber(hpDelta);
+				this.uiTextBlockPrestigeATK.Text = MenuMode_Helpers.FormatNumber(atk);
+				this.uiTextBlockPrestigeATKDelta.Text = "+" + MenuMode_Helpers.FormatNumber(atkDelta);
 				this.uiTextBlockPrestigeLevel.Text = "1/15";
 				this.uiImagePrestigeLevel.FillAmount = 0f;
 			}
@@ -1195,13 +1195,13 @@ public class MenuMode_SquadMember : MenuMode
 		{
 			return;
 		}
-		SquadCardDefinition squadCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
-		SquadCardDefinition squadCardDefinition2 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCardDefinition.baseID);
+		SquadCardDefinition cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
+		SquadCardDefinition baseCardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(cardDef.baseID);
 		// A card still counting down to an upgrade is shown in the promotion state, which disables
 		// dragging and test fire.
-		bool flag = true && squadCard.TimeTillUpgrade().TotalSeconds > 0.0;
-		this.showingPromotion = flag;
-		this.SetPromotingBackground(flag);
+		bool promoting = true && squadCard.TimeTillUpgrade().TotalSeconds > 0.0;
+		this.showingPromotion = promoting;
+		this.SetPromotingBackground(promoting);
 		if (refreshCharacterModel)
 		{
 			if (this.haveOriginalCharacterRST)
@@ -1215,17 +1215,17 @@ public class MenuMode_SquadMember : MenuMode
 			// CanBeginTransitionIn waits for it.
 			this.characterViewer.SpawnCharacter(squadCard, delegate(bool err)
 			{
-				WeaponDatabase.WeaponDBItem weaponByID = WeaponDatabase.GetWeaponByID(squadCard.Weapon);
-				float weaponAnimIndex = weaponByID.GetWeaponAnimIndex();
-				this.characterViewer.SetWeaponPose(weaponAnimIndex, 0f, null, flag);
+				WeaponDatabase.WeaponDBItem weaponItem = WeaponDatabase.GetWeaponByID(squadCard.Weapon);
+				float weaponAnimIndex = weaponItem.GetWeaponAnimIndex();
+				this.characterViewer.SetWeaponPose(weaponAnimIndex, 0f, null, promoting);
 				this.characterIsShowing = true;
 			});
 		}
 		else
 		{
-			WeaponDatabase.WeaponDBItem weaponByID = WeaponDatabase.GetWeaponByID(squadCard.Weapon);
-			float weaponAnimIndex = weaponByID.GetWeaponAnimIndex();
-			this.characterViewer.SetWeaponPose(weaponAnimIndex, 0f, null, flag);
+			WeaponDatabase.WeaponDBItem weaponItem = WeaponDatabase.GetWeaponByID(squadCard.Weapon);
+			float weaponAnimIndex = weaponItem.GetWeaponAnimIndex();
+			this.characterViewer.SetWeaponPose(weaponAnimIndex, 0f, null, promoting);
 		}
 	}
 
@@ -1263,11 +1263,11 @@ public class MenuMode_SquadMember : MenuMode
 	private void OnReleaseFavouriteToggle(UIControl uiControl)
 	{
 		this.uiImageFavouriteToggle.VertexColour = MenuMode_SquadMember.colorFavouriteToggleDefault;
-		MetaCard metaCard = MonoSingletonAuto<ProfileManager>.Instance.FindCard(MenuMode_SquadMember.squadCardIID);
-		if (metaCard != null)
+		MetaCard squadCard = MonoSingletonAuto<ProfileManager>.Instance.FindCard(MenuMode_SquadMember.squadCardIID);
+		if (squadCard != null)
 		{
-			NotifyIcon_Squad.ToggleFavouriteCard(metaCard);
-			bool isFavouriteCard = NotifyIcon_Squad.GetIsFavouriteCard(metaCard);
+			NotifyIcon_Squad.ToggleFavouriteCard(squadCard);
+			bool isFavouriteCard = NotifyIcon_Squad.GetIsFavouriteCard(squadCard);
 			this.uiImageFavouriteTooltip.VertexColour = ((!isFavouriteCard) ? MenuMode_SquadMember.colorFavouriteTooltipInactive : MenuMode_SquadMember.colorFavouriteTooltipActive);
 			this.uiImageFavouriteToggle.AtlasSprite = ((!isFavouriteCard) ? "Icon_FavOff" : "Icon_FavOn");
 		}
@@ -1284,8 +1284,8 @@ public class MenuMode_SquadMember : MenuMode
 	private void OnReleaseFavouriteTooltip(UIControl uiControl)
 	{
 		MetaCard squadCard = this.GetSquadCard();
-		bool flag = squadCard != null && NotifyIcon_Squad.GetIsFavouriteCard(squadCard);
-		string text = (!flag) ? TextManager.Msg("TOOLTIP_SquadFavourite_Inactive") : TextManager.Msg("TOOLTIP_SquadFavourite_Active");
+		bool isFavourite = squadCard != null && NotifyIcon_Squad.GetIsFavouriteCard(squadCard);
+		string text = (!isFavourite) ? TextManager.Msg("TOOLTIP_SquadFavourite_Inactive") : TextManager.Msg("TOOLTIP_SquadFavourite_Active");
 		ModalToolTipDialog.ShowTip(this.uiButtonFavouriteTooltip, text, ModalToolTipDialog.HorizontalLayout.Auto, ModalToolTipDialog.VerticalLayout.Auto, null, null);
 	}
 
@@ -1294,7 +1294,7 @@ public class MenuMode_SquadMember : MenuMode
 		return this.levelUpTimeout <= 0f && !this.showingPromotion && !this.promotionCompleteTimeline.gameObject.activeInHierarchy;
 	}
 
-	private void OnClickFireToggle(UIControl c)
+	private void OnClickFireToggle(UIControl uiControl)
 	{
 		if (!this.CanFire())
 		{
@@ -1303,7 +1303,7 @@ public class MenuMode_SquadMember : MenuMode
 		this.trackingFireToggle = true;
 	}
 
-	private void OnReleaseFireToggle(UIControl c)
+	private void OnReleaseFireToggle(UIControl uiControl)
 	{
 		if (this.fireActive)
 		{
@@ -1354,20 +1354,20 @@ public class MenuMode_SquadMember : MenuMode
 	{
 		this.FireEnd();
 		MetaCard squadCard = this.GetSquadCard();
-		SquadCardDefinition squadCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
+		SquadCardDefinition cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
 		if (squadCard.LevelUpTime != null && squadCard.LevelUpTime.IsValid() && squadCard.LevelUpTime.IsInTheFuture())
 		{
 			return;
 		}
-		SquadCardDefinition squadCardDefinition2 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCardDefinition.levelUpID);
-		if (squadCardDefinition2 != null)
+		SquadCardDefinition nextDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(cardDef.levelUpID);
+		if (nextDef != null)
 		{
 			// This is a plain level-up only when the next definition has the same rank and a
 			// higher level. Anything else is a promotion, which needs the batch committed first.
-			if (squadCardDefinition.rank == squadCardDefinition2.rank && squadCardDefinition.level < squadCardDefinition2.level)
+			if (cardDef.rank == nextDef.rank && cardDef.level < nextDef.level)
 			{
 				string commodityName;
-				int medalLevelUpCost = this.GetMedalLevelUpCost(squadCardDefinition, out commodityName);
+				int medalLevelUpCost = this.GetMedalLevelUpCost(cardDef, out commodityName);
 				// Affordability subtracts the medals already spent on batched level-ups the server
 				// has not seen yet. For example, with 100 owned, 90 pending and a cost of 20, 20 >
 				// 10, so the tap is refused.
@@ -1403,12 +1403,12 @@ public class MenuMode_SquadMember : MenuMode
 					this.levelUpEffect.PlayRange(0f, 2f, ZALVATIA.TimelineRange.EndAction.Pause, ZALVATIA.TimelineRange.RangeFlags.None, false);
 					// The effect scale grows with level, from 0.25 toward 1. For example, level 5
 					// of max 20 gives 0.25 + 0.75 × 0.25 = 0.4375.
-					float d = 0.25f + 0.75f * (float)squadCardDefinition.level / (float)this.itemInfoStrip.maxLevel;
-					this.levelUpEffect.transform.localScale = new Vector3(d, d, d);
+					float effectScale = 0.25f + 0.75f * (float)cardDef.level / (float)this.itemInfoStrip.maxLevel;
+					this.levelUpEffect.transform.localScale = new Vector3(effectScale, effectScale, effectScale);
 					if (this.levelUpTint != null)
 					{
-						WeaponDatabase.WeaponDBItem weaponByID = WeaponDatabase.GetWeaponByID(this.GetSquadCard().Weapon);
-						this.levelUpTint.SetElement(weaponByID.elementType);
+						WeaponDatabase.WeaponDBItem weaponItem = WeaponDatabase.GetWeaponByID(this.GetSquadCard().Weapon);
+						this.levelUpTint.SetElement(weaponItem.elementType);
 					}
 				}
 				Fabric.EventManager.Instance.PostEvent("Hud/Select");
@@ -1435,15 +1435,15 @@ public class MenuMode_SquadMember : MenuMode
 				this.levelUpTimeout = 1f;
 				this.shakeController.ActivateShake(1.5f, 0.02f);
 				this.shakeController.shakeHold = 0f;
-				SquadCardDefinition squadCardDefinition3 = null;
-				if (!string.IsNullOrEmpty(squadCardDefinition2.levelUpID))
+				SquadCardDefinition defAfterNext = null;
+				if (!string.IsNullOrEmpty(nextDef.levelUpID))
 				{
-					squadCardDefinition3 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCardDefinition2.levelUpID);
+					defAfterNext = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(nextDef.levelUpID);
 				}
 				// If there is no further definition, or its level drops, the card has reached the
 				// top level of its rank, so the max-level banner plays and the camera hold is
 				// extended to 1.5 s.
-				if (squadCardDefinition3 == null || squadCardDefinition3.level < squadCardDefinition2.level)
+				if (defAfterNext == null || defAfterNext.level < nextDef.level)
 				{
 					if (this.maxLevelTimeline != null)
 					{
@@ -1464,7 +1464,7 @@ public class MenuMode_SquadMember : MenuMode
 					this.pendingSquadCard.PrestigeLevel = squadCard.PrestigeLevel;
 					this.pendingSquadCard.U = squadCard.U;
 				}
-				this.pendingSquadCard.FID = squadCardDefinition2.friendlyID;
+				this.pendingSquadCard.FID = nextDef.friendlyID;
 				this.pendingMedalsDeducted += medalLevelUpCost;
 				// Level-ups are only counted here and applied to pendingSquadCard; the server is
 				// not told until CommitLevelUps runs, either at ten taps, on a promotion, on
@@ -1491,16 +1491,16 @@ public class MenuMode_SquadMember : MenuMode
 				this.CommitLevelUps(delegate
 				{
 					this.PopulateSquadMemberDetails(false);
-					MetaCard squadCard2 = this.GetSquadCard();
-					SquadCardDefinition squadCardDefinition4 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard2.FID);
+					MetaCard committedCard = this.GetSquadCard();
+					SquadCardDefinition committedCardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(committedCard.FID);
 					// Rank 5 promotes through the path-picking dialog, and every other rank uses
 					// the evo dialog.
-					if (squadCardDefinition4.rank == 5)
+					if (committedCardDef.rank == 5)
 					{
 						ModalPickPathDialog modalPickPathDialog = ModalPickPathDialog.FetchDialog();
 						if (modalPickPathDialog)
 						{
-							modalPickPathDialog.SetPromoteItem(squadCard2);
+							modalPickPathDialog.SetPromoteItem(committedCard);
 							modalPickPathDialog.InvokeDialog(new Action(this.OnPromotion), new Action(this.OnPromotionClose));
 						}
 					}
@@ -1509,7 +1509,7 @@ public class MenuMode_SquadMember : MenuMode
 						ModalSquadEvoDialog modalSquadEvoDialog = ModalSquadEvoDialog.FetchDialog();
 						if (modalSquadEvoDialog)
 						{
-							modalSquadEvoDialog.SetPromoteItem(squadCard2);
+							modalSquadEvoDialog.SetPromoteItem(committedCard);
 							modalSquadEvoDialog.InvokeDialog(new Action(this.OnPromotion), new Action(this.OnPromotionClose));
 						}
 					}
@@ -1521,7 +1521,7 @@ public class MenuMode_SquadMember : MenuMode
 	public void OnPromotion()
 	{
 		ModalSquadEvoDialog modalSquadEvoDialog = ModalSquadEvoDialog.FetchDialog();
-		string text = null;
+		string baseID = null;
 		if (modalSquadEvoDialog && modalSquadEvoDialog.GetEvoCard() != null)
 		{
 			ModalFullCardDialog.InvokeAsync(modalSquadEvoDialog.GetEvoCard(), new Action(this.OnPromotionCardClosed), true, Layers.Default);
@@ -1530,25 +1530,25 @@ public class MenuMode_SquadMember : MenuMode
 		{
 			TutorialDialog.DoPromoteSquad2();
 		}
-		SquadCardDefinition squadCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition(this.GetSquadCard().FID) as SquadCardDefinition;
-		if (squadCardDefinition != null)
+		SquadCardDefinition cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition(this.GetSquadCard().FID) as SquadCardDefinition;
+		if (cardDef != null)
 		{
-			text = squadCardDefinition.baseID;
+			baseID = cardDef.baseID;
 		}
-		if (text != null)
+		if (baseID != null)
 		{
-			TutorialEventManager.TutorialData activeEither = MonoSingletonAuto<TutorialEventManager>.Instance.GetActiveEither("upgradeSquad");
-			if (activeEither != null && activeEither.data[0].StartsWith(text))
+			TutorialEventManager.TutorialData tutorial = MonoSingletonAuto<TutorialEventManager>.Instance.GetActiveEither("upgradeSquad");
+			if (tutorial != null && tutorial.data[0].StartsWith(baseID))
 			{
-				MonoSingletonAuto<TutorialEventManager>.Instance.Consume(activeEither.friendlyID);
+				MonoSingletonAuto<TutorialEventManager>.Instance.Consume(tutorial.friendlyID);
 			}
-			activeEither = MonoSingletonAuto<TutorialEventManager>.Instance.GetActive("upgradeSquadB_1");
-			if (activeEither != null && activeEither.data[0].StartsWith(text))
+			tutorial = MonoSingletonAuto<TutorialEventManager>.Instance.GetActive("upgradeSquadB_1");
+			if (tutorial != null && tutorial.data[0].StartsWith(baseID))
 			{
-				MonoSingletonAuto<TutorialEventManager>.Instance.Consume(activeEither.friendlyID);
+				MonoSingletonAuto<TutorialEventManager>.Instance.Consume(tutorial.friendlyID);
 			}
-			activeEither = MonoSingletonAuto<TutorialEventManager>.Instance.GetActiveEither("promoteSquad");
-			if (activeEither != null && activeEither.data[0].StartsWith(text))
+			tutorial = MonoSingletonAuto<TutorialEventManager>.Instance.GetActiveEither("promoteSquad");
+			if (tutorial != null && tutorial.data[0].StartsWith(baseID))
 			{
 				this.tutorialPromotionInProgress = true;
 			}
@@ -1597,14 +1597,14 @@ public class MenuMode_SquadMember : MenuMode
 	{
 		if (cardDef.levelUpCost != null && Enumerable.Count<string>(cardDef.levelUpCost) == 1)
 		{
-			string[] array = cardDef.levelUpCost[0].Split(':');
-			if (Enumerable.Count<string>(array) == 2)
+			string[] costParts = cardDef.levelUpCost[0].Split(':');
+			if (Enumerable.Count<string>(costParts) == 2)
 			{
-				int result = 0;
-				if (int.TryParse(array[1], out result))
+				int amount = 0;
+				if (int.TryParse(costParts[1], out amount))
 				{
-					commodityName = array[0];
-					return result;
+					commodityName = costParts[0];
+					return amount;
 				}
 			}
 		}
@@ -1624,12 +1624,12 @@ public class MenuMode_SquadMember : MenuMode
 		{
 			// The count is copied before the fields are reset because the request needs the number
 			// that had been batched.
-			int numPendingLevelUps = this.numPendingLevelUps;
+			int levelUpCount = this.numPendingLevelUps;
 			this.numPendingLevelUps = 0;
 			this.pendingSquadCard = null;
 			this.pendingMedalsDeducted = 0;
 			UIHelper.ShowServerWaitDialog(-1f);
-			MonoSingletonAuto<ProfileManager>.Instance.RequestLevelUp(MenuMode_SquadMember.squadCardIID, numPendingLevelUps, false, delegate(bool errorOccurred)
+			MonoSingletonAuto<ProfileManager>.Instance.RequestLevelUp(MenuMode_SquadMember.squadCardIID, levelUpCount, false, delegate(bool errorOccurred)
 			{
 				if (!errorOccurred)
 				{
@@ -1686,11 +1686,11 @@ public class MenuMode_SquadMember : MenuMode
 			MetaCard squadCard = this.GetSquadCard();
 			if (squadCard != null)
 			{
-				SquadCardDefinition squadCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
+				SquadCardDefinition cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
 				// Prestige resets to rank 1, level 1 use the prestige panel shown by
 				// PopulateSquadMemberDetailsFromCard, so the promotion effect is suppressed for
 				// them.
-				if (squadCardDefinition != null && squadCardDefinition.rank == 1 && squadCardDefinition.level == 1)
+				if (cardDef != null && cardDef.rank == 1 && cardDef.level == 1)
 				{
 					this.playPromotion = false;
 				}
@@ -1716,8 +1716,8 @@ public class MenuMode_SquadMember : MenuMode
 	public void UpdateTutorialArrow(bool checkConsumePromotion = true)
 	{
 		// Nothing is tracked when the mode was entered from the squad builder.
-		MenuController.MenuModes menuModes = (MenuController.MenuModes)this.PreviousModeID;
-		if (menuModes == MenuController.MenuModes.squadBuilder)
+		MenuController.MenuModes previousMode = (MenuController.MenuModes)this.PreviousModeID;
+		if (previousMode == MenuController.MenuModes.squadBuilder)
 		{
 			return;
 		}
@@ -1726,44 +1726,44 @@ public class MenuMode_SquadMember : MenuMode
 			UITutorialArrow.Track(this.itemInfoStrip.GetButtonFinish(), UITutorialArrow.Position.Below, UITutorialArrow.ZTrack.Relative, 20, "EPSUI");
 			return;
 		}
-		TutorialEventManager.TutorialData focusOn_SquadMember = UITutorialArrowHelpers.GetFocusOn_SquadMember();
-		if (focusOn_SquadMember != null && focusOn_SquadMember.friendlyID.StartsWith("promote") && !this.tutorialPromotionInProgress && checkConsumePromotion && TutorialDialog.CheckPromotionComplete(focusOn_SquadMember))
+		TutorialEventManager.TutorialData focusTutorial = UITutorialArrowHelpers.GetFocusOn_SquadMember();
+		if (focusTutorial != null && focusTutorial.friendlyID.StartsWith("promote") && !this.tutorialPromotionInProgress && checkConsumePromotion && TutorialDialog.CheckPromotionComplete(focusTutorial))
 		{
-			focusOn_SquadMember = UITutorialArrowHelpers.GetFocusOn_SquadMember();
+			focusTutorial = UITutorialArrowHelpers.GetFocusOn_SquadMember();
 		}
-		if (focusOn_SquadMember != null && focusOn_SquadMember.data != null && focusOn_SquadMember.data.Length > 0)
+		if (focusTutorial != null && focusTutorial.data != null && focusTutorial.data.Length > 0)
 		{
-			if (focusOn_SquadMember.friendlyID.StartsWith("play"))
+			if (focusTutorial.friendlyID.StartsWith("play"))
 			{
 				UITutorialArrow.Track(ModalTopStripDialog.GetUIBackButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 20, "EPSUI");
 				return;
 			}
-			SquadCardDefinition squadCardDefinition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(focusOn_SquadMember.data[0]);
+			SquadCardDefinition tutorialCardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(focusTutorial.data[0]);
 			MetaCard squadCard = this.GetSquadCard();
 			if (squadCard != null)
 			{
-				SquadCardDefinition squadCardDefinition2 = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
-				if (squadCardDefinition2.baseID != squadCardDefinition.baseID)
+				SquadCardDefinition cardDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<SquadCardDefinition>(squadCard.FID);
+				if (cardDef.baseID != tutorialCardDef.baseID)
 				{
 					UITutorialArrow.Track(ModalTopStripDialog.GetUIBackButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 20, "EPSUI");
 					return;
 				}
-				if (squadCard.FID == focusOn_SquadMember.data[0])
+				if (squadCard.FID == focusTutorial.data[0])
 				{
 					TutorialDialog.DoUpgradeSquad2();
 					UITutorialArrow.Track(this.itemInfoStrip.GetButtonLevelUp(), UITutorialArrow.Position.Below, UITutorialArrow.ZTrack.Relative, 20, "EPSUI");
 					return;
 				}
-				if (focusOn_SquadMember.friendlyID == "upgradeSquad_1" && this.itemInfoStrip.GetLevelUpCost() != null)
+				if (focusTutorial.friendlyID == "upgradeSquad_1" && this.itemInfoStrip.GetLevelUpCost() != null)
 				{
-					string[] array = this.itemInfoStrip.GetLevelUpCost().Split(new char[]
+					string[] costParts = this.itemInfoStrip.GetLevelUpCost().Split(new char[]
 					{
 						':'
 					});
 					// This branch is taken when there is no parsable cost, or when medals left
 					// after pending spends are at or below the cost. The tutorial then ends the
 					// upgrade step and points at Back.
-					if (array.Length < 2 || MonoSingletonAuto<ProfileManager>.Instance.Commodity(array[0]) - this.pendingMedalsDeducted <= int.Parse(array[1]))
+					if (costParts.Length < 2 || MonoSingletonAuto<ProfileManager>.Instance.Commodity(costParts[0]) - this.pendingMedalsDeducted <= int.Parse(costParts[1]))
 					{
 						UITutorialArrow.Track(ModalTopStripDialog.GetUIBackButton(), UITutorialArrow.Position.Left, UITutorialArrow.ZTrack.Relative, 20, "EPSUI");
 						TutorialDialog.DoUpgradeSquad_1End();
@@ -1777,12 +1777,12 @@ public class MenuMode_SquadMember : MenuMode
 				}
 				else
 				{
-					bool flag = focusOn_SquadMember.friendlyID.StartsWith("promote");
-					if (squadCardDefinition2.rank == squadCardDefinition.rank && squadCardDefinition2.level == squadCardDefinition.level && (flag || !MonoSingletonAuto<TutorialEventManager>.Instance.CheckDone("doneUpgradeSquad3")))
+					bool isPromoteTutorial = focusTutorial.friendlyID.StartsWith("promote");
+					if (cardDef.rank == tutorialCardDef.rank && cardDef.level == tutorialCardDef.level && (isPromoteTutorial || !MonoSingletonAuto<TutorialEventManager>.Instance.CheckDone("doneUpgradeSquad3")))
 					{
-						if (flag)
+						if (isPromoteTutorial)
 						{
-							MonoSingletonAuto<TutorialEventManager>.Instance.Consume(focusOn_SquadMember.friendlyID);
+							MonoSingletonAuto<TutorialEventManager>.Instance.Consume(focusTutorial.friendlyID);
 							UITutorialArrow.Remove();
 						}
 						else
