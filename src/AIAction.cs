@@ -231,15 +231,15 @@ public class AIAction
 		}
 		string weightLabel = string.Format("[{0}]", this.ActionWeight());
 		// For example, a weight of 1075 shows as "[1075]", while 99999 shows as "[FActv]".
-		if (this.ActionWeight() == 99999)
+		if (this.ActionWeight() == (int)ActionWeights.FORCE_ACTIVE)
 		{
 			weightLabel = "[FActv]";
 		}
-		else if (this.ActionWeight() == 999999)
+		else if (this.ActionWeight() == (int)ActionWeights.FORCE_ACTIVE_NO_OTHERS)
 		{
 			weightLabel = "[FExcl]";
 		}
-		else if (this.ActionWeight() == -99999)
+		else if (this.ActionWeight() == (int)ActionWeights.FORCE_REMOVE)
 		{
 			weightLabel = "[Remove]";
 		}
