@@ -102,7 +102,7 @@ public class AIAction
 	{
 		// Switches only from the inactive mode, and only when a primary mode other than 0 or
 		// Inactive was set. Repeat calls while active do nothing.
-		if (this.logicController.CurrentMode == 1 && (int)this.primaryActionMode != 0 && this.primaryActionMode != AIBrainManager.ActionModes.Inactive)
+		if (this.logicController.CurrentMode == 1 && this.primaryActionMode != 0 && this.primaryActionMode != AIBrainManager.ActionModes.Inactive)
 		{
 			this.logicController.SetLogicMode((int)this.primaryActionMode);
 		}
@@ -145,15 +145,15 @@ public class AIAction
 
 	public virtual void UpdateFromBrain()
 	{
-		if ((this.updateStates & AIAction.ActionUpdateState.Update) > (AIAction.ActionUpdateState)0)
+		if ((this.updateStates & AIAction.ActionUpdateState.Update) > 0)
 		{
 			this.BrainUpdate();
 		}
-		if ((this.updateStates & AIAction.ActionUpdateState.AwakeUpdate) > (AIAction.ActionUpdateState)0)
+		if ((this.updateStates & AIAction.ActionUpdateState.AwakeUpdate) > 0)
 		{
 			this.BrainAwakeUpdate();
 		}
-		if ((this.updateStates & AIAction.ActionUpdateState.ActiveUpdate) > (AIAction.ActionUpdateState)0)
+		if ((this.updateStates & AIAction.ActionUpdateState.ActiveUpdate) > 0)
 		{
 			this.BrainActiveUpdate();
 		}
@@ -161,15 +161,15 @@ public class AIAction
 
 	public virtual void LateUpdateFromBrain()
 	{
-		if ((this.updateStates & AIAction.ActionUpdateState.Update) > (AIAction.ActionUpdateState)0)
+		if ((this.updateStates & AIAction.ActionUpdateState.Update) > 0)
 		{
 			this.BrainLateUpdate();
 		}
-		if ((this.updateStates & AIAction.ActionUpdateState.AwakeUpdate) > (AIAction.ActionUpdateState)0)
+		if ((this.updateStates & AIAction.ActionUpdateState.AwakeUpdate) > 0)
 		{
 			this.BrainAwakeLateUpdate();
 		}
-		if ((this.updateStates & AIAction.ActionUpdateState.ActiveUpdate) > (AIAction.ActionUpdateState)0)
+		if ((this.updateStates & AIAction.ActionUpdateState.ActiveUpdate) > 0)
 		{
 			this.BrainActiveLateUpdate();
 		}

@@ -102,7 +102,7 @@ public class AIAction_CutsceneCharacter : AIAction {
 
         }
         if (pbs != null && pbs.cutsceneControllers != null && pbs.cutsceneControllers.Count > cutsceneIndex) {
-            timelineController = Object.Instantiate(pbs.cutsceneControllers[cutsceneIndex]) as ZALVATIA.TimelineController;
+            timelineController = Object.Instantiate(pbs.cutsceneControllers[cutsceneIndex]);
             if (timelineController != null) {
 
                 timelineController.PlayRange("Default");
@@ -170,7 +170,7 @@ public class AIAction_CutsceneCharacter : AIAction {
             return;
         }
         ownerBrain.ownerChar.EnableWeapon(!weaponsOff);
-        float tCutscene = (float)(cutsceneIndex);
+        float tCutscene = cutsceneIndex;
         Animator tAnim = ownerBrain.ownerAnim;
         tAnim.SetFloat(animVar_CutsceneIndex, tCutscene);
         // The near-zero fade makes the switch to the cutscene state almost instant, and the state

@@ -130,15 +130,15 @@ public class AIAction_Fire : AIAction
 	/// </summary>
 	private void RandomizeScreenPressPos()
 	{
-		AIAction_Fire.vRandomScreenPressPos.x += UnityEngine.Random.Range(0f, (float)(Screen.width / 2));
-		AIAction_Fire.vRandomScreenPressPos.y += UnityEngine.Random.Range(0f, (float)(Screen.height / 2));
-		if (AIAction_Fire.vRandomScreenPressPos.x > (float)Screen.width)
+		AIAction_Fire.vRandomScreenPressPos.x += UnityEngine.Random.Range(0f, Screen.width / 2);
+		AIAction_Fire.vRandomScreenPressPos.y += UnityEngine.Random.Range(0f, Screen.height / 2);
+		if (AIAction_Fire.vRandomScreenPressPos.x > Screen.width)
 		{
-			AIAction_Fire.vRandomScreenPressPos.x -= (float)Screen.width;
+			AIAction_Fire.vRandomScreenPressPos.x -= Screen.width;
 		}
-		if (AIAction_Fire.vRandomScreenPressPos.y > (float)Screen.height)
+		if (AIAction_Fire.vRandomScreenPressPos.y > Screen.height)
 		{
-			AIAction_Fire.vRandomScreenPressPos.y -= (float)Screen.height;
+			AIAction_Fire.vRandomScreenPressPos.y -= Screen.height;
 		}
 	}
 
@@ -392,7 +392,7 @@ public class AIAction_Fire : AIAction
 		// 30 times 0.5 gives 15.
 		if (this.burstAggression > 0f)
 		{
-			this.enemyController.burstCountAI = (int)((float)this.activeWeapon.GetClipCapacity(false, true) * this.burstAggression);
+			this.enemyController.burstCountAI = (int)(this.activeWeapon.GetClipCapacity(false, true) * this.burstAggression);
 		}
 	}
 

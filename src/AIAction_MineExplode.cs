@@ -106,8 +106,8 @@ public class AIAction_MineExplode : AIAction
             string damageString = buildingCardDefinition.buildingSubType + "_ON " + buildingCardDefinition.buildingType + "_ON";
 
             // Modified string for buffs that have buildng filtering
-            damageString = BuffManager.Instance.ModifyDamageString(damageString, "MinefieldAttack", (DamageHandlerBase)hitInfo.attackDamageHandler, null, false, null, EquippedBuff.SourceType.all);
-            damageString = BuffManager.Instance.ModifyDamageString(damageString, "BuildingATK", (DamageHandlerBase)hitInfo.attackDamageHandler, null, false, null, EquippedBuff.SourceType.all);
+            damageString = BuffManager.Instance.ModifyDamageString(damageString, "MinefieldAttack", hitInfo.attackDamageHandler, null, false, null, EquippedBuff.SourceType.all);
+            damageString = BuffManager.Instance.ModifyDamageString(damageString, "BuildingATK", hitInfo.attackDamageHandler, null, false, null, EquippedBuff.SourceType.all);
 
             // Add stats and keys, parse, then update conditions.
             hitInfo.attackDamageHandler.ParseAttacker(buildingCardDefinition.GetDamageElement(), buildingCardDefinition.attackPoints, damageString, null);

@@ -69,7 +69,7 @@ public class AIAction_SquadDeath : AIAction_SquadMember
 		if (ownerBrain.ownerAnim != null)
 		{
 			ownerBrain.ownerAnim.SetTrigger(AIAction_Death.animVar_DeadTrigger);
-			ownerBrain.ownerAnim.SetFloat(AIAction_Death.animID_Death, (float)Random.Range((int)AIAction_Death.DeathAnims.FallBackA, (int)AIAction_Death.DeathAnims.FallKneesB + 1));
+			ownerBrain.ownerAnim.SetFloat(AIAction_Death.animID_Death, Random.Range((int)AIAction_Death.DeathAnims.FallBackA, (int)AIAction_Death.DeathAnims.FallKneesB + 1));
 		}
 
 		if (ownerBrain.ownerChar != null)

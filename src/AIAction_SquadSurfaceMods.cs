@@ -43,7 +43,7 @@ public class AIAction_SquadSurfaceMods: AIAction_SquadMember
 		for(int i = 0; i < _hits.Length; i++)
 		{
 			GameObject _obj = _hits[i].collider.gameObject;
-			AISurfaceBehaviour _surfaceBehaviour = (AISurfaceBehaviour)_obj.GetComponent<AISurfaceBehaviour>();
+			AISurfaceBehaviour _surfaceBehaviour = _obj.GetComponent<AISurfaceBehaviour>();
 
             // OR-ed over all hits, so overlapping surfaces can set both flags.
             effectGlue |= (_surfaceBehaviour.surfaceBehaviourModifier == AISurfaceBehaviour.SurfaceBehaviourModifier.Glue)?true:false;

@@ -138,8 +138,8 @@ public class AIAction_TurretFire : AIAction {
     private void RandomizeScreenPressPos() {
         // Advance by up to half the screen on each axis. For example, with a width of 1000, x
         // grows by 0 to 500 and drops back by 1000 once it passes 1000, keeping it on screen.
-        vRandomScreenPressPos.x += Random.Range(0.0f, (float)(Screen.width / 2));
-        vRandomScreenPressPos.y += Random.Range(0.0f, (float)(Screen.height / 2));
+        vRandomScreenPressPos.x += Random.Range(0.0f, Screen.width / 2);
+        vRandomScreenPressPos.y += Random.Range(0.0f, Screen.height / 2);
 
         if (vRandomScreenPressPos.x > Screen.width)
             vRandomScreenPressPos.x -= Screen.width;

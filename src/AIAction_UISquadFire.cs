@@ -80,7 +80,7 @@ public class AIAction_UISquadFire : AIAction_SquadMember
         for (int i = 0; i < this.ownerBrain.ownerChar.weaponProjectileList.Count; ++i)
         {
             weaponProjectile = this.ownerBrain.ownerChar.weaponProjectileList[i];
-            if ((bool)weaponProjectile && (bool)weaponProjectile.muzzleFlashController && (bool)(UnityEngine.Object)weaponProjectile.muzzleFlashController.gameObject)
+            if ((bool)weaponProjectile && (bool)weaponProjectile.muzzleFlashController && (bool)weaponProjectile.muzzleFlashController.gameObject)
                 Helper.SetLayer(weaponProjectile.muzzleFlashController.gameObject, 11, true);
         }
     }

@@ -1196,8 +1196,8 @@ public sealed class AIBrain : MonoBehaviour, IPauseable
 	{
 		if (this.screenWidth < 0f)
 		{
-			this.screenWidth = (float)Screen.width;
-			this.screenHeight = (float)Screen.height;
+			this.screenWidth = Screen.width;
+			this.screenHeight = Screen.height;
 		}
 		Camera mainCamera = CameraManager.GetMainCamera();
 		if (mainCamera == null)

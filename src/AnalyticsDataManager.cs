@@ -365,18 +365,18 @@ public sealed class AnalyticsDataManager : MonoSingletonAuto<AnalyticsDataManage
 
 			Dictionary<string,object> dic = new Dictionary<string,object>()
 			{
-				{"actsor",  (object) ZALVATIAAnalyticsManager.FixNull(actionSource)},
-				{"actsuc",  (object) actionSuccess},
-				{"errco",   (object) errorCode.ToString().ToLower()},
-				{"errtx",   (object) ZALVATIAAnalyticsManager.FixNull(errorText)},
-				{"uid",	    (object) uid},
-				{"stnam",   (object) storeName},
-				{"iapID",   (object) iapId},
-				{"prmqt",   (object) goldQuantity},
-				{"tprip",   (object) totalPricePaid},
-				{"curr",    (object) currencyCode},
-				{"luip",    (object) _lastGamePoint2},
-				{"txid",	(object) transactionId},
+				{"actsor",  ZALVATIAAnalyticsManager.FixNull(actionSource)},
+				{"actsuc",  actionSuccess},
+				{"errco",   errorCode.ToString().ToLower()},
+				{"errtx",   ZALVATIAAnalyticsManager.FixNull(errorText)},
+				{"uid",	    uid},
+				{"stnam",   storeName},
+				{"iapID",   iapId},
+				{"prmqt",   goldQuantity},
+				{"tprip",   totalPricePaid},
+				{"curr",    currencyCode},
+				{"luip",    _lastGamePoint2},
+				{"txid",	transactionId},
 			};
 			SA_Iap(dic);
 		}
@@ -421,20 +421,20 @@ public sealed class AnalyticsDataManager : MonoSingletonAuto<AnalyticsDataManage
 		System.DateTime	installTime = ZALVATIAAnalyticsManager.FromEpochTime(ZALVATIAAnalyticsManager.FirstInstallTime);
 		Dictionary<string,object> cpyld = new Dictionary<string,object>()
 		{
-			{"venID",		 (object) ZALVATIAAnalyticsManager.FixNull(SystemInfo.deviceUniqueIdentifier).ToLower()},
-			{"ostp",		 (object) ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.GetOsType()).ToLower()},
-			{"osver",		 (object) ZALVATIAAnalyticsManager.FixNull(SystemInfo.operatingSystem).ToLower()},
+			{"venID",		 ZALVATIAAnalyticsManager.FixNull(SystemInfo.deviceUniqueIdentifier).ToLower()},
+			{"ostp",		 ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.GetOsType()).ToLower()},
+			{"osver",		 ZALVATIAAnalyticsManager.FixNull(SystemInfo.operatingSystem).ToLower()},
 
-			{"dvc",			 (object) devString},
+			{"dvc",			 devString},
 
-			{"swver",		 (object) ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.BundleVersion).ToLower()},
-			{"swbun",		 (object) ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.BundleIdentifier).ToLower()},
-			{"bldnum",		 (object) ZALVATIAAnalyticsManager.FixNull(GlobalVersion.Version).ToLower()},
-			{"cntco",		 (object) ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.GetCountry()).ToLower()},
-			{"insta", 		 (object) ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.ToISO8601(installTime))},
-			{"jbin",		 (object) DeviceSettings.IsJailBroken()},
+			{"swver",		 ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.BundleVersion).ToLower()},
+			{"swbun",		 ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.BundleIdentifier).ToLower()},
+			{"bldnum",		 ZALVATIAAnalyticsManager.FixNull(GlobalVersion.Version).ToLower()},
+			{"cntco",		 ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.GetCountry()).ToLower()},
+			{"insta", 		 ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.ToISO8601(installTime))},
+			{"jbin",		 DeviceSettings.IsJailBroken()},
 
-			{"syslan",		 (object) ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.GetSysLanguage()).ToLower()},
+			{"syslan",		 ZALVATIAAnalyticsManager.FixNull(ZALVATIAAnalyticsManager.GetSysLanguage()).ToLower()},
 		};
 		
 		return cpyld;
@@ -453,10 +453,10 @@ public sealed class AnalyticsDataManager : MonoSingletonAuto<AnalyticsDataManage
 		float bscst, msc;
 		GetBaseVals(out bscst, out msc);
 
-		_sessionStartDic["gmlg"] = (object) ZALVATIAAnalyticsManager.FixNull(MonoSingletonAuto<LanguageManager>.Instance.GameLanguage);
-		_sessionStartDic["bscst"] = (object) bscst;
-		_sessionStartDic["msc"] = (object) msc;
-		_sessionStartDic["sysVol"] = (object) DeviceSettings.AudioVolume();
+		_sessionStartDic["gmlg"] = ZALVATIAAnalyticsManager.FixNull(MonoSingletonAuto<LanguageManager>.Instance.GameLanguage);
+		_sessionStartDic["bscst"] = bscst;
+		_sessionStartDic["msc"] = msc;
+		_sessionStartDic["sysVol"] = DeviceSettings.AudioVolume();
 		SA_SendGeneric(EventMask.PlayerStartSession, _sessionStartDic);
 	}
 
@@ -477,11 +477,11 @@ public sealed class AnalyticsDataManager : MonoSingletonAuto<AnalyticsDataManage
 			GetBaseVals(out bscst, out msc);
 			Dictionary<string,object> dic = new Dictionary<string,object>()
 				{
-					{"bscst",		(object) bscst},
-					{"gmpt",  		(object) ZALVATIAAnalyticsManager.FixNull(gpName)},
-					{"bldtyp",		(object) ZALVATIAAnalyticsManager.FixNull(buildingType)},
-					{"bldlvl",		(object) buildingLevel},
-					{"attkidx",		(object) attackPathIndex},
+					{"bscst",		bscst},
+					{"gmpt",  		ZALVATIAAnalyticsManager.FixNull(gpName)},
+					{"bldtyp",		ZALVATIAAnalyticsManager.FixNull(buildingType)},
+					{"bldlvl",		buildingLevel},
+					{"attkidx",		attackPathIndex},
 				};
 			SA_SendGeneric(EventMask.PlayerReachesCheckpoint, dic);
 		}
@@ -496,8 +496,8 @@ public sealed class AnalyticsDataManager : MonoSingletonAuto<AnalyticsDataManage
 	{
 		Dictionary<string, object> dic = new Dictionary<string, object>()
 		{
-			{"loviind", (object) data},
-			{"lmsind", (object) _lastMissionEnd},
+			{"loviind", data},
+			{"lmsind", _lastMissionEnd},
 		};
 		SA_SendGeneric(EventMask.MarmiteTest, dic);
 	}

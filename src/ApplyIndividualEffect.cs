@@ -113,7 +113,7 @@ public class ApplyIndividualEffect : MonoBehaviour {
 				// added to the skill's effects.
 				if (individualEffect != null)
 				{
-					var obj = GameObject.Instantiate (individualEffect) as GameObject;
+					var obj = GameObject.Instantiate (individualEffect);
 					obj.transform.parent = theTarget.transform;
 					obj.transform.localPosition = Vector3.zero;
 					obj.transform.localRotation = Quaternion.identity;

@@ -153,8 +153,8 @@ public sealed class ArchGrid : MonoBehaviour
         // Half a cell height staggers odd columns; cellZOffsetEven comes from the inspector
         // instead.
         info.cellZOffsetOdd = 0.5f * info.cellHeight;
-        info.gridWidth = (float)info.columns * info.cellWidth;
-        info.gridHeight = (float)info.rows * info.cellHeight;
+        info.gridWidth = info.columns * info.cellWidth;
+        info.gridHeight = info.rows * info.cellHeight;
 
         // Create the cells
         if (info.rows >= 1 && info.columns >= 1)

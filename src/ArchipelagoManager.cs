@@ -208,7 +208,7 @@ public sealed class ArchipelagoManager : MonoSingletonAuto<ArchipelagoManager>
 		// below is sent as {x, y}.
 		int revealCost = gridRevealCosts[y, x];
 		// The buff-modified cost is floored, so a fractional discount rounds the price down.
-		revealCost = Mathf.FloorToInt(MonoSingletonAuto<BuffManager>.Instance.ModifyStat((float)revealCost, "ScoutCost", true, null, null, false, null, EquippedBuff.SourceType.all));
+		revealCost = Mathf.FloorToInt(MonoSingletonAuto<BuffManager>.Instance.ModifyStat(revealCost, "ScoutCost", true, null, null, false, null, EquippedBuff.SourceType.all));
 		string commodityCost = "commodityGold:" + revealCost.ToString();
 		bool promptForConfirmation = true;
 		MetaCard unlockSkiptCard = MonoSingletonAuto<ProfileManager>.Instance.FindCard("miscArchUncover");

@@ -928,7 +928,7 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
                             status.downloadProgress = progress;
                             // Apply progress is the patcher's command position, e.g. 30 of 120
                             // commands gives 0.25.
-                            status.applyProgress = (float)sd.CmdCountCur / (float)sd.CmdCountMax;
+                            status.applyProgress = sd.CmdCountCur / (float)sd.CmdCountMax;
                             del(status);
                             yield return Core.WaitForEndOfFrame;
                         }
@@ -957,7 +957,7 @@ public sealed class AssetManager : MonoSingletonAuto<AssetManager> {
                             }
                         }
                         status.statusCode = PatchApplyStatusCode.OK;
-                        status.applyProgress = (float)sd.CmdCountCur / (float)sd.CmdCountMax;
+                        status.applyProgress = sd.CmdCountCur / (float)sd.CmdCountMax;
                         del(status);
 
                         yieldSteps--;

@@ -64,7 +64,7 @@ public sealed class AudioComponentGroup : MonoBehaviour
 			{
 				if (current != null)
 				{
-					GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(current);
+					GameObject gameObject = UnityEngine.Object.Instantiate(current);
 					Hierarchy.TraverseApplyFunctor(gameObject, delegate(GameObject _obj)
 					{
 						// Strip the clone suffix on every object so component.name in the stored

@@ -600,7 +600,7 @@ public class BuffManager: MonoSingletonAuto<BuffManager>
 												effectList.Add( new DamageHandlerBase.DamageCondition(
 																	(DamageHandlerBase.ConditionType)EnumHelper.EnumIntValue(typeof(DamageHandlerBase.ConditionType), type),
 																	comparison,
-																	(float) EnumHelper.EnumIntValue(typeof(DamageHandlerBase.DamageElement), statAmount.Substring(2) ))
+																	EnumHelper.EnumIntValue(typeof(DamageHandlerBase.DamageElement), statAmount.Substring(2) ))
 																);
 											}
 											else

@@ -513,7 +513,7 @@ public class BuildingCardDefinition : CardDefinition, ISerializationCallbackRece
 
 	public float GetBuffedHitPoints(BuildingController buildingController)
 	{
-			float hp = (float)this.hitPoints;
+			float hp = this.hitPoints;
 			DamageReceiver receiver = new DamageReceiver();
 			// The receiver gets the keys "<subType>_ON <type>_ON", so only HP buffs that target
 			// this building type apply.
@@ -527,7 +527,7 @@ public class BuildingCardDefinition : CardDefinition, ISerializationCallbackRece
 	{
 		if (MonoSingleton<UIGame>.Instance.SelectedCard != null)
 		{
-			float rawHp = (float)this.hitPoints;
+			float rawHp = this.hitPoints;
 			DamageReceiver receiver = new DamageReceiver();
 			receiver.ParseReceiver(GetDamageElement(), this.buildingSubType + "_ON " + this.buildingType + "_ON");
 			// The controller is found from the card currently selected in the UI, not from this
@@ -1092,7 +1092,7 @@ public class BuildingCardDefinition : CardDefinition, ISerializationCallbackRece
 	public float GetProductionRate()
 	{
 		// produceRate is divided by 24 for the per-hour rows. For example, 480 gives 20.
-		return (float)this.produceRate / 24.0f;
+		return this.produceRate / 24.0f;
 	}
 
 	public string GetProductionRateAsString()

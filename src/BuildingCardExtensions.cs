@@ -352,7 +352,7 @@ public static class BuildingCardExtensions
         AttributeCardDefinition attDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(attFid);
         // AssignedAmmo is read as a percentage in 0..100, so this is the fraction still loaded
         // rather than the fraction spent.
-        float spendPercent = ((float) ammo / 100.0f);
+        float spendPercent = (ammo / 100.0f);
         //Merge Special and Regular Commodities
         Dictionary<string, int> costsMap = MonoSingletonAuto<CardDefinitionManager>.Instance.MergeCommoditiesMap(attDef.costs.ToList());
         List<string> reloadCosts = new List<string>();
@@ -376,7 +376,7 @@ public static class BuildingCardExtensions
         { 
             int ammo = card.AssignedAmmo();
             AttributeCardDefinition attDef = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(attFid);
-            float spendPercent = ((float) ammo / 100.0f);
+            float spendPercent = (ammo / 100.0f);
             //Merge Special and Regular Commodities
             Dictionary<string, int> costsMap = MonoSingletonAuto<CardDefinitionManager>.Instance.MergeCommoditiesMap(attDef.costs.ToList());
             int index = 0;
@@ -421,7 +421,7 @@ public static class BuildingCardExtensions
             Dictionary<string, int> baseCostMap = MonoSingletonAuto<CardDefinitionManager>.Instance.MergeCommoditiesMap(attDef.costs.ToList());
 
             // spendPercent and ammo are worked out but not used in these upgrade costs.
-            float spendPercent = ((float)ammo / 100.0f);
+            float spendPercent = (ammo / 100.0f);
             int index = 0;
 
             //Merge Special and Regular Commodities

@@ -286,7 +286,7 @@ public class BuildingController : MonoBehaviour, IMapEditor
 		if(!takeDirectDamage && nonElementalKill)
 		{
 			float maxHealth = buildingHealth.MaxHealth;
-			float killHealth = maxHealth / (float)completionKills;
+			float killHealth = maxHealth / completionKills;
 			HitInfo enemyHitInfo = new HitInfo();
 			enemyHitInfo.SetDamage(killHealth);
 
@@ -1081,7 +1081,7 @@ public class BuildingController : MonoBehaviour, IMapEditor
 	{
 		if(collapseVFXPrefab != null)
 		{
-			collapseVFXObj = Instantiate(collapseVFXPrefab) as GameObject;
+			collapseVFXObj = Instantiate(collapseVFXPrefab);
 			if (collapseVFXObj != null)
 			{
 				GetIntactInitialPosRotLocal(out Vector3 pos, out Quaternion rot);
@@ -1428,7 +1428,7 @@ public class BuildingController : MonoBehaviour, IMapEditor
 				GameObject vfxPrefab = MonoSingleton<GameResourceHolder>.Instance.GetBuildingVFXPrefab(isOverload ? "BuildingOverload" : "BuildingBoosted");
 				if(vfxPrefab != null)
 				{
-					boosterEffect = Instantiate(vfxPrefab, transform.position, Quaternion.identity) as GameObject;
+					boosterEffect = Instantiate(vfxPrefab, transform.position, Quaternion.identity);
 					if(boosterEffect != null)
 					{
 						boosterEffect.transform.parent = this.transform;
@@ -2206,7 +2206,7 @@ public class BuildingController : MonoBehaviour, IMapEditor
                             mapBoosterEffect = null;
                         }
 
-                        mapBoosterEffect = Instantiate(vfxPrefab, transform.position, Quaternion.identity) as GameObject;
+                        mapBoosterEffect = Instantiate(vfxPrefab, transform.position, Quaternion.identity);
                         if (mapBoosterEffect != null)
                         {
                             mapBoosterEffect.transform.parent = this.transform;

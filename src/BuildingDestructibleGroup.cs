@@ -35,7 +35,7 @@ public class BuildingDestructible : MonoBehaviour
 
 		// Create Destroyed effect
 		{
-			GameObject gameObj = GameObject.Instantiate(destroyedEffect, effectPos, effectRot) as GameObject;
+			GameObject gameObj = GameObject.Instantiate(destroyedEffect, effectPos, effectRot);
 			// Parented to this piece's parent rather than the piece, because the piece is
 			// deactivated right after and would hide its children.
 			gameObj.transform.parent = this.gameObject.transform.parent;
@@ -43,7 +43,7 @@ public class BuildingDestructible : MonoBehaviour
 
 		if (destroyedObject != null)
 		{
-			GameObject gameObj = GameObject.Instantiate(destroyedObject, destructPos, destructRot) as GameObject;
+			GameObject gameObj = GameObject.Instantiate(destroyedObject, destructPos, destructRot);
 			gameObj.transform.parent = this.gameObject.transform.parent;
 		}
 

@@ -324,7 +324,7 @@ public class BuildingRelocator : MonoBehaviour
 				if (prefabBuildingPlacement.GetComponent<PoolObject>())
 					spawn = ZALVATIA.SceneManager.ObjectPools.Instantiate(prefabBuildingPlacement);
 				else
-					spawn = Object.Instantiate(prefabBuildingPlacement) as GameObject;
+					spawn = Object.Instantiate(prefabBuildingPlacement);
 
 				if (spawn)
 				{
@@ -356,7 +356,7 @@ public class BuildingRelocator : MonoBehaviour
 		}
 		// Valid footprints are shown flattened to the average rounded ground height; with no cells
 		// the divisor is zero.
-		groundHeightAvg = Mathf.RoundToInt((float)groundHeightAvg / (float)gridCells.Count);
+		groundHeightAvg = Mathf.RoundToInt(groundHeightAvg / (float)gridCells.Count);
 
 		for (int i = 0; i < gridCells.Count; ++i)
 		{	
@@ -421,7 +421,7 @@ public class BuildingRelocator : MonoBehaviour
 					Transform arrowObject = gridCells[0].transform.FindChild("Arrows");
 					if (arrowObject == null)
 					{
-						GameObject go = Object.Instantiate(MonoSingleton<UIGame>.Instance.prefabMovementArrows) as GameObject;
+						GameObject go = Object.Instantiate(MonoSingleton<UIGame>.Instance.prefabMovementArrows);
 						if (go != null)
 						{
 							go.name = "Arrows";

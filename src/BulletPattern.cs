@@ -516,7 +516,7 @@ public class BulletPattern : MonoBehaviour
 				if(firstLoop)
 				{
 					float initialPauseTimer = 0.0f;
-					float fInitialPauseDelay = (float)bpe.pauseInitial / 1000f;
+					float fInitialPauseDelay = bpe.pauseInitial / 1000f;
 					while(initialPauseTimer < fInitialPauseDelay)
 					{
 						initialPauseTimer += Time.deltaTime;
@@ -535,7 +535,7 @@ public class BulletPattern : MonoBehaviour
 				{
 					CheckStopAudio(bpe.stopAudio);
 
-					float fPauseDelay = (float)bpe.pause / 1000f;
+					float fPauseDelay = bpe.pause / 1000f;
 					// pauseTimer and rofTimer keep any overshoot across waits, so the average
 					// timing does not drift with frame length. E.g. a 0.1s pause reached at 0.116s
 					// starts the next wait at 0.016s.
@@ -559,7 +559,7 @@ public class BulletPattern : MonoBehaviour
 					// Random.Range with int arguments excludes the maximum, so AR:5 gives an
 					// offset from -5 to 4.
 					int launchAngle = bpe.angle + Random.Range(-bpe.angleIncRand, bpe.angleIncRand);
-					float launchPos = (float)bpe.offset / 1000f;
+					float launchPos = bpe.offset / 1000f;
 					for(int i = 0; i < bpe.count; i++)
 					{
 						isShooting = true;
@@ -570,7 +570,7 @@ public class BulletPattern : MonoBehaviour
 							// same frame with a single sound.
 							if(bpe.rofDelay > 1)
 							{
-								float fROFDelay = (float)bpe.rofDelay / 1000f;
+								float fROFDelay = bpe.rofDelay / 1000f;
 								while(rofTimer < fROFDelay)
 								{
 									rofTimer += Time.deltaTime;
@@ -628,14 +628,14 @@ public class BulletPattern : MonoBehaviour
 							launchAngle = bpe.angle + Random.Range(-bpe.angleIncRand, bpe.angleIncRand);
 						}
 
-						launchPos += (float)bpe.offsetInc / 1000f;
+						launchPos += bpe.offsetInc / 1000f;
 
 					}
 					isShooting = false;
 
 					CheckStopAudio(bpe.stopAudio);
 
-					float fPauseDelay = (float)bpe.pause / 1000f;
+					float fPauseDelay = bpe.pause / 1000f;
 					while(pauseTimer < fPauseDelay)
 					{
 						pauseTimer += Time.deltaTime;
@@ -679,7 +679,7 @@ public class BulletPattern : MonoBehaviour
 
 				if(bpe.synch > 0.0f)
 				{
-					float fsynchSeconds = (float)bpe.synch / 1000.0f;
+					float fsynchSeconds = bpe.synch / 1000.0f;
 					// Waits until the next multiple of the synch period on the shared timer, so
 					// patterns sharing a period fire together. E.g. a 500ms period at timer 1.2s
 					// waits 0.3s.
@@ -696,7 +696,7 @@ public class BulletPattern : MonoBehaviour
 		if(stopAudio > 0)
 		{
 			// Delayed stop; an earlier Invoke still pending is not cancelled.
-			Invoke("StopLoopingAudio", (float)stopAudio / 1000.0f);
+			Invoke("StopLoopingAudio", stopAudio / 1000.0f);
 			return;
 		}
 		else if(stopAudio == 0)

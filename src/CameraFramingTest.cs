@@ -45,7 +45,7 @@ public class CameraFramingTest : MonoBehaviour
 		// Main Camera Horizontal aspect FOV
 		float fov = camera.fieldOfView;               // vertical oriented FOV
 		float fovRad = fov * Mathf.Deg2Rad;
-		float aspect = (float) Screen.width / (float) Screen.height;
+		float aspect = Screen.width / (float) Screen.height;
 		float hFOV = 2 * Mathf.Atan( Mathf.Tan( fovRad * 0.5f ) * aspect );
 
 

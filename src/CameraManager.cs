@@ -426,7 +426,7 @@ public sealed class CameraManager : MonoSingletonAuto<CameraManager>
         float s = 9.0f / 16.0f;     // Xbox1 (minimum)
         float t = 3.0f / 4.0f;      // iPad (maximum)
 
-        float a = (float)Screen.width / (float)Screen.height;
+        float a = Screen.width / (float)Screen.height;
         a = a - s;
         a = a / (t - s);
         a = Mathf.Clamp(a, 0.0f, 1.0f);

@@ -212,13 +212,13 @@ public class CameraMode_Split : CameraLogicMode
 		
 		if (screenMaskObj == null && maskPrefab != null)
 		{
-			screenMaskObj = GameObject.Instantiate(maskPrefab) as GameObject;
+			screenMaskObj = GameObject.Instantiate(maskPrefab);
 	        screenMaskObj.transform.parent = cameraScreenMask.transform;
 	        Helper.SetLayer(screenMaskObj, 19, true);
 	        screenMaskObj.transform.localPosition = new Vector3(0,0,1.0f);
 	        // Width scaled by the aspect ratio, e.g. 1920 by 1080 gives about 1.78, so the mask
 	        // spans the screen.
-	        screenMaskObj.transform.localScale = new Vector3((float)Screen.width/(float)Screen.height, 1.0f, 1.0f);	
+	        screenMaskObj.transform.localScale = new Vector3(Screen.width/(float)Screen.height, 1.0f, 1.0f);	
 		}
 		
 		FogScript fogscriptTop = Helper.GetOrAddComponent<FogScript>(cameraViewTop.gameObject);	
