@@ -34,7 +34,7 @@ public class CartelInfoPanel
     public void CreateAndBind(UIElement uiParent)
     {
         // Each panel owns its own copy of the prefab, added under the given parent.
-        goPanel = (GameObject)GameObject.Instantiate(MenuController.Instance.uiPrefabs.prefabCartelInfoPanel);
+        goPanel = GameObject.Instantiate(MenuController.Instance.uiPrefabs.prefabCartelInfoPanel);
         uiParent.AddChild(goPanel.GetComponent<UIElement>());
 
         // The whole panel is the button, so a tap anywhere on the row goes to OnClick.

@@ -1392,7 +1392,7 @@ public class CharController : MonoBehaviour, IPauseable {
 
 				if (MonoSingleton<GameResourceHolder>.Instance.GetReferencedPrefab(crownPrefabName) != null)
 				{
-					GameObject crownObj = (GameObject)GameObject.Instantiate(MonoSingleton<GameResourceHolder>.Instance.GetReferencedPrefab(crownPrefabName));
+					GameObject crownObj = GameObject.Instantiate(MonoSingleton<GameResourceHolder>.Instance.GetReferencedPrefab(crownPrefabName));
 					// Prefab crowns are wrapped in an empty parent, so crownInstance is always a
 					// container whose children hold the crown meshes.
 					crownInstance = new GameObject().transform;
@@ -1400,7 +1400,7 @@ public class CharController : MonoBehaviour, IPauseable {
 				}
 				else if( MonoSingletonAuto<EnemyManager>.Instance.crownPrefab != null )
 				{
-					crownInstance = (Transform)GameObject.Instantiate( MonoSingletonAuto<EnemyManager>.Instance.crownPrefab );
+					crownInstance = GameObject.Instantiate( MonoSingletonAuto<EnemyManager>.Instance.crownPrefab );
 				}
 
 				if( crownInstance != null )

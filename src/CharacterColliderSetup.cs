@@ -44,7 +44,7 @@ public sealed class CharacterColliderSetup : MonoBehaviour
         {
             // Cloning a collider copies its whole GameObject, child bones included. Those children
             // are removed below so each template object holds only that one body part.
-            Collider instance = (Collider)Instantiate(coll, Vector3.zero, Quaternion.identity);
+            Collider instance = Instantiate(coll, Vector3.zero, Quaternion.identity);
 
             // Children are gathered into a list first so destroying them does not alter the child
             // collection while it is being enumerated.

@@ -607,7 +607,7 @@ public class CharacterViewer : MonoBehaviour
 		// disabled again once the enemy exists.
 		MonoSingletonAuto<MapEditorManager>.Instance.SetEditorCardsEnabled(state: true);
 		spawnerComponent.enemyDeck = "viewer";
-		EnemyCard enemyCard = deck.PullCard() as EnemyCard;
+		EnemyCard enemyCard = deck.PullCard();
 		string primaryWeaponID = enemyCard.GetPrimaryWeaponID();
 		// Weapon and projectile assets must be loaded before the spawner activates so the enemy
 		// spawns armed.

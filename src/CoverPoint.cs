@@ -370,11 +370,11 @@ public sealed class CoverPoint : MonoBehaviour, IPauseable
 		
 		// The grayscale and noise effects on the main camera follow useCCTVFilter. Each effect is
 		// switched only if it exists.
-		GrayscaleEffect grayscale = Camera.main.GetComponent<GrayscaleEffect>() as GrayscaleEffect;
+		GrayscaleEffect grayscale = Camera.main.GetComponent<GrayscaleEffect>();
 		if(grayscale)
 			grayscale.enabled = useCCTVFilter;
 			
-		NoiseAndGrain noise = Camera.main.GetComponent<NoiseAndGrain>() as NoiseAndGrain;
+		NoiseAndGrain noise = Camera.main.GetComponent<NoiseAndGrain>();
 		if(noise)
 			noise.enabled = useCCTVFilter;
 		

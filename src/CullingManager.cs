@@ -268,7 +268,7 @@ public class CullingManager : MonoSingleton<CullingManager>
     {
         // The aspect comes from the current screen, so precomputed building views depend on the
         // resolution at registration.
-        float aspect = ((float)Screen.width) / ((float)Screen.height);
+        float aspect = Screen.width / ((float)Screen.height);
 
         Matrix4x4 persp = Matrix4x4.Perspective(cs.fov, aspect, 0.2f, 1000f);
         // A Z scale of -1 flips into camera space, where the camera looks down -Z, so the matrix

@@ -218,7 +218,7 @@ public class DamageAttacker : DamageHandlerBase
 			{
 				return false;
 			}
-			return condition.Compare((float)(int)receiver.GetDamageElement());
+			return condition.Compare((int)receiver.GetDamageElement());
 
 		case ConditionType.Rand:
 			return condition.Compare(Random.Range(0f, 100f));

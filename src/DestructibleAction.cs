@@ -58,7 +58,7 @@ public class DestructibleAction : MonoBehaviour
 		if ((bool)prefab)
 		{
 			// The spawned prefab is parented to the scene and placed at its origin.
-			GameObject gameObject = (GameObject)Object.Instantiate(prefab);
+			GameObject gameObject = Object.Instantiate(prefab);
 			gameObject.transform.parent = parentScene.transform;
 			gameObject.transform.position = parentScene.transform.position;
 		}

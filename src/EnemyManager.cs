@@ -491,7 +491,7 @@ public sealed class EnemyManager : MonoSingletonAuto<EnemyManager>
 		{
 			foreach (string modifyType in modifyTypes)
 			{
-				damageString = MonoSingletonAuto<BuffManager>.Instance.ModifyDamageString(damageString, modifyType, (DamageHandlerBase)attacker, wp, false, ownerBuilding);
+				damageString = MonoSingletonAuto<BuffManager>.Instance.ModifyDamageString(damageString, modifyType, attacker, wp, false, ownerBuilding);
 			}
 		}
 
@@ -563,7 +563,7 @@ public sealed class EnemyManager : MonoSingletonAuto<EnemyManager>
 			return;
 		}
 
-		GameObject hud = (GameObject)Instantiate(prefab);
+		GameObject hud = Instantiate(prefab);
 		hud.transform.parent = target.transform;
 		hud.transform.localPosition = offset + Vector3.up * 2f;
 		character.targetHUD = hud;

@@ -560,7 +560,7 @@ public class EnemyTargetGroup
 		hFovDegrees = ZALVATIA.Math.Limit(hFovDegrees, hFovMinAngle, hFovMaxAngle);
 		hFovRadians = hFovDegrees * Mathf.Deg2Rad;
 
-		float screenAspectRatio = (float)Screen.height / (float)Screen.width;
+		float screenAspectRatio = Screen.height / (float)Screen.width;
 		float vFovRadians = 2f * Mathf.Atan(Mathf.Tan(hFovRadians * 0.5f) * screenAspectRatio);
 		float vFovDegrees = vFovRadians * Mathf.Rad2Deg;
 		return vFovDegrees;

@@ -7,6 +7,6 @@ public sealed class FontColorChanger : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        ((MeshRenderer)transform.GetComponent<MeshRenderer>()).material.SetColor("_Color", mainColor);
+        transform.GetComponent<MeshRenderer>().material.SetColor("_Color", mainColor);
     }
 }

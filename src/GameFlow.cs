@@ -911,7 +911,7 @@ public class GameFlow
                                 // only on the first HeaderDownloaded status of a patch run.
                                 if (!CarrierDataSizeCheck(state.totalDownloadSize, (int)(MetaConstsManager.metaConsts.carrierDataCheckLimitMb * 1024.0f * 1024.0f)))
                                 {
-                                    float totalInMb = ((float)state.totalDownloadSize) / (1024.0f * 1024.0f);
+                                    float totalInMb = state.totalDownloadSize / (1024.0f * 1024.0f);
 
                                     string downloadMb = totalInMb.ToString("n1");
 

@@ -590,7 +590,7 @@ public class GridCell : MonoBehaviour
                     // 2 give 5 / 3 = 1.67, which rounds to 2. This is only a temporary offset on
                     // the ground, marker and path marker, not a committed height. If layout is
                     // empty the division is 0 / 0; RoundToInt of NaN does not give a real height.
-                    Int32 averageGroundHeight = Mathf.RoundToInt((Single)totalGroundHeight / (Single)layout.Count);
+                    Int32 averageGroundHeight = Mathf.RoundToInt(totalGroundHeight / (Single)layout.Count);
 
                     for (Int32 index1 = 0; index1 < layout.Count; index1++)
                     {
@@ -847,7 +847,7 @@ public class GridCell : MonoBehaviour
         {
             total += layout[index].GetGroundHeight();
         }
-        Int32 level = Mathf.RoundToInt((Single)total / (Single)layout.Count);
+        Int32 level = Mathf.RoundToInt(total / (Single)layout.Count);
 
         ChangeGroundHeightLayout(level, false);
     }

@@ -51,7 +51,7 @@ public class HUDManager : MonoSingletonAuto<HUDManager>
 			return;
 		}
 
-		group = (GameObject)Instantiate(prefab);
+		group = Instantiate(prefab);
 		group.name = groupName;
 		group.transform.SetParent(transform, false);
 		groups[groupName] = group;

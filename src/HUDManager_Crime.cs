@@ -23,7 +23,7 @@ public class HUDManager_Crime : MonoSingletonAuto<HUDManager_Crime>
 		{
 			return;
 		}
-		GameObject dialog = (GameObject)Instantiate(inGameTutorialDialog);
+		GameObject dialog = Instantiate(inGameTutorialDialog);
 		dialog.name = tutorialDialogName;
 		dialog.transform.SetParent(HUDManager.instance.transform, false);
 	}

@@ -1772,8 +1772,8 @@ public class HUD_UI2D : HUD_ElementBase
 	{
 		CreateAmmoHUDMaterial();
 
-		float c = (float)cur;
-		float m = (float)max;
+		float c = cur;
+		float m = max;
 		// The ammo value is passed as a fraction, for example 3 of 8 gives 0.375, along with the
 		// segment count. A max of 0 makes d infinite.
 		float d = 1.0f / m;

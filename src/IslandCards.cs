@@ -514,7 +514,7 @@ public class IslandCards
 			List<int> arrX = new List<int>(pathsRaw.Length * 16);
 			List<int> arrY = new List<int>(pathsRaw.Length * 16);
 			for (int i = 0; i < pathsRaw.Length; ++i) {
-				string path = (string)pathsRaw[i];
+				string path = pathsRaw[i];
 				string[] subPaths = path.Split(',');
 				// 1. parse updoot paths
 				List<GridLocation> locs = new List<GridLocation>(16);

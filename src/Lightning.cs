@@ -58,20 +58,20 @@ public class Lightning : MonoBehaviour
 		// flattens that axis.
 		int directionX = UnityEngine.Random.Range(-2, 2);
 		int directionY = UnityEngine.Random.Range(-2, 2);
-		float halfLength = (float)this.lengthOfLineRenderer * 0.5f;
+		float halfLength = this.lengthOfLineRenderer * 0.5f;
 		float halfDistance = this.targetPosition.magnitude - this.position.magnitude;
 		halfDistance *= 0.5f;
 		for (int i = 0; i < this.lengthOfLineRenderer; i++)
 		{
-			float falloff = (float)i - halfLength;
+			float falloff = i - halfLength;
 			falloff = UnityEngine.Mathf.Abs(falloff);
 			// Falloff is 1 in the middle and near 0 at the ends. With 20 points, i=0 gives 0, i=10
 			// gives 1 and i=19 gives 0.1.
 			falloff = 1f - falloff / halfLength;
-			this.randomValuesx[i] = UnityEngine.Random.Range(this.random * 0.6f, this.random) * falloff * halfDistance * (float)directionX;
+			this.randomValuesx[i] = UnityEngine.Random.Range(this.random * 0.6f, this.random) * falloff * halfDistance * directionX;
 			if (!this.arc)
 			{
-				this.randomValuesy[i] = UnityEngine.Random.Range(this.random * 0.6f, this.random) * falloff * halfDistance * (float)directionY;
+				this.randomValuesy[i] = UnityEngine.Random.Range(this.random * 0.6f, this.random) * falloff * halfDistance * directionY;
 			}
 			else
 			{
@@ -99,7 +99,7 @@ public class Lightning : MonoBehaviour
 		}
 		this.position = new UnityEngine.Vector3(0f, 0f, 0f);
 		// Dividing by count - 1 puts the last point on the target. This needs at least 2 points.
-		this.distance = (this.targetPosition - this.position) / (float)(this.lengthOfLineRenderer - 1);
+		this.distance = (this.targetPosition - this.position) / (this.lengthOfLineRenderer - 1);
 		UnityEngine.LineRenderer lineRenderer = base.GetComponent<UnityEngine.LineRenderer>();
 		if (this.trailLife > 0f)
 		{

@@ -368,7 +368,7 @@ public class MapEditor : LogicController
         pierRot *= rotation;
 
         // Instantiate.
-        collapseTimelineObj = (GameObject)GameObject.Instantiate(tc.gameObject, pierPos, pierRot);
+        collapseTimelineObj = GameObject.Instantiate(tc.gameObject, pierPos, pierRot);
         if (collapseTimelineObj == null)
         {
             return false;

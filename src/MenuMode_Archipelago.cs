@@ -356,7 +356,7 @@ public sealed class MenuMode_Archipelago : MenuMode
 		// The render rect is in screen space with y running downward. Negating the height and
 		// flipping mouse y lets Contains compare in the same space.
 		renderRect.height = -renderRect.height; // flip it to match the mouse pos
-		Vector3 pos = new Vector3(Input.mousePosition.x, (float)Screen.height - Input.mousePosition.y, 0.0f);
+		Vector3 pos = new Vector3(Input.mousePosition.x, Screen.height - Input.mousePosition.y, 0.0f);
 
 		return renderRect.Contains(pos);
 	}

@@ -140,7 +140,7 @@ public sealed class MenuMode_CardCollection
 			// Rate of 2 per second means the count-up from the old reward to the new one takes
 			// half a second. For example, going from 100 to 250 shows 175 after a quarter second.
 			this.rewardValueAnimTimer += Time.deltaTime * 2.0f;
-			float value = Mathf.Lerp((float)this.rewardValueAnimCurrentValue, (float)this.rewardValueAnimNextValue, Mathf.Clamp01(this.rewardValueAnimTimer));
+			float value = Mathf.Lerp(this.rewardValueAnimCurrentValue, this.rewardValueAnimNextValue, Mathf.Clamp01(this.rewardValueAnimTimer));
 			this.uiTextBlockRewardValue.Text = MenuMode_Helpers.FormatNumber(Mathf.FloorToInt(value));
 			if(this.rewardValueAnimTimer >= 1.0f)
 			{

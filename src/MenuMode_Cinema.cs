@@ -73,7 +73,7 @@ public sealed class MenuMode_Cinema : MenuMode
             screenMarginLeft = Mathf.Max(0, screenMarginLeft - screenMarginLeftRightDelta);
             screenMarginRight = Mathf.Max(0, screenMarginRight - screenMarginLeftRightDelta);
             this.uiGridScreen.Margin = new RectOffset(screenMarginLeft, screenMarginRight, screenMarginTop, screenMarginBottom);
-            ((Component)uiGridScreen).gameObject.SetActive(true);
+            uiGridScreen.gameObject.SetActive(true);
         }
     }
 
@@ -108,9 +108,9 @@ public sealed class MenuMode_Cinema : MenuMode
         bool videoAvailable = MonoSingleton<MenuController>.Instance.VideoAdAvailable();
 
         uiButton_Cinema.SetActive(videoAvailable);
-        ((Component)uiTextBlock_InfoClosed).gameObject.SetActive(!videoAvailable);
+        uiTextBlock_InfoClosed.gameObject.SetActive(!videoAvailable);
         this.isFirstAd = true;
-        ((Component)uiGridScreen).gameObject.SetActive(false);
+        uiGridScreen.gameObject.SetActive(false);
         MenuController.SetUIRootCamera(modeScene);
     }
 
@@ -129,7 +129,7 @@ public sealed class MenuMode_Cinema : MenuMode
         {
             bool videoAvailable = MonoSingleton<MenuController>.Instance.VideoAdAvailable();
             uiButton_Cinema.SetActive(videoAvailable);
-            ((Component)uiTextBlock_InfoClosed).gameObject.SetActive(!videoAvailable);
+            uiTextBlock_InfoClosed.gameObject.SetActive(!videoAvailable);
 
             UIManager.ProcessControlEvents = true;
             this.isFirstAd = false;

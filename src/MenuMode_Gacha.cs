@@ -343,7 +343,7 @@ public sealed class MenuMode_Gacha : MenuMode
 			GachaPanel gachaPanel = new GachaPanel();
 			if (gachaPanel != null)
 			{
-				var uiElement = UnityEngine.Object.Instantiate(MonoSingleton<MenuController>.Instance.uiPrefabs.prefabGachaPanel) as UnityEngine.GameObject;
+				var uiElement = UnityEngine.Object.Instantiate(MonoSingleton<MenuController>.Instance.uiPrefabs.prefabGachaPanel);
 				if (uiElement != null)
 				{
 					bool success = gachaPanel.Bind(owner, eventDetails, uiParent, uiElement);
@@ -464,7 +464,7 @@ public sealed class MenuMode_Gacha : MenuMode
 			FreeGachaPanel gachaPanel = new FreeGachaPanel();
 			if (gachaPanel != null)
 			{
-				var uiElement = UnityEngine.Object.Instantiate(MonoSingleton<MenuController>.Instance.uiPrefabs.prefabGachaPanel) as UnityEngine.GameObject;
+				var uiElement = UnityEngine.Object.Instantiate(MonoSingleton<MenuController>.Instance.uiPrefabs.prefabGachaPanel);
 				if (uiElement != null)
 				{
 					bool success = gachaPanel.Bind(owner, friendlyID, uiParent, uiElement);

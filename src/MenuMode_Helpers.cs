@@ -232,7 +232,7 @@ public static class MenuMode_Helpers
 		int progress;
 		int required;
 		GetXPProgress(totalXP, out level, out progress, out required, out fillColour);
-		progressFraction = (required != 0) ? ((float)progress / (float)required) : 1f;
+		progressFraction = (required != 0) ? (progress / (float)required) : 1f;
 	}
 
 	public static int GetXPProgressAsLevel(int totalXP)
@@ -263,7 +263,7 @@ public static class MenuMode_Helpers
 		int progress;
 		int required;
 		GetHeroXPProgress(out level, out progress, out required, out fillColour);
-		progressFraction = (required != 0) ? ((float)progress / (float)required) : 1f;
+		progressFraction = (required != 0) ? (progress / (float)required) : 1f;
 	}
 
 	/// <summary>

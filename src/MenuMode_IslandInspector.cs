@@ -378,7 +378,7 @@ public sealed class MenuMode_IslandInspector : MenuMode
           {
             if (MonoSingletonAuto<MissionManager>.Instance.RewardBoostActive)
             {
-              rewardAmount = (int)(Mathf.RoundToInt((float)rewardAmount * MonoSingletonAuto<MissionManager>.Instance.RewardBoostAmount));
+              rewardAmount = Mathf.RoundToInt(rewardAmount * MonoSingletonAuto<MissionManager>.Instance.RewardBoostAmount);
             }
             return rewardAmount;
           }
@@ -568,7 +568,7 @@ public sealed class MenuMode_IslandInspector : MenuMode
       if (profilePeek.CartelName != null)
       {
         uiSystemTextCartel.Text = (string) profilePeek.CartelName;
-        uiImageCartelIcon.AtlasSprite = MenuMode_Helpers.GetCartelIconFromIndex((int) profilePeek.Icon);
+        uiImageCartelIcon.AtlasSprite = MenuMode_Helpers.GetCartelIconFromIndex(profilePeek.Icon);
         uiImageCartelIcon.Visibility = UIElement.VisibilityType.Visible;
       }
       else
@@ -1698,7 +1698,7 @@ public sealed class MenuMode_IslandInspector : MenuMode
     MonoSingletonAuto<LevelBuilder>.Instance.Route.SelectPierRoute(pier.pierID, cards);
 
     List<RouteGenerator.PierInfo> pierInfos = MonoSingletonAuto<LevelBuilder>.Instance.Route.Piers;
-    if ((object)pierInfos != null)
+    if (pierInfos != null)
     {
       for (int index = 0; index < pierInfos.Count; index++)
       {
@@ -2696,7 +2696,7 @@ public sealed class MenuMode_IslandInspector : MenuMode
 
     // Width over height. camera.fieldOfView is treated as horizontal here and widened by the
     // aspect ratio; for example 60° at 16:9 gives 2·atan(tan30°·1.778) ≈ 91.5°.
-    float camAspectRatioInv = ((float)Screen.width) / ((float)Screen.height);
+    float camAspectRatioInv = Screen.width / ((float)Screen.height);
 
     float camVertFOV_Rad = 2.0f * Mathf.Atan(Mathf.Tan(camHorzFOV_Rad * 0.5f) * camAspectRatioInv);
 

@@ -252,7 +252,7 @@ public sealed class MenuMode_Leaderboards : MenuMode
 					uiImageXPProgress.VertexColour = fillColour;
 					// A required value of 0 shows a full bar instead of dividing by zero; 250 of
 					// 1000 gives a fill of 0.25.
-					uiImageXPProgress.FillAmount = (requiredXPForNextLevel != 0) ? ((float)progressToNextLevel / (float)requiredXPForNextLevel) : 1.0f;
+					uiImageXPProgress.FillAmount = (requiredXPForNextLevel != 0) ? (progressToNextLevel / (float)requiredXPForNextLevel) : 1.0f;
 					uiTextBlockXPProgress.Text = string.Format("{0}/{1}", MenuMode_Helpers.FormatNumber(progressToNextLevel), MenuMode_Helpers.FormatNumber(requiredXPForNextLevel));
 					uiTextBlockXPLevel.Text = MenuMode_Helpers.FormatNumber(level);
 				}
@@ -274,7 +274,7 @@ public sealed class MenuMode_Leaderboards : MenuMode
 					uiSectionCommodity.Visibility = UIElement.VisibilityType.Collapsed;
 
 					uiImageXPProgress.VertexColour = fillColour;
-					uiImageXPProgress.FillAmount = (requiredXPForNextLevel != 0) ? ((float)progressToNextLevel / (float)requiredXPForNextLevel) : 1.0f;
+					uiImageXPProgress.FillAmount = (requiredXPForNextLevel != 0) ? (progressToNextLevel / (float)requiredXPForNextLevel) : 1.0f;
 					uiTextBlockXPProgress.Text = string.Format("{0}/{1}", MenuMode_Helpers.FormatNumber(progressToNextLevel), MenuMode_Helpers.FormatNumber(requiredXPForNextLevel));
 					uiTextBlockXPLevel.Text = MenuMode_Helpers.FormatNumber(level);
 				}
@@ -1859,9 +1859,9 @@ public sealed class MenuMode_Leaderboards : MenuMode
 				// and b 0; alpha is kept from the fallback, and a parse failure returns the
 				// fallback.
 				UInt32 integer = UInt32.Parse(cString, System.Globalization.NumberStyles.HexNumber);
-				color.r = (float)((integer >> 16) & 0xff) / 255.0f;
-				color.g = (float)((integer >> 8) & 0xff) / 255.0f;
-				color.b = (float)((integer >> 0) & 0xff) / 255.0f;
+				color.r = ((integer >> 16) & 0xff) / 255.0f;
+				color.g = ((integer >> 8) & 0xff) / 255.0f;
+				color.b = ((integer >> 0) & 0xff) / 255.0f;
 			}
 			catch
 			{

@@ -230,7 +230,7 @@ namespace LibPatchApply
                             // e.g. 0x0A 0x00 is 10 bytes, so 5 characters.
                             var l = (int)_unpBuf[_unpBufPos];
                             ++_unpBufPos;
-                            l = l + (int)_unpBuf[_unpBufPos] * 256;
+                            l = l + _unpBuf[_unpBufPos] * 256;
                             ++_unpBufPos;
 
                             var filename = BytesToString(_unpBuf, _unpBufPos, l);
@@ -459,11 +459,11 @@ namespace LibPatchApply
         {
             var value = (int)_unpBuf[_unpBufPos];
             ++_unpBufPos;
-            value = value + (int)_unpBuf[_unpBufPos] * 256;
+            value = value + _unpBuf[_unpBufPos] * 256;
             ++_unpBufPos;
-            value = value + (int)_unpBuf[_unpBufPos] * 65536;
+            value = value + _unpBuf[_unpBufPos] * 65536;
             ++_unpBufPos;
-            value = value + (int)_unpBuf[_unpBufPos] * 16777216;
+            value = value + _unpBuf[_unpBufPos] * 16777216;
             ++_unpBufPos;
             return value;
         }
