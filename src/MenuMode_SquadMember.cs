@@ -872,7 +872,7 @@ public class MenuMode_SquadMember : MenuMode
 					{
 						// The level count falls from the old top level to 1 as the bar drains, and
 						// then switches to "1/" plus the new max level.
-						this.uiTextBlockPromotionStatsLevel.Text = (1 + (int)((1f - levelProgress) * (float)(prevCardDef.level - 1))).ToString() + "/" + prevCardDef.level.ToString();
+						this.uiTextBlockPromotionStatsLevel.Text = (1 + (int)((1f - levelProgress) * (prevCardDef.level - 1))).ToString() + "/" + prevCardDef.level.ToString();
 					}
 					else
 					{
@@ -1066,7 +1066,7 @@ public class MenuMode_SquadMember : MenuMode
 						this.currentMouseDragPos = Input.mousePosition;
 						// Drag speed is scaled by screen width, so the same swipe fraction turns
 						// the model the same amount on any screen.
-						this.characterRotationVelocity += 1000f * (this.currentMouseDragPos - this.previousMouseDragPos) / (float)Screen.width;
+						this.characterRotationVelocity += 1000f * (this.currentMouseDragPos - this.previousMouseDragPos) / Screen.width;
 						this.previousMouseDragPos = this.currentMouseDragPos;
 					}
 					// A noticeable spin cancels a pending fire-toggle press, so a drag that ends
@@ -1403,7 +1403,7 @@ public class MenuMode_SquadMember : MenuMode
 					this.levelUpEffect.PlayRange(0f, 2f, ZALVATIA.TimelineRange.EndAction.Pause, ZALVATIA.TimelineRange.RangeFlags.None, false);
 					// The effect scale grows with level, from 0.25 toward 1. For example, level 5
 					// of max 20 gives 0.25 + 0.75 × 0.25 = 0.4375.
-					float effectScale = 0.25f + 0.75f * (float)cardDef.level / (float)this.itemInfoStrip.maxLevel;
+					float effectScale = 0.25f + 0.75f * cardDef.level / this.itemInfoStrip.maxLevel;
 					this.levelUpEffect.transform.localScale = new Vector3(effectScale, effectScale, effectScale);
 					if (this.levelUpTint != null)
 					{

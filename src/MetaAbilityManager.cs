@@ -201,7 +201,7 @@ public class MetaAbilityManager : MonoSingletonAuto<MetaAbilityManager>
 			// Dynamic output
 			return bodyText.Replace("<VALUE>", etd.subText);
 		} else {
-			return bodyText.Replace("<VALUE>", ((float)etd.level * AttributePercentageStep(etd.actionType)).ToString());
+			return bodyText.Replace("<VALUE>", (etd.level * AttributePercentageStep(etd.actionType)).ToString());
 		}
 	}
 

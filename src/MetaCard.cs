@@ -735,7 +735,7 @@ public partial class MetaCard {
 		// example, rate 240, 6 hours, VS 10 and cap 100 give 60 + 10 = 70.
 		float value = (float)time.TotalDays * (float)produceRate;
 		value += ValueStore;
-		float max = (float)produceCap;
+		float max = produceCap;
 		return Mathf.Max( Mathf.Min( value, max ), 0 );
 	}
 	

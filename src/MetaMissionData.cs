@@ -134,7 +134,7 @@ public class MetaMissionData
     {
         if (HasResetPeriod())
         {
-            int div = (int)Math.Floor(SecondsFromStart() / (double)cycleTime);
+            int div = (int)Math.Floor(SecondsFromStart() / cycleTime);
             int cycleStart = div * cycleTime;
             return new ServerTime(startDate.Time().AddSeconds(cycleStart));
         }
@@ -161,7 +161,7 @@ public class MetaMissionData
 
         int idx = GetIndex(sched, secondsFromCycle);
 
-        double secs = secondsFromCycle - (double)sched[idx - 1];
+        double secs = secondsFromCycle - sched[idx - 1];
 
         return new System.TimeSpan((long)(secs * TimeSpan.TicksPerSecond));
     }

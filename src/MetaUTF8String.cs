@@ -43,6 +43,6 @@ public class MetaUTF8String
 
 	public static implicit operator string( MetaUTF8String s )
 	{
-		return ( (object)s == null ) ? null : s.text;
+		return ( s == null ) ? null : s.text;
 	}
 }

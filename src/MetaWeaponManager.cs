@@ -84,7 +84,7 @@ public class MetaWeaponManager : MonoSingletonAuto<MetaWeaponManager>
 	public IList<string> EnumerateWeaponPartFriendlyIDs(string weaponType)
 	{
 		List<string> list = new List<string>();
-		IEnumerable<string> array = (IEnumerable<string>)EnumHelper.EnumNames(typeof(CraftWeaponPartTypes));
+		IEnumerable<string> array = EnumHelper.EnumNames(typeof(CraftWeaponPartTypes));
 		foreach (string item in array)
 		{
 			list.AddRange(EnumerateWeaponPartFriendlyIDs(weaponType, item));

@@ -348,7 +348,7 @@ public class MineController : MonoBehaviour
 			vfxPrefab, 
 			transform.position, 
 			transform.rotation, 
-			(GameObject) null, false);
+			null, false);
 
 		if (spawnedObject == null)
 			return null;

@@ -57,7 +57,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       if (!(uiRoot != null))
         return;
       uiRoot.Activate(true);
-      ((Component) uiRoot).gameObject.SetActive(true);
+      uiRoot.gameObject.SetActive(true);
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       UIRoot uiRoot = ModalBottomStripDialog.GetUIRoot();
       if (!(uiRoot != null))
         return;
-      ((Component) uiRoot).gameObject.SetActive(false);
+      uiRoot.gameObject.SetActive(false);
     }
 
     public static void SetIgnoreButtons(bool ignore)
@@ -134,7 +134,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       ModalBottomStripDialog dialog = ModalBottomStripDialog.GetDialog();
       if (!(uiRoot != null) || !(dialog != null))
         return;
-      dialog.stateStackWasVisible.Add(((Component) uiRoot).gameObject.activeSelf);
+      dialog.stateStackWasVisible.Add(uiRoot.gameObject.activeSelf);
       if (!hide)
         return;
       ModalBottomStripDialog.Disable();
@@ -161,7 +161,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
     {
       UIRoot uiRoot = ModalBottomStripDialog.GetUIRoot();
       if (uiRoot != null)
-        return ((Component) uiRoot).gameObject.activeInHierarchy && uiRoot.InputControl != null;
+        return uiRoot.gameObject.activeInHierarchy && uiRoot.InputControl != null;
       return false;
     }
 
@@ -175,10 +175,10 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
 
     private void Start()
     {
-      this.uiDialogRoot = ((Component) this).GetComponent<UIRoot>();
-      this.uiGridButtons = ((Component) this).gameObject.FindInChildren<UIGrid>("Grid: Buttons");
-      this.uiBorderHighlightBkgnd = ((Component) this).gameObject.FindInChildren<UIBorder>("Border: Highlight");
-      this.uiBorderHighlightCutout = ((Component) this).gameObject.FindInChildren<UIBorder>("Border: Highlight Cutout");
+      this.uiDialogRoot = this.GetComponent<UIRoot>();
+      this.uiGridButtons = this.gameObject.FindInChildren<UIGrid>("Grid: Buttons");
+      this.uiBorderHighlightBkgnd = this.gameObject.FindInChildren<UIBorder>("Border: Highlight");
+      this.uiBorderHighlightCutout = this.gameObject.FindInChildren<UIBorder>("Border: Highlight Cutout");
       this.AddButton(ModalBottomStripDialog.ButtonID.Squad, this.uiGridButtons.FindInChildren<UIButton>("Button: Squad"), new Action<UIControl>(this.OnButtonSquad));
       this.AddButton(ModalBottomStripDialog.ButtonID.Gacha, this.uiGridButtons.FindInChildren<UIButton>("Button: Gacha"), new Action<UIControl>(this.OnButtonGacha));
       this.AddButton(ModalBottomStripDialog.ButtonID.Home, this.uiGridButtons.FindInChildren<UIButton>("Button: Home"), new Action<UIControl>(this.OnButtonHome));
@@ -287,7 +287,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
             if (hasArrowTarget)
             {
               UIButton uiButton = this.buttonRibbon[arrowSlot].GetUIButton();
-              UITutorialArrow.Track(uiButton, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 20, LayerMask.LayerToName(((Component) uiButton).gameObject.layer));
+              UITutorialArrow.Track(uiButton, UITutorialArrow.Position.Above, UITutorialArrow.ZTrack.Relative, 20, LayerMask.LayerToName(uiButton.gameObject.layer));
               UITutorialArrow.isTrackingBottomStrip = true;
               UITutorialArrow.SetFadeInTimer(2f);
             }
@@ -316,7 +316,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
           // A negative timer marks no slide in progress; starting at 0.01 when the slot is
           // unchanged makes the animation finish on the next frame, while 1 runs a full slide from
           // the old slot to the new one.
-          if ((double) this.animationTimer < 0.0)
+          if (this.animationTimer < 0.0)
             this.animationTimer = newSlot == oldSlot ? 0.01f : 1f;
           // The timer counts down from 1 to 0 at a rate of 1/animDuration per second, so with the
           // default 0.125 a full slide takes about an eighth of a second.
@@ -325,7 +325,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
           bool lastFrame = false;
           // Only on the frame the timer crosses zero is the new mode accepted as lastGoodMenuMode;
           // until then every frame re-enters this block because the modes still differ.
-          if ((double) this.animationTimer <= 0.0)
+          if (this.animationTimer <= 0.0)
           {
             lastFrame = true;
             normalisedAnimTime = 1f;
@@ -334,7 +334,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
           }
           // ColumnDefinitions is copied, edited and assigned back as a whole, so the grid receives
           // a new list rather than being changed in place.
-          List<UIGridColumn> uiGridColumnList = new List<UIGridColumn>((IEnumerable<UIGridColumn>) this.uiGridButtons.ColumnDefinitions);
+          List<UIGridColumn> uiGridColumnList = new List<UIGridColumn>(this.uiGridButtons.ColumnDefinitions);
           // The loop runs over the grid columns and indexes buttonRibbon with the same index, so
           // the grid needs no more columns than there are buttons, in the same order.
           for (int index = 0; index < uiGridColumnList.Count; ++index)
@@ -352,7 +352,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
           float curveValue = this.animCurveHighlight.Evaluate(normalisedAnimTime);
           // Mid-slide the position is fractional; moving from slot 1 to slot 3 with the curve at
           // 0.5 puts the highlight at slot 2.
-          float slotPosition = Mathf.Lerp((float) oldSlot, (float) newSlot, curveValue);
+          float slotPosition = Mathf.Lerp(oldSlot, newSlot, curveValue);
           float leftMargin = slotPosition * slotStep;
           float rightMargin = (4f - slotPosition) * slotStep;
           // A 2-unit inset is added on any side that does not touch the strip edge, so the
@@ -397,7 +397,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       }
       // The actual mode change waits until the highlight slide has finished, so the slide plays
       // before MenuController switches screens.
-      if ((double) this.animationTimer >= 0.0 || this.transitionToMenuMode == MenuController.MenuModes.noMode)
+      if (this.animationTimer >= 0.0 || this.transitionToMenuMode == MenuController.MenuModes.noMode)
         return;
       // The pending mode is cleared before TransitionToMode is called so that a re-entrant Update
       // during the transition cannot fire it twice.
@@ -466,7 +466,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       {
         case ModalBottomStripDialog.ButtonID.Leaderboards:
           bool hasPVPUnlockCard = MonoSingletonAuto<ProfileManager>.Instance.FindCard("attributePVPUnlock_1") != null;
-          bool hasValidCartel = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID != (MetaID) null && MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID.Valid();
+          bool hasValidCartel = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID != null && MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID.Valid();
           return hasPVPUnlockCard || hasValidCartel;
         case ModalBottomStripDialog.ButtonID.Map:
           return true;
@@ -492,7 +492,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
         // The locked button is highlighted while its dialog is open; the dialog's close callback
         // hands the highlight back to the current mode.
         this.highlightMenuMode = MenuController.MenuModes.gacha;
-        ModalNewLockedAreaDialog.Show("ButtonIcon_GetCards", TextManager.Msg("BOTTOMSTRIP_LockedArea_GetCards_Title"), TextManager.Msg("BOTTOMSTRIP_LockedArea_GetCards_Unlock").Replace("<VALUE>", MenuMode_Helpers.FormatNumber(MetaConstsManager.metaConsts.minLevelForGachaMode)), TextManager.Msg("BOTTOMSTRIP_LockedArea_GetCards_Info"), (Action) (() => this.highlightMenuMode = MenuController.GetMode()));
+        ModalNewLockedAreaDialog.Show("ButtonIcon_GetCards", TextManager.Msg("BOTTOMSTRIP_LockedArea_GetCards_Title"), TextManager.Msg("BOTTOMSTRIP_LockedArea_GetCards_Unlock").Replace("<VALUE>", MenuMode_Helpers.FormatNumber(MetaConstsManager.metaConsts.minLevelForGachaMode)), TextManager.Msg("BOTTOMSTRIP_LockedArea_GetCards_Info"), () => this.highlightMenuMode = MenuController.GetMode());
       }
     }
 
@@ -521,7 +521,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       else
       {
         this.highlightMenuMode = MenuController.MenuModes.leaderboards;
-        ModalNewLockedAreaDialog.Show("ButtonIcon_Leaderboards", TextManager.Msg("BOTTOMSTRIP_LockedArea_Leaderboards_Title"), TextManager.Msg("BOTTOMSTRIP_LockedArea_Leaderboards_Unlock"), TextManager.Msg("BOTTOMSTRIP_LockedArea_Leaderboards_Info"), (Action) (() => this.highlightMenuMode = MenuController.GetMode()));
+        ModalNewLockedAreaDialog.Show("ButtonIcon_Leaderboards", TextManager.Msg("BOTTOMSTRIP_LockedArea_Leaderboards_Title"), TextManager.Msg("BOTTOMSTRIP_LockedArea_Leaderboards_Unlock"), TextManager.Msg("BOTTOMSTRIP_LockedArea_Leaderboards_Info"), () => this.highlightMenuMode = MenuController.GetMode());
       }
     }
 
@@ -534,7 +534,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       else
       {
         this.highlightMenuMode = MenuController.MenuModes.squad;
-        ModalNewLockedAreaDialog.Show("ButtonIcon_Squad", TextManager.Msg("BOTTOMSTRIP_LockedArea_Squad_Title"), TextManager.Msg("BOTTOMSTRIP_LockedArea_Squad_Unlock").Replace("<VALUE>", MenuMode_Helpers.FormatNumber(MetaConstsManager.metaConsts.minLevelForSquadMode)), TextManager.Msg("BOTTOMSTRIP_LockedArea_Squad_Info"), (Action) (() => this.highlightMenuMode = MenuController.GetMode()));
+        ModalNewLockedAreaDialog.Show("ButtonIcon_Squad", TextManager.Msg("BOTTOMSTRIP_LockedArea_Squad_Title"), TextManager.Msg("BOTTOMSTRIP_LockedArea_Squad_Unlock").Replace("<VALUE>", MenuMode_Helpers.FormatNumber(MetaConstsManager.metaConsts.minLevelForSquadMode)), TextManager.Msg("BOTTOMSTRIP_LockedArea_Squad_Info"), () => this.highlightMenuMode = MenuController.GetMode());
       }
     }
 
@@ -571,7 +571,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
 
     public static bool IsShowing()
     {
-      return (bool) ((UnityEngine.Object) ModalBottomStripDialog.GetDialog()) && (double) ModalBottomStripDialog.GetDialog().destinationYOffset < 1.0;
+      return (bool) ModalBottomStripDialog.GetDialog() && ModalBottomStripDialog.GetDialog().destinationYOffset < 1.0;
     }
 
     private void UpdateYTransform()
@@ -586,9 +586,9 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
       this.transformTime += Time.deltaTime;
       // The slide ends once more than 0.5 seconds have passed; the last frame may evaluate
       // slightly beyond the duration.
-      if ((double) this.transformTime <= (double) inDuration)
+      if (this.transformTime <= (double) inDuration)
         return;
-      this.transitionAnim = (EaseValue) null;
+      this.transitionAnim = null;
     }
 
     private enum ButtonID
@@ -603,11 +603,11 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
     private sealed class XUIBottomStripButton
     {
       private static readonly Vector2 scaleWhenPressed = new Vector2(0.9f, 0.9f);
-      private static readonly Color colourImageFullColour = (Color) new Color32((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-      private static readonly Color colourImageGreyed = (Color) new Color32((byte) 20, (byte) 20, (byte) 20, (byte) byte.MaxValue);
-      private static readonly Color colourImageFaded = (Color) new Color32((byte) 20, (byte) 20, (byte) 20, (byte) 128);
-      private static readonly Color colourTextFullColour = (Color) new Color32((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue);
-      private static readonly Color colourTextTransparent = (Color) new Color32((byte) byte.MaxValue, (byte) byte.MaxValue, (byte) byte.MaxValue, (byte) 0);
+      private static readonly Color colourImageFullColour = (Color) new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+      private static readonly Color colourImageGreyed = (Color) new Color32(20, 20, 20, byte.MaxValue);
+      private static readonly Color colourImageFaded = (Color) new Color32(20, 20, 20, 128);
+      private static readonly Color colourTextFullColour = (Color) new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+      private static readonly Color colourTextTransparent = (Color) new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, 0);
       private ModalBottomStripDialog owner;
       private UIButton uiButton;
       private UIGrid uiGridImage;
@@ -641,7 +641,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
         this.uiImageNotify = this.uiButton.FindInChildren<UIImage>("Image: NI");
         this.uiTextBlock = this.uiButton.FindInChildren<UITextBlock>("TextBlock");
         this.uiTextBlockNotifyCount = this.uiButton.FindInChildren<UITextBlock>("TextBlock: NI");
-        this.goNotifyIcon = ((Component) this.uiButton).gameObject.FindInChildren("Notification Icon");
+        this.goNotifyIcon = this.uiButton.gameObject.FindInChildren("Notification Icon");
         this.goNotifyIcon.SetActive(false);
         this.onClickDelegate = onClick;
       }
@@ -664,7 +664,7 @@ public sealed class ModalBottomStripDialog : MonoBehaviour
 
       public void SetActive(bool isActive)
       {
-        ((Component) this.uiButton).gameObject.SetActive(isActive);
+        this.uiButton.gameObject.SetActive(isActive);
       }
 
       public UIElement.VisibilityType GetVisibility()

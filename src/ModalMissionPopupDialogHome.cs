@@ -28,8 +28,8 @@ public class ModalMissionPopupDialogHome : ModalMissionPopupDialog
 					{
 						int damagePerSecond = item.GetDamagePerSecond();
 						int hitPoints = item.GetHitPoints();
-						totalDamage += (float)(buildingLimit * damagePerSecond);
-						totalHitPoints += (float)(buildingLimit * hitPoints);
+						totalDamage += buildingLimit * damagePerSecond;
+						totalHitPoints += buildingLimit * hitPoints;
 					}
 				}
 			}
@@ -45,8 +45,8 @@ public class ModalMissionPopupDialogHome : ModalMissionPopupDialog
 			DamageHandlerBase.DamageElement damageElement = definition.GetDamageElement();
 			int cardDamage = definition.GetDamagePerSecond();
 			int cardHitPoints = definition.GetHitPoints();
-			damageByElement[damageElement] = (damageByElement.ContainsKey(damageElement) ? (damageByElement[damageElement] + (float)cardDamage) : ((float)cardDamage));
-			hitPointsByElement[damageElement] = (hitPointsByElement.ContainsKey(damageElement) ? (hitPointsByElement[damageElement] + (float)cardHitPoints) : ((float)cardHitPoints));
+			damageByElement[damageElement] = (damageByElement.ContainsKey(damageElement) ? (damageByElement[damageElement] + cardDamage) : cardDamage);
+			hitPointsByElement[damageElement] = (hitPointsByElement.ContainsKey(damageElement) ? (hitPointsByElement[damageElement] + cardHitPoints) : cardHitPoints);
 		}
 		statPanel.Setup(totalDamage, totalHitPoints, true, null);
 		statPanel.Populate(damageByElement, hitPointsByElement);
@@ -56,7 +56,7 @@ public class ModalMissionPopupDialogHome : ModalMissionPopupDialog
 	{
 		// Bindings run once: a close button that is already bound means the base class has bound
 		// this dialog before.
-		if ((Object)uiButtonClose == (Object)null)
+		if (uiButtonClose == null)
 		{
 			base.DoBindings();
 			statPanel.Bind(Helper.FindInChildren<UIElement>(base.gameObject, "Grid: Stat Panel"));

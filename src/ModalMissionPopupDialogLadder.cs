@@ -436,7 +436,7 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 		float viewerHeight = Mathf.Abs(UIUtility.CalculateRenderRect(uiScrollViewer).height);
 		float stackHeight = Mathf.Abs(UIUtility.CalculateRenderRect(uiStackPanel).height);
 		float minScroll = viewerHeight - stackHeight;
-		float stageOffset = (float)viewStage * itemHeight;
+		float stageOffset = viewStage * itemHeight;
 		// The view is centred on viewStage, counted up from the bottom of the stack, and clamped
 		// at the bottom end. Example: viewer 600, stack 1200, item 100, stage 2: -600 + 200 - 250
 		// = -650, which becomes -600.
@@ -464,7 +464,7 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 		if (missionStatsTable.TryGetValue(missionUID, out missionStats) && missionStats != null)
 		{
 			TimeSpan timeSpan = DateTime.Now - missionStats.timestamp;
-			if (timeSpan.TotalMinutes > (double)missionStatsValidForMinutes)
+			if (timeSpan.TotalMinutes > missionStatsValidForMinutes)
 			{
 				missionStatsTable.Remove(missionUID);
 				missionStats = null;
@@ -481,7 +481,7 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 			bool responseComplete = false;
 			bool responseError = false;
 			MetaID cartelID = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().CartelUID;
-			if (cartelID != (MetaID)null && cartelID.Valid())
+			if (cartelID != null && cartelID.Valid())
 			{
 				// Clan members are requested only if none are held; on stop or server error the
 				// coroutine ends without showing any badges.

@@ -217,7 +217,7 @@ public sealed class ObjectPoolManager
 		ObjectPool pool = GetPool(prefab);
 		if (pool == null)
 		{
-			GameObject plain = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+			GameObject plain = UnityEngine.Object.Instantiate(prefab, position, rotation);
 			Place(plain, position, rotation, partition, local);
 			return plain;
 		}

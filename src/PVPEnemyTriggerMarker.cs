@@ -76,8 +76,8 @@ public class PVPEnemyTriggerMarker : MonoBehaviour
 
         // Normalises to 0..1 of the screen; only x is tested, so vertical position never affects
         // visibility.
-        vScreenPos.x /= (float)Screen.width;
-        vScreenPos.y /= (float)Screen.height;
+        vScreenPos.x /= Screen.width;
+        vScreenPos.y /= Screen.height;
 
         // With tolerances 0.1 and 0.2, x = 0.15 is on screen but flagged near the edge.
         nearScreenEdge = ((vScreenPos.x < nearScreenEdgeTolerance) || (vScreenPos.x > (1.0f - nearScreenEdgeTolerance)));

@@ -29,7 +29,7 @@ public class PlayerInfoPanel
     public void CreateAndBind(UIStackPanel uiParent)
     {
         // Built from the cartel player item prefab; the child names below must match that prefab.
-        goPanel = (GameObject)GameObject.Instantiate(MenuController.Instance.uiPrefabs.prefabCartelPlayerItem);
+        goPanel = GameObject.Instantiate(MenuController.Instance.uiPrefabs.prefabCartelPlayerItem);
         UIElement uiElt = goPanel.GetComponent<UIElement>();
         uiParent.AddChild(uiElt);
         

@@ -146,7 +146,7 @@ public class ProjectileTargetArea: Projectile, IPoolRecycleable {
 		float normalizedDist = 0.025f;
 
 		float XRange = Random.Range(0f + normalizedDist, Screen.width - normalizedDist);
-		float YRange = Random.Range(0f + normalizedDist, (float)(Screen.height/2));
+		float YRange = Random.Range(0f + normalizedDist, Screen.height/2);
 
 		Camera cam = CameraManager.GetMainCamera ();
 		if (cam == null) {
@@ -221,7 +221,7 @@ public class ProjectileTargetArea: Projectile, IPoolRecycleable {
 		if (cbData.generateVolumeDamage) {
 			GameObject obj = MonoSingleton<GameResourceHolder>.Instance.GetVolumeDamagePrefab("VolumeDamage");
 			if (obj != null) {
-				GameObject iobj = (GameObject)SceneManager.ObjectPools.Instantiate (obj, transform.position, Quaternion.identity, SceneManager.GetPartition(PartitionID.VFX), false);
+				GameObject iobj = SceneManager.ObjectPools.Instantiate (obj, transform.position, Quaternion.identity, SceneManager.GetPartition(PartitionID.VFX), false);
 				if (iobj != null) {
 					VolumeDamage vd = iobj.GetComponent<VolumeDamage>();
 					if(vd) {
@@ -261,7 +261,7 @@ public class ProjectileTargetArea: Projectile, IPoolRecycleable {
 		}
 
 		if (cbData.generateHitFX) {
-			GameObject hitObj = (GameObject)SceneManager.ObjectPools.Instantiate (hitEffectEnvironment, transform.position, transform.rotation);
+			GameObject hitObj = SceneManager.ObjectPools.Instantiate (hitEffectEnvironment, transform.position, transform.rotation);
 
 			if(hitObj) {
 				SceneManager.AddToPartition (hitObj.transform, PartitionID.VFX);

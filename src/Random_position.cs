@@ -13,6 +13,6 @@ public sealed class Random_position : MonoBehaviour
 		// minus its offset.
 		base.transform.localPosition = new Vector3(UnityEngine.Random.Range(this.randomOffsetX, -this.randomOffsetX), UnityEngine.Random.Range(this.randomOffsetY, -this.randomOffsetY), UnityEngine.Random.Range(this.randomOffsetZ, -this.randomOffsetZ));
 		// The integer Range excludes 360, so yaw is a whole degree from 0 to 359.
-		base.transform.localEulerAngles = new Vector3(0f, (float)UnityEngine.Random.Range(0, 360), 0f);
+		base.transform.localEulerAngles = new Vector3(0f, UnityEngine.Random.Range(0, 360), 0f);
 	}
 }

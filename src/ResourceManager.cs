@@ -43,7 +43,7 @@ public class ResourceManager : MonoSingletonAuto<ResourceManager>
 			resources.Add( item );
 			// The list changed, so a fresh enumerator is taken; the old one would throw on its
 			// next MoveNext. The turn order restarts from the first item.
-			enumerator = resources.GetEnumerator() as System.Collections.Generic.IEnumerator<ResourceItem>;
+			enumerator = resources.GetEnumerator();
 		}
 	}
 
@@ -52,7 +52,7 @@ public class ResourceManager : MonoSingletonAuto<ResourceManager>
 		if( resources.Contains( item ) )
 		{
 			resources.Remove( item );
-			enumerator = resources.GetEnumerator() as System.Collections.Generic.IEnumerator<ResourceItem>;
+			enumerator = resources.GetEnumerator();
 		}
 	}
 

@@ -41,7 +41,7 @@ public class RewardManager : MonoSingletonAuto<RewardManager>
         // UTC day boundary, not 24 hours after first login. For example, 23:00 on day one to 01:00
         // on the next counts as 1.
         firstLoginDt = QuantiseToDay(MonoSingletonAuto<ProfileManager>.Instance.GetProfile().FirstLogin.Time());
-        int num_days = (int)(nowDt - firstLoginDt).Days;
+        int num_days = (nowDt - firstLoginDt).Days;
         return num_days;
     }
 

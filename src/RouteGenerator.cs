@@ -382,7 +382,7 @@ public class RouteGenerator {
         float cellsMax = 50f;
         // The time per step shrinks from 0.1s at 15 cells or fewer to 0.075s at 50 cells or more.
         // For example, a 32-cell route gets about 0.088s.
-        float cellsPct = (((float)routeCells.Count) - cellsMin) / (cellsMax - cellsMin);
+        float cellsPct = (routeCells.Count - cellsMin) / (cellsMax - cellsMin);
         float effectTime = Mathf.Lerp(speedMin, speedMax, ZALVATIA.Math.Limit(cellsPct, 0f, 1f));
 
         // Node System: Base markers
@@ -429,7 +429,7 @@ public class RouteGenerator {
         // Seven cells are drawn from the tail end (pct 0, base colour) to the head (pct 1,
         // highlight colour). The head is at markerStep.
         for (int i = 0; i <= 6; i++) {
-            float pct = ((float)i) / (6f);
+            float pct = i / (6f);
             Color markerColour = Color.Lerp(baseMarkerColour, highlightMarkerColour, pct);
             GridCell cell = grid.Cell(routeCells[markerIndex]);
             if (cell != null) {

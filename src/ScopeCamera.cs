@@ -193,7 +193,7 @@ public sealed class ScopeCamera : MonoBehaviour
       {
         // Two separate clones so one recoil can play from rest while the other plays on top of an
         // earlier recoil.
-        recoilCameraAnim[i] = (Animation)Animation.Instantiate(recoilAnim);
+        recoilCameraAnim[i] = Animation.Instantiate(recoilAnim);
         if (recoilCameraAnim[i])
         {
           recoilCameraAnim[i].transform.parent              = transform;
@@ -597,22 +597,22 @@ public sealed class ScopeCamera : MonoBehaviour
   /// </summary>
   public void PerformOnGUI()
   {
-    int textHeight = (int)(Screen.height / 20);
+    int textHeight = Screen.height / 20;
     int textWidth = Screen.width * 9 / 10;
 
-    int rectHeight = (int)((Screen.height / 2) / 10);
+    int rectHeight = (Screen.height / 2) / 10;
 
     int x = rectHeight;
-    int y = (int)(((Screen.height - (rectHeight))));
+    int y = ((Screen.height - (rectHeight)));
 
     amplitudeScale = GUI.HorizontalSlider(new Rect(x, y, textWidth, rectHeight), amplitudeScale, 0, 2);
-    y = (int)(y - textHeight);
+    y = y - textHeight;
     GUI.Label(new Rect(x, y, textWidth, rectHeight), "Wobble Amount "+ amplitudeScale);
-    y = (int)(y - textHeight);
+    y = y - textHeight;
 
     rateScale = GUI.HorizontalSlider(new Rect(x, y, textWidth, rectHeight), rateScale, 0, 5);
-    y = (int)(y - textHeight);
+    y = y - textHeight;
     GUI.Label(new Rect(x, y, textWidth, rectHeight), "Wobble Rate " + rateScale);
-    y = (int)(y - textHeight);
+    y = y - textHeight;
   }
 }

@@ -635,7 +635,7 @@ public class ServerDataManager : MonoSingletonAuto<ServerDataManager>
 
         for (int i = 0; i < id0.Length; i++)
         {
-            int random = (int)id0[i];
+            int random = id0[i];
             for (int j = random + i; j < random + i + hashLength; j++)
             {
                 id0[i] ^= idBanMap[j & 0xff];

@@ -17,6 +17,6 @@ public class SpinXYZ : UnityEngine.MonoBehaviour
 	void Update()
 	{
 		if (trans != null)
-		trans.Rotate(Time.deltaTime * new Vector3((float)spinRateX, (float)spinRateY, (float)spinRateZ), Space.Self);
+		trans.Rotate(Time.deltaTime * new Vector3(spinRateX, spinRateY, spinRateZ), Space.Self);
 	}
 }

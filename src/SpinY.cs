@@ -15,6 +15,6 @@ public class SpinY : UnityEngine.MonoBehaviour
 	void Update()
 	{
 		if (trans != null)
-		trans.localEulerAngles += new Vector3(0, Time.deltaTime * (float)spinRate, 0);
+		trans.localEulerAngles += new Vector3(0, Time.deltaTime * spinRate, 0);
 	}
 }

@@ -44,8 +44,8 @@ public class SquadCardDefinition : CardDefinition, ISerializationCallbackReceive
     {
         PoolBaseStrings();
 
-        baseID = (string)GlobalStringCache.String(baseID, typeof(SquadCardDefinition), "baseID\t\t");
-        cardModel = (string)GlobalStringCache.String(cardModel, typeof(SquadCardDefinition), "cardModel\t");
+        baseID = GlobalStringCache.String(baseID, typeof(SquadCardDefinition), "baseID\t\t");
+        cardModel = GlobalStringCache.String(cardModel, typeof(SquadCardDefinition), "cardModel\t");
         GlobalStringCache.Strings(validBuffs, typeof(SquadCardDefinition), "validBuffs\t\t");
         GlobalStringCache.Strings(sellReward, typeof(SquadCardDefinition), "sellReward\t\t");
     }

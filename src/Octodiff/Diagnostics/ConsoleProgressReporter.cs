@@ -9,7 +9,7 @@ namespace Octodiff.Diagnostics
         public void ReportProgress (string operation, long currentPosition, long total)
         {
             // Rounds to the nearest percent, e.g. 455 of 1000 gives 45.5 + 0.5, so 46.
-            int pc = (int)((((double)currentPosition / (double)total) * 100.0) + 0.5);
+            int pc = (int)(((currentPosition / (double)total) * 100.0) + 0.5);
 
             if(currentOperation != operation)
             {
