@@ -41,7 +41,7 @@ public class SquadController : MonoSingletonAuto<SquadController>
 		}
 
 		EnemyDeck deck = MissionManager.ActiveMissionInstance.MissionDecks.GetEnemyDeck("squad");
-		var totalSquadMembers = deck.AllCards().Select(x => (x as EnemyCard).name).ToList();
+		var totalSquadMembers = deck.AllCards().Select(x => x.name).ToList();
 
 		int nextSquadInitialReservationId = 1;
 		squadSpawners.Clear();

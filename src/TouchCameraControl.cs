@@ -288,7 +288,7 @@ public class TouchCameraControl : MonoBehaviour
         // With a single touch the sum equals that touch's position. With none, it returns zero.
         if (count > 1)
         {
-            outPosition /= (float)count;
+            outPosition /= count;
         }
         return outPosition;
     }

@@ -159,7 +159,7 @@ public sealed class Trail : MonoBehaviour,
 			// between colors[1] and colors[2].
 			float m = alpha * (colors.Length-1);
 			int c = (int)Mathf.Floor(m);
-			float p = Mathf.InverseLerp((float)c, (float)(c+1), m);
+			float p = Mathf.InverseLerp(c, c+1, m);
 			col = Color.Lerp(colors[c], colors[c+1], p);
 		}
 		
@@ -174,7 +174,7 @@ public sealed class Trail : MonoBehaviour,
 		{
 			float w = alpha * (widths.Length-1);
 			int wp = (int)Mathf.Floor(w);
-			float wt = Mathf.InverseLerp((float)wp, (float)(wp+1), w);
+			float wt = Mathf.InverseLerp(wp, wp+1, w);
 			width = Mathf.Lerp(widths[wp], widths[wp+1], wt);
 		}
 		

@@ -108,7 +108,7 @@ public class TutorialDialog : MonoBehaviour
     /// <returns>true if processing overlay, false if not.</returns>
     public virtual bool MainMenuIsProcessingOverlay()
     {
-        MenuMode_MainMenu mainmenu = MonoSingleton<MenuController>.Instance.RawLogicMode<MenuMode_MainMenu>() as MenuMode_MainMenu;
+        MenuMode_MainMenu mainmenu = MonoSingleton<MenuController>.Instance.RawLogicMode<MenuMode_MainMenu>();
         if (mainmenu != null && mainmenu.inProcessingOverlay == true)
         {
             return true;

@@ -197,7 +197,7 @@ public sealed class UIBoosterDialog : MonoBehaviour
 					{
 						typeInfo.Text = TextManager.Msg(buildingCardDefinition.description);
 					}
-					this.buildingIcon = new UIBuildingIcon(buildingCardDefinition.IconAssetKey(), type.gameObject, 15f, (float)buildingCardDefinition.modelSize, new Vector3(0f, -10f, 180f), true, -1);
+					this.buildingIcon = new UIBuildingIcon(buildingCardDefinition.IconAssetKey(), type.gameObject, 15f, buildingCardDefinition.modelSize, new Vector3(0f, -10f, 180f), true, -1);
 					this.Repopulate();
 				}
 			}

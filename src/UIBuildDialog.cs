@@ -933,7 +933,7 @@ public sealed class UIBuildDialog : MonoBehaviour
 					// Panels fade in one after another, 0.15s apart. Panels scrolled off the left
 					// edge are skipped in the stagger. For example, with a scroll of 2.5 panel
 					// widths, panel 3 gets a delay of 0.45 - 0.30 = 0.15s.
-					float panelFadeDelay = ((float)i) * 0.15f;
+					float panelFadeDelay = i * 0.15f;
 					if (scrollView != null)
 					{
 						int panelsScrolledOffScreen = Mathf.FloorToInt(scrollView.ScrollPosition.x / stackPanelContent[buildingType].Children[i].RenderSize.width);
@@ -966,7 +966,7 @@ public sealed class UIBuildDialog : MonoBehaviour
 					buildPanel.Definition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<BuildingCardDefinition> (baseItems [i]);
 					// This uses the same stagger as the refresh path, without the scroll
 					// correction, because a new list starts unscrolled.
-					buildPanel.FadeDelay = Mathf.Max(0f, transformDuration - transformTime - 0.15f) + (((float)i) * 0.15f);
+					buildPanel.FadeDelay = Mathf.Max(0f, transformDuration - transformTime - 0.15f) + (i * 0.15f);
 				}
 				UIElement element = newPanel.GetComponent<UIElement>();
 				if (element) {

@@ -112,7 +112,7 @@ public class UIBuildersDialog : MonoBehaviour
         // Reuses the existing instance if one is alive; Awake, and with it the title, text and bar
         // setup, runs only on first instantiation, so a reused dialog keeps its old texts.
         if (!dialog)
-            dialog = GameObject.Instantiate(MonoSingleton<UIGame>.Instance.prefabDialogBuilders) as GameObject;
+            dialog = GameObject.Instantiate(MonoSingleton<UIGame>.Instance.prefabDialogBuilders);
         if (dialog)
         {
             dialog.SetActive(true);
@@ -317,7 +317,7 @@ public class UIBuildersDialog : MonoBehaviour
             {
                 // Zero capacity shows an empty bar instead of dividing by zero, e.g. 2 of 4 gives
                 // 0.5.
-                barProgress.FillAmount = currCapacity > 0 ? (float)currAmount / (float)currCapacity : 0f;
+                barProgress.FillAmount = currCapacity > 0 ? currAmount / (float)currCapacity : 0f;
             }
         }
 

@@ -118,8 +118,8 @@ public class UIBuildersInfo : MonoBehaviour
             
             if (imageFill)
             {
-                float prevValue = (previousCapacity != 0) ? ((float)previousAmount / (float)previousCapacity) : 0f;
-                float currValue = (currentCapacity != 0) ? ((float)currentAmount / (float)currentCapacity) : 0f;
+                float prevValue = (previousCapacity != 0) ? (previousAmount / (float)previousCapacity) : 0f;
+                float currValue = (currentCapacity != 0) ? (currentAmount / (float)currentCapacity) : 0f;
                 float value = Mathf.Lerp(prevValue, currValue, blendTime / blendDuration);
                 if (currentCapacity <= 0)
                     imageFill.FillAmount = 0f;

@@ -35,7 +35,7 @@ public sealed class UICanvasDrawer : MonoBehaviour
 			DestroyDrawable();
 			if (prefab != null)
 			{
-				GameObject copy = (GameObject)Object.Instantiate(prefab.gameObject);
+				GameObject copy = Object.Instantiate(prefab.gameObject);
 				drawableElement = copy.GetComponent<UIElement>();
 				// A copy of the drawer's own object carries a copy of the drawer; it draws nothing.
 				UICanvasDrawer copiedDrawer = copy.GetComponent<UICanvasDrawer>();

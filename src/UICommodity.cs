@@ -270,7 +270,7 @@ public class UICommodity : MonoBehaviour
 				{
 					// Placeholder cards are compared by reference and skipped, so they never make
 					// the widget visible.
-					if ((object)buildings[i] != (object)CardDefinitionManager.fakeCard)
+					if (buildings[i] != CardDefinitionManager.fakeCard)
 					{
 						BuildingCardDefinition building = BuildingCardDefinition.Definition(buildings[i]);
 
@@ -395,7 +395,7 @@ public class UICommodity : MonoBehaviour
 			cyclingCommodityTimer = 3600.0f;
 		}
 
-		ModalToolTipDialog.ShowTip((UIElement)buttonToolTip, toolTip, ModalToolTipDialog.HorizontalLayout.Auto, ModalToolTipDialog.VerticalLayout.Auto, (ModalToolTipDialog.ToolTipUpdateDel)null, () =>
+		ModalToolTipDialog.ShowTip(buttonToolTip, toolTip, ModalToolTipDialog.HorizontalLayout.Auto, ModalToolTipDialog.VerticalLayout.Auto, null, () =>
 			{
 				if (cyclingCommoditySet >= 0)
 				{

@@ -14,7 +14,7 @@ public sealed class UIDefenceConfirmDialog : MonoBehaviour {
 		// The dialog is reused if still alive, so calling Show twice rebinds the same instance
 		// instead of stacking a second one.
 		if(!goDialog) {
-			goDialog = Instantiate(MonoSingleton<MenuControllerAssets>.Instance.uiPrefabs.prefabDefenceConfirm) as GameObject;
+			goDialog = Instantiate(MonoSingleton<MenuControllerAssets>.Instance.uiPrefabs.prefabDefenceConfirm);
 		}
 		
 		if(goDialog) {

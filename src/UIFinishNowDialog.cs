@@ -12,7 +12,7 @@ public sealed class UIFinishNowDialog : MonoBehaviour {
 	
 	public static void Show() {
 		if (!dialog) {
-			dialog = Instantiate(MonoSingleton<UIGame>.Instance.prefabDialogFinishNow) as GameObject;
+			dialog = Instantiate(MonoSingleton<UIGame>.Instance.prefabDialogFinishNow);
 		}
 		if (dialog) {
 			dialog.SetActive(true);

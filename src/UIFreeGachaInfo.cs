@@ -126,7 +126,7 @@ public class UIFreeGachaInfo : MonoBehaviour {
 				modelControlToAssetRefMap.Add(key, asset);
 				var t = this.transform.FindChild(key);
 				if(t != null) {
-					var instance = UnityEngine.Object.Instantiate(asset.LoadedObject) as GameObject;
+					var instance = UnityEngine.Object.Instantiate(asset.LoadedObject);
 					/* Missiles/Other effects are have a prefab link which needs to be maintained */
 					var prefabLinks = asset.LoadedObject.GetComponentsInChildren<ZALVATIA.PrefabLink>();
 					var currentLinks = instance.GetComponentsInChildren<ZALVATIA.PrefabLink>();

@@ -667,7 +667,7 @@ public class UIGame : MonoSingleton<UIGame>
 					}
 					else
 					{
-						clone = GameObject.Instantiate(prefab) as GameObject;
+						clone = GameObject.Instantiate(prefab);
 					}
 					if (clone != null)
 					{
@@ -800,7 +800,7 @@ public class UIGame : MonoSingleton<UIGame>
 					{
 						if (show == true && definition.repositionable == true)
 						{
-							GameObject arrows = GameObject.Instantiate(this.prefabMovementArrows) as GameObject;
+							GameObject arrows = GameObject.Instantiate(this.prefabMovementArrows);
 							if (arrows != null)
 							{
 								UIFader arrowsFader = Helper.GetOrAddComponent<UIFader>(arrows);
@@ -1125,7 +1125,7 @@ public class UIGame : MonoSingleton<UIGame>
 		// the orbit begins facing the default heading. It grows by 0.2 rad per second, about one
 		// turn every 31 seconds.
 		float lookAngle = (this.inactiveTime - this.idleTimeout) * 0.2f;
-		float pitchAngle = Mathf.Deg2Rad * (float)this.maxCameraDistanceAngle;
+		float pitchAngle = Mathf.Deg2Rad * this.maxCameraDistanceAngle;
 
 		// The offset is 80 units from panPoint at the maximum pitch angle, 45 degrees. It is
 		// rotated about Y by lookAngle so the camera circles panPoint while looking at it.

@@ -135,7 +135,7 @@ public class UIHQDefencePanel : MonoBehaviour
 					string[] ammoCost = definition.GetAmmoCosts();
 					if(ammoCost != null) {
 						foreach(string ammoCostType in ammoCost) {
-							GameObject goCommodity = (GameObject)Instantiate(MonoSingleton<UIGame>.Instance.prefabCurrencyAmount);
+							GameObject goCommodity = Instantiate(MonoSingleton<UIGame>.Instance.prefabCurrencyAmount);
 							UICommodityAmount commodityElem = goCommodity.GetComponent<UICommodityAmount>();
 							UIElement commodityUIElement = goCommodity.GetComponent<UIElement>();
 							commodityElem.Set(ammoCostType);

@@ -32,7 +32,7 @@ public sealed class UIInfoDialog : MonoBehaviour
 		
 		bool doDismissDialog = true;
 		if (dialog == null) {
-			dialog = (GameObject)Instantiate(MonoSingleton<UIGame>.Instance.prefabDialogInfo);
+			dialog = Instantiate(MonoSingleton<UIGame>.Instance.prefabDialogInfo);
 		}
 		if(dialog != null)
 		{
@@ -172,7 +172,7 @@ public sealed class UIInfoDialog : MonoBehaviour
 						typeInfo.Text = string.IsNullOrEmpty(definition.description) ? string.Empty : TextManager.Msg(definition.description);
 					}
 					
-					buildingIcon = new UIBuildingIcon(definition.IconAssetKey(), type.gameObject, 15.0f, (float)definition.modelSize, new Vector3(0,-10,180), true, -1);
+					buildingIcon = new UIBuildingIcon(definition.IconAssetKey(), type.gameObject, 15.0f, definition.modelSize, new Vector3(0,-10,180), true, -1);
 					
 					stackPanelInfo = Helper.FindInChildren<UIStackPanel>(grid, "StackPanel:Info");
 					if(stackPanelInfo) {
@@ -185,7 +185,7 @@ public sealed class UIInfoDialog : MonoBehaviour
 					
 						foreach(VariableDecorator variable in vars.OrderBy(x => x.Order)) {
 							if(variable != null) {
-								GameObject variableGo = (GameObject)Instantiate(MonoSingleton<UIGame>.Instance.prefabVariableDecorator);
+								GameObject variableGo = Instantiate(MonoSingleton<UIGame>.Instance.prefabVariableDecorator);
 								if(variableGo) {
 									UIElement variableElem = variableGo.GetComponent<UIElement>();
 									UIVariableDecorator variableDecorator = variableGo.GetComponent<UIVariableDecorator>();

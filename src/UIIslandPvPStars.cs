@@ -240,12 +240,12 @@ public class UIIslandPvPStars : MonoBehaviour {
 						Material material = link.gameObject.GetComponent<Renderer>().sharedMaterial;
 						if(material != null) {
 							var profileCommodity = MonoSingletonAuto<ProfileManager>.ValidInstance() ? MonoSingletonAuto<ProfileManager>.Instance.GetCommoditySummary() : new ProfileManager.CommoditySummary();
-							int count = Mathf.Max(0,Mathf.Min((int)MetaCommodityPerk.Value(profileCommodity.Capacity,"Crates"),(int)MetaCommodityPerk.Value(profileCommodity.Stock,"Crates")));
+							int count = Mathf.Max(0,Mathf.Min(MetaCommodityPerk.Value(profileCommodity.Capacity,"Crates"),MetaCommodityPerk.Value(profileCommodity.Stock,"Crates")));
 							// Clamps stock to 5..9 and maps it to frame 0..4 of a 3-column by
 							// 5-row sheet. For example, stock 8 gives frame 3, offset (0, 0.2).
 							count = Mathf.Clamp(count,5,9) - 5;		// remap count for crates sprite sheet
 							material.SetVector("_SheetInfo", new Vector4(3, 5, count, 0));
-							material.SetTextureOffset("_MainTex", new Vector2((float)(count % 3) / 3.0f, Mathf.Floor((float)count / 3.0f) / 5.0f));
+							material.SetTextureOffset("_MainTex", new Vector2(count % 3 / 3.0f, Mathf.Floor(count / 3.0f) / 5.0f));
 							material.SetTextureScale("_MainTex", new Vector2(1.0f / 3.0f, 1.0f / 5.0f));
 						}
 					}

@@ -45,7 +45,7 @@ public class UIPlotBase : MonoBehaviour
 
 	private static float collectionAmountMaxDistance = -200f;
 
-	private static Color collectionAmountColourGold = new Color32((byte)254, (byte)180, (byte)19, byte.MaxValue);
+	private static Color collectionAmountColourGold = new Color32(254, 180, 19, byte.MaxValue);
 
 	public virtual void Bind(ArchGrid grid, GameObject prefab)
 	{
@@ -173,7 +173,7 @@ public class UIPlotBase : MonoBehaviour
 			Vector3 position = map3DCamera.WorldToScreenPoint(effectRoot.transform.position);
 			// Screen y is shifted by the screen height so the UI layer, whose y origin is at the
 			// top, lines up with the map camera.
-			position.y = (float)(-Screen.height) + position.y;
+			position.y = -Screen.height + position.y;
 			if (goEffect != null)
 			{
 				goEffect.transform.position = position;
@@ -207,7 +207,7 @@ public class UIPlotBase : MonoBehaviour
 			{
 				Camera map3DCamera = MenuController.GetMap3DCamera();
 				Vector3 position = map3DCamera.WorldToScreenPoint(effectRoot.transform.position);
-				position.y = (float)(-Screen.height) + position.y;
+				position.y = -Screen.height + position.y;
 				Helper.SetParentLocal(goEffect, effectRoot.transform);
 				goEffect.transform.position = position;
 				goEffect.transform.localEulerAngles = Vector3.zero;
@@ -257,7 +257,7 @@ public class UIPlotBase : MonoBehaviour
 		// effectRoot must be set here, because unlike PlayEffect this path does not check it for
 		// null.
 		Vector3 position = map3DCamera.WorldToScreenPoint(effectRoot.transform.position);
-		position.y = (float)(-Screen.height) + position.y;
+		position.y = -Screen.height + position.y;
 		Helper.SetParentLocal(goEffectText, effectRoot.transform);
 		goEffectText.transform.position = position;
 		goEffectText.transform.localEulerAngles = Vector3.zero;

@@ -514,8 +514,8 @@ public sealed class UISystemText : UIElement
                 // The smaller factor is used so the text fits both ways and keeps its aspect
                 // ratio. For example, a 200x40 constraint with 400x50 text gives xScale 0.5 and
                 // yScale 0.8, so 0.5 is used and the result is 200x25.
-                float xScale = (float)constraintWidth / textSize.width;
-                float yScale = (float)constraintHeight / textSize.height;
+                float xScale = constraintWidth / textSize.width;
+                float yScale = constraintHeight / textSize.height;
                 if (xScale < yScale)
                 {
                     calculatedScale *= xScale;

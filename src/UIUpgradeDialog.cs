@@ -50,7 +50,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
         if (!dialog)
         {
             dialog =
-                (GameObject) UnityEngine.Object.Instantiate(MonoSingleton<UIGame>.Instance.prefabDialogUpgrade);
+                UnityEngine.Object.Instantiate(MonoSingleton<UIGame>.Instance.prefabDialogUpgrade);
         }
 
         if (dialog)
@@ -71,7 +71,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
             }
 
             var grid = Helper.FindInChildren<UIGrid>(dialog, "Grid:Dialog");
-            if ((UnityEngine.Object)grid != null)
+            if (grid != null)
             {
                 var gridFader = Helper.GetOrAddComponent<UIFader>(grid);
                 if (gridFader)
@@ -147,7 +147,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
             }
             
             UIGrid grid = Helper.FindInChildren<UIGrid>(dialog, "Grid:Dialog");
-            if ((UnityEngine.Object) grid != null)
+            if (grid != null)
             {
                 UIFader gridFader = Helper.GetOrAddComponent<UIFader>(grid);
                 if (gridFader)
@@ -188,7 +188,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
             return null;
 
         UIUpgradeDialog upgradeDialog = Helper.FindInChildren<UIUpgradeDialog>(dialog);
-        if ((UnityEngine.Object)upgradeDialog != null)
+        if (upgradeDialog != null)
             return upgradeDialog.buttonUpgrade.GetUIButton();
 
         return null;
@@ -200,7 +200,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
             return null;
 
         UIUpgradeDialog upgradeDialog = Helper.FindInChildren<UIUpgradeDialog>(dialog);
-        if ((UnityEngine.Object)upgradeDialog != null)
+        if (upgradeDialog != null)
             return upgradeDialog.buttonCancel.GetUIButton();
 
         return null;
@@ -212,7 +212,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
             return null;
 
         UIUpgradeDialog upgradeDialog = Helper.FindInChildren<UIUpgradeDialog>(dialog);
-        if ((UnityEngine.Object)upgradeDialog != null)
+        if (upgradeDialog != null)
             return upgradeDialog.SelectedCard;
 
         return null;
@@ -295,7 +295,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
                     
                     foreach (var kp in unlocksDictionary)
                     {
-                        GameObject thumb = (GameObject)UnityEngine.Object.Instantiate(MonoSingleton<UIGame>.Instance.prefabBuildingUnlocked);
+                        GameObject thumb = UnityEngine.Object.Instantiate(MonoSingleton<UIGame>.Instance.prefabBuildingUnlocked);
                         if (thumb)
                         {
                             var thumbElement = thumb.GetComponent<UIElement>();
@@ -398,7 +398,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
                             if (nextVal != "0")
                             {
                                 var childGO =
-                                    (GameObject) UnityEngine.Object.Instantiate(
+                                    UnityEngine.Object.Instantiate(
                                         MonoSingleton<UIGame>.Instance.prefabVariableDecorator);
                                 if (childGO)
                                 {
@@ -491,7 +491,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
 
                     if (stackPanelImmediateCurrency)
                     {
-                        var currencyItem = (GameObject) Instantiate(MonoSingleton<UIGame>.Instance.prefabCurrencyAmountLarge);
+                        var currencyItem = Instantiate(MonoSingleton<UIGame>.Instance.prefabCurrencyAmountLarge);
                         if (currencyItem)
                         {
                             UIElement thumbElement = currencyItem.GetComponent<UIElement>();
@@ -529,7 +529,7 @@ public sealed class UIUpgradeDialog : MonoBehaviour
                         foreach (var amount in buildCommodities)
                         {
                             var currencyItem =
-                                (GameObject)
+                                
                                     Instantiate(
                                         MonoSingleton<UIGame>.Instance.prefabCurrencyAmountLarge);
                             if (currencyItem)

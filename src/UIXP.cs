@@ -86,7 +86,7 @@ public class UIXP : MonoBehaviour
 		MenuMode_Helpers.GetHeroXPProgress(out level, out var currXP, out var nextXP, out sliderColour);
 		// A next-level amount of zero counts as a full bar, which also avoids dividing by zero.
 		// Example: 250 of 1000 gives 0.25.
-		float targetFraction = ((nextXP != 0) ? ((float)currXP / (float)nextXP) : 1f);
+		float targetFraction = ((nextXP != 0) ? (currXP / (float)nextXP) : 1f);
 		// Only one tween runs at a time; a new one starts on a later frame after the running one
 		// completes.
 		if ((bool)imageFill && !tweening)
@@ -103,7 +103,7 @@ public class UIXP : MonoBehaviour
 				LeanTween.value(base.gameObject, delegate(float x)
 				{
 					imageFill.FillAmount = x;
-				}, startFraction, fullFraction, duration).setEase(LeanTweenType.linear).setOnComplete((Action)delegate
+				}, startFraction, fullFraction, duration).setEase(LeanTweenType.linear).setOnComplete(delegate
 				{
 					tweening = false;
 					imageFill.FillAmount = 0f;
@@ -120,7 +120,7 @@ public class UIXP : MonoBehaviour
 				LeanTween.value(base.gameObject, delegate(float x)
 				{
 					imageFill.FillAmount = x;
-				}, startFraction, endFraction, duration).setEase(LeanTweenType.linear).setOnComplete((Action)delegate
+				}, startFraction, endFraction, duration).setEase(LeanTweenType.linear).setOnComplete(delegate
 				{
 					tweening = false;
 				});

@@ -485,7 +485,7 @@ public class WeaponProjectile : Weapon
 		}
 
 		Transform parent = weaponTipLocator != null ? weaponTipLocator : transform;
-		GameObject flash = (GameObject)Instantiate(prefab, parent.position, parent.rotation);
+		GameObject flash = Instantiate(prefab, parent.position, parent.rotation);
 		flash.transform.parent = parent;
 		muzzleFlashController = flash.GetComponent<MuzzleFlashController>();
 		if (muzzleFlashController != null)

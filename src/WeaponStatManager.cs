@@ -283,8 +283,8 @@ public sealed class WeaponStatManager : MonoSingletonAuto<WeaponStatManager>
 		{
 			if (weaponStat.weaponOwner == owner)
 			{
-				projectilesFired += (float)weaponStat.projectilesFired;
-				shotsHit += (float)weaponStat.shotsHit;
+				projectilesFired += weaponStat.projectilesFired;
+				shotsHit += weaponStat.shotsHit;
 			}
 		}
 		// Divides hits by projectiles fired, not shots, giving a percentage rounded to two

@@ -54,7 +54,7 @@ public sealed class XUIMiniSquadCard
 		{
 			return null;
 		}
-		GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefabs.prefabMiniSquadCard);
+		GameObject go = UnityEngine.Object.Instantiate(prefabs.prefabMiniSquadCard);
 		Bind(go, isButton);
 		return go;
 	}

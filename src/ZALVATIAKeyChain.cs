@@ -216,7 +216,7 @@ public static class ZALVATIAKeyChain{
 			if ( !string.IsNullOrEmpty (secret) && !string.IsNullOrEmpty (data) )
 			{
 
-				Dictionary < string , string > loadedEntries = ZALVATIAJson.ToObject < Dictionary < string,string > > (data, ZALVATIAJson.JsonLib.FastJson) as Dictionary < string , string >;
+				Dictionary < string , string > loadedEntries = ZALVATIAJson.ToObject < Dictionary < string,string > > (data, ZALVATIAJson.JsonLib.FastJson);
 				
 				if ( loadedEntries != null )
 				{

@@ -608,7 +608,7 @@ public class ZALVATIAUnitySocialHelper : MonoSingleton<ZALVATIAUnitySocialHelper
         if (maxStepValue > 0)
         {
             // Example: 3 of 4 steps gives 0.75, then 75 after the scaling below.
-            stepPercent = (double)currentStepValue / (double)maxStepValue;
+            stepPercent = currentStepValue / (double)maxStepValue;
         }
 
         // This actually operates on Integral values (0 to 100); we convert back later

@@ -38,7 +38,7 @@ namespace ZALVATIA
 				{
 					continue;
 				}
-				prefabInstance = (GameObject)Instantiate(prefab, transform, false);
+				prefabInstance = Instantiate(prefab, transform, false);
 				prefabInstance.name = prefab.name;
 				break;
 			}
