@@ -72,8 +72,7 @@ public sealed class CharacterPartSwap : MonoBehaviour
 						// Existing components are destroyed in reverse order so ones added later,
 						// which may depend on earlier ones, go first.
 						Array.Reverse(existingComponents);
-						Component[] componentsToDestroy = existingComponents;
-						foreach (Component component in componentsToDestroy)
+						foreach (Component component in existingComponents)
 						{
 							if (!(component is Transform) && !(component is SkinnedMeshRenderer) && !(component is CharacterPartSwap))
 							{
@@ -87,8 +86,7 @@ public sealed class CharacterPartSwap : MonoBehaviour
 								}
 							}
 						}
-						Component[] componentsToCopy = replacementComponents;
-						foreach (Component from in componentsToCopy)
+						foreach (Component from in replacementComponents)
 						{
 							if (!(from is Transform) && !(from is SkinnedMeshRenderer))
 							{

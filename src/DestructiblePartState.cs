@@ -91,8 +91,7 @@ public class DestructiblePartState
 
 	private void ProcessActions(DestructibleAction.conditions condition)
 	{
-		DestructibleAction[] actions = destructibleActions;
-		foreach (DestructibleAction destructibleAction in actions)
+		foreach (DestructibleAction destructibleAction in destructibleActions)
 		{
 			destructibleAction.OnCondition(condition, parentPart.ParentScene);
 		}

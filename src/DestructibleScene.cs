@@ -86,8 +86,7 @@ public class DestructibleScene : MonoBehaviour
 
 	public void OnHit(HitInfo hi)
 	{
-		DestructibleWobble[] array = destructibleWobbles;
-		foreach (DestructibleWobble destructibleWobble in array)
+		foreach (DestructibleWobble destructibleWobble in destructibleWobbles)
 		{
 			destructibleWobble.OnHit(hi);
 		}
@@ -95,8 +94,7 @@ public class DestructibleScene : MonoBehaviour
 
 	private void ProcessActions(DestructibleAction.conditions condition)
 	{
-		DestructibleAction[] array = destructibleActions;
-		foreach (DestructibleAction destructibleAction in array)
+		foreach (DestructibleAction destructibleAction in destructibleActions)
 		{
 			destructibleAction.OnCondition(condition, this);
 		}

@@ -69,8 +69,7 @@ public class EnemyDeckManager : MonoSingletonAuto<EnemyDeckManager>
 			if (!resolvedDeckBuffMap.ContainsKey(buildingCardDefinition.friendlyID))
 			{
 				Dictionary<string, EnemyBuffCard> buildingBuffMap = new Dictionary<string, EnemyBuffCard>();
-				string[] buffCardFIDs = enemyDeckBuffs;
-				foreach (string cardFID in buffCardFIDs)
+				foreach (string cardFID in enemyDeckBuffs)
 				{
 					EnemyBuffCard enemyBuffCard = new EnemyBuffCard(cardFID);
 					// A duplicate buff name is logged, and the later card replaces the earlier
@@ -95,8 +94,7 @@ public class EnemyDeckManager : MonoSingletonAuto<EnemyDeckManager>
 					if (attributeDeckBuffs != null && !resolvedDeckBuffMap.ContainsKey(attributeCardDefinition.friendlyID))
 					{
 						Dictionary<string, EnemyBuffCard> attributeBuffMap = new Dictionary<string, EnemyBuffCard>();
-						string[] attributeBuffFIDs = attributeDeckBuffs;
-						foreach (string attributeBuffFID in attributeBuffFIDs)
+						foreach (string attributeBuffFID in attributeDeckBuffs)
 						{
 							EnemyBuffCard attributeBuffCard = new EnemyBuffCard(attributeBuffFID, attributeCardDefinition.level);
 							if (attributeBuffMap.ContainsKey(attributeBuffCard.name))
@@ -110,8 +108,7 @@ public class EnemyDeckManager : MonoSingletonAuto<EnemyDeckManager>
 				}
 			}
 			Dictionary<string, int> extraAttributes = metaCard.ExtraAttributesMap();
-			string[] runtimeDecks = runtimeEnemyDecks;
-			foreach (string runtimeDeckEntry in runtimeDecks)
+			foreach (string runtimeDeckEntry in runtimeEnemyDecks)
 			{
 				// Each runtime entry is "source:target"; an entry with no colon throws on the
 				// second index.

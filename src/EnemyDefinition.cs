@@ -49,8 +49,7 @@ public class EnemyDefinition
 			assetTokens = new List<KeyValuePair<string, string>>();
 			if (assetPathTokens != null)
 			{
-				string[] pathTokens = assetPathTokens;
-				foreach (string pathToken in pathTokens)
+				foreach (string pathToken in assetPathTokens)
 				{
 					string[] tokenParts = pathToken.Split(':');
 					// Entries without exactly one colon are ignored.
@@ -90,8 +89,7 @@ public class EnemyDefinition
 		{
 			':'
 		};
-		string[] entries = assetInfoLevels;
-		foreach (string entry in entries)
+		foreach (string entry in assetInfoLevels)
 		{
 			string[] keyAndValue = entry.Split(separator, 2);
 			assetInfoByKey[keyAndValue[0]] = keyAndValue[1];

@@ -8,8 +8,7 @@ public static class IItemHelpers
 	public static IItemHit FindItemHitInterface(MonoBehaviour target)
 	{
 		MonoBehaviour[] components = target.GetComponents<MonoBehaviour>();
-		MonoBehaviour[] array = components;
-		foreach (MonoBehaviour monoBehaviour in array)
+		foreach (MonoBehaviour monoBehaviour in components)
 		{
 			if (monoBehaviour is IItemHit)
 			{

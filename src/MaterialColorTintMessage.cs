@@ -20,10 +20,9 @@ public class MaterialColorTintMessage : MonoBehaviour
 		if (this.colorTintList.Count == 0)
 		{
 			MaterialColorTintSwap[] componentsInChildren = base.GetComponentsInChildren<MaterialColorTintSwap>(true);
-			MaterialColorTintSwap[] array = componentsInChildren;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
-				MaterialColorTintSwap materialColorTintSwap = array[i];
+				MaterialColorTintSwap materialColorTintSwap = componentsInChildren[i];
 				this.colorTintList.Add(materialColorTintSwap);
 				materialColorTintSwap.colorTintType = this.colorTintType;
 			}
@@ -39,10 +38,9 @@ public class MaterialColorTintMessage : MonoBehaviour
 	{
 		this.colorTintList.Clear();
 		MaterialColorTintSwap[] componentsInChildren = base.GetComponentsInChildren<MaterialColorTintSwap>(true);
-		MaterialColorTintSwap[] array = componentsInChildren;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
-			MaterialColorTintSwap materialColorTintSwap = array[i];
+			MaterialColorTintSwap materialColorTintSwap = componentsInChildren[i];
 			this.colorTintList.Add(materialColorTintSwap);
 			materialColorTintSwap.colorTintType = this.colorTintType;
 		}

@@ -80,10 +80,9 @@ public class MaterialColorTintSwap : MonoBehaviour
 			base.GetComponent<Renderer>().material.SetColor("_TintColor", this.c);
 		}
 		Renderer[] componentsInChildren = base.gameObject.GetComponentsInChildren<Renderer>(true);
-		Renderer[] array = componentsInChildren;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
-			Renderer renderer = array[i];
+			Renderer renderer = componentsInChildren[i];
 			// Reading material gives an instanced copy whose name ends in " (Instance)", so
 			// weaponMaterial must include that suffix.
 			if (renderer.material.name == this.weaponMaterial)

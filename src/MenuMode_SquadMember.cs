@@ -630,10 +630,9 @@ public class MenuMode_SquadMember : MenuMode
 		this.uiTextBlockPrestigeATKDelta = Helper.FindInChildren<UITextBlock>(prestigeStats, "TextBlock: ATK delta");
 		this.uiTextBlockPrestigeLevel = Helper.FindInChildren<UITextBlock>(prestigeStats, "TextBlock: XP");
 		this.uiImagePrestigeLevel = Helper.FindInChildren<UIImage>(prestigeStats, "Image: XP");
-		string[] names = this.cameraNames;
-		for (int i = 0; i < names.Length; i++)
+		for (int i = 0; i < this.cameraNames.Length; i++)
 		{
-			string cameraName = names[i];
+			string cameraName = this.cameraNames[i];
 			this.cameraTargets[cameraName] = Helper.FindInChildren<Transform>(this.characterViewer, cameraName);
 		}
 		this.characterCamera = Helper.FindInChildren<Camera>(this.characterViewer, "Camera");

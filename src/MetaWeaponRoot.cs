@@ -102,8 +102,7 @@ public class MetaWeaponRoot : MonoBehaviour
 		List<Material> skinMaterials = new List<Material>();
 		foreach (KeyValuePair<string, Material> materialPair in materialMap)
 		{
-			MeshFilter[] filters = meshFilters;
-			foreach (MeshFilter meshFilter in filters)
+			foreach (MeshFilter meshFilter in meshFilters)
 			{
 				string[] keyParts = materialPair.Key.Split('_');
 				string meshNamePart = string.Empty;

@@ -93,12 +93,11 @@ public class UIBuildConfirmation : MonoBehaviour
 					{
 						resourceErrorType = buildingCardDefinition.CanBuild();
 					}
-					ResourceErrorType errorType = resourceErrorType;
-					if (errorType != ResourceErrorType.None)
+					if (resourceErrorType != ResourceErrorType.None)
 					{
-						if (errorType != ResourceErrorType.InsufficientBuilders)
+						if (resourceErrorType != ResourceErrorType.InsufficientBuilders)
 						{
-							if (errorType != ResourceErrorType.InsufficientFunds)
+							if (resourceErrorType != ResourceErrorType.InsufficientFunds)
 							{
 								Debug.LogError("CANNOT BUILD : " + resourceErrorType);
 							}
