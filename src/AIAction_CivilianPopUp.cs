@@ -36,8 +36,8 @@ public class AIAction_CivilianPopUp : AIAction
     public override void InitialiseAction()
     {
         base.InitialiseAction();
-        EnemyBaseController component = ownerBrain.GetComponent<EnemyBaseController>();
-        aggression = component.aggression;
+        EnemyBaseController enemyController = ownerBrain.GetComponent<EnemyBaseController>();
+        aggression = enemyController.aggression;
         SetupTimers();
     }
 
@@ -118,7 +118,7 @@ public class AIAction_CivilianPopUp : AIAction
 
     public override string ActionStatus()
     {
-        string text = base.ActionStatus();
-        return text + string.Format("Time {0}/{1} ExtIdle {2}/{3}", upTimer, totalUpTime, extendedIdleTimer, extendedIdleDelay);
+        string status = base.ActionStatus();
+        return status + string.Format("Time {0}/{1} ExtIdle {2}/{3}", upTimer, totalUpTime, extendedIdleTimer, extendedIdleDelay);
     }
 }

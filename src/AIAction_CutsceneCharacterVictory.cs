@@ -72,16 +72,16 @@ public class AIAction_CutsceneCharacterVictory : AIAction_CutsceneCharacter
         string skinID = string.IsNullOrEmpty(squadRecord.skinID) ? squadDef.skinID : squadRecord.skinID;
         CharacterSkinDefinition characterSkinDefinition =
             MonoSingletonAuto<CharacterManager>.Instance.SkinDefinition(skinID);
-        string text = "SQUADUI_HEVY";
+        string animControllerName = "SQUADUI_HEVY";
         if (characterSkinDefinition != null)
         {
             // Takes four characters from position 9 of the archetype ID, which must be at least 13
             // characters long or Substring throws; without a skin the HEVY controller is used.
-            text = "SQUADUI_" + characterSkinDefinition.archetypeID.Substring(9, 4);
+            animControllerName = "SQUADUI_" + characterSkinDefinition.archetypeID.Substring(9, 4);
         }
 
         RuntimeAnimatorController runtimeAnimatorController =
-            MonoSingletonAuto<GameAssetManager>.Instance.AnimController(text);
+            MonoSingletonAuto<GameAssetManager>.Instance.AnimController(animControllerName);
         if (runtimeAnimatorController == null)
         {
             return;
@@ -91,11 +91,11 @@ public class AIAction_CutsceneCharacterVictory : AIAction_CutsceneCharacter
         // Swapping the controller resets animator parameters, so the weapon and random floats are
         // set after it.
         ownerAnim.runtimeAnimatorController = runtimeAnimatorController;
-        float value = 0f;
+        float weaponAnimIndex = 0f;
         WeaponProjectile weaponProjectile = ownerEnemyController.GetWeaponProjectile();
         if (weaponProjectile != null && weaponProjectile.WeaponDBInstance != null)
         {
-            value = weaponProjectile.WeaponDBInstance.GetWeaponAnimIndex();
+            weaponAnimIndex = weaponProjectile.WeaponDBInstance.GetWeaponAnimIndex();
         }
 
         if (index != 0)
@@ -103,7 +103,7 @@ public class AIAction_CutsceneCharacterVictory : AIAction_CutsceneCharacter
             ownerBrain.ownerChar.ReattachWeapon();
         }
 
-        ownerAnim.SetFloat(CharacterViewer.animID_Weapon, value);
+        ownerAnim.SetFloat(CharacterViewer.animID_Weapon, weaponAnimIndex);
         ownerAnim.SetFloat(CharacterViewer.animID_Random, 0f);
         // A near-zero crossfade snaps to idle, and the random normalised start keeps several
         // characters from idling in step.
