@@ -94,16 +94,16 @@ public class AIAction_Death : AIAction
         // Without a text entry for deathPrompt, including the empty default, no prompt is shown.
         if (MonoSingletonAuto<CoverPointManager>.Instance.coverpointTextDictionary.ContainsKey(deathPrompt))
         {
-            string text = TextManager.Msg(MonoSingletonAuto<CoverPointManager>.Instance.coverpointTextDictionary[
+            string promptText = TextManager.Msg(MonoSingletonAuto<CoverPointManager>.Instance.coverpointTextDictionary[
                 deathPrompt]);
             HUDManager.Show("HUD_TextPrompt_CoverPoint", true, true);
-            GameObject hudelementObject = HUDManager.GetHUDElementObject("HUD_TextPrompt_CoverPoint");
-            if (hudelementObject)
+            GameObject promptObject = HUDManager.GetHUDElementObject("HUD_TextPrompt_CoverPoint");
+            if (promptObject)
             {
-                HUD_3DTextBase component = hudelementObject.GetComponent<HUD_3DTextBase>();
-                if (component)
+                HUD_3DTextBase hud3dText = promptObject.GetComponent<HUD_3DTextBase>();
+                if (hud3dText)
                 {
-                    component.SetText(text, true);
+                    hud3dText.SetText(promptText, true);
                 }
             }
         }
@@ -132,12 +132,12 @@ public class AIAction_Death : AIAction
         // entries successive deaths go 1, 2, 3, 4, 1.
         int index = deathAnim % deathAnims.Count;
         deathAnim++;
-        int num = deathAnims[index];
+        int selectedDeathAnim = deathAnims[index];
         // Setting deathTime here means a value preset in the inspector is kept and no rotation is
         // applied.
         if (deathTime < 0f)
         {
-            switch ((DeathAnims)num)
+            switch ((DeathAnims)selectedDeathAnim)
             {
                 case DeathAnims.Explosion:
                     deathTime = 3f;
@@ -154,19 +154,19 @@ public class AIAction_Death : AIAction
             }
         }
 
-        return num;
+        return selectedDeathAnim;
     }
 
     private void RotateToHitPoint()
     {
         // Turns the body to face the attacker on the flat plane; 57.29578 converts radians to
         // degrees.
-        Vector3 vector =
+        Vector3 toAttacker =
             killedByHitInfo.attackingObject.transform.position - ownerBrain.ownerChar.transform.position;
-        vector.y = 0f;
-        vector.Normalize();
+        toAttacker.y = 0f;
+        toAttacker.Normalize();
         ownerBrain.ownerChar.transform.rotation = Quaternion.Euler(0f,
-            Mathf.Atan2(vector.x, vector.z) * 57.29578f, 0f);
+            Mathf.Atan2(toAttacker.x, toAttacker.z) * 57.29578f, 0f);
     }
 
     private void RotateToTrigger()

@@ -27,10 +27,10 @@ public class AIAction_DebugWeapons : AIAction_SquadMember
 	/// </summary>
 	public override string ActionStatus()
 	{
-		string text = base.ActionStatus();
+		string status = base.ActionStatus();
 		return string.Concat(new object[]
 		{
-			text,
+			status,
 			" ",
 			this.weaponTestIndex,
 			" ",
