@@ -66,11 +66,11 @@ public class ALM_CutsceneMine : AIActionLogicMode
                 // building centre with a radius of 10, force 1400 to 1600 and upward modifier 20.
                 if ((int)mineController.GetMode() >= 4)
                 {
-                    Vector3 vector = building.transform.position;
+                    Vector3 explosionPos = building.transform.position;
                     float attackRadius = 10f;
-                    float d = UnityEngine.Random.Range(1400f, 1600f);
-                    float num = 20f;
-                    RagdollExplode(vector, attackRadius, d, num);
+                    float force = UnityEngine.Random.Range(1400f, 1600f);
+                    float upMod = 20f;
+                    RagdollExplode(explosionPos, attackRadius, force, upMod);
                     mode = 1;
                 }
 
@@ -125,13 +125,13 @@ public class ALM_CutsceneMine : AIActionLogicMode
     {
         // Only the first equipment item that carries a PropTrackBone is toggled; the loop stops
         // there.
-        foreach (KeyValuePair<string, GameObject> keyValuePair in ownerBrain.ownerChar.equipmentMap)
+        foreach (KeyValuePair<string, GameObject> equipmentEntry in ownerBrain.ownerChar.equipmentMap)
         {
-            PropTrackBone componentInChildren = keyValuePair.Value.GetComponentInChildren<PropTrackBone>();
-            if (componentInChildren != null)
+            PropTrackBone propTrackBone = equipmentEntry.Value.GetComponentInChildren<PropTrackBone>();
+            if (propTrackBone != null)
             {
-                Renderer[] countComponentsInChildren = componentInChildren.GetComponentsInChildren<Renderer>();
-                foreach (Renderer renderer in countComponentsInChildren)
+                Renderer[] shieldRenderers = propTrackBone.GetComponentsInChildren<Renderer>();
+                foreach (Renderer renderer in shieldRenderers)
                 {
                     renderer.enabled = _show;
                 }
