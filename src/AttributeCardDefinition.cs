@@ -202,13 +202,13 @@ public class AttributeCardDefinition : CardDefinition, ISerializationCallbackRec
 	{
 		int requiredLevel = -1;
 		string buildingName = buildingPrefix;
-		foreach (string[] list in new string[][] { requirements, createRequirement })
+		foreach (string[] requirementList in new string[][] { requirements, createRequirement })
 		{
-			if (list == null)
+			if (requirementList == null)
 			{
 				continue;
 			}
-			foreach (string requirement in list)
+			foreach (string requirement in requirementList)
 			{
 				string[] split = requirement.Split(':');
 				int reqLevel;

@@ -40,64 +40,64 @@ public sealed class AudioComponentGroup : MonoBehaviour
 
 	private void OnLevelLoadBegin()
 	{
-		List<GameObject> list = this.audioPrefabs;
+		List<GameObject> prefabs = this.audioPrefabs;
 		// Devices slower than an iPad 2 get the set without MPEG audio.
 		if (DeviceSettings.PerfIsLessThan(Hardware.iDevice.iPad2))
 		{
-			list = this.audioPrefabsNoMPEG;
+			prefabs = this.audioPrefabsNoMPEG;
 		}
-		this.DetachAudioComponents(list);
+		this.DetachAudioComponents(prefabs);
 	}
 
 	private void DetachAudioComponents(List<GameObject> _audioPrefabs)
 	{
-		FabricManager instance = FabricManager.Instance;
+		FabricManager fabricManager = FabricManager.Instance;
 		GameObject groupObject = null;
-		string text;
-		List<Fabric.Component> list = new List<Fabric.Component>();
-		if (instance)
+		string loadTarget;
+		List<Fabric.Component> detachedComponents = new List<Fabric.Component>();
+		if (fabricManager)
 		{
-			groupObject = Helper.FindInChildren(instance.gameObject, base.name);
+			groupObject = Helper.FindInChildren(fabricManager.gameObject, base.name);
 			// Load target inside the manager; each unload path extends it with the component name.
-			text = instance.name + "_" + base.name;
-			foreach (GameObject current in _audioPrefabs)
+			loadTarget = fabricManager.name + "_" + base.name;
+			foreach (GameObject audioPrefab in _audioPrefabs)
 			{
-				if (current != null)
+				if (audioPrefab != null)
 				{
-					GameObject gameObject = UnityEngine.Object.Instantiate(current);
-					Hierarchy.TraverseApplyFunctor(gameObject, delegate(GameObject _obj)
+					GameObject prefabInstance = UnityEngine.Object.Instantiate(audioPrefab);
+					Hierarchy.TraverseApplyFunctor(prefabInstance, delegate(GameObject _obj)
 					{
-						// Strip the clone suffix on every object so component.name in the stored
+						// Strip the clone suffix on every object so fabricComponent.name in the stored
 						// path matches the prefab's name.
 						_obj.name = _obj.name.Replace("(Clone)", string.Empty);
 						return true;
 					});
-					Fabric.Component component = gameObject.GetComponent<Fabric.Component>();
-					if (component != null)
+					Fabric.Component fabricComponent = prefabInstance.GetComponent<Fabric.Component>();
+					if (fabricComponent != null)
 					{
 						// The same string is later passed to UnloadAsset, e.g. manager "Audio",
 						// group "Music", component "Theme" gives "Audio_Music_Theme".
-						string item = text + "_" + component.name;
-						this.detachedComponentPaths.Add(item);
-						list.Add(component);
+						string componentPath = loadTarget + "_" + fabricComponent.name;
+						this.detachedComponentPaths.Add(componentPath);
+						detachedComponents.Add(fabricComponent);
 					}
 				}
 			}
-			foreach (Fabric.Component current2 in list)
+			foreach (Fabric.Component detachedComponent in detachedComponents)
 			{
-				instance.LoadAsset(current2.gameObject, text);
+				fabricManager.LoadAsset(detachedComponent.gameObject, loadTarget);
 			}
 		}
 	}
 
 	private void DestroyDetachedAudioComponents()
 	{
-		FabricManager instance = FabricManager.Instance;
-		if (instance)
+		FabricManager fabricManager = FabricManager.Instance;
+		if (fabricManager)
 		{
-			foreach (string current in this.detachedComponentPaths)
+			foreach (string componentPath in this.detachedComponentPaths)
 			{
-				instance.UnloadAsset(current, false);
+				fabricManager.UnloadAsset(componentPath, false);
 			}
 		}
 		this.detachedComponentPaths.Clear();
