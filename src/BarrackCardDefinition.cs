@@ -20,28 +20,28 @@ public class BarrackCardDefinition : CardDefinition {
     /// definition when nothing is owned. The list is empty when no definitions are available.
     /// </summary>
     public static List<KeyValuePair<MetaCard, BarrackCardDefinition>> BuildBarrackList() {
-        var list = new List<KeyValuePair<MetaCard, BarrackCardDefinition>>();
-        IEnumerable<BarrackCardDefinition> enumerable = CardDefinitionManager.Instance.CardDefinitions<BarrackCardDefinition>();
-        if(enumerable != null) {
+        var barrackList = new List<KeyValuePair<MetaCard, BarrackCardDefinition>>();
+        IEnumerable<BarrackCardDefinition> barrackDefinitions = CardDefinitionManager.Instance.CardDefinitions<BarrackCardDefinition>();
+        if(barrackDefinitions != null) {
             var metaCards = ProfileManager.Instance.BarrackCards();
-            foreach(BarrackCardDefinition card in enumerable) {
+            foreach(BarrackCardDefinition card in barrackDefinitions) {
                 BarrackCardDefinition def = card;
                 if (def.level == 0 && !string.IsNullOrEmpty((def.baseID)) && def.friendlyID.StartsWith("barrackSquad")) {
                     // Only the first owned card whose FID starts with baseID is used. If several
                     // owned cards share that prefix, the later ones are ignored.
                     int cardIndex = CollectionExtensionMethods.FindIndex<MetaCard>(metaCards, 0, x => x.FID.StartsWith(def.baseID));
                     if(cardIndex >= 0) {
-                        var card2 = metaCards[cardIndex];
+                        var ownedCard = metaCards[cardIndex];
                         // Looked up by the owned card's FID, so this definition can differ from
                         // the level-0 base definition above.
-                        BarrackCardDefinition def2 = CardDefinitionManager.Instance.CardDefinition<BarrackCardDefinition>(card2.FID);
-                        list.Add(new KeyValuePair<MetaCard, BarrackCardDefinition>(card2, def2));
+                        BarrackCardDefinition ownedDef = CardDefinitionManager.Instance.CardDefinition<BarrackCardDefinition>(ownedCard.FID);
+                        barrackList.Add(new KeyValuePair<MetaCard, BarrackCardDefinition>(ownedCard, ownedDef));
                     } else {
-                        list.Add(new KeyValuePair<MetaCard, BarrackCardDefinition>(null, def));
+                        barrackList.Add(new KeyValuePair<MetaCard, BarrackCardDefinition>(null, def));
                     }
                 }
             }
         }
-        return list;
+        return barrackList;
     }
 }
