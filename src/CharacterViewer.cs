@@ -374,14 +374,14 @@ public class CharacterViewer : MonoBehaviour
 		skinInstance.transform.parent = stagePosition.transform;
 		skinInstance.transform.localPosition = Vector3.zero;
 		CharacterSkinDefinition characterSkinDefinition = MonoSingletonAuto<CharacterManager>.Instance.SkinDefinition(skinID);
-		// If no skin definition is found, text stays empty and the controller lookup is made with
+		// If no skin definition is found, animControllerName stays empty and the controller lookup is made with
 		// an empty name.
-		string text = string.Empty;
-		if (characterSkinDefinition != null && !uiArchetypeAnimMap.TryGetValue(characterSkinDefinition.archetypeID, out text))
+		string animControllerName = string.Empty;
+		if (characterSkinDefinition != null && !uiArchetypeAnimMap.TryGetValue(characterSkinDefinition.archetypeID, out animControllerName))
 		{
-			text = uiArchetypeAnimMap["default"];
+			animControllerName = uiArchetypeAnimMap["default"];
 		}
-		RuntimeAnimatorController runtimeAnimatorController = MonoSingletonAuto<GameAssetManager>.Instance.AnimController(text);
+		RuntimeAnimatorController runtimeAnimatorController = MonoSingletonAuto<GameAssetManager>.Instance.AnimController(animControllerName);
 		if (runtimeAnimatorController != null)
 		{
 			skinInstance.Animator().runtimeAnimatorController = runtimeAnimatorController;
@@ -409,10 +409,10 @@ public class CharacterViewer : MonoBehaviour
 		List<string> projectiles = new List<string>();
 		foreach (string wID in weapon.AllWeapons())
 		{
-			WeaponDatabase.WeaponDBItem weaponByID = WeaponDatabase.GetWeaponByID(wID);
-			if (!string.IsNullOrEmpty(weaponByID.projectileID))
+			WeaponDatabase.WeaponDBItem memberWeapon = WeaponDatabase.GetWeaponByID(wID);
+			if (!string.IsNullOrEmpty(memberWeapon.projectileID))
 			{
-				projectiles.Add(weaponByID.projectileID);
+				projectiles.Add(memberWeapon.projectileID);
 			}
 		}
 		bool done = false;
@@ -429,27 +429,27 @@ public class CharacterViewer : MonoBehaviour
 	public GameObject SpawnWeapon(string weaponId)
 	{
 		WeaponDatabase.WeaponInstance weaponInstance = WeaponDatabase.CreateWeaponInstance(weaponId);
-		GameObject gameObject = MonoSingletonAuto<WeaponManager>.Instance.CreateWeapon(weaponInstance, Weapon.OwnerType.Enemy, 0);
-		if (gameObject != null)
+		GameObject weaponObject = MonoSingletonAuto<WeaponManager>.Instance.CreateWeapon(weaponInstance, Weapon.OwnerType.Enemy, 0);
+		if (weaponObject != null)
 		{
-			Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer>(includeInactive: true);
-			foreach (Renderer renderer in componentsInChildren)
+			Renderer[] weaponRenderers = weaponObject.GetComponentsInChildren<Renderer>(includeInactive: true);
+			foreach (Renderer renderer in weaponRenderers)
 			{
 				// Viewer weapons cast shadows but do not receive them.
 				renderer.castShadows = true;
 				renderer.receiveShadows = false;
 			}
-			WeaponProjectile component = gameObject.GetComponent<WeaponProjectile>();
-			if (component.rightHandLocator != null)
+			WeaponProjectile weaponProjectile = weaponObject.GetComponent<WeaponProjectile>();
+			if (weaponProjectile.rightHandLocator != null)
 			{
-				AttachWeaponToPropBone(gameObject.transform, component.rightHandLocator.transform);
+				AttachWeaponToPropBone(weaponObject.transform, weaponProjectile.rightHandLocator.transform);
 			}
 			else
 			{
-				AttachWeaponToPropBone(gameObject.transform, null);
+				AttachWeaponToPropBone(weaponObject.transform, null);
 			}
 		}
-		return gameObject;
+		return weaponObject;
 	}
 
 	/// <summary>
@@ -468,14 +468,14 @@ public class CharacterViewer : MonoBehaviour
 			if (enemyInstance != null)
 			{
 				CharacterSkinInstance characterSkinInstance = enemyInstance.AssetInstance() as CharacterSkinInstance;
-				Transform transform = characterSkinInstance.AvatarRoot().FindBone("R_Hand_Prop");
-				weightGO.transform.parent = transform;
+				Transform propBone = characterSkinInstance.AvatarRoot().FindBone("R_Hand_Prop");
+				weightGO.transform.parent = propBone;
 				weightGO.transform.localPosition = Vector3.zero;
 				weightGO.transform.localRotation = Quaternion.identity;
 				weightGO.transform.localScale = Vector3.one;
-				Helper.SetLayer(weightGO, transform.gameObject.layer);
-				Weapon[] componentsInChildren = transform.GetComponentsInChildren<Weapon>();
-				foreach (Weapon weapon in componentsInChildren)
+				Helper.SetLayer(weightGO, propBone.gameObject.layer);
+				Weapon[] propWeapons = propBone.GetComponentsInChildren<Weapon>();
+				foreach (Weapon weapon in propWeapons)
 				{
 					weapon.gameObject.SetActive(value: false);
 				}
@@ -499,9 +499,9 @@ public class CharacterViewer : MonoBehaviour
 			if (enemyInstance != null)
 			{
 				CharacterSkinInstance characterSkinInstance = enemyInstance.AssetInstance() as CharacterSkinInstance;
-				Transform transform = characterSkinInstance.AvatarRoot().FindBone("R_Hand_Prop");
-				Weapon[] componentsInChildren = transform.GetComponentsInChildren<Weapon>(includeInactive: true);
-				foreach (Weapon weapon in componentsInChildren)
+				Transform propBone = characterSkinInstance.AvatarRoot().FindBone("R_Hand_Prop");
+				Weapon[] propWeapons = propBone.GetComponentsInChildren<Weapon>(includeInactive: true);
+				foreach (Weapon weapon in propWeapons)
 				{
 					weapon.gameObject.SetActive(value: true);
 				}
@@ -516,10 +516,10 @@ public class CharacterViewer : MonoBehaviour
 	/// </summary>
 	public void AttachWeaponToPropBone(Transform weaponT, Transform rightHandLocator)
 	{
-		Transform transform = SearchHierarchyForBone(stagePosition.transform, "R_Hand_Prop");
-		if (transform != null)
+		Transform propBone = SearchHierarchyForBone(stagePosition.transform, "R_Hand_Prop");
+		if (propBone != null)
 		{
-			weaponT.parent = transform;
+			weaponT.parent = propBone;
 		}
 		else
 		{
@@ -553,10 +553,10 @@ public class CharacterViewer : MonoBehaviour
 		}
 		for (int i = 0; i < current.childCount; i++)
 		{
-			Transform transform = SearchHierarchyForBone(current.GetChild(i), name);
-			if (transform != null)
+			Transform bone = SearchHierarchyForBone(current.GetChild(i), name);
+			if (bone != null)
 			{
-				return transform;
+				return bone;
 			}
 		}
 		return null;
@@ -564,8 +564,8 @@ public class CharacterViewer : MonoBehaviour
 
 	public void SetTutorialShaderKeywords()
 	{
-		Renderer[] componentsInChildren = base.transform.GetComponentsInChildren<Renderer>();
-		foreach (Renderer renderer in componentsInChildren)
+		Renderer[] renderers = base.transform.GetComponentsInChildren<Renderer>();
+		foreach (Renderer renderer in renderers)
 		{
 			// The shared material is edited, so the outline keyword applies to every renderer
 			// using that material, not only this viewer.
@@ -573,10 +573,10 @@ public class CharacterViewer : MonoBehaviour
 			if ((bool)sharedMaterial)
 			{
 				string[] shaderKeywords = sharedMaterial.shaderKeywords;
-				List<string> list = new List<string>(shaderKeywords);
-				list.Remove("OUTLINE_OFF");
-				list.Add("OUTLINE_ON");
-				sharedMaterial.shaderKeywords = list.ToArray();
+				List<string> keywordList = new List<string>(shaderKeywords);
+				keywordList.Remove("OUTLINE_OFF");
+				keywordList.Add("OUTLINE_ON");
+				sharedMaterial.shaderKeywords = keywordList.ToArray();
 			}
 		}
 	}
@@ -641,7 +641,7 @@ public class CharacterViewer : MonoBehaviour
 	private void ReleaseEnemyInstance()
 	{
 		enemyInstance.DestroyEnemyAndWeapons();
-		PlayerBaseSpawn componentInChildren = GetComponentInChildren<PlayerBaseSpawn>(includeInactive: true);
-		componentInChildren.enemy = null;
+		PlayerBaseSpawn spawnerComponent = GetComponentInChildren<PlayerBaseSpawn>(includeInactive: true);
+		spawnerComponent.enemy = null;
 	}
 }
