@@ -208,17 +208,17 @@ public sealed class CoverPoint : MonoBehaviour, IPauseable
 		
 		HUDManager.Show("HUD_TextPrompt_CoverPointKillRequirement", true, true);
 		
-		GameObject go = HUDManager.GetHUDElementObject("HUD_TextPrompt_CoverPointKillRequirement");
-		if(go)
+		GameObject promptObject = HUDManager.GetHUDElementObject("HUD_TextPrompt_CoverPointKillRequirement");
+		if(promptObject)
 		{
-			HUD_3DTextBase text = go.GetComponent<HUD_3DTextBase>();
-			if(text && targetKills > 0)
+			HUD_3DTextBase hud3dText = promptObject.GetComponent<HUD_3DTextBase>();
+			if(hud3dText && targetKills > 0)
 			{
 				const string key = "HUD_CoverPointKillCount_SingleLine";
 				
 				StringBuilder sb = new StringBuilder(TextManager.Msg(key));
 				sb.Replace("<COUNT>", targetKills.ToString());
-				text.SetText(sb.ToString(), true);
+				hud3dText.SetText(sb.ToString(), true);
 			}
 		}		
 	}
@@ -233,20 +233,20 @@ public sealed class CoverPoint : MonoBehaviour, IPauseable
 		if(coverPointTextPrompt == string.Empty)
 			return;
 
-		string text = TextManager.Msg(coverPointTextPrompt);
+		string promptText = TextManager.Msg(coverPointTextPrompt);
 		
-		if(text == string.Empty)
+		if(promptText == string.Empty)
 			return;
 			
 		HUDManager.Show("HUD_TextPrompt_CoverPoint", true, true);
 		
-		GameObject go = HUDManager.GetHUDElementObject("HUD_TextPrompt_CoverPoint");
-		if(go)
+		GameObject promptObject = HUDManager.GetHUDElementObject("HUD_TextPrompt_CoverPoint");
+		if(promptObject)
 		{
-			HUD_3DTextBase hud3dText = go.GetComponent<HUD_3DTextBase>();
+			HUD_3DTextBase hud3dText = promptObject.GetComponent<HUD_3DTextBase>();
 			if(hud3dText)
 			{
-				hud3dText.SetText(text, true);	
+				hud3dText.SetText(promptText, true);	
 			}
 		}		
 	}
@@ -394,10 +394,10 @@ public sealed class CoverPoint : MonoBehaviour, IPauseable
 			HUDManager.instance.ShowActiveHUDs();
 		}
 
-		GameObject go = HUDManager.GetHUDElementObject("HUD_Timer");
-		if (go)
+		GameObject timerObject = HUDManager.GetHUDElementObject("HUD_Timer");
+		if (timerObject)
 		{
-			HUD_LevelTimer timer = go.GetComponent<HUD_LevelTimer>();
+			HUD_LevelTimer timer = timerObject.GetComponent<HUD_LevelTimer>();
 			
 			if(timer)
 			{	
