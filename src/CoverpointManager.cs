@@ -70,9 +70,9 @@ public sealed class CoverPointManager : MonoSingletonAuto<CoverPointManager>
 	private void OnLevelReady()
 	{
 		// get reference to all coverpoints in the scene.
-		CoverPoint[] comparison = Resources.FindObjectsOfTypeAll(typeof(CoverPoint)) as CoverPoint[];
+		CoverPoint[] allCoverPoints = Resources.FindObjectsOfTypeAll(typeof(CoverPoint)) as CoverPoint[];
 		List<CoverPoint> results = new List<CoverPoint>();
-		foreach (CoverPoint coverpoint in comparison)
+		foreach (CoverPoint coverpoint in allCoverPoints)
 		{
 			if(coverpoint.gameObject.transform.parent != null)
 			{
