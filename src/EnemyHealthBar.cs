@@ -158,63 +158,63 @@ public class EnemyHealthBar: MonoBehaviour, IPoolRecycleable
 			base.transform.rotation = Quaternion.identity;
 			if (character != null)
 			{
-				Vector3 vector = character.transform.position + Vector3.up * 1.5f;
+				Vector3 barPosition = character.transform.position + Vector3.up * 1.5f;
 				// The head offset is cached once, so later frames skip the head lookup.
 				if (rootOffset == Vector3.zero)
 				{
 					if ((bool)character.GetHead())
 					{
-						vector = character.GetHeadPos();
+						barPosition = character.GetHeadPos();
 					}
-					rootOffset = vector - character.transform.position;
+					rootOffset = barPosition - character.transform.position;
 				}
 				else
 				{
-					vector = rootOffset + character.transform.position;
+					barPosition = rootOffset + character.transform.position;
 				}
 				Camera mainCamera = CameraManager.GetMainCamera();
 				if (mainCamera != null)
 				{
-					vector += mainCamera.transform.up * 0.5f;
+					barPosition += mainCamera.transform.up * 0.5f;
 				}
 				else
 				{
-					vector += Vector3.up * 0.5f;
+					barPosition += Vector3.up * 0.5f;
 				}
-				positioner.SetWorldTargetPositionAndUpdate(vector, true);
+				positioner.SetWorldTargetPositionAndUpdate(barPosition, true);
 				positioner.ForcedUpdate();
 			}
 		}
 		// Shader value: alive health is held in 0.05 to 0.999 so a sliver stays drawn; zero health
 		// becomes -0.1.
-		float num = Mathf.Min(currHealth, 0.999f);
+		float materialValue = Mathf.Min(currHealth, 0.999f);
 		if (currHealth > 0f)
 		{
-			num = Mathf.Max(0.05f, num);
+			materialValue = Mathf.Max(0.05f, materialValue);
 		}
-		else if (num <= 0f)
+		else if (materialValue <= 0f)
 		{
-			num = -0.1f;
+			materialValue = -0.1f;
 		}
-		if (num != currMaterialValue)
+		if (materialValue != currMaterialValue)
 		{
 			Material[] materials = base.gameObject.GetComponent<Renderer>().materials;
 			foreach (Material material in materials)
 			{
-				material.SetFloat("_Health", num);
+				material.SetFloat("_Health", materialValue);
 				if (elementColor != Color.black)
 				{
 					material.SetColor("_BarColor", elementColor);
 				}
 			}
-			currMaterialValue = num;
+			currMaterialValue = materialValue;
 		}
 		if (healthBarTimer > 0f)
 		{
 			healthBarTimer -= Time.deltaTime;
 		}
-		MeshRenderer[] componentsInChildren = base.gameObject.GetComponentsInChildren<MeshRenderer>();
-		foreach (MeshRenderer meshRenderer in componentsInChildren)
+		MeshRenderer[] meshRenderers = base.gameObject.GetComponentsInChildren<MeshRenderer>();
+		foreach (MeshRenderer meshRenderer in meshRenderers)
 		{
 			meshRenderer.enabled = healthBarTimer > 0f && showHealth;
 		}
