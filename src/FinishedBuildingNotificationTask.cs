@@ -48,20 +48,19 @@ public sealed class FinishedBuildingNotificationTask : ZALVATIANotificationTask
   {
     buildingsInProgress.Clear();
 
-    // Despite the local name, these are the building cards.
-    MetaCard[] research = MonoSingletonAuto<ProfileManager>.Instance.BuildingCards();
-    if (research != null)
+    MetaCard[] buildingCards = MonoSingletonAuto<ProfileManager>.Instance.BuildingCards();
+    if (buildingCards != null)
     {
-      foreach (MetaCard c in research)
+      foreach (MetaCard card in buildingCards)
       {
         System.TimeSpan timeLeft;
-        if (c.UnderConstruction(out timeLeft))
+        if (card.UnderConstruction(out timeLeft))
         {
           var seconds = timeLeft.TotalSeconds;
           // Timers under 10 seconds are left for the server to finish on the next update.
           if (seconds >= 10)  // will get processed by server when we ask for updates
           {
-            BuildingCardDefinition buildingDef = BuildingCardDefinition.Definition(c);
+            BuildingCardDefinition buildingDef = BuildingCardDefinition.Definition(card);
             if (buildingDef != null)
             {
               buildingsInProgress.Add(new BuildingInfo(buildingDef, seconds));

@@ -19,9 +19,9 @@ public sealed class FinishedSquadPromoteNotificationTask : ZALVATIANotificationT
     public string GetFullLocalisedName ()
     {
       var baseName = string.Format("CTITLE_{0}", def.baseID);
-      var num = string.Format("CNUMBER_{0}", def.baseID);
+      var numberKey = string.Format("CNUMBER_{0}", def.baseID);
 
-      return string.Format("{0} {1}", TextManager.Msg(num), TextManager.Msg(baseName));
+      return string.Format("{0} {1}", TextManager.Msg(numberKey), TextManager.Msg(baseName));
     }
 
     public string GetLocalisedRank ()
@@ -63,19 +63,19 @@ public sealed class FinishedSquadPromoteNotificationTask : ZALVATIANotificationT
   {
     membersBeingPromoted.Clear();
 
-    MetaCard[] squads = MonoSingletonAuto<ProfileManager>.Instance.SquadCards();
-    if (squads != null)
+    MetaCard[] squadCards = MonoSingletonAuto<ProfileManager>.Instance.SquadCards();
+    if (squadCards != null)
     {
-      foreach (MetaCard c in squads)
+      foreach (MetaCard card in squadCards)
       {
         System.TimeSpan timeLeft;
-        if (c.UnderConstruction(out timeLeft))
+        if (card.UnderConstruction(out timeLeft))
         {
           var seconds = timeLeft.TotalSeconds;
           if (seconds >= 10)  // will get processed by server when we ask for updates
           {
             SquadCardDefinition squadDef = MonoSingletonAuto<CardDefinitionManager>.Instance
-              .CardDefinition<SquadCardDefinition>(c.FID);
+              .CardDefinition<SquadCardDefinition>(card.FID);
             
             if (squadDef != null)
             {

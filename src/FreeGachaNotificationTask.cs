@@ -39,10 +39,10 @@ public sealed class FreeGachaNotificationTask : ZALVATIANotificationTask
       // Pack types that have no card definition, or that the player does not own, are skipped.
       if (MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition(key) != null)
       {
-        MetaCard c = MonoSingletonAuto<ProfileManager>.Instance.FindCard(key);
-        if (c != null)
+        MetaCard card = MonoSingletonAuto<ProfileManager>.Instance.FindCard(key);
+        if (card != null)
         {
-          double timeToNext = c.TimeTillUpgrade().TotalSeconds;
+          double timeToNext = card.TimeTillUpgrade().TotalSeconds;
           if (timeToNext >= 10)  // will get processed by server when we ask for updates
           {
             string text = "NOTIF_FreeGacha_Body";

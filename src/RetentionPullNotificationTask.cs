@@ -53,8 +53,8 @@ public sealed class RetentionPullNotificationTask : ZALVATIANotificationTask
 
     // At most retentionPullRewardNumNotifications entries are scheduled. Only future days that
     // give a positive delay count toward that limit.
-    for (int num = (int)MetaConstsManager.metaConsts.retentionPullRewardNumNotifications,
-      i = 0; (i < rewards.Count) && (num > 0); i++)
+    for (int notificationsLeft = (int)MetaConstsManager.metaConsts.retentionPullRewardNumNotifications,
+      i = 0; (i < rewards.Count) && (notificationsLeft > 0); i++)
     {
       RewardManager.RewardEntry entry = rewards[i];
       if (entry != null)
@@ -68,7 +68,7 @@ public sealed class RetentionPullNotificationTask : ZALVATIANotificationTask
 
           if (delay > 0)
           {
-            num--;
+            notificationsLeft--;
 
             string text = "NOTIF_RetentionPullReward_Body";
             string action = "NOTIF_Default_Action";

@@ -115,13 +115,13 @@ public sealed class SquadBarracksNotificationTask : ZALVATIANotificationTask
     squadsCoolingDown.Clear();
   }
 
-  private double GetSecondsUntilCooldown (MetaCard c)
+  private double GetSecondsUntilCooldown (MetaCard card)
   {
     // Only the first timestamp counts. A card with no timestamps is given 0 seconds and is
     // therefore skipped.
-    if ((c.TimeStamps != null) && (c.TimeStamps.Length > 0))
+    if ((card.TimeStamps != null) && (card.TimeStamps.Length > 0))
     {
-      return c.TimeStamps[0].SpanToServer().TotalSeconds;
+      return card.TimeStamps[0].SpanToServer().TotalSeconds;
     }
 
     return 0;
