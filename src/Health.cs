@@ -95,10 +95,10 @@ public sealed class Health : MonoBehaviour, IPoolRecycleable
 		this.SetFullHealth(this.health, this.health);
 		this.deadTimer = 0.1f;
 		// Includes inactive children so disabled health-driven objects are hooked up as well.
-		HealthActivateObject[] componentsInChildren = base.GetComponentsInChildren<HealthActivateObject>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		HealthActivateObject[] healthActivateObjects = base.GetComponentsInChildren<HealthActivateObject>(true);
+		for (int i = 0; i < healthActivateObjects.Length; i++)
 		{
-			componentsInChildren[i].AttachHealthComponent(this);
+			healthActivateObjects[i].AttachHealthComponent(this);
 		}
 	}
 
@@ -106,12 +106,12 @@ public sealed class Health : MonoBehaviour, IPoolRecycleable
 	{
 		if (this.enemyHealthBar == null && this.shieldHUDPrefab != null)
 		{
-			GameObject gameObject = ZALVATIA.SceneManager.ObjectPools.Instantiate(this.shieldHUDPrefab, ZALVATIA.SceneManager.GetPartition(PartitionID.HUD));
-            if (gameObject == null)
+			GameObject healthBarObject = ZALVATIA.SceneManager.ObjectPools.Instantiate(this.shieldHUDPrefab, ZALVATIA.SceneManager.GetPartition(PartitionID.HUD));
+            if (healthBarObject == null)
             {
                 return;
             }
-			this.enemyHealthBar = gameObject.GetComponent<EnemyHealthBar>();
+			this.enemyHealthBar = healthBarObject.GetComponent<EnemyHealthBar>();
 			if (this.enemyHealthBar)
 			{
 				this.enemyHealthBar.Init(this, base.transform.GetComponent<CharController>());
@@ -123,8 +123,8 @@ public sealed class Health : MonoBehaviour, IPoolRecycleable
 	{
 		if (this.enemyHealthBar == null)
 		{
-			CharController component = base.transform.GetComponent<CharController>();
-			if (component != null && component.requiresHealthHUD)
+			CharController charController = base.transform.GetComponent<CharController>();
+			if (charController != null && charController.requiresHealthHUD)
 			{
 				this.CreateEnemyHealthBar();
 			}
@@ -166,16 +166,16 @@ public sealed class Health : MonoBehaviour, IPoolRecycleable
 
 	public void IncrementHealth(float amountInc)
 	{
-		float num = this.health + amountInc;
+		float newHealth = this.health + amountInc;
 		// Clamps to 0..maxHealth, so healing never overshoots and a large negative increment stops
 		// at zero.
-		num = Mathf.Clamp(num, 0f, this.maxHealth);
-		this.SetHealth(num);
+		newHealth = Mathf.Clamp(newHealth, 0f, this.maxHealth);
+		this.SetHealth(newHealth);
 	}
 
 	public void SetHealth(float amount)
 	{
-		float health = this.health;
+		float previousHealth = this.health;
 		if (amount < 0f)
 		{
 			amount = 0f;
@@ -183,7 +183,7 @@ public sealed class Health : MonoBehaviour, IPoolRecycleable
 		this.health = amount;
 		// Fires the death event only on the transition from alive to dead, so repeated damage to a
 		// dead object does not fire it again.
-		if (health > 0f && this.health <= 0f && this.onDeathEvent != null)
+		if (previousHealth > 0f && this.health <= 0f && this.onDeathEvent != null)
 		{
 			this.onDeathEvent(base.gameObject);
 		}
@@ -276,10 +276,10 @@ public sealed class Health : MonoBehaviour, IPoolRecycleable
 	/// </summary>
 	public void RedirectToSquadController()
 	{
-		Health healthComponent = MonoSingletonAuto<SquadController>.Instance.GetHealthComponent();
-		this.redirectHealth = healthComponent;
-		float num = healthComponent.health + this.health;
-		healthComponent.SetHealth(num);
-		healthComponent.MaxHealth = num;
+		Health squadHealth = MonoSingletonAuto<SquadController>.Instance.GetHealthComponent();
+		this.redirectHealth = squadHealth;
+		float pooledHealth = squadHealth.health + this.health;
+		squadHealth.SetHealth(pooledHealth);
+		squadHealth.MaxHealth = pooledHealth;
 	}
 }
