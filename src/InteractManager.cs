@@ -30,13 +30,13 @@ public sealed class InteractManager : MonoSingletonAuto<InteractManager>
 
 	public bool ProcessInteractMessage(Vector3 vProcessLocation)
 	{
-		bool flag = false;
+		bool anyActivated = false;
 		foreach (InteractController interact in interactList)
 		{
 			// Every controller is checked with no early exit, so several in range all open at
 			// once.
-			flag |= interact.CheckActivationOK(vProcessLocation);
+			anyActivated |= interact.CheckActivationOK(vProcessLocation);
 		}
-		return flag;
+		return anyActivated;
 	}
 }

@@ -52,8 +52,8 @@ public static class MetaConstsManager
 	{
 		float range	= valMax - valMin;
 		float t		= (value - valMin) / range;
-		float num	= (numMax - numMin) * t + numMin;
-		return num;
+		float mapped	= (numMax - numMin) * t + numMin;
+		return mapped;
 	}
 
 	//odd indices 0-range, evens 1-result
@@ -94,17 +94,17 @@ public static class MetaConstsManager
 		{
 			return 0;
 		}
-		float num = PieceWiseLinear(timeInSeconds, metaConsts.timeToHard);
+		float hardCost = PieceWiseLinear(timeInSeconds, metaConsts.timeToHard);
 		// Rounded up, so any fraction of a premium unit costs a whole one.
-		return Mathf.CeilToInt(num);
+		return Mathf.CeilToInt(hardCost);
 	}
 
     public static int  CoolTimeToHard(TimeSpan span)
     {
         int timeInSeconds = Mathf.CeilToInt((float)span.TotalSeconds);
-        float num = PieceWiseLinear(timeInSeconds, metaConsts.coolTimeToHard);
+        float hardCost = PieceWiseLinear(timeInSeconds, metaConsts.coolTimeToHard);
 
-        return Mathf.CeilToInt(num);
+        return Mathf.CeilToInt(hardCost);
 
     }
 
