@@ -24,19 +24,19 @@ public class MetaWeaponManager : MonoSingletonAuto<MetaWeaponManager>
 	/// </summary>
 	private MetaCard OnWeaponBasePartCardInstanced(CardDefinition d, MetaCard c, object initialiser)
 	{
-		MetaCard result = c;
-		string text = (string)initialiser;
-		if (text != null)
+		MetaCard card = c;
+		string initString = (string)initialiser;
+		if (initString != null)
 		{
-			string[] array = text.Split(':');
-			int num = 0;
-			if (array.Length == 2)
+			string[] param = initString.Split(':');
+			int amount = 0;
+			if (param.Length == 2)
 			{
-				int.TryParse(array[1], out num);
+				int.TryParse(param[1], out amount);
 			}
-			result.SetWeaponBasePartCardAmount(num);
+			card.SetWeaponBasePartCardAmount(amount);
 		}
-		return result;
+		return card;
 	}
 
 	public string GetWeaponBasePartCardBodyText(MetaCard card)
@@ -70,12 +70,12 @@ public class MetaWeaponManager : MonoSingletonAuto<MetaWeaponManager>
 	/// </summary>
 	public IList<string> EnumerateWeaponPartFriendlyIDs(string weaponType, string weaponPartType)
 	{
-		List<string> list = new List<string>();
-		IEnumerable<WeaponCraftPartCardDefinition> enumerable = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitions(typeof(WeaponCraftPartCardDefinition)).Cast<WeaponCraftPartCardDefinition>();
-		list.AddRange(from x in enumerable
+		List<string> partIDs = new List<string>();
+		IEnumerable<WeaponCraftPartCardDefinition> partDefinitions = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitions(typeof(WeaponCraftPartCardDefinition)).Cast<WeaponCraftPartCardDefinition>();
+		partIDs.AddRange(from x in partDefinitions
 			where x.type == weaponType && x.partType == weaponPartType
 			select x.friendlyID);
-		return list;
+		return partIDs;
 	}
 
 	/// <summary>
@@ -83,13 +83,13 @@ public class MetaWeaponManager : MonoSingletonAuto<MetaWeaponManager>
 	/// </summary>
 	public IList<string> EnumerateWeaponPartFriendlyIDs(string weaponType)
 	{
-		List<string> list = new List<string>();
-		IEnumerable<string> array = EnumHelper.EnumNames(typeof(CraftWeaponPartTypes));
-		foreach (string item in array)
+		List<string> partIDs = new List<string>();
+		IEnumerable<string> partTypes = EnumHelper.EnumNames(typeof(CraftWeaponPartTypes));
+		foreach (string partType in partTypes)
 		{
-			list.AddRange(EnumerateWeaponPartFriendlyIDs(weaponType, item));
+			partIDs.AddRange(EnumerateWeaponPartFriendlyIDs(weaponType, partType));
 		}
-		return list;
+		return partIDs;
 	}
 
 	public string CraftWeaponName(string weaponType)

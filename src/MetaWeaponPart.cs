@@ -13,8 +13,8 @@ public class MetaWeaponPart : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        PrefabLink[] componentsInChildren = GetComponentsInChildren<PrefabLink>(true);
-        foreach (PrefabLink prefabLink in componentsInChildren)
+        PrefabLink[] prefabLinks = GetComponentsInChildren<PrefabLink>(true);
+        foreach (PrefabLink prefabLink in prefabLinks)
         {
             prefabLink.Awake();
         }
@@ -28,13 +28,13 @@ public class MetaWeaponPart : MonoBehaviour
     /// </summary>
     public void EnumerateLocators(string locatorPrefix)
     {
-        Transform[] componentsInChildren = GetComponentsInChildren<Transform>(true);
-        foreach (Transform transform in componentsInChildren)
+        Transform[] childTransforms = GetComponentsInChildren<Transform>(true);
+        foreach (Transform child in childTransforms)
         {
-            string[] array = transform.name.Split('_');
-            if (array.Length > 1 && array[0].Contains(locatorPrefix))
+            string[] nameParts = child.name.Split('_');
+            if (nameParts.Length > 1 && nameParts[0].Contains(locatorPrefix))
             {
-                locatorMap[array[1]] = transform;
+                locatorMap[nameParts[1]] = child;
             }
         }
     }
@@ -45,12 +45,12 @@ public class MetaWeaponPart : MonoBehaviour
     /// </summary>
     private Transform FindLocator(GameObject part)
     {
-        MetaWeaponPart component = part.GetComponent<MetaWeaponPart>();
-        if (component == null)
+        MetaWeaponPart otherPart = part.GetComponent<MetaWeaponPart>();
+        if (otherPart == null)
         {
             return null;
         }
-        string key = component.PartName();
+        string key = otherPart.PartName();
         return (!locatorMap.ContainsKey(key)) ? null : locatorMap[key];
     }
 
@@ -63,14 +63,14 @@ public class MetaWeaponPart : MonoBehaviour
     {
         if (partName == string.Empty)
         {
-            string[] array = name.Split('_');
-            string text = array[array.Length - 1];
-            int result = 0;
-            if (int.TryParse(text, out result))
+            string[] nameParts = name.Split('_');
+            string namePart = nameParts[nameParts.Length - 1];
+            int number = 0;
+            if (int.TryParse(namePart, out number))
             {
-                text = array[array.Length - 2];
+                namePart = nameParts[nameParts.Length - 2];
             }
-            partName = text;
+            partName = namePart;
         }
         return partName;
     }
@@ -85,13 +85,13 @@ public class MetaWeaponPart : MonoBehaviour
         {
             if (!(child == instance))
             {
-                MetaWeaponPart component = instance.GetComponent<MetaWeaponPart>();
-                if (component != null)
+                MetaWeaponPart part = instance.GetComponent<MetaWeaponPart>();
+                if (part != null)
                 {
-                    Transform transform = component.FindLocator(child);
-                    if (transform != null)
+                    Transform locator = part.FindLocator(child);
+                    if (locator != null)
                     {
-                        return transform;
+                        return locator;
                     }
                 }
             }
@@ -103,8 +103,8 @@ public class MetaWeaponPart : MonoBehaviour
     {
         foreach (GameObject instance in instances)
         {
-            MetaWeaponPart component = instance.GetComponent<MetaWeaponPart>();
-            if (!(component == null) && component.PartName() == findName)
+            MetaWeaponPart part = instance.GetComponent<MetaWeaponPart>();
+            if (!(part == null) && part.PartName() == findName)
             {
                 return instance.transform;
             }

@@ -15,10 +15,10 @@ public class MetaWeaponSkin : MonoBehaviour
 	{
 		if (go != null)
 		{
-			MetaWeaponSkin component = go.GetComponent<MetaWeaponSkin>();
-			if (component != null)
+			MetaWeaponSkin weaponSkin = go.GetComponent<MetaWeaponSkin>();
+			if (weaponSkin != null)
 			{
-				return component.MaterialMap(weaponType);
+				return weaponSkin.MaterialMap(weaponType);
 			}
 		}
 		return new Dictionary<string, Material>();
@@ -51,20 +51,20 @@ public class MetaWeaponSkin : MonoBehaviour
 	/// </summary>
 	private IDictionary<string, Material> BuildMaterialMap(IList<Material> materials)
 	{
-		Dictionary<string, Material> dictionary = new Dictionary<string, Material>();
+		Dictionary<string, Material> materialMap = new Dictionary<string, Material>();
 		foreach (Material material in materials)
 		{
 			if (material == null)
 			{
 				continue;
 			}
-			string name = material.name;
-			int num = name.LastIndexOf("/") + 1;
-			string text = name.Substring(num, name.Length - num);
-			string[] array = text.Split('_');
-			string key = array[0] + "_" + array[1];
-			dictionary[key] = material;
+			string materialName = material.name;
+			int nameStart = materialName.LastIndexOf("/") + 1;
+			string shortName = materialName.Substring(nameStart, materialName.Length - nameStart);
+			string[] nameParts = shortName.Split('_');
+			string key = nameParts[0] + "_" + nameParts[1];
+			materialMap[key] = material;
 		}
-		return dictionary;
+		return materialMap;
 	}
 }
