@@ -163,8 +163,8 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 
 		private bool Bind(string missionUID, int stageIndex, string text, string[] rewards, Action<int> onClick, UIStackPanel uiParent)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(MonoSingleton<MenuController>.Instance.uiPrefabs.prefabMissionLadderVerticalItem);
-			if (gameObject == null)
+			GameObject itemObject = UnityEngine.Object.Instantiate(MonoSingleton<MenuController>.Instance.uiPrefabs.prefabMissionLadderVerticalItem);
+			if (itemObject == null)
 			{
 				return false;
 			}
@@ -174,19 +174,19 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 			scalePlayerBadgeTimer = -1f;
 			// Linked prefabs are woken by hand before the children are looked up, so the named
 			// elements they bring exist for the searches below.
-			PrefabLink[] prefabLinks = gameObject.GetComponentsInChildren<PrefabLink>(true);
+			PrefabLink[] prefabLinks = itemObject.GetComponentsInChildren<PrefabLink>(true);
 			foreach (PrefabLink prefabLink in prefabLinks)
 			{
 				prefabLink.Awake();
 			}
-			uiElementPanel = gameObject.GetComponent<UIElement>();
+			uiElementPanel = itemObject.GetComponent<UIElement>();
 			Helper.SetClipMethod(uiElementPanel, UIElement.ClipMethodType.Partial, true);
-			button.Bind(gameObject.GetComponent<UIButton>(), OnClick, XUIButton.StateType.AnimateBorderColoursNotSize);
-			uiTextBlock = Helper.FindInChildren<UITextBlock>(gameObject, "TextBlock: Level");
-			uiElementHighlight = Helper.FindInChildren<UIElement>(gameObject, "Grid: Highlight");
-			uiElementLocked = Helper.FindInChildren<UIElement>(gameObject, "Grid: Locked");
-			uiElementTicked = Helper.FindInChildren<UIElement>(gameObject, "Grid: Ticked");
-			uiElementPlayer = Helper.FindInChildren<UIElement>(gameObject, "Grid: Player");
+			button.Bind(itemObject.GetComponent<UIButton>(), OnClick, XUIButton.StateType.AnimateBorderColoursNotSize);
+			uiTextBlock = Helper.FindInChildren<UITextBlock>(itemObject, "TextBlock: Level");
+			uiElementHighlight = Helper.FindInChildren<UIElement>(itemObject, "Grid: Highlight");
+			uiElementLocked = Helper.FindInChildren<UIElement>(itemObject, "Grid: Locked");
+			uiElementTicked = Helper.FindInChildren<UIElement>(itemObject, "Grid: Ticked");
+			uiElementPlayer = Helper.FindInChildren<UIElement>(itemObject, "Grid: Player");
 			buttonPlayer.Bind(Helper.FindInChildren<UIButton>(uiElementPlayer, "Button"), OnClickPlayer, XUIButton.StateType.AnimateBorderColours);
 			buttonPlayer.InstallEventHandlers();
 			uiImagePlayer = Helper.FindInChildren<UIImage>(uiElementPlayer, "Image: Player");
@@ -197,7 +197,7 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 			uiElementLocked.gameObject.SetActive(false);
 			uiElementTicked.gameObject.SetActive(false);
 			uiElementPlayer.gameObject.SetActive(false);
-			GameObject squadCard = Helper.FindInChildren(gameObject, "UI Small Squad Card");
+			GameObject squadCard = Helper.FindInChildren(itemObject, "UI Small Squad Card");
 			miniCard.Bind(squadCard, true);
 			miniCard.SetSizeFromHeight(miniCardHeight);
 			miniCard.EnabledPreviewOnClick();
@@ -234,7 +234,7 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 			// 0 upward the last stage ends at the top and stage 0 at the bottom. Index 0 stays the
 			// top spacer button.
 			uiParent.InsertChild(1, uiElementPanel);
-			gameObject.transform.localScale = Vector3.one;
+			itemObject.transform.localScale = Vector3.one;
 			return true;
 		}
 
@@ -402,10 +402,10 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 	{
 		base.Populate(missionData, viewStage);
 		AddEventHandlers();
-		MetaMissionStat missionStatOrBlank = MonoSingletonAuto<ProfileManager>.Instance.GetMissionStatOrBlank(missionData.hash);
+		MetaMissionStat missionStat = MonoSingletonAuto<ProfileManager>.Instance.GetMissionStatOrBlank(missionData.hash);
 		// With no stat the current stage is 0, so the first stage shows as active and the rest as
 		// locked.
-		int currentStage = ((missionStatOrBlank == null) ? 0 : missionStatOrBlank.Stage);
+		int currentStage = ((missionStat == null) ? 0 : missionStat.Stage);
 		bool hasDisplayReward = missionData.stages[viewStage].displayReward != null;
 		uiRewardSection.Populate(this.missionData.hash, viewStage, hasDisplayReward, !hasDisplayReward);
 		SquadRequirementSet squadRequirementSet = new SquadRequirementSet(missionData.squadReq);
@@ -620,14 +620,14 @@ public class ModalMissionPopupDialogLadder : ModalMissionPopupDialog
 		}
 		if (missionStatsTable.TryGetValue(missionUID, out missionStats) && missionStats != null)
 		{
-			HashSet<int> hashSet = new HashSet<int>();
+			HashSet<int> stagesWithBadge = new HashSet<int>();
 			foreach (MissionStats.MemberStats member in missionStats.memberList)
 			{
 				// At most one badge is shown per stage, the first member found on it; stages out
 				// of range are skipped.
-				if (member.stage >= 0 && member.stage < stageItemList.Count && !hashSet.Contains(member.stage))
+				if (member.stage >= 0 && member.stage < stageItemList.Count && !stagesWithBadge.Contains(member.stage))
 				{
-					hashSet.Add(member.stage);
+					stagesWithBadge.Add(member.stage);
 					UILadderVerticalItem stageItem = stageItemList[member.stage];
 					if (stageItem != null)
 					{
