@@ -70,8 +70,8 @@ public sealed class ModalNotifOptionsDialog : ModalDialogBase
 		{
 			foreach (int bit in consts.serverNotifsUIOrder)
 			{
-				int flag = 1 << bit;
-				if (slot >= maxToggles || buttonToggles[slot] == null || (consts.serverNotifsEnabled & flag) == 0)
+				int bitMask = 1 << bit;
+				if (slot >= maxToggles || buttonToggles[slot] == null || (consts.serverNotifsEnabled & bitMask) == 0)
 				{
 					continue;
 				}
