@@ -91,10 +91,10 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
 				// filtering below does not repeat every frame.
 				if (onScreenKeyboard.active && text != onScreenKeyboard.text)
 				{
-					// This local shadows the field; the field keeps the previous filtered text
+					// newText is filtered here; the field keeps the previous filtered text
 					// until the end of this block.
-					string text = onScreenKeyboard.text;
-					StringInfo stringInfo = new StringInfo(text);
+					string newText = onScreenKeyboard.text;
+					StringInfo stringInfo = new StringInfo(newText);
 					StringInfo oldStringInfo = new StringInfo(this.text);
 					int newLength = stringInfo.LengthInTextElements;
 					int oldLength = oldStringInfo.LengthInTextElements;
@@ -138,8 +138,8 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
 										stringBuilder.Append(" ");
 									}
 								}
-								text = stringBuilder.ToString();
-								stringInfo = new StringInfo(text);
+								newText = stringBuilder.ToString();
+								stringInfo = new StringInfo(newText);
 								newLength = stringInfo.LengthInTextElements;
 							}
 						}
@@ -148,22 +148,22 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
 					// towards maxLength.
 					if (newLength > maxLength)
 					{
-						text = stringInfo.SubstringByTextElements(0, maxLength);
+						newText = stringInfo.SubstringByTextElements(0, maxLength);
 					}
 					if (digitsOnly)
 					{
 						// Digit filtering and upper-casing run after truncation, so the result can
 						// be shorter than maxLength.
-						PurgeNonDigits(ref text);
+						PurgeNonDigits(ref newText);
 					}
 					if (forceUpperCase)
 					{
-						text = text.ToUpper();
+						newText = newText.ToUpper();
 					}
-					this.text = text;
-					if (onScreenKeyboard.text != text)
+					this.text = newText;
+					if (onScreenKeyboard.text != newText)
 					{
-						onScreenKeyboard.text = text;
+						onScreenKeyboard.text = newText;
 					}
 				}
 				// Done or cancelled keyboards end the session; a keyboard that closed by other
@@ -284,15 +284,15 @@ public sealed class OSKHelper : MonoSingletonAuto<OSKHelper>
 	/// </summary>
 	private void PurgeNonDigits(ref string asciiText)
 	{
-		string text = string.Empty;
+		string digits = string.Empty;
 		string source = asciiText;
 		foreach (char c in source)
 		{
 			if (char.IsDigit(c))
 			{
-				text += c;
+				digits += c;
 			}
 		}
-		asciiText = text;
+		asciiText = digits;
 	}
 }
