@@ -45,10 +45,10 @@ public class SpawnPointManager : MonoSingletonAuto<SpawnPointManager>
 				sp.isArmed = false;
 				sp.editorSpawnPoint = true;
 			}
-			string text = sp.RawAssetPath();
-			if (text != null)
+			string rawAssetPath = sp.RawAssetPath();
+			if (rawAssetPath != null)
 			{
-				MonoSingletonAuto<GameAssetManager>.Instance.AddMapEditorAsset(text, null);
+				MonoSingletonAuto<GameAssetManager>.Instance.AddMapEditorAsset(rawAssetPath, null);
 			}
 		}
 	}
