@@ -37,35 +37,35 @@ public sealed class SquadRequirementSet
 			// Criteria have the form "key=value", where the key may end in '>', '<' or '!' to pick
 			// the comparison; for example "barrackRank>=3" splits into "barrackRank>" and "3" and
 			// becomes rank EqualOrGreater 3. Input with no '=' or more than one gives null.
-			string[] array = criteriaItem.Split('=');
-			if (array != null && array.Length == 2)
+			string[] criteriaPieces = criteriaItem.Split('=');
+			if (criteriaPieces != null && criteriaPieces.Length == 2)
 			{
-				string text = array[0].Trim();
+				string key = criteriaPieces[0].Trim();
 				ComparisionType comp = ComparisionType.Equal;
-				string value = array[1].Trim();
+				string value = criteriaPieces[1].Trim();
 				// Only one suffix character is stripped, so the key prefix checks below see the
 				// bare key.
-				if (text.EndsWith(">"))
+				if (key.EndsWith(">"))
 				{
-					text = text.Substring(0, text.Length - 1);
+					key = key.Substring(0, key.Length - 1);
 					comp = ComparisionType.EqualOrGreater;
 				}
-				else if (text.EndsWith("<"))
+				else if (key.EndsWith("<"))
 				{
-					text = text.Substring(0, text.Length - 1);
+					key = key.Substring(0, key.Length - 1);
 					comp = ComparisionType.EqualOrLess;
 				}
-				else if (text.EndsWith("!"))
+				else if (key.EndsWith("!"))
 				{
-					text = text.Substring(0, text.Length - 1);
+					key = key.Substring(0, key.Length - 1);
 					comp = ComparisionType.NotEqual;
 				}
 				// Keys are matched by prefix, so anything after the known key name is ignored.
-				if (text.StartsWith("barrackRank"))
+				if (key.StartsWith("barrackRank"))
 				{
-					int result;
+					int rank;
 					// Only ranks 1 to 6 are accepted; any other value or a non-number gives null.
-					if (int.TryParse(value, out result) && result > 0 && result <= 6)
+					if (int.TryParse(value, out rank) && rank > 0 && rank <= 6)
 					{
 						switch (comp)
 						{
@@ -76,12 +76,12 @@ public sealed class SquadRequirementSet
 							squadRequirementItem = new SquadRequirementItem();
 							squadRequirementItem.type = DataType.Rank;
 							squadRequirementItem.comparision = comp;
-							squadRequirementItem.valueRank = result;
+							squadRequirementItem.valueRank = rank;
 							break;
 						}
 					}
 				}
-				else if (text.StartsWith("barrackAttack"))
+				else if (key.StartsWith("barrackAttack"))
 				{
 					// Attack rules only allow Equal or NotEqual; '>' or '<' gives null.
 					switch (comp)
@@ -100,12 +100,12 @@ public sealed class SquadRequirementSet
 						break;
 					}
 				}
-				else if (text.StartsWith("barrackContains"))
+				else if (key.StartsWith("barrackContains"))
 				{
 					// The squad must exist as a card definition when the criterion is parsed,
 					// otherwise no item is created.
-					CardDefinitionManager instance = MonoSingletonAuto<CardDefinitionManager>.Instance;
-					SquadCardDefinition squadCardDefinition = instance.CardDefinition<SquadCardDefinition>(value);
+					CardDefinitionManager cardDefinitionManager = MonoSingletonAuto<CardDefinitionManager>.Instance;
+					SquadCardDefinition squadCardDefinition = cardDefinitionManager.CardDefinition<SquadCardDefinition>(value);
 					if (squadCardDefinition != null)
 					{
 						switch (comp)
@@ -168,14 +168,14 @@ public sealed class SquadRequirementSet
 			case DataType.SquadFID:
 			{
 				SquadCardDefinition squadCardDefinition = null;
-				IEnumerable<SquadCardDefinition> enumerable = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitions<SquadCardDefinition>();
-				foreach (SquadCardDefinition item in enumerable)
+				IEnumerable<SquadCardDefinition> squadDefinitions = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinitions<SquadCardDefinition>();
+				foreach (SquadCardDefinition squadDef in squadDefinitions)
 				{
 					// Takes the first definition whose friendlyID starts with the stored value; if
 					// none matches, the text stays empty.
-					if (item.baseID != null && item.friendlyID.StartsWith(valueText))
+					if (squadDef.baseID != null && squadDef.friendlyID.StartsWith(valueText))
 					{
-						squadCardDefinition = item;
+						squadCardDefinition = squadDef;
 						break;
 					}
 				}
@@ -280,10 +280,10 @@ public sealed class SquadRequirementSet
 		{
 			foreach (SquadRequirementItem requirementItem in requirementItems)
 			{
-				string asText = requirementItem.GetAsText();
-				if (!string.IsNullOrEmpty(asText))
+				string itemText = requirementItem.GetAsText();
+				if (!string.IsNullOrEmpty(itemText))
 				{
-					text = ((!string.IsNullOrEmpty(text)) ? (text + "\n" + asText) : asText);
+					text = ((!string.IsNullOrEmpty(text)) ? (text + "\n" + itemText) : itemText);
 				}
 			}
 		}
@@ -299,9 +299,9 @@ public sealed class SquadRequirementSet
 	/// </summary>
 	public bool GetAreMet(MetaCard card, SquadCardDefinition cardDef)
 	{
-		List<KeyValuePair<MetaCard, SquadCardDefinition>> list = new List<KeyValuePair<MetaCard, SquadCardDefinition>>();
-		list.Add(new KeyValuePair<MetaCard, SquadCardDefinition>(card, cardDef));
-		return GetAreMet(list);
+		List<KeyValuePair<MetaCard, SquadCardDefinition>> cards = new List<KeyValuePair<MetaCard, SquadCardDefinition>>();
+		cards.Add(new KeyValuePair<MetaCard, SquadCardDefinition>(card, cardDef));
+		return GetAreMet(cards);
 	}
 
 	/// <summary>
@@ -310,14 +310,14 @@ public sealed class SquadRequirementSet
 	/// </summary>
 	public bool GetAreMet(List<KeyValuePair<MetaCard, SquadCardDefinition>> cards)
 	{
-		bool flag = true;
+		bool allMet = true;
 		if (requirementItems != null && requirementItems.Count > 0)
 		{
 			foreach (SquadRequirementItem requirementItem in requirementItems)
 			{
-				flag &= requirementItem.GetIsMet(cards);
+				allMet &= requirementItem.GetIsMet(cards);
 			}
 		}
-		return flag;
+		return allMet;
 	}
 }
