@@ -1763,8 +1763,8 @@ public class TutorialDialog : MonoBehaviour
         TutorialEventManager.TutorialData tutorialData = MonoSingletonAuto<TutorialEventManager>.Instance.GetActive("buildStorage_1");
         if (tutorialData != null)
         {
-            int num = MonoSingletonAuto<ProfileManager>.Instance.CountResources(tutorialData.data[0], false, true);
-            if (num <= 0)
+            int numStoragesAvailable = MonoSingletonAuto<ProfileManager>.Instance.CountResources(tutorialData.data[0], false, true);
+            if (numStoragesAvailable <= 0)
             {
                 TutorialDialog.OpenTutorialConversation("TUTORIALDIALOG_BuildStorage", ForceHandVisible, 0.5f);
                 return true;
