@@ -60,10 +60,10 @@ public class UI3DPanelSpecificScaler : MonoBehaviour
 		Transform parent = base.transform.parent;
 		while (parent != null)
 		{
-			UIElement component = parent.GetComponent<UIElement>();
-			if (component != null)
+			UIElement uiElement = parent.GetComponent<UIElement>();
+			if (uiElement != null)
 			{
-				UIRoot root = component.Root;
+				UIRoot root = uiElement.Root;
 				if (root != null)
 				{
 					parent = root.transform.parent;
@@ -86,16 +86,16 @@ public class UI3DPanelSpecificScaler : MonoBehaviour
 				// must carry that name.
 				if (!string.IsNullOrEmpty(panelScale.subPanel))
 				{
-					bool flag = false;
-					for (Transform parent2 = base.transform.parent; parent2 != null; parent2 = parent2.parent)
+					bool inSubPanel = false;
+					for (Transform ancestor = base.transform.parent; ancestor != null; ancestor = ancestor.parent)
 					{
-						if (string.Compare(parent2.name, panelScale.subPanel, true) == 0)
+						if (string.Compare(ancestor.name, panelScale.subPanel, true) == 0)
 						{
-							flag = true;
+							inSubPanel = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!inSubPanel)
 					{
 						continue;
 					}
