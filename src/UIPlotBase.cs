@@ -54,12 +54,12 @@ public class UIPlotBase : MonoBehaviour
 		{
 			prefabGO = Helper.InstantiateDisabled(prefab);
 			Helper.SetParentLocal(prefabGO, base.transform);
-			ZALVATIA.PrefabLink[] componentsInChildren = prefabGO.GetComponentsInChildren<ZALVATIA.PrefabLink>(true);
-			foreach (ZALVATIA.PrefabLink obj in componentsInChildren)
+			ZALVATIA.PrefabLink[] prefabLinks = prefabGO.GetComponentsInChildren<ZALVATIA.PrefabLink>(true);
+			foreach (ZALVATIA.PrefabLink prefabLink in prefabLinks)
 			{
 				// PrefabLink.Awake is called by hand because the copy was created disabled, so
 				// Unity has not run it yet.
-				obj.Awake();
+				prefabLink.Awake();
 			}
 		}
 		buttonBaseScale = 1f;
@@ -116,8 +116,8 @@ public class UIPlotBase : MonoBehaviour
 	{
 		if (prefabGO != null)
 		{
-			float num = buttonBaseScale * buttonPerspectiveScale * buttonParentAdjustScale;
-			prefabGO.transform.localScale = new Vector3(num, num, num);
+			float scale = buttonBaseScale * buttonPerspectiveScale * buttonParentAdjustScale;
+			prefabGO.transform.localScale = new Vector3(scale, scale, scale);
 			Vector3 localPosition = prefabGO.transform.localPosition;
 			// The button sinks as the perspective scale grows; at scale 0.01 with base height 0.2
 			// it sits at 0.2 - 0.35 = -0.15.
@@ -184,12 +184,12 @@ public class UIPlotBase : MonoBehaviour
 				// The amount rises 120 units per second and reaches the 200-unit limit after about
 				// 1.67 seconds.
 				textBlockCollectionAmount.Offset = new Vector2(0f, textBlockCollectionAmount.Offset.y - Time.deltaTime * collectionAmountTimeScaler);
-				float num = textBlockCollectionAmount.Offset.y / collectionAmountMaxDistance;
-				// Fully opaque for the first half of the rise, then fades linearly; at num 0.75
+				float riseFraction = textBlockCollectionAmount.Offset.y / collectionAmountMaxDistance;
+				// Fully opaque for the first half of the rise, then fades linearly; at riseFraction 0.75
 				// the alpha is 0.5.
-				float a = ((!(num > 0.5f)) ? 1f : (1f - (num - 0.5f) * 2f));
-				textBlockCollectionAmount.FontColour = new Color(textBlockCollectionAmount.FontColour.r, textBlockCollectionAmount.FontColour.g, textBlockCollectionAmount.FontColour.b, a);
-				if (num >= 1f)
+				float alpha = ((!(riseFraction > 0.5f)) ? 1f : (1f - (riseFraction - 0.5f) * 2f));
+				textBlockCollectionAmount.FontColour = new Color(textBlockCollectionAmount.FontColour.r, textBlockCollectionAmount.FontColour.g, textBlockCollectionAmount.FontColour.b, alpha);
+				if (riseFraction >= 1f)
 				{
 					textBlockCollectionAmount.Visibility = UIElement.VisibilityType.Collapsed;
 					textBlockCollectionAmount.Offset = Vector2.zero;
@@ -216,13 +216,13 @@ public class UIPlotBase : MonoBehaviour
 				playingEffect = true;
 				if (goAttractorTarget != null)
 				{
-					ParticlePositionAttractor component = goEffect.GetComponent<ParticlePositionAttractor>();
-					if (component != null)
+					ParticlePositionAttractor attractor = goEffect.GetComponent<ParticlePositionAttractor>();
+					if (attractor != null)
 					{
-						component.Target = goAttractorTarget;
+						attractor.Target = goAttractorTarget;
 					}
-					ParticlePositionAttractor[] componentsInChildren = goEffect.GetComponentsInChildren<ParticlePositionAttractor>();
-					foreach (ParticlePositionAttractor particlePositionAttractor in componentsInChildren)
+					ParticlePositionAttractor[] childAttractors = goEffect.GetComponentsInChildren<ParticlePositionAttractor>();
+					foreach (ParticlePositionAttractor particlePositionAttractor in childAttractors)
 					{
 						particlePositionAttractor.Target = goAttractorTarget;
 					}
@@ -272,11 +272,11 @@ public class UIPlotBase : MonoBehaviour
 
 	public void PlayEffectCollect(int amount, string commodity)
 	{
-		UIElement myParent = MonoSingleton<MenuController>.Instance.uiCommonElements.uiElement_playerStats;
+		UIElement playerStatsElement = MonoSingleton<MenuController>.Instance.uiCommonElements.uiElement_playerStats;
 		// Looks up the HUD currency icon named after the commodity so particles fly to the
 		// matching counter.
-		UIElement myParent2 = Helper.FindInChildren<UIGrid>(myParent, "PF_Currency:" + commodity);
-		UIImage attractorElement = Helper.FindInChildren<UIImage>(myParent2, "Image:Icon");
+		UIElement currencyElement = Helper.FindInChildren<UIGrid>(playerStatsElement, "PF_Currency:" + commodity);
+		UIImage attractorElement = Helper.FindInChildren<UIImage>(currencyElement, "Image:Icon");
 		// Commodities not listed play no sound but still show the effect.
 		switch (commodity)
 		{
