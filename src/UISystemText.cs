@@ -633,9 +633,9 @@ public sealed class UISystemText : UIElement
                 Vector2[] clipPolygon = UIClipper.ConvertClipPolygonToClipSpace(this, UIManager.GetClipPolygon());
                 Vector2[] mPoly = new Vector2[4];
                 Vector2[] tPoly = new Vector2[4];
-                Vector3[] v;
-                Vector2[] u;
-                int[] t;
+                Vector3[] clippedVertices;
+                Vector2[] clippedUVs;
+                int[] clippedTriangles;
 
                 mPoly[0].Set(skewX, skewY);
                 mPoly[1].Set(width, skewY);
@@ -649,14 +649,14 @@ public sealed class UISystemText : UIElement
                 tPoly[2] = uvs[3];
                 tPoly[3] = uvs[2];
 
-                UIClipper.ClipVertices(mPoly, tPoly, clipPolygon, out v, out u, out t, false, false);
+                UIClipper.ClipVertices(mPoly, tPoly, clipPolygon, out clippedVertices, out clippedUVs, out clippedTriangles, false, false);
 
                 // If clipping yields nothing, the mesh stays cleared from the Clear call above.
-                if (v != null)
+                if (clippedVertices != null)
                 {
-                    mesh.vertices = v;
-                    mesh.uv = u;
-                    mesh.triangles = t;
+                    mesh.vertices = clippedVertices;
+                    mesh.uv = clippedUVs;
+                    mesh.triangles = clippedTriangles;
                 }
             }
             else
