@@ -239,7 +239,7 @@ public class UITextBlock : UIElement
 		List<int> triangles = new List<int>();
 
 		float pixelSize = PixelSize();
-		float k = pixelSize / font.FontInfo.size;
+		float glyphScale = pixelSize / font.FontInfo.size;
 		float lineHeight = font.LineHeight(pixelSize);
 		Vector2 pivot = PivotOffset();
 		Color colour = fontColour;
@@ -272,24 +272,24 @@ public class UITextBlock : UIElement
 				UIFont.Glyph glyph = font.FontInfo.Find(line[i]);
 				if (glyph != null)
 				{
-					float gx = x + glyph.xOffset * k - pivot.x;
-					float gy = y + glyph.yOffset * k - pivot.y;
-					Vector2[] quad = new Vector2[] { new Vector2(gx, gy), new Vector2(gx + glyph.width * k, gy), new Vector2(gx + glyph.width * k, gy + glyph.height * k), new Vector2(gx, gy + glyph.height * k) };
+					float gx = x + glyph.xOffset * glyphScale - pivot.x;
+					float gy = y + glyph.yOffset * glyphScale - pivot.y;
+					Vector2[] quad = new Vector2[] { new Vector2(gx, gy), new Vector2(gx + glyph.width * glyphScale, gy), new Vector2(gx + glyph.width * glyphScale, gy + glyph.height * glyphScale), new Vector2(gx, gy + glyph.height * glyphScale) };
 					Vector2[] quadUVs = new Vector2[] { new Vector2(glyph.uv.xMin, glyph.uv.yMin), new Vector2(glyph.uv.xMax, glyph.uv.yMin), new Vector2(glyph.uv.xMax, glyph.uv.yMax), new Vector2(glyph.uv.xMin, glyph.uv.yMax) };
-					Vector3[] v;
-					Vector2[] u;
-					int[] t;
-					UIClipper.ClipVertices(quad, quadUVs, clipPolygon, out v, out u, out t, false, false);
-					if (v != null)
+					Vector3[] clippedVertices;
+					Vector2[] clippedUVs;
+					int[] clippedTriangles;
+					UIClipper.ClipVertices(quad, quadUVs, clipPolygon, out clippedVertices, out clippedUVs, out clippedTriangles, false, false);
+					if (clippedVertices != null)
 					{
 						int first = vertices.Count;
-						vertices.AddRange(v);
-						uvs.AddRange(u);
-						for (int c = 0; c < v.Length; c++)
+						vertices.AddRange(clippedVertices);
+						uvs.AddRange(clippedUVs);
+						for (int c = 0; c < clippedVertices.Length; c++)
 						{
 							colours.Add(colour);
 						}
-						foreach (int index in t)
+						foreach (int index in clippedTriangles)
 						{
 							triangles.Add(first + index);
 						}
