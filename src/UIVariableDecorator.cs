@@ -26,15 +26,15 @@ public class UIVariableDecorator : MonoBehaviour
 
 	private void Awake()
 	{
-		UIElement component = GetComponent<UIElement>();
-		if (component)
+		UIElement uiElement = GetComponent<UIElement>();
+		if (uiElement)
 		{
 			// Only looked up when a UIElement is present; SetDescriptionWidth does nothing if no
 			// grid was found.
 			grid = GetComponent<UIGrid>();
-			textBlockDescription = Helper.FindInChildren<UITextBlock>(component, "TextBlock:Description");
-			textBlockValue = Helper.FindInChildren<UITextBlock>(component, "TextBlock:Value");
-			imageIcon = Helper.FindInChildren<UIImage>(component, "Image:Icon");
+			textBlockDescription = Helper.FindInChildren<UITextBlock>(uiElement, "TextBlock:Description");
+			textBlockValue = Helper.FindInChildren<UITextBlock>(uiElement, "TextBlock:Value");
+			imageIcon = Helper.FindInChildren<UIImage>(uiElement, "Image:Icon");
 		}
 	}
 
@@ -63,12 +63,12 @@ public class UIVariableDecorator : MonoBehaviour
 	{
 		if (grid != null)
 		{
-			List<UIGridColumn> list = new List<UIGridColumn>(grid.ColumnDefinitions);
+			List<UIGridColumn> columns = new List<UIGridColumn>(grid.ColumnDefinitions);
 			// Assumes the grid already has at least one column; the first column is replaced with
 			// a fixed pixel width and the whole list reassigned so the grid sees the change.
-			list[0] = new UIGridColumn();
-			list[0].Width = new UIGridLength(pixels);
-			grid.ColumnDefinitions = list;
+			columns[0] = new UIGridColumn();
+			columns[0].Width = new UIGridLength(pixels);
+			grid.ColumnDefinitions = columns;
 		}
 	}
 
@@ -89,8 +89,8 @@ public class UIVariableDecorator : MonoBehaviour
 			{
 				// The bonus is appended in green and colour is reset to white; a space separates
 				// it only when there is a base value, e.g. "12 +3".
-				string text = ((valueText.Length > 0) ? " " : string.Empty);
-				valueText = $"{valueText}{text}<#9BDF12>+{value2()}<#ffffff>";
+				string separator = ((valueText.Length > 0) ? " " : string.Empty);
+				valueText = $"{valueText}{separator}<#9BDF12>+{value2()}<#ffffff>";
 			}
 			textBlockValue.Text = valueText;
 		}
