@@ -61,10 +61,10 @@ public sealed class WeaponSpinner : MonoBehaviour, IPauseable, IPoolRecycleable
 
 	private void FindWeapon()
 	{
-		WeaponProjectile[] componentsInChildren = base.GetComponentsInChildren<WeaponProjectile>(true);
-		if (componentsInChildren != null && componentsInChildren.Length > 0)
+		WeaponProjectile[] weapons = base.GetComponentsInChildren<WeaponProjectile>(true);
+		if (weapons != null && weapons.Length > 0)
 		{
-			this.weaponOwner = componentsInChildren[0];
+			this.weaponOwner = weapons[0];
 		}
 	}
 
@@ -79,11 +79,11 @@ public sealed class WeaponSpinner : MonoBehaviour, IPauseable, IPoolRecycleable
 		// name match is lower-cased, so spinnerName must be lower case to match.
 		if (this.spinners.Count == 0 && this.spinnerName != string.Empty)
 		{
-			foreach (Transform transform in base.GetComponentsInChildren<Transform>(true))
+			foreach (Transform child in base.GetComponentsInChildren<Transform>(true))
 			{
-				if (transform.name.ToLower().Contains(this.spinnerName))
+				if (child.name.ToLower().Contains(this.spinnerName))
 				{
-					this.spinners.Add(transform.transform);
+					this.spinners.Add(child.transform);
 				}
 			}
 		}
@@ -123,11 +123,11 @@ public sealed class WeaponSpinner : MonoBehaviour, IPauseable, IPoolRecycleable
 				// speed when the weapon is ready; a zero fireReadyTime makes the ramp step
 				// infinite before the clamp.
 				this.spinUpTime = this.weaponOwner.fireReadyTime;
-				bool flag = this.isSpinning;
+				bool wasSpinning = this.isSpinning;
 				this.isSpinning = (this.weaponOwner.currentFireReadyTime > 0f);
 				// Plays the spin-up sound only on the frame spinning starts, and only for
 				// player-owned weapons.
-				if (this.isSpinning && this.isSpinning != flag && this.audioPlayerSpinUpSound != string.Empty && (this.weaponOwner.ownerType == Weapon.OwnerType.PlayerUI || this.weaponOwner.ownerType == Weapon.OwnerType.PlayerAI || this.weaponOwner.ownerType == Weapon.OwnerType.PlayerHuman))
+				if (this.isSpinning && this.isSpinning != wasSpinning && this.audioPlayerSpinUpSound != string.Empty && (this.weaponOwner.ownerType == Weapon.OwnerType.PlayerUI || this.weaponOwner.ownerType == Weapon.OwnerType.PlayerAI || this.weaponOwner.ownerType == Weapon.OwnerType.PlayerHuman))
 				{
 					Fabric.EventManager.Instance.PostEvent("Wpn_PLR/Shot_Minigun_SpinUp", base.gameObject);
 				}
