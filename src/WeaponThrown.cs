@@ -523,7 +523,7 @@ public sealed class WeaponThrown : Weapon, IPauseable, IPoolRecycleable
 	/////////////////////////////////////////////
 	private void Explode(string reason="Unknown")
 	{
-        GameObject go = null;
+        GameObject explosionEffect = null;
 		// The effect spawns at the body's centre of mass, dropped to the height of the object hit,
 		// if any.
 		Vector3 vfxPosition = objRigidBody.worldCenterOfMass;
@@ -536,18 +536,18 @@ public sealed class WeaponThrown : Weapon, IPauseable, IPoolRecycleable
 			{
 				vfxPosition.y = collideObject.transform.position.y;
 			}
-      go = SceneManager.ObjectPools.Instantiate(hitEffectExplosion, vfxPosition, Quaternion.identity, null, false);
+      explosionEffect = SceneManager.ObjectPools.Instantiate(hitEffectExplosion, vfxPosition, Quaternion.identity, null, false);
 		
-			WeaponDatabase.WeaponInstance WI = WeaponDBInstance;
-			if (WI == null)
+			WeaponDatabase.WeaponInstance weaponInstance = WeaponDBInstance;
+			if (weaponInstance == null)
 			{
 				// Falls back to the owning weapon's database entry when this instance has none.
-				WI = ownerWeapon.WeaponDBInstance;
+				weaponInstance = ownerWeapon.WeaponDBInstance;
 			}
 
-			if (go && WI != null)
+			if (explosionEffect && weaponInstance != null)
 			{
-				SceneManager.AddToPartition(go.transform, PartitionID.VFX);
+				SceneManager.AddToPartition(explosionEffect.transform, PartitionID.VFX);
 
 				var volumeDamagePrefab = MonoSingleton<GameResourceHolder>.Instance.GetVolumeDamagePrefab("VolumeDamage");
 				if (volumeDamagePrefab != null)
@@ -562,10 +562,10 @@ public sealed class WeaponThrown : Weapon, IPauseable, IPoolRecycleable
 						{
 							volume.Initialise(
 								projectile != null ? projectile.attackDamageHandler : attackDamageHandler,
-								WI.splashRadius,
-								WI.splashLifetime,
+								weaponInstance.splashRadius,
+								weaponInstance.splashLifetime,
 								attackSource,
-								WI.friendlyID);
+								weaponInstance.friendlyID);
 						}
 					}
 				}
@@ -625,14 +625,14 @@ public sealed class WeaponThrown : Weapon, IPauseable, IPoolRecycleable
 		var dist = diff.magnitude;
 		// No solution when the target is too high for this angle, which makes this term zero or
 		// negative.
-		var num = -diffY * sinA + dist * cosA;
-		if (num <= 0)
+		var denominatorTerm = -diffY * sinA + dist * cosA;
+		if (denominatorTerm <= 0)
 		{
 			return false;
 		}
 
 	    if (sinA < 0) Debug.Log("Crikey O'Reilly");
-        v2 = Mathf.Sqrt(2 * num);
+        v2 = Mathf.Sqrt(2 * denominatorTerm);
 		var v3 = Mathf.Sqrt(gravity) * dist * Mathf.Sqrt(1f / sinA);
 		var v0 = Mathf.Abs(v3 / v2);
 		// Cosine feeds the vertical part and sine the horizontal, since the angle is measured from
