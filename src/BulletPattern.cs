@@ -506,6 +506,7 @@ public class BulletPattern : MonoBehaviour
 		while(true)
 		{
 			int bpeIndex = 0;
+			int passFrame = Time.frameCount;
 
 			for(int elementIndex = 0; elementIndex < patternList.Count; elementIndex++)
 			{
@@ -687,6 +688,13 @@ public class BulletPattern : MonoBehaviour
 
 					yield return new WaitForSeconds(outOfSynch);
 				}
+			}
+
+			// A pass that waited on nothing (no waves, or no pause, rate or synch) waits a frame,
+			// so the loop does not run forever within one frame.
+			if(passFrame == Time.frameCount)
+			{
+				yield return null;
 			}
 		}
 	}

@@ -51,6 +51,19 @@ public class BulletPatternTests
 	}
 
 	[Fact]
+	public async Task APatternThatWaitsOnNothingFiresOnceAFrame()
+	{
+		Task run = Task.Run(() =>
+		{
+			weapon.SetBulletPattern("C:2");
+			weapon.EnableBulletPatternFiring(true);
+			LevelWorld.Run(0.2f);
+		});
+		Assert.Same(run, await Task.WhenAny(run, Task.Delay(5000)));
+		Assert.Equal(new[] { 2, 2, 2, 2, 2 }, waves);
+	}
+
+	[Fact]
 	public void PatternTokensDecodeIntoWaves()
 	{
 		weapon.SetBulletPattern("C:W,A:W,A+:W,P:W,R:W|C:2,R:20,P:100,PR:1|S:-1,X:3,bogus,Q:1|");
