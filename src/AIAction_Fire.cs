@@ -176,8 +176,8 @@ public class AIAction_Fire : AIAction
 		}
 		if (!this.addedWeaponCallbacks && this.ownerBrain.ownerChar.weaponProjectileList != null)
 		{
-			this.RegisterWeaponFireCallbacks();
 			this.activeWeapon = this.ownerBrain.ownerChar.GetWeaponProjectile(0);
+			this.RegisterWeaponFireCallbacks();
 		}
 		if (MonoSingletonAuto<GunSquadGameController>.Instance.GetMode() == GunSquadGameController.GameMode.Complete)
 		{

@@ -83,6 +83,23 @@ public class AIBrainTests
 		}
 	}
 
+	[Fact]
+	public void BurstAggressionSetsTheBurstToAShareOfTheClip()
+	{
+		LevelWorld.Feed(MonoSingletonAuto<WeaponDatabase>.Instance.LoadData, "Weapons.JSON", "[{'friendlyID':'smg','clipCapacity':7}]");
+		GameObject enemy = new GameObject("Enemy");
+		enemy.AddComponent<PrefabInstance>();
+		enemy.AddComponent<Animator>();
+		enemy.AddComponent<Health>();
+		EnemyBaseController controller = enemy.AddComponent<EnemyBaseController>();
+		WeaponProjectile gun = new GameObject("Gun").AddComponent<WeaponProjectile>();
+		gun.BindWeaponDB(WeaponDatabase.CreateWeaponInstance("smg"));
+		controller.AddWeapon(gun.transform);
+		enemy.AddComponent<AIBrain>().SetAIActions("fire:burstAggression=0.5");
+		PlayerLoop.RunFrame(0.05f);
+		Assert.Equal(3, controller.burstCountAI);
+	}
+
 	static Transform Part(Transform parent, string name, Vector3 position)
 	{
 		Transform part = new GameObject(name).transform;
