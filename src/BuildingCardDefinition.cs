@@ -1875,7 +1875,7 @@ public class BuildingCardDefinition : CardDefinition, ISerializationCallbackRece
 		if (this.levelUpCostSortKey == BuildingCardDefinition.initialSortKey)
 		{
 			int sum = 0;
-			foreach (string eachString in this.levelUpCost)
+			foreach (string eachString in this.levelUpCost ?? new string[0])
 			{
 				string[] sections = eachString.Split(new char[]{':'});
 				if (sections.Length == 2)

@@ -99,6 +99,15 @@ public class CardRulesTests
 	}
 
 	[Fact]
+	public void TheBuildPanelOrdersBuildingsByTheSumOfTheirLevelUpCost()
+	{
+		CardDefinitionManager cards = MonoSingletonAuto<CardDefinitionManager>.Instance;
+		Assert.Equal(300, cards.CardDefinition<BuildingCardDefinition>("buildingGoldMine_1").LevelUpCostSortKey());
+		// A building with no level up has nothing to pay.
+		Assert.Equal(0, cards.CardDefinition<BuildingCardDefinition>("buildingHQ_2").LevelUpCostSortKey());
+	}
+
+	[Fact]
 	public void ProductionAccruesAtItsDailyRateUpToTheCap()
 	{
 		// 240 a day: 6 hours give 60 on top of the 10 stored; 12 hours reach the cap of 100.
