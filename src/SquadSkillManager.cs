@@ -337,54 +337,54 @@ public class SquadSkillManager : MonoSingletonAuto<SquadSkillManager>
                 else
                     return;
             }
+        }
 
-            // When there is no effect prefab, a skill still consumes a use and starts its timers.
-            // When effName is empty, nothing in this block runs at all.
-            skill.usedCount++;
+        // With no effect prefab or no effect name, a skill still consumes a use and starts its
+        // timers.
+        skill.usedCount++;
 
-            // pick and set a timer
-            skill.durationTimer = skill.def.duration;
-            skill.cooldownTimer = skill.def.cooldown;
+        // pick and set a timer
+        skill.durationTimer = skill.def.duration;
+        skill.cooldownTimer = skill.def.cooldown;
 
-            if (skill.extraEffect != null)
+        if (skill.extraEffect != null)
+        {
+            for (int i = 0; i < skill.extraEffect.Length; ++i)
             {
-                for (int i = 0; i < skill.extraEffect.Length; ++i)
+                switch (skill.extraEffect[i])
                 {
-                    switch (skill.extraEffect[i])
-                    {
-                        case EquippedSkill.ExtraEffect.SquadHealth:
-                            MonoSingletonAuto<SquadController>.Instance.ModifyHealthPercent(skill.extraEffectValue[i]);
-                            break;
-                        case EquippedSkill.ExtraEffect.DisableSkills:
-                            foreach (EquippedSkill skills in equippedSkills)
+                    case EquippedSkill.ExtraEffect.SquadHealth:
+                        MonoSingletonAuto<SquadController>.Instance.ModifyHealthPercent(skill.extraEffectValue[i]);
+                        break;
+                    case EquippedSkill.ExtraEffect.DisableSkills:
+                        foreach (EquippedSkill skills in equippedSkills)
+                        {
+                            // A very large cooldown blocks every skill, this one included,
+                            // until a ResetSkills effect or a new equip clears it.
+                            skills.cooldownTimer = 100000000.0f;
+                        }
+                        break;
+                    case EquippedSkill.ExtraEffect.ResetSkills:
+                        // Spreads the chance over the other skills, the way sampling without
+                        // replacement would. For example, with 3 others and chance 1 the odds
+                        // are 1/3, then 1/2 if the first missed, then 1/1, so exactly one
+                        // skill is reset. Each success lowers the remaining chance by one.
+                        float left = equippedSkills.Count-1;
+                        float chance = skill.extraEffectValue[i];
+                        foreach (EquippedSkill skills in equippedSkills)
+                        {
+                            if (skills != skill)
                             {
-                                // A very large cooldown blocks every skill, this one included,
-                                // until a ResetSkills effect or a new equip clears it.
-                                skills.cooldownTimer = 100000000.0f;
-                            }
-                            break;
-                        case EquippedSkill.ExtraEffect.ResetSkills:
-                            // Spreads the chance over the other skills, the way sampling without
-                            // replacement would. For example, with 3 others and chance 1 the odds
-                            // are 1/3, then 1/2 if the first missed, then 1/1, so exactly one
-                            // skill is reset. Each success lowers the remaining chance by one.
-                            float left = equippedSkills.Count-1;
-                            float chance = skill.extraEffectValue[i];
-                            foreach (EquippedSkill skills in equippedSkills)
-                            {
-                                if (skills != skill)
+                                if (UnityEngine.Random.RandomRange(0, 1.0f) < chance / left)
                                 {
-                                    if (UnityEngine.Random.RandomRange(0, 1.0f) < chance / left)
-                                    {
-                                        --chance;
-                                        skills.usedCount = 0;
-                                        skills.cooldownTimer = 0;
-                                    }
-                                    --left;
+                                    --chance;
+                                    skills.usedCount = 0;
+                                    skills.cooldownTimer = 0;
                                 }
+                                --left;
                             }
-                            break;
-                    }
+                        }
+                        break;
                 }
             }
         }

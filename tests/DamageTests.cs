@@ -84,6 +84,24 @@ public class DamageTests
 	}
 
 	[Fact]
+	public void ASkillWithNoEffectStillUsesItsTurnAndTimers()
+	{
+		Raid.Boot(Consts, Buffs);
+		Raid.PickSquad(0);
+		Raid.Start("buildingHQ_1:6:6:0");
+		Raid.LevelReady();
+		EquippedSkill skill = SquadSkillManager.Instance.GetEquippedSkill(0);
+		skill.def.effectName = string.Empty;
+		skill.def.uses = 1;
+
+		Assert.True(SquadSkillManager.Instance.ActivateSkillButton(0));
+		Assert.Equal(1, skill.usedCount);
+		Assert.Equal(5f, skill.durationTimer);
+		LevelWorld.Run(6f, 0.5f);
+		Assert.False(SquadSkillManager.Instance.ActivateSkillButton(0));
+	}
+
+	[Fact]
 	public void AHitOnABuildingCountsTowardsTheRaidsDamage()
 	{
 		Raid.Boot(Consts, Buffs);
