@@ -110,6 +110,10 @@ public class UIHQDefencePanel : MonoBehaviour
 			this.buildingIcon.Release();
 			this.buildingIcon = null;
 		}
+		// The costs of an earlier assignment go with its icon.
+		if(commodityPanel != null) {
+			commodityPanel.DestroyChildElements();
+		}
 		if(FID != ModalBuildingDefenceDialogBase.attributeEmpty) {
 			// create building icon
 			AttributeCardDefinition definition = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<AttributeCardDefinition>(attributeFID);

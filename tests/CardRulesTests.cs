@@ -108,6 +108,23 @@ public class CardRulesTests
 	}
 
 	[Fact]
+	public void ADefenceSlotShowsTheAmmoCostsOfTheDefenceLastPutInIt()
+	{
+		new GameObject("MenuController").AddComponent<MenuController>();
+		GameObject amount = new GameObject("CurrencyAmount");
+		amount.AddComponent<UIElement>();
+		amount.AddComponent<UICommodityAmount>();
+		new GameObject("UIGame").AddComponent<UIGame>().prefabCurrencyAmount = amount;
+		UIHQDefencePanel slot = new GameObject("Slot").AddComponent<UIHQDefencePanel>();
+		slot.commodityPanel = new GameObject("Costs").AddComponent<UIStackPanel>();
+		slot.iconRoot = slot.transform;
+
+		slot.Assign("attributeTank_1", 25f, Vector3.zero, Vector3.zero);
+		slot.Assign("attributeTank_1", 25f, Vector3.zero, Vector3.zero);
+		Assert.Equal(2, slot.commodityPanel.Children.Count);
+	}
+
+	[Fact]
 	public void ProductionAccruesAtItsDailyRateUpToTheCap()
 	{
 		// 240 a day: 6 hours give 60 on top of the 10 stored; 12 hours reach the cap of 100.

@@ -88,7 +88,7 @@ static class GameFeed
 "islandCardDefinitions":[{"friendlyID":"islandHome","cardType":"island"}],
 "collectionCardDefinitions":[{"friendlyID":"collectionMedals","cardType":"collection"}],
 "miscCardDefinitions":[{"friendlyID":"miscQuest","cardType":"misc"},{"friendlyID":"miscGachaFree","cardType":"misc"}],
-"attributeCardDefinitions":[{"friendlyID":"attributeBuilders_1","cardType":"attribute","level":1,"modValue":1},{"friendlyID":"attributeTank_1","cardType":"attribute","level":1,"levelUpTime":600}],
+"attributeCardDefinitions":[{"friendlyID":"attributeBuilders_1","cardType":"attribute","level":1,"modValue":1},{"friendlyID":"attributeTank_1","cardType":"attribute","level":1,"levelUpTime":600,"costs":["commodityGold:20","commodityOil:5"]}],
 "barrackCardDefinitions":[{"friendlyID":"barrackSquadA_0","cardType":"barrack","baseID":"barrackSquadA","level":0},{"friendlyID":"barrackSquadA_1","cardType":"barrack","baseID":"barrackSquadA","level":1},
 {"friendlyID":"barrackSquadB_0","cardType":"barrack","baseID":"barrackSquadB","level":0},{"friendlyID":"barrackSquadC_0","cardType":"barrack","baseID":"barrackSquadC","level":0}]
 }
