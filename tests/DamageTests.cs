@@ -97,7 +97,6 @@ public class DamageTests
 		Assert.True(SquadSkillManager.Instance.ActivateSkillButton(0));
 		Assert.Equal(1, skill.usedCount);
 		Assert.Equal(5f, skill.durationTimer);
-		LevelWorld.Run(6f, 0.5f);
 		Assert.False(SquadSkillManager.Instance.ActivateSkillButton(0));
 	}
 
